@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class CRigidManager : MonoBehaviour
+{
+    private HashSet<CRigid> wakers = new HashSet<CRigid>();
+
+    private List<CRigid> deletables = new List<CRigid>();
+
+    private void FixedUpdate()
+    {
+        this.deletables.Clear();
+        foreach (CRigid cRigid in this.wakers)
+        {
+            RaycastHit raycastHit;
+            // The sweep length is the speed magnitude, not speed times the step.
+            if (cRigid.rb.SweepTest(cRigid.velocity.normalized, out raycastHit, cRigid.velocity.magnitude))
+            {
+                // On a hit the body is moved to the contact and stops; it then stays registered no
+                // longer.
+                cRigid.rb.transform.position += cRigid.velocity.normalized * raycastHit.distance;
+                cRigid.velocity = default(Vector3);
+                this.deletables.Add(cRigid);
+            }
+            else
+            {
+                cRigid.velocity += Physics.gravity * Time.fixedDeltaTime;
+                cRigid.rb.transform.position += cRigid.velocity * Time.fixedDeltaTime;
+            }
+        }
+        // Removal happens after the loop because a HashSet cannot change while it is being
+        // iterated.
+        Utils.Modify<CRigid>(this.deletables, delegate(CRigid x)
+        {
+            this.wakers.Remove(x);
+        });
+    }
+
+    public void Register(CRigid rigid)
+    {
+        this.wakers.Add(rigid);
+    }
+
+    public void UnRegister(CRigid rigid)
+    {
+        this.wakers.Remove(rigid);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Club.Saves
+{
+    public interface ISaveable
+    {
+        Save.Saver saver { get; }
+    }
+}

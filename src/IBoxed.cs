@@ -1,0 +1,5 @@
+public interface IBoxed
+{
+    object[] serializedObjects { get; }
+    void LoadSerialized(object[] obj);
+}

@@ -1,0 +1,4 @@
+public interface IBusy
+{
+    Busied busier { get; }
+}

@@ -1,0 +1,4 @@
+public interface IDay
+{
+    void DayUpdate(int day);
+}

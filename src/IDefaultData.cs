@@ -1,0 +1,4 @@
+public interface IDefaultData
+{
+    object data { get; }
+}

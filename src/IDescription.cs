@@ -1,0 +1,4 @@
+public interface IDescription
+{
+    string RequestDescription();
+}

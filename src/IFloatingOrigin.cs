@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IFloatingOrigin
+{
+    void UpdateOrigin(Vector3 offset);
+    void ReturnPosition();
+}

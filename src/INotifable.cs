@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface INotifable
+{
+    Sprite notifyImage { get; }
+    string header { get; }
+}

@@ -1,0 +1,4 @@
+public interface IScreenSizeChanged
+{
+    void UpdateScreen(float x, float y, float ratio);
+}

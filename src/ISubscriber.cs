@@ -1,0 +1,4 @@
+public interface ISubscriber<T>
+{
+    void OnUpdate(T obj);
+}

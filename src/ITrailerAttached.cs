@@ -1,0 +1,5 @@
+public interface ITrailerAttached
+{
+    void OnTrailerAttach(TrailerBehaviour beh);
+    void OnTrailerDetach(TrailerBehaviour beh);
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public interface IWireConnected
+{
+    Transform transf { get; }
+    Transform[] locPoints { get; }
+    int[] connectId { get; }
+    Mesh[][] wirePattern { get; }
+    Vector3[] size { get; }
+}

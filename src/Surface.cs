@@ -1,0 +1,10 @@
+using AltSurface;
+using UnityEngine;
+
+/// <summary>
+/// Holds the surface type assigned to this object in the inspector.
+/// </summary>
+public class Surface : MonoBehaviour
+{
+    public SurfaceType surface;
+}

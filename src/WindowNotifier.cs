@@ -1,0 +1,1 @@
+public delegate void WindowNotifier(bool g, bool rolledup, bool fullscreen);
