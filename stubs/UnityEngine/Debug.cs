@@ -1,0 +1,36 @@
+// Stand-in for UnityEngine.Debug (Unity is not on this machine): messages go to EngineLoop.log.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        static void Write(string kind, object message)
+        {
+            string line = kind + message;
+            EngineLoop.log.Add(line);
+            if (Environment.GetEnvironmentVariable("GAME_ECHO_LOG") == "1") Console.Error.WriteLine(line);
+        }
+
+        public static void Log(object message) => Write("", message);
+        public static void Log(object message, Object context) => Write("", message);
+        public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
+        public static void LogWarning(object message) => Write("Warning: ", message);
+        public static void LogWarning(object message, Object context) => Write("Warning: ", message);
+        public static void LogError(object message) => Write("Error: ", message);
+        public static void LogError(object message, Object context) => Write("Error: ", message);
+        public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
+        public static void LogException(Exception exception) => Write("Exception: ", exception);
+        public static void LogException(Exception exception, Object context) => Write("Exception: ", exception);
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0) { }
+    }
+}
+
+namespace UnityEngine
+{
+    // Stand-in for UnityEngine.Event (IMGUI's input event); the game only declares one.
+    public sealed class Event { }
+}

@@ -1,0 +1,39 @@
+// Stand-in for UnityEngine.LayerMask (Unity is not on this machine). The project's layer table is an
+// editor setting that is not here: Unity's built-in layers keep their numbers, and each other name
+// gets the next free user layer the first time it is asked for.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct LayerMask
+    {
+        static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
+
+        public int value { get; set; }
+
+        public static implicit operator int(LayerMask mask) => mask.value;
+        public static implicit operator LayerMask(int value) => new LayerMask { value = value };
+
+        public static int NameToLayer(string layerName)
+        {
+            int i = names.IndexOf(layerName);
+            if (i >= 0) return i;
+            if (string.IsNullOrEmpty(layerName) || names.Count >= 32) return -1;
+            names.Add(layerName);
+            return names.Count - 1;
+        }
+
+        public static string LayerToName(int layer) => layer >= 0 && layer < names.Count ? names[layer] : "";
+
+        public static int GetMask(params string[] layerNames)
+        {
+            int mask = 0;
+            foreach (var n in layerNames)
+            {
+                int l = NameToLayer(n);
+                if (l >= 0) mask |= 1 << l;
+            }
+            return mask;
+        }
+    }
+}
