@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using o2;
 using UnityEngine.UI;
 using UnityEngine.Events;
 

@@ -1,4 +1,3 @@
-using Club.Scene;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

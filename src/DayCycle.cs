@@ -1,5 +1,4 @@
 using Club.Saves;
-using Head.Collections.Save;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

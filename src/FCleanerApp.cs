@@ -1,5 +1,4 @@
 using System;
-using System.Ext.PC.Binders;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using System.Ext.PC.Binders;
 using Club.Saves;
 using Newtonsoft.Json;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Club.Localization;
 using Club.Saves.Save;
 using Newtonsoft.Json;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using System.Ext.PC.Binders;
 using Newtonsoft.Json;
 using UnityEngine;
 

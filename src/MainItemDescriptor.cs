@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering.Universal;
-using Club.Localization;
 
 /// <summary>
 /// Shows the key prompts for the object under the cursor in an animated panel, plus a lower panel

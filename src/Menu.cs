@@ -1,12 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Club.SoundManager;
 using Club.Saves.Save;
-using Club.Localization;
 using Newtonsoft.Json;
 using Steamworks;
-using Club.Ach;
-using Club.Modding;
 
 /// <summary>
 /// Has no behaviour; Update is empty.

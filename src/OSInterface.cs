@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.Video;
 using System;
-using Unity;
 using UnityEngine.Rendering.VirtualTexturing;
 using Club.Saves;
 using Newtonsoft.Json;

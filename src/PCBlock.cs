@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using System;
-using MG;
 
 /// <summary>
 /// Root of a computer case: tracks fitted parts, checks power and health, and draws the combined

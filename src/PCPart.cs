@@ -1,4 +1,3 @@
-using System.Ext.PC.Binders;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

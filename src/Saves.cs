@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PlaneConstructor.Graph;
 using UnityEngine;
 
 public static class Saves

@@ -1,4 +1,3 @@
-using AltSurface;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Scripts;
 using UnityEngine.UI;
 using UnityEngine;
 using System;
