@@ -72,14 +72,14 @@ public class ErrorHandler : MonoBehaviour
         }
     }
 
-    public void ShowError(int code, ErrorType ertype, bool queued)
+    public void ShowError(int code, ErrorType ertype = ErrorType.Neutral, bool queued = false)
     { ShowError(Language.ReadSentence(code), ertype, queued); }
 
     /// <summary>
     /// While a message is showing, a new one is dropped unless queued is true. With queued, it
     /// waits its turn. An idle handler always shows it at once.
     /// </summary>
-    public void ShowError(string text, ErrorType ertype, bool queued)
+    public void ShowError(string text, ErrorType ertype, bool queued = false)
     {
         if (!corut.started)
         {

@@ -56,7 +56,7 @@ public class GlobalLoader : MonoBehaviour , ISaveable {
         },0);
     }
 
-    public void WantEscape(UnityEngine.Object obj,Action onescape,Func<bool> active,bool throughall,int order) {
+    public void WantEscape(UnityEngine.Object obj,Action onescape,Func<bool> active,bool throughall = false,int order = 0) {
         // Each object can register only once; a second call with the same object is ignored, even
         // with a different order.
         if (escapers.FindIndex(x => x.obj == obj) != -1) return;
@@ -610,7 +610,7 @@ public class GlobalLoader : MonoBehaviour , ISaveable {
     /// <summary>
     /// order is accepted but not used; actions run in the order they were added.
     /// </summary>
-    public void LateAct(Action act, int order) {
+    public void LateAct(Action act, int order = 0) {
         lateracts.Add(act);
     }
 

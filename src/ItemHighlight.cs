@@ -71,7 +71,7 @@ public class ItemHighlight : Raycast
     /// <param name="codes"></param>
     /// <param name="tk"></param>
     /// <param name="manualtags"></param>
-    public void SetData(float castDistance, ItemDescriptor.Code[] codes, CursorType tk, string[] manualtags)
+    public void SetData(float castDistance, ItemDescriptor.Code[] codes, CursorType tk = CursorType.Default, string[] manualtags = null)
     {
         // Ensures the outline and descriptor exist even when called before this component's own
         // Awake.

@@ -152,12 +152,12 @@ public class MailDialog : PlayerDialog
     void Start()
     {
         cameraupdater = new SingleCoroutine(this);
-        ibay = Ibay.get;
-        shower = DataShower.get;
-        pl = Player.get;
-        ph = Phone.get;
+        ibay = Sing<Ibay>.get;
+        shower = Sing<DataShower>.get;
+        pl = Sing<Player>.get;
+        ph = Sing<Phone>.get;
 
-        var gl = GlobalLoader.get;
+        var gl = Sing<GlobalLoader>.get;
         
         sendNotifer = new NotifibleText(sendtext);
         // Priorities 10 to 23 let an open sub-panel take Escape before the whole dialog closes.
@@ -171,7 +171,7 @@ public class MailDialog : PlayerDialog
 
         // animer is assigned after the Escape handlers are registered, which is fine because those
         // lambdas read it only when Escape is pressed.
-        animer = Ibay.get.uianimer;
+        animer = Sing<Ibay>.get.uianimer;
         animer.Register(getDialog.gameObject);
         animer.Register(sendDialog.gameObject);
         animer.Register(enterCode.gameObject);
@@ -212,7 +212,7 @@ public class MailDialog : PlayerDialog
         {
             if (currentItem == null) return;
 
-            Money m = Money.get;
+            Money m = Sing<Money>.get;
             CloseDialog();
             // The item is copied into a local before currentItem is cleared, because the purchase
             // callback may run later.
@@ -271,7 +271,7 @@ public class MailDialog : PlayerDialog
             else
             {
                 ph.PlayShot(PhoneSounds.No);
-                ErrorHandler.get.ShowError(114, ErrorType.Negative);
+                Sing<ErrorHandler>.get.ShowError(114, ErrorType.Negative);
                 codeField.text = "";
             }
         });
@@ -302,7 +302,7 @@ public class MailDialog : PlayerDialog
                 {
                     if (man.SendPackage(shipcode, boxitm))
                     {
-                        ErrorHandler.get.ShowError(117, ErrorType.Positive);
+                        Sing<ErrorHandler>.get.ShowError(117, ErrorType.Positive);
                         CloseDialog();
                     }
                 }
@@ -315,7 +315,7 @@ public class MailDialog : PlayerDialog
     /// </summary>
     void OnDestroy()
     {
-        var gl = GlobalLoader.get;
+        var gl = Sing<GlobalLoader>.get;
         if (gl != null)
         {
             gl.LeftEscape(this);
@@ -349,7 +349,7 @@ public class Mailman : Raycast
     /// </summary>
     public bool CanSend(string sendcode,out IbaySold product,out BoxedItem boxed,out int retcode)
     {
-        var ib = Ibay.get;
+        var ib = Sing<Ibay>.get;
         SellItem item = null;
         product = null;
         boxed = null;
@@ -421,12 +421,12 @@ public class Mailman : Raycast
     public override void OnRaycast(float dist)
     {
         if (dist > distance) return;
-        Player.get.OpenDialog<MailDialog>(this,this);
+        Sing<Player>.get.OpenDialog<MailDialog>(this,this);
     }
 
     public BoxedItem CreatePackage(IbaySold item)
     {
-        BoxedItem boxinst = GlobalLoader.get.CreateItem(623).GetComponent<BoxedItem>();
+        BoxedItem boxinst = Sing<GlobalLoader>.get.CreateItem(623).GetComponent<BoxedItem>();
         Bounds bounds = sendBounds.bounds;
         boxinst.PackItem(item.item,true, true);
         // The new box lands on the floor of the send zone.
@@ -436,10 +436,10 @@ public class Mailman : Raycast
 
     public bool SendPackage(string code,BoxedItem item)
     {
-        Ibay ib = Ibay.get;
+        Ibay ib = Sing<Ibay>.get;
         if (item.GetItemID() == -1) return false;
 
-        Item inst = GlobalLoader.get.CreateItem(item.GetItemID());
+        Item inst = Sing<GlobalLoader>.get.CreateItem(item.GetItemID());
         item.LoadIn(inst);
         bool add = ib.SendItem(code, inst.GetComponent<IbaySold>());
         if (add)
@@ -452,7 +452,7 @@ public class Mailman : Raycast
 
     public void TakePackage(IbayItem item)
     {
-        BoxedItem itms = GlobalLoader.get.CreateItem(623).GetComponent<BoxedItem>();
+        BoxedItem itms = Sing<GlobalLoader>.get.CreateItem(623).GetComponent<BoxedItem>();
         // The parcel keeps the wear recorded on the purchase.
         itms.PackItem(item.item.getId, (GameObject x) => x.GetComponent<TechnicItem>().SetWearTearExtern(item.weartear),true);
         itms.transform.position = Utils.LandedSpawn(getSpawn.transform.position,itms.collid);
@@ -465,7 +465,7 @@ public class Mailman : Raycast
             itemdescr = gameObject.AddComponent<ItemHighlight>();
             itemdescr.outlined = false;
             // Deferred by one frame, probably so other components are set up first.
-            itemdescr.SetData(distance, new ItemDescriptor.Code(88, "Interact"));
+            itemdescr.SetData(distance, new[] { new ItemDescriptor.Code(88, "Interact") });
             LODItem lod = gameObject.AddComponent<LODItem>();
             lod.hideGameObject = true;
         });

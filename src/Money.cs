@@ -50,7 +50,7 @@ public class Money : MonoBehaviour, ISaveable
     /// LeftMenu slot 1 means wallet and slot 2 card; with neither open either source can pay, and
     /// each case has its own error sentence.
     /// </summary>
-    public bool CanPurchase(int val, bool showerror) {
+    public bool CanPurchase(int val, bool showerror = true) {
         var lm = Sing<LeftMenu>.get;
         if (lm.currentid == 1) {
             if (!CanPurchase(val, PayType.Wallet)) {

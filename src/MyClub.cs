@@ -422,7 +422,7 @@ public class MyClub : MonoBehaviour, ISaveable
             club.onClubClose -= clubCloseAct;
         }
 
-        public (bool, VendingMachineClub) GetFreeVendingMachine()
+        public (bool succ, VendingMachineClub machine) GetFreeVendingMachine()
         {
             var vms = club.vendMachines;
             for (int i = 0; i < vms.Count; i++)

@@ -41,7 +41,7 @@ public class NotifibleText
         corut.StartCoroutine(enumer(), () => ReturnMainText());
     }
 
-    public void AddNotify(string txt, float duration, bool ordered, bool immediate)
+    public void AddNotify(string txt, float duration, bool ordered, bool immediate = false)
     {
          OrderData order = new OrderData() { txt = txt, duration = duration };
         if (immediate)

@@ -478,7 +478,7 @@ public class PCBlock : MonoBehaviour, TechnicItem.AttachNotifier, Switcher.ISwit
 
     private void Awake()
     {
-        loader = GlobalLoader.get;
+        loader = Sing<GlobalLoader>.get;
         tch = GetComponent<TechnicItem>();
         Mesh me = new Mesh();
         me.MarkDynamic();
@@ -494,7 +494,7 @@ public class PCBlock : MonoBehaviour, TechnicItem.AttachNotifier, Switcher.ISwit
             {
                 if (!IsWorking(out int code))
                 {
-                    ErrorHandler.get.ShowError(code);
+                    Sing<ErrorHandler>.get.ShowError(code);
                 }
             });
     }

@@ -20,7 +20,7 @@ public class PhotoViewer : MonoBehaviour, IScrollHandler
 
     void Awake()
     {
-        os = OSInterface.get;
+        os = Sing<OSInterface>.get;
         selfrect = GetComponent<RectTransform>();
         pivot = transform.GetChild(0);
     }

@@ -31,9 +31,9 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
 
     static TechnicItem()
     {
-        techDescrs.Add(Tags.gaech, (new ItemDescriptor.Code[] { new ItemDescriptor.Code(8795, Controls.MouseHit) }, CursorType.Wrench));
-        techDescrs.Add(Tags.vertka, (new ItemDescriptor.Code[] { new ItemDescriptor.Code(8795, Controls.MouseHit) }, CursorType.Screwdriver));
-        techDescrs.Add(Tags.handput, (new ItemDescriptor.Code[] { new ItemDescriptor.Code(183, Controls.MouseHit) }, CursorType.Take));
+        techDescrs.Add(Tags.gaech, (new ItemDescriptor.Code[] { new ItemDescriptor.Code(8795, nameof(Controls.MouseHit)) }, CursorType.Wrench));
+        techDescrs.Add(Tags.vertka, (new ItemDescriptor.Code[] { new ItemDescriptor.Code(8795, nameof(Controls.MouseHit)) }, CursorType.Screwdriver));
+        techDescrs.Add(Tags.handput, (new ItemDescriptor.Code[] { new ItemDescriptor.Code(183, nameof(Controls.MouseHit)) }, CursorType.Take));
     }
 
     public int code;
@@ -255,7 +255,7 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
     }
 
     #region Highlight and interact
-    static ItemDescriptor.Code[] cachedCode = new ItemDescriptor.Code[] { new ItemDescriptor.Code(283, Controls.MouseHit) };
+    static ItemDescriptor.Code[] cachedCode = new ItemDescriptor.Code[] { new ItemDescriptor.Code(283, nameof(Controls.MouseHit)) };
     #endregion 
     #region Usage
 

@@ -34,11 +34,11 @@ public class TehnicCollision : Raycast
             desc = gameObject.AddComponent<ItemDescriptor>();
             dcodes1 = new ItemDescriptor.Code[]
             {
-                    new ItemDescriptor.Code(182, Controls.MouseHit)
+                    new ItemDescriptor.Code(182, nameof(Controls.MouseHit))
             };
             dcodes2 = new ItemDescriptor.Code[]
             {
-                    new ItemDescriptor.Code(183, Controls.MouseHit)
+                    new ItemDescriptor.Code(183, nameof(Controls.MouseHit))
             };
             desc.UpdateData(dcodes1, CursorType.Take);
             desc.Hide();

@@ -18,6 +18,6 @@ public class Terminal : Raycast
     {
         highlighter = gameObject.AddComponent<ItemHighlight>();
         highlighter.outlined = false;
-        highlighter.SetData(castDistance, new ItemDescriptor.Code[] { new ItemDescriptor.Code(8793, Controls.Interact) }, CursorType.Money, manualtags);
+        highlighter.SetData(castDistance, new ItemDescriptor.Code[] { new ItemDescriptor.Code(8793, nameof(Controls.Interact)) }, CursorType.Money, manualtags);
     }
 }

@@ -15,7 +15,7 @@ public static class Utils
     /// Returns the viewport-space min and max of all eight box corners, so the result is the screen
     /// rectangle that encloses the bounds.
     /// </summary>
-    public static (Vector2, Vector2) ProjectBounds(this Bounds bnds, Camera cam)
+    public static (Vector2 min, Vector2 max) ProjectBounds(this Bounds bnds, Camera cam)
     {
         Vector2[] vectors = new Vector2[8];
 
@@ -276,8 +276,8 @@ public static class Utils
         {
             var k = (f2.y-f1.y)/(f2.x-f1.x);
             var c = f2.y-k*f2.x;
-            var y = k * s2.x + c;
-            return new Vector2(s2.x, y);
+            var y1 = k * s2.x + c;
+            return new Vector2(s2.x, y1);
         }
         float k1f, k2f, c1f, c2f, differenceK, x, y;    
         k1f = (f2.y-f1.y)/(f2.x-f1.x);
@@ -693,5 +693,6 @@ public static class Utils
     
     public static T random<T>(this T[] f) {return f[UnityEngine.Random.Range(0,f.Length)];}
     public static T random<T>(this List<T> f) {return f[UnityEngine.Random.Range(0,f.Count)];}
+    public static T random<T>(T first, params T[] rest) => random(rest.Prepend(first).ToArray());
     public static int tint(this Enum f) => Convert.ToInt32(f);
 }
