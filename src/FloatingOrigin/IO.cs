@@ -8,7 +8,7 @@ namespace IO
         public static float deltaX;
         public static float deltaZ;
         public static bool vehicleChange;
-        public static bool releaseCursor;
+        internal static bool releaseCursor;
 
         public static void GetArrowKeyInput()
         {
