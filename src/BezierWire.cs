@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using WireConnected;
+using static WireConnected;
 
 /// <summary>
 /// Sweeps a cross-section pattern along cubic Bezier segments joining consecutive points, building
