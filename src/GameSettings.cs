@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Club.Localization;
-using Club.Saves.Save;
+using static Club.Saves.Save;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Club.SoundManager;
-using Club.Saves.Save;
 using Club.Localization;
 using Newtonsoft.Json;
 using Steamworks;

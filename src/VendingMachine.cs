@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using UnityEngine;
 using Club.Saves;
-using Club.Saves.Save;
+using static Club.Saves.Save;
 
 [JsonObject(MemberSerialization.OptIn)]
 public class VendingMachine : MonoBehaviour, MoneyGetter.IMoneyGetter, ISaveable {
