@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using System;
-using MG;
 
 /// <summary>
 /// Root of a computer case: tracks fitted parts, checks power and health, and draws the combined
@@ -479,7 +478,7 @@ public class PCBlock : MonoBehaviour, TechnicItem.AttachNotifier, Switcher.ISwit
 
     private void Awake()
     {
-        loader = GlobalLoader.get;
+        loader = Sing<GlobalLoader>.get;
         tch = GetComponent<TechnicItem>();
         Mesh me = new Mesh();
         me.MarkDynamic();
@@ -495,7 +494,7 @@ public class PCBlock : MonoBehaviour, TechnicItem.AttachNotifier, Switcher.ISwit
             {
                 if (!IsWorking(out int code))
                 {
-                    ErrorHandler.get.ShowError(code);
+                    Sing<ErrorHandler>.get.ShowError(code);
                 }
             });
     }
