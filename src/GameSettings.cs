@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Club.Saves.Save;
+using static Club.Saves.Save;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Club.Saves.Save;
 using Newtonsoft.Json;
 using Steamworks;
 
