@@ -37,6 +37,9 @@ namespace UnityEngine
             if (scenes.TryGetValue(index, out var s) && s.build != null) s.build();
         }
 
+        // A prefab or asset as the scene data would hold it, for Resources.Load/LoadAll by path.
+        public static void RegisterResource(string path, Object asset) => Resources.registered.Add((path, asset));
+
         // Input as the devices would set it; a key pressed before a Step is "down" during that frame.
         public static void Press(KeyCode key) => Input.Set(key, true);
         public static void Release(KeyCode key) => Input.Set(key, false);
@@ -91,6 +94,7 @@ namespace UnityEngine
             coroutines.Clear();
             destroys.Clear();
             scenes.Clear();
+            Resources.registered.Clear();
             log.Clear();
             quitting = false;
             Time.Reset();
