@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        internal readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
 
         // FNV-1a of the name: the same name always gives the same id.
         public static int StringToHash(string name)
@@ -20,9 +20,7 @@ namespace UnityEngine
         public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value) => parameters[id] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(StringToHash(name), out var v) && v is bool b && b;
         public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(StringToHash(name), out var v) && v is float f ? f : 0f;
 
         // Puts the animator back to its initial state, parameters included.
         public void Rebind() => parameters.Clear();
