@@ -102,13 +102,15 @@ namespace UnityEngine
             SceneManager.Reset();
         }
 
-        static IEnumerable<MonoBehaviour> Live()
+        // Scripts, and the stand-in's own behaviours that move with the frames (a NavMeshAgent).
+        static IEnumerable<Behaviour> Live()
         {
             foreach (var go in GameObject.all.ToArray())
             {
                 if (go.destroyed || !go.activeInHierarchy) continue;
                 foreach (var c in go.components.ToArray())
-                    if (c is MonoBehaviour mb && !mb.destroyed && mb.enabledState) yield return mb;
+                    if (c is Behaviour b && !b.destroyed && b.enabledState && (b is MonoBehaviour || b.GetType().Assembly == typeof(EngineLoop).Assembly))
+                        yield return b;
             }
         }
 
@@ -121,7 +123,7 @@ namespace UnityEngine
                 var m = Find(mb.GetType(), "Start");
                 if (m == null) continue;
                 object r = Invoke(mb, m, null);
-                if (r is IEnumerator e && !mb.destroyed && mb.gameObject.activeInHierarchy) StartCoroutine(mb, e);
+                if (r is IEnumerator e && mb is MonoBehaviour owner && !mb.destroyed && mb.gameObject.activeInHierarchy) StartCoroutine(owner, e);
             }
         }
 
@@ -142,7 +144,7 @@ namespace UnityEngine
         internal static MethodInfo Find(Type type, string name)
         {
             if (methods.TryGetValue((type, name), out var m)) return m;
-            for (var t = type; t != null && t != typeof(MonoBehaviour) && m == null; t = t.BaseType)
+            for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && m == null; t = t.BaseType)
                 m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null)
                     ?? t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                         .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == 1);
