@@ -18,3 +18,22 @@ public abstract class TestBase : IDisposable
         return go.AddComponent<T>();
     }
 }
+
+// Scene pieces the tests build as a scene would hold them.
+public static class Scenery
+{
+    // A unit cube mesh scaled by size, with a MeshFilter and a MeshRenderer.
+    public static MeshRenderer Box(string name, Vector3 size, Vector3 position)
+    {
+        var go = new GameObject(name);
+        var mesh = new Mesh();
+        var v = new Vector3[8];
+        for (int i = 0; i < 8; i++)
+            v[i] = Vector3.Scale(size, new Vector3((i & 1) - 0.5f, ((i >> 1) & 1) - 0.5f, ((i >> 2) & 1) - 0.5f));
+        mesh.vertices = v;
+        mesh.RecalculateBounds();
+        go.AddComponent<MeshFilter>().sharedMesh = mesh;
+        go.transform.position = position;
+        return go.AddComponent<MeshRenderer>();
+    }
+}
