@@ -39,7 +39,7 @@ public class labelBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
     {
         locked = false;
     }
-    void Awake()
+    protected void Awake()
     {
         graphic = GetComponent<Graphic>();
         // Fades are started through this wrapper on the graphic.
@@ -167,7 +167,7 @@ public class labelBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, 
     /// </summary>
     Color highlightCol => hlightColor == Color.white ? startcolor - new Color(0.1f, 0.1f, 0.1f, 0) : hlightColor;
 
-    bool hlited = false;
+    public bool hlited = false;
     public UnityEvent enter = new UnityEvent();
     public UnityEvent up = new UnityEvent();
     public UnityEvent ondisable = new UnityEvent();
