@@ -48,7 +48,7 @@ public class AppStore : WindowData
         Utils.Modify(labs, x => {
             x.Init();
             x.pressedcolor = new Color(.8f, .8f, .8f, 1f);
-            x.hlcolr = new Color(.85f, .85f, .85f, .85f);
+            x.hlightColor = new Color(.85f, .85f, .85f, .85f);
             });
         // Each tab dims all labels, then marks itself active, rebuilds the list and records itself
         // so later refreshes reopen the same tab.

@@ -21,7 +21,7 @@ namespace UnityEngine
             foreach (var (from, to) in pairs)
             {
                 (from as ISerializationCallbackReceiver)?.OnBeforeSerialize();
-                if (!(from is Transform)) CopyFields(from, to, from.GetType(), typeof(Component), map);
+                CopyFields(from, to, from.GetType(), from is Transform ? typeof(Transform) : typeof(Component), map);
                 (to as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             }
             return clone;

@@ -50,7 +50,19 @@ namespace UnityEngine
                 return parentT == null ? m : parentT.localToWorldMatrix * m;
             }
         }
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+        // Inverted level by level, a zero scale axis inverting to zero as in Unity, so a flat object
+        // still maps the other axes.
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                var inv = Matrix4x4.Scale(new Vector3(Inv(localScl.x), Inv(localScl.y), Inv(localScl.z)))
+                    * Matrix4x4.Rotate(Quaternion.Inverse(localRot)) * Matrix4x4.Translate(-localPos);
+                return parentT == null ? inv : inv * parentT.worldToLocalMatrix;
+            }
+        }
+
+        static float Inv(float s) => s == 0 ? 0 : 1 / s;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
