@@ -26,7 +26,7 @@ public class CustomAnimator
         }
     }
 
-    public void Animate(System.Collections.IEnumerator action, Action onend, ItemBusy[] busytag)
+    public void Animate(System.Collections.IEnumerator action, Action onend, params ItemBusy[] busytag)
     {
         // A second call while one is playing is dropped, and its onend never runs.
         if (this.isPlaying)

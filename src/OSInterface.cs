@@ -936,11 +936,11 @@ public class OSInterface : MonoBehaviour, IScreenSizeChanged, ISaveable
 		animer.Register(new GameObject[] { wnd.gameObject });
 		// A z scale of zero flattens the taskbar button.
 		pn.transform.localScale = new Vector3(1, 1, 0);
-		var wnds = new WindowData(this, pn, wnd, dataSet);
+		var wdata = new WindowData(this, pn, wnd, dataSet);
 		// Any earlier entry for the same window is dropped, so each window is registered only
 		// once.
 		this.wnds.RemoveBy(x => x.wnd == wnd);
-		this.wnds.Add(wnds);
+		this.wnds.Add(wdata);
 		wnd.OnSelect += OnSelect;
 		wnd.OnExit += OnExit;
 		wnd.OnRollup += Rollup;

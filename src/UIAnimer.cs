@@ -23,7 +23,7 @@ public class UIAnimer
     {
         this.beh = beh;
     }
-    public void Register(GameObject[] objs)
+    public void Register(params GameObject[] objs)
     {
         // Re-registering the same array replaces its saved state instead of throwing on a
         // duplicate key.

@@ -34,6 +34,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
         public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
+        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => go.GetComponentsInParent(type, includeInactive);
         public void SendMessage(string methodName) => go.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
 
@@ -132,6 +133,8 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, routine);
         public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutine(routine);
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, null);
+
+        public bool useGUILayout { get; set; } = true;
 
         public static void print(object message) => Debug.Log(message);
     }

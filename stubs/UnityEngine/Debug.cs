@@ -31,6 +31,11 @@ namespace UnityEngine
 
 namespace UnityEngine
 {
-    // Stand-in for UnityEngine.Event (IMGUI's input event); the game only declares one.
-    public sealed class Event { }
+    // Stand-in for UnityEngine.Event, IMGUI's input event. The stand-in sends no OnGUI, so the
+    // current event carries no key.
+    public sealed class Event
+    {
+        public static Event current { get; } = new Event();
+        public KeyCode keyCode { get; set; }
+    }
 }
