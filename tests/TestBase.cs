@@ -7,9 +7,16 @@ using Xunit;
 // Each test starts from an empty engine: no objects, time 0, no input, no scenes.
 public abstract class TestBase : IDisposable
 {
-    protected TestBase() => EngineLoop.Reset();
+    protected TestBase() => Clear();
 
-    public virtual void Dispose() => EngineLoop.Reset();
+    public virtual void Dispose() => Clear();
+
+    // Steam is not running unless the test marks it (GameScene.Build does).
+    static void Clear()
+    {
+        EngineLoop.Reset();
+        Steamworks.SteamAPI.SetRunning(false, null);
+    }
 
     protected static T Add<T>(string name = null, Transform parent = null) where T : Component
     {

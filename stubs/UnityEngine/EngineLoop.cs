@@ -37,8 +37,13 @@ namespace UnityEngine
             if (scenes.TryGetValue(index, out var s) && s.build != null) s.build();
         }
 
-        // A prefab or asset as the scene data would hold it, for Resources.Load/LoadAll by path.
-        public static void RegisterResource(string path, Object asset) => Resources.registered.Add((path, asset));
+        // A prefab or asset as the scene data would hold it, for Resources.Load/LoadAll by path; a prefab
+        // leaves the scene (GameObject.MakeAsset).
+        public static void RegisterResource(string path, Object asset)
+        {
+            ((asset as Component)?.gameObject ?? asset as GameObject)?.MakeAsset();
+            Resources.registered.Add((path, asset));
+        }
 
         // Input as the devices would set it; a key pressed before a Step is "down" during that frame.
         public static void Press(KeyCode key) => Input.Set(key, true);

@@ -12,7 +12,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         internal bool keptOnLoad;
-        bool active = true;
+        bool active = true, asset;
 
         public Transform transform { get; private set; }
         public int layer { get; set; }
@@ -51,7 +51,15 @@ namespace UnityEngine
         }
 
         public bool activeSelf => active;
-        public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => active && !destroyed && !asset && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+
+        // Makes this tree a prefab asset, as Resources holds it: out of the scene, never woken, active
+        // itself so that Instantiate makes active copies. Built inactive, so that it never woke.
+        internal void MakeAsset()
+        {
+            asset = active = true;
+            foreach (var t in transform.GetComponentsInChildren<Transform>(true)) all.Remove(t.gameObject);
+        }
 
         public void SetActive(bool value)
         {

@@ -1,0 +1,204 @@
+using System.Linq;
+using System.Reflection;
+using Club.Saves;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// The game scene's core objects as the scene holds them, with the serialized fields their Awake and
+// Start read. Build wakes them in hierarchy order (the loader first, as the scene's script order has
+// it) and steps one frame, so every Start has run:
+//   var scene = GameScene.Build();            // Steam marked running; Build(steam: false) leaves it off
+//   scene.loader / player / money / day / saves / leftMenu / errors / shower / descriptor / stats
+//   scene.canvas, scene.exitMenu              // the UI canvas (EventSystem + GraphicRaycaster), the pause menu
+//   GameScene.Item(id)                        // an item prefab under Resources/Items, for GlobalLoader.CreateItem
+//   scene.LookAt(obj)                         // turns the player and its camera toward an object
+//   GameScene.Click(go)                       // pointer down and up on go, as the EventSystem sends them
+//   GameScene.AssertNoErrors()                // no exception or error in EngineLoop.log
+public class GameScene
+{
+    public GlobalLoader loader;
+    public Player player;
+    public Money money;
+    public DayCycle day;
+    public SaveManager saves;
+    public LeftMenu leftMenu;
+    public ErrorHandler errors;
+    public DataShower shower;
+    public MainItemDescriptor descriptor;
+    public Stats stats;
+    public Canvas canvas;
+    public Transform exitMenu;
+
+    public static GameScene Build(bool steam = true)
+    {
+        if (steam) Steamworks.SteamAPI.SetRunning(true, "persona");
+        var s = new GameScene();
+        var root = new GameObject("scene");
+        root.SetActive(false);
+        var ui = Add<Canvas>("Canvas", root.transform, typeof(RectTransform), typeof(GraphicRaycaster));
+        s.canvas = ui;
+        Add<EventSystem>("EventSystem", root.transform);
+
+        s.loader = Add<GlobalLoader>("GlobalLoader", root.transform);
+        s.saves = Add<SaveManager>("SaveManager", root.transform);
+        var price = Add<CanvasGroup>("price", ui.transform, typeof(RectTransform));
+        Set(s.loader, "priceShower", Add<Text>("priceShower", price.transform));
+        Set(s.loader, "mainCanvasGroup", ui.gameObject.AddComponent<CanvasGroup>());
+        Set(s.loader, "saveField", Add<RectTransform>("saveField", ui.transform, typeof(RectTransform)).gameObject);
+        var ibayCam = Add<Camera>("ibayItemsCamera", root.transform);
+        Set(s.loader, "ibayItemsCamera", ibayCam);
+        Set(s.loader, "ibayItemsSpawn", ibayCam.transform);
+        s.loader.compTableDescrSprites = Enumerable.Range(0, 9).Select(i => Resources.Load<Sprite>("descr" + i)).ToArray();
+        s.loader.flro = new[] { Quad(), Quad(), Quad() };
+        s.loader.stone = s.loader.npcStone = s.loader.wood = s.loader.metall = s.loader.grass = new[] { Resources.Load<AudioClip>("step") };
+        s.exitMenu = s.loader.exitMenu = Add<RectTransform>("exitMenu", ui.transform, typeof(RectTransform));
+        Add<label>("exit", s.exitMenu, typeof(Text));
+        Add<label>("settings", s.exitMenu, typeof(Text));
+        Settings(s.exitMenu).gameObject.SetActive(false);
+        s.exitMenu.gameObject.SetActive(false);
+
+        Add<FloatingOrigin>("FloatingOrigin", root.transform);
+        Add<CellLODManager>("CellLODManager", root.transform);
+        s.stats = Add<Stats>("Stats", root.transform);
+        s.player = Add<Player>("Player", root.transform, typeof(CharacterController), typeof(AudioSource));
+        var p = s.player;
+        p.controller = p.GetComponent<CharacterController>();
+        p.source = p.GetComponent<AudioSource>();
+        p.walkAnim = p.gameObject.AddComponent<Animator>();
+        p.campivot = new GameObject("campivot").transform;
+        p.campivot.SetParent(p.transform, false);
+        p.campivot.localPosition = new Vector3(0, 1.6f, 0);
+        p.cam = Add<Camera>("cam", p.campivot);
+        p.itemholder_anim = Add<Animator>("itemholder_anim", p.cam.transform);
+        p.itemholder = new GameObject("itemholder").transform;
+        p.itemholder.SetParent(p.itemholder_anim.transform, false);
+        p.leftholder = new GameObject("leftholder").transform;
+        p.leftholder.SetParent(p.itemholder_anim.transform, false);
+        p.pissSystem = Add<ParticleSystem>("piss", p.cam.transform, typeof(AudioSource));
+        new GameObject("stream").transform.SetParent(p.pissSystem.transform, false);
+        p.takeCurve = p.takeCurve2 = p.hidecurve = AnimationCurve.Linear(0, 0, 1, 1);
+        p.putshader = Shader.Find("put");
+
+        s.money = Add<Money>("Money", root.transform);
+        s.money.wallet = Add<MeshRenderer>("wallet", p.leftholder);
+        s.leftMenu = Add<LeftMenu>("LeftMenu", ui.transform, typeof(RectTransform), typeof(Animator));
+        var lm = s.leftMenu;
+        lm.anim = lm.GetComponent<Animator>();
+        lm.lefth_t = new GameObject("items").transform;
+        lm.lefth_t.SetParent(p.leftholder, false);
+        for (int i = 0; i < 3; i++) new GameObject("item" + i).transform.SetParent(lm.lefth_t, false);
+        lm.leftholder = Add<Image>("holder", lm.transform);
+        lm.ico = Add<Image>("ico", lm.transform);
+        lm.text = Add<Text>("text", lm.transform);
+        lm.curve = lm.shCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        s.errors = Add<ErrorHandler>("ErrorHandler", ui.transform, typeof(Text));
+
+        s.day = Add<DayCycle>("DayCycle", root.transform);
+        s.day.dirlight = Add<Light>("sun", root.transform);
+        s.day.moonlight = Add<Light>("moonlight", root.transform);
+        s.day.moon = new GameObject("moon").transform;
+        s.day.ambientCurve = AnimationCurve.Linear(0, 0, 1, 1);
+
+        s.shower = Add<DataShower>("DataShower", ui.transform, typeof(RectTransform));
+        s.shower.curve = AnimationCurve.Linear(0, 0, 1, 1);
+        var cursor = Add<CursorFade>("cursor", ui.transform, typeof(RectTransform));
+        cursor.cursor = Add<Image>("cursor", cursor.transform);
+        cursor.cursordelta = Add<Image>("cursordelta", cursor.transform);
+        cursor.customCursors = new CursorFade.CursorImage[0];
+        s.descriptor = Add<MainItemDescriptor>("MainItemDescriptor", ui.transform, typeof(RectTransform));
+        s.descriptor.fade = AnimationCurve.Linear(0, 0, 1, 1);
+        s.descriptor.cursor = cursor;
+        s.descriptor.descr_pivot = Rows("descr", s.descriptor.transform);
+        s.descriptor.lowerholder = Rows("lower", s.descriptor.transform);
+
+        root.SetActive(true);
+        foreach (var t in root.transform.Cast<Transform>().ToArray()) t.SetParent(null, true);
+        Object.Destroy(root);
+        EngineLoop.Step();
+        return s;
+    }
+
+    // GameSettings as its page holds it: three sliders, two toggles, the resolution dropdown, the reset
+    // button and the hidden key template (its name and key texts) under the keys pivot.
+    public static GameSettings Settings(Transform parent)
+    {
+        var gs = Add<GameSettings>("settings", parent, typeof(RectTransform));
+        foreach (var f in new[] { "music", "totalSound", "sensitivity" }) Set(gs, f, Add<Slider>(f, gs.transform));
+        foreach (var f in new[] { "mouseInvertX", "mouseInvertY" }) Set(gs, f, Add<Toggle>(f, gs.transform));
+        Set(gs, "resolution", Add<Dropdown>("resolution", gs.transform));
+        Set(gs, "resetButton", Add<label>("reset", gs.transform, typeof(Text)));
+        var keys = new GameObject("keys", typeof(RectTransform)).transform;
+        keys.SetParent(gs.transform, false);
+        var key = new GameObject("key", typeof(RectTransform));
+        key.transform.SetParent(keys, false);
+        Add<Text>("key", key.transform);
+        Add<Text>("name", key.transform);
+        key.SetActive(false);
+        Set(gs, "keysPivot", keys);
+        Set(gs, "keyPref", key);
+        return gs;
+    }
+
+    // An item prefab with its id, a unit box mesh, collider and rigidbody, under Resources/Items where
+    // GlobalLoader.Awake loads them: register before Build.
+    public static Item Item(int id)
+    {
+        var box = Scenery.Box("item" + id, Vector3.one * 0.2f, Vector3.zero);
+        box.gameObject.SetActive(false);
+        box.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        box.gameObject.AddComponent<Rigidbody>();
+        var item = box.gameObject.AddComponent<Item>();
+        Set(item, "id", id);
+        EngineLoop.RegisterResource("Items/item" + id, box.gameObject);
+        return item;
+    }
+
+    // Turns the player's body (yaw) and camera pivot (pitch) so the camera looks at the object.
+    public void LookAt(Component target)
+    {
+        var dir = target.transform.position - player.cam.transform.position;
+        player.transform.rotation = Quaternion.LookRotation(new Vector3(dir.x, 0, dir.z));
+        player.campivot.localRotation = Quaternion.Euler(-Mathf.Asin(dir.normalized.y) * Mathf.Rad2Deg, 0, 0);
+    }
+
+    public static void Click(GameObject target)
+    {
+        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+    }
+
+    public static void AssertNoErrors() =>
+        Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception:") || l.StartsWith("Error:"));
+
+    static T Add<T>(string name, Transform parent, params System.Type[] with) where T : Component
+    {
+        var go = new GameObject(name, with);
+        go.transform.SetParent(parent, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+
+    // A quad whose first two corners are painted red, as the wall meshes mark the vertices that tile.
+    static Mesh Quad()
+    {
+        var m = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up, Vector3.one } };
+        m.uv = new[] { Vector2.zero, Vector2.right, Vector2.up, Vector2.one };
+        m.colors32 = new Color32[] { Color.red, Color.red, Color.white, Color.white };
+        return m;
+    }
+
+    // A panel whose first child lays out six rows, each a Text with its key Image.
+    static RectTransform Rows(string name, Transform parent)
+    {
+        var panel = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+        panel.SetParent(parent, false);
+        var grid = Add<GridLayoutGroup>("grid", panel, typeof(RectTransform));
+        for (int i = 0; i < 6; i++) Add<Image>("key", Add<Text>("row" + i, grid.transform).transform);
+        return panel;
+    }
+}
