@@ -14,7 +14,9 @@ using Xunit;
 //   scene.canvas, scene.exitMenu              // the UI canvas (EventSystem + GraphicRaycaster), the pause menu
 //   GameScene.Item(id)                        // an item prefab under Resources/Items, for GlobalLoader.CreateItem
 //   scene.LookAt(obj)                         // turns the player and its camera toward an object
-//   GameScene.Click(go)                       // pointer down and up on go, as the EventSystem sends them
+//   GameScene.Register()                      // the scene for the menu to load by name ("SampleScene", index 2)
+//   GameScene.Click(go)                       // pointer down, up and click on go, as the EventSystem sends them
+//   using var folder = new GameScene.Folder(); // Application.dataPath in a temp folder (folder.root/Data)
 //   GameScene.AssertNoErrors()                // no exception or error in EngineLoop.log
 public class GameScene
 {
@@ -34,6 +36,16 @@ public class GameScene
     public static GameScene Build(bool steam = true)
     {
         if (steam) Steamworks.SteamAPI.SetRunning(true, "persona");
+        var s = Create();
+        EngineLoop.Step();
+        return s;
+    }
+
+    // The game scene as the menu loads it by name ("SampleScene"); its Starts run in the next frame.
+    public static void Register() => EngineLoop.RegisterScene(2, "SampleScene", () => Create());
+
+    static GameScene Create()
+    {
         var s = new GameScene();
         var root = new GameObject("scene");
         root.SetActive(false);
@@ -46,7 +58,9 @@ public class GameScene
         var price = Add<CanvasGroup>("price", ui.transform, typeof(RectTransform));
         Set(s.loader, "priceShower", Add<Text>("priceShower", price.transform));
         Set(s.loader, "mainCanvasGroup", ui.gameObject.AddComponent<CanvasGroup>());
-        Set(s.loader, "saveField", Add<RectTransform>("saveField", ui.transform, typeof(RectTransform)).gameObject);
+        var saveField = Add<RectTransform>("saveField", ui.transform, typeof(RectTransform)).gameObject;
+        saveField.SetActive(false);
+        Set(s.loader, "saveField", saveField);
         var ibayCam = Add<Camera>("ibayItemsCamera", root.transform);
         Set(s.loader, "ibayItemsCamera", ibayCam);
         Set(s.loader, "ibayItemsSpawn", ibayCam.transform);
@@ -116,7 +130,6 @@ public class GameScene
         root.SetActive(true);
         foreach (var t in root.transform.Cast<Transform>().ToArray()) t.SetParent(null, true);
         Object.Destroy(root);
-        EngineLoop.Step();
         return s;
     }
 
@@ -168,10 +181,25 @@ public class GameScene
         var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
         ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
         ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
     }
 
     public static void AssertNoErrors() =>
         Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception:") || l.StartsWith("Error:"));
+
+    // A game folder of the test's own: Application.dataPath is its Data, the saves go beside it.
+    public sealed class Folder : System.IDisposable
+    {
+        public readonly string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-" + System.Guid.NewGuid().ToString("N"));
+
+        public Folder() => System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Path.Combine(root, "Data"));
+
+        public void Dispose()
+        {
+            System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+            if (System.IO.Directory.Exists(root)) System.IO.Directory.Delete(root, true);
+        }
+    }
 
     static T Add<T>(string name, Transform parent, params System.Type[] with) where T : Component
     {
