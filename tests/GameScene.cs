@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Club.Saves;
@@ -81,17 +83,14 @@ public class GameScene
         p.controller = p.GetComponent<CharacterController>();
         p.source = p.GetComponent<AudioSource>();
         p.walkAnim = p.gameObject.AddComponent<Animator>();
-        p.campivot = new GameObject("campivot").transform;
-        p.campivot.SetParent(p.transform, false);
+        p.campivot = Add<Transform>("campivot", p.transform);
         p.campivot.localPosition = new Vector3(0, 1.6f, 0);
         p.cam = Add<Camera>("cam", p.campivot);
         p.itemholder_anim = Add<Animator>("itemholder_anim", p.cam.transform);
-        p.itemholder = new GameObject("itemholder").transform;
-        p.itemholder.SetParent(p.itemholder_anim.transform, false);
-        p.leftholder = new GameObject("leftholder").transform;
-        p.leftholder.SetParent(p.itemholder_anim.transform, false);
+        p.itemholder = Add<Transform>("itemholder", p.itemholder_anim.transform);
+        p.leftholder = Add<Transform>("leftholder", p.itemholder_anim.transform);
         p.pissSystem = Add<ParticleSystem>("piss", p.cam.transform, typeof(AudioSource));
-        new GameObject("stream").transform.SetParent(p.pissSystem.transform, false);
+        Add<Transform>("stream", p.pissSystem.transform);
         p.takeCurve = p.takeCurve2 = p.hidecurve = AnimationCurve.Linear(0, 0, 1, 1);
         p.putshader = Shader.Find("put");
 
@@ -100,9 +99,8 @@ public class GameScene
         s.leftMenu = Add<LeftMenu>("LeftMenu", ui.transform, typeof(RectTransform), typeof(Animator));
         var lm = s.leftMenu;
         lm.anim = lm.GetComponent<Animator>();
-        lm.lefth_t = new GameObject("items").transform;
-        lm.lefth_t.SetParent(p.leftholder, false);
-        for (int i = 0; i < 3; i++) new GameObject("item" + i).transform.SetParent(lm.lefth_t, false);
+        lm.lefth_t = Add<Transform>("items", p.leftholder);
+        for (int i = 0; i < 3; i++) Add<Transform>("item" + i, lm.lefth_t);
         lm.leftholder = Add<Image>("holder", lm.transform);
         lm.ico = Add<Image>("ico", lm.transform);
         lm.text = Add<Text>("text", lm.transform);
@@ -112,7 +110,7 @@ public class GameScene
         s.day = Add<DayCycle>("DayCycle", root.transform);
         s.day.dirlight = Add<Light>("sun", root.transform);
         s.day.moonlight = Add<Light>("moonlight", root.transform);
-        s.day.moon = new GameObject("moon").transform;
+        s.day.moon = Add<Transform>("moon", root.transform);
         s.day.ambientCurve = AnimationCurve.Linear(0, 0, 1, 1);
 
         s.shower = Add<DataShower>("DataShower", ui.transform, typeof(RectTransform));
@@ -129,7 +127,7 @@ public class GameScene
 
         root.SetActive(true);
         foreach (var t in root.transform.Cast<Transform>().ToArray()) t.SetParent(null, true);
-        Object.Destroy(root);
+        UnityEngine.Object.Destroy(root);
         return s;
     }
 
@@ -142,10 +140,8 @@ public class GameScene
         foreach (var f in new[] { "mouseInvertX", "mouseInvertY" }) Set(gs, f, Add<Toggle>(f, gs.transform));
         Set(gs, "resolution", Add<Dropdown>("resolution", gs.transform));
         Set(gs, "resetButton", Add<label>("reset", gs.transform, typeof(Text)));
-        var keys = new GameObject("keys", typeof(RectTransform)).transform;
-        keys.SetParent(gs.transform, false);
-        var key = new GameObject("key", typeof(RectTransform));
-        key.transform.SetParent(keys, false);
+        var keys = Add<RectTransform>("keys", gs.transform, typeof(RectTransform));
+        var key = Add<RectTransform>("key", keys, typeof(RectTransform)).gameObject;
         Add<Text>("key", key.transform);
         Add<Text>("name", key.transform);
         key.SetActive(false);
@@ -188,20 +184,20 @@ public class GameScene
         Assert.DoesNotContain(EngineLoop.log, l => l.StartsWith("Exception:") || l.StartsWith("Error:"));
 
     // A game folder of the test's own: Application.dataPath is its Data, the saves go beside it.
-    public sealed class Folder : System.IDisposable
+    public sealed class Folder : IDisposable
     {
-        public readonly string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-" + System.Guid.NewGuid().ToString("N"));
+        public readonly string root = Path.Combine(Path.GetTempPath(), "game-" + Guid.NewGuid().ToString("N"));
 
-        public Folder() => System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", System.IO.Path.Combine(root, "Data"));
+        public Folder() => Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(root, "Data"));
 
         public void Dispose()
         {
-            System.Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-            if (System.IO.Directory.Exists(root)) System.IO.Directory.Delete(root, true);
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+            if (Directory.Exists(root)) Directory.Delete(root, true);
         }
     }
 
-    static T Add<T>(string name, Transform parent, params System.Type[] with) where T : Component
+    static T Add<T>(string name, Transform parent, params Type[] with) where T : Component
     {
         var go = new GameObject(name, with);
         go.transform.SetParent(parent, false);
@@ -223,8 +219,7 @@ public class GameScene
     // A panel whose first child lays out six rows, each a Text with its key Image.
     static RectTransform Rows(string name, Transform parent)
     {
-        var panel = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
-        panel.SetParent(parent, false);
+        var panel = Add<RectTransform>(name, parent, typeof(RectTransform));
         var grid = Add<GridLayoutGroup>("grid", panel, typeof(RectTransform));
         for (int i = 0; i < 6; i++) Add<Image>("key", Add<Text>("row" + i, grid.transform).transform);
         return panel;
