@@ -13,6 +13,7 @@ namespace UnityEngine.Events
         public void RemoveAllListeners() => calls.Clear();
     }
 
+    [System.Serializable]
     public class UnityEvent : UnityEventCalls<UnityAction>
     {
         public void Invoke() { foreach (var c in calls.ToArray()) c(); }

@@ -69,7 +69,7 @@ namespace UnityEngine.SceneManagement
             Time.LevelLoaded();
             Debug.Log($"Loaded scene {index} '{active.name}'");
             EngineLoop.BuildScene(index);
-            if (GameObject.all.All(g => g.keptOnLoad)) Debug.Log($"Scene '{active.name}' is empty: no scene data here");
+            if (GameObject.all.All(g => g.transform.root.gameObject.keptOnLoad)) Debug.Log($"Scene '{active.name}' is empty: no scene data here");
             op?.Complete();
         }
 

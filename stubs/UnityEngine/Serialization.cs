@@ -1,6 +1,7 @@
 // Stand-in for Unity's serializer as Instantiate uses it (Unity is not on this machine): each
 // component is a new instance with its serialized fields copied; references into the cloned
-// hierarchy point at the clones; UnityEvents keep the new instance, without run-time listeners.
+// hierarchy point at the clones; UnityEvents are new instances (the initialiser's, else a new one),
+// without run-time listeners.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -67,7 +68,11 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(Fields))
                 {
                     if (!all && !IsSerialized(f)) continue;
-                    if (typeof(UnityEventBase).IsAssignableFrom(f.FieldType)) continue;
+                    if (typeof(UnityEventBase).IsAssignableFrom(f.FieldType))
+                    {
+                        if (f.GetValue(to) == null) f.SetValue(to, Activator.CreateInstance(f.FieldType, true));
+                        continue;
+                    }
                     if (f.IsInitOnly && !all) continue;
                     f.SetValue(to, all ? f.GetValue(from) : Copy(f.GetValue(from), f.FieldType, map));
                 }
