@@ -85,6 +85,186 @@ public class ComputerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Entering the running PC (Interact on its monitor) shows the desktop; an app's window opens from its
+    // icon, is dragged no further than the screen's edge, rolls up to the taskbar and back, goes
+    // fullscreen and closes; a deletion in progress keeps the player in (216) until it ends.
+    [Fact]
+    public void EnteringThePcShowsTheDesktopWhoseWindowsOpenMoveRollUpGoFullscreenAndClose()
+    {
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc);
+        Assert.True(os.os.enabled);
+        Assert.True(pc.scene.player.busier.IsBusy(ItemBusy.Computer));
+        var icons = os.os.appPivot.Cast<Transform>().Where(x => x.gameObject.activeSelf).ToArray();
+        Assert.Equal(4, icons.Length);
+        Click(icons[1]);
+        var wnd = os.os.cachedApps[0].window;
+        EngineLoop.Run(0.2f);
+        Assert.True(wnd.gameObject.activeSelf);
+        Assert.Equal(Vector3.one, wnd.transform.localScale);
+        Assert.Equal(1, os.os.panelAppPivot.childCount);
+
+        var drag = wnd.GetComponentInChildren<ComputerWindow.ComputerBorders.DragBar>();
+        UnityEngine.EventSystems.ExecuteEvents.Execute(drag.gameObject, new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(30, 0) }, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+        Assert.Equal(30, wnd.transform.localPosition.x, 3);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(drag.gameObject, new UnityEngine.EventSystems.PointerEventData(null) { delta = new Vector2(1000, 0) }, UnityEngine.EventSystems.ExecuteEvents.dragHandler);
+        Assert.Equal(100, wnd.transform.localPosition.x, 3);
+
+        Click(wnd.transform.Find("borders/rollup"));
+        EngineLoop.Run(0.2f);
+        Assert.False(wnd.gameObject.activeSelf);
+        Click(os.os.panelAppPivot.GetChild(0));
+        EngineLoop.Run(0.2f);
+        Assert.True(wnd.gameObject.activeSelf);
+        Click(wnd.transform.Find("borders/fullscreen"));
+        Assert.True((bool)typeof(ComputerWindow).GetField("fullscreen", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wnd));
+        Click(wnd.transform.Find("borders/exit"));
+        EngineLoop.Run(0.2f);
+        Assert.False(wnd.gameObject.activeSelf);
+        Assert.Equal(0, os.os.panelAppPivot.childCount);
+
+        os.os.Delete(new OSInterface.WaitData(os.os.cachedApps[0]));
+        Click(os.leave);
+        EngineLoop.Step();
+        Assert.True(os.os.mainPivot.gameObject.activeSelf);
+        var box = os.os.wndPivot.GetComponentsInChildren<NotifyBox>().Single();
+        Assert.Equal(Language.ReadSentence(216), box.text.text);
+        Click(box.ok);
+        EngineLoop.Run(2.7f);
+        Assert.Equal(3, os.os.appPivot.Cast<Transform>().Count(x => x.gameObject.activeSelf));
+        Click(os.leave);
+        EngineLoop.Step();
+        Assert.False(os.os.mainPivot.gameObject.activeSelf);
+        Assert.False(os.os.enabled);
+        Assert.False(pc.scene.player.busier.IsBusy(ItemBusy.Computer));
+        GameScene.AssertNoErrors();
+    }
+
+    // A click as the EventSystem sends it, at the middle of the element.
+    static void Click(Component c)
+    {
+        var rect = (RectTransform)c.transform;
+        var data = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left, position = rect.TransformPoint(rect.rect.center) };
+        UnityEngine.EventSystems.ExecuteEvents.Execute(c.gameObject, data, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(c.gameObject, data, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+    }
+
+    // The computer's screen as the game scene holds it (a 400 x 300 screen with the desktop, window and
+    // taskbar pivots, the notice and question templates, a leave button wired to OSInterface.Leave, app 0
+    // with a window), a table holding the assembled PC with its keyboard, mouse and monitor, and the
+    // player entering it through the monitor.
+    public class Os
+    {
+        public readonly OSInterface os;
+        public readonly label leave;
+
+        public Os(Pc pc)
+        {
+            var l = pc.scene.loader;
+            l.borders = l.bar = l.exit = l.fullscreen = l.rollup = Resources.Load<Sprite>("ui");
+            // The scene's custom cursor for the monitor (the fixture's cursor has none).
+            var cursors = (System.Collections.Generic.Dictionary<CursorType, Sprite>)typeof(CursorFade).GetField("cp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pc.scene.descriptor.cursor);
+            cursors[CursorType.Computer] = Resources.Load<Sprite>("Icons/computer");
+            var root = new GameObject("os", typeof(RectTransform));
+            root.SetActive(false);
+            os = root.AddComponent<OSInterface>();
+            root.AddComponent<AudioSource>();
+            var screen = Child<Canvas>("screen", root.transform);
+            screen.gameObject.AddComponent<GraphicRaycaster>();
+            os.mainPivot = os.mainrect = Rect(screen.transform, 400, 300);
+            os.wallpaperImage = Child<Image>("wallpaper", screen.transform);
+            os.appPivot = Rect(screen.transform, 400, 300, "apps");
+            os.wndPivot = Rect(screen.transform, 400, 300, "windows");
+            os.panelAppPivot = Rect(screen.transform, 400, 20, "taskbar");
+            os.fullscreen = Rect(screen.transform, 400, 300, "fullscreen");
+            os.contextmenu = Rect(screen.transform, 60, 20, "context");
+            os.contextmenu.gameObject.AddComponent<CanvasGroup>();
+            Rect(os.contextmenu, 60, 20, "lines");
+            Child<Text>("text", Child<label>("line", os.contextmenu).transform);
+            os.contextmenu.gameObject.SetActive(false);
+            os.fitter = screen.gameObject.AddComponent<AspectRatioFitter>();
+            leave = Child<label>("leave", screen.transform);
+            leave.gameObject.AddComponent<Image>();
+            leave.OnClick.AddListener(os.Leave);
+            os.exitcurve = os.opencurve = os.rollupcurve = AnimationCurve.Linear(0, 0, 1, 1);
+            os.testsprite = new[] { Resources.Load<Sprite>("panel") };
+            os.cachedWalls = new[] { new DiskData.WallPaper { image = Resources.Load<Sprite>("wall") } };
+            var templates = Child<Transform>("templates", root.transform);
+            templates.gameObject.SetActive(false);
+            var icon = Child<label>("icon", templates);
+            icon.gameObject.AddComponent<Image>();
+            Child<Text>("name", icon.transform);
+            os.appPref = icon.gameObject;
+            os.nfbox = Window(templates, "notice", true);
+            var notice = os.nfbox.gameObject.AddComponent<NotifyBox>();
+            notice.text = Child<Text>("text", notice.transform);
+            notice.ok = Child<label>("ok", notice.transform);
+            notice.ok.gameObject.AddComponent<Image>();
+            notice.locker = Child<RectTransform>("locker", notice.transform);
+            notice.ntfyCurve = os.exitcurve;
+            os.selbox = Window(templates, "question", true);
+            os.cachedApps = Enumerable.Range(0, 7).Select(i => new DiskData.AppWrapper { size = 10, name = 1000 + i, sprite = Resources.Load<Sprite>("app" + i) }).ToArray();
+            os.cachedApps[0].window = Window(os.wndPivot, "app0", false);
+            os.buyedApps = new System.Collections.Generic.List<DiskData.AppWrapper>();
+            root.SetActive(true);
+            EngineLoop.Step();
+
+            foreach (var t in Pc.Parts) pc.Fit(t);
+            pc.block.hdds[0].diskDat = new DiskData(500);
+            pc.Switch();
+            var club = pc.block.gameObject.AddComponent<PcClub>();
+            pc.block.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+            var table = new GameObject("table").AddComponent<ComputerTable>();
+            Set(table, "foodPositions_t", new Transform[0]);
+            var keyboard = Box(table.transform, Vector3.zero, 0.1f).gameObject.AddComponent<KeyboardClub>();
+            var mouse = Box(table.transform, Vector3.zero, 0.1f).gameObject.AddComponent<MouseClub>();
+            var monitor = Box(table.transform, new Vector3(-0.8f, 1.3f, 0.5f), 0.1f).gameObject.AddComponent<MonitorClub>();
+            var display = Scenery.Box("display", Vector3.one * 0.1f, Vector3.zero);
+            display.transform.SetParent(monitor.transform, false);
+            display.sharedMaterial = new Material(Shader.Find("screen"));
+            var enter = Box(monitor.transform, monitor.transform.position, 0.3f).gameObject.AddComponent<MonitorEnter>();
+            enter.gameObject.layer = 0;
+            EngineLoop.Step();
+            (table.pc, table.keyboard, table.mouse, table.monitor) = (club, keyboard, mouse, monitor);
+            typeof(ComputerItem).GetField("mytable", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(monitor, table);
+            EngineLoop.Step();
+            l.steamHelp = true;
+            pc.scene.LookAt(enter);
+            EngineLoop.Press(Controls.Interact);
+            EngineLoop.Step();
+            EngineLoop.Release(Controls.Interact);
+            EngineLoop.Step();
+        }
+
+        static RectTransform Rect(Transform parent, float w, float h, string name = "rect")
+        {
+            var r = Child<RectTransform>(name, parent);
+            r.sizeDelta = new Vector2(w, h);
+            return r;
+        }
+
+        // A 200 x 100 window with its Image; templates are destroyable copies.
+        static ComputerWindow Window(Transform parent, string name, bool destroyable)
+        {
+            var w = Rect(parent, 200, 100, name);
+            w.gameObject.AddComponent<Image>();
+            var wnd = w.gameObject.AddComponent<ComputerWindow>();
+            wnd.destroyable = destroyable;
+            if (!destroyable) w.gameObject.SetActive(false);
+            return wnd;
+        }
+
+        // A box collider on the Ignore Raycast layer (what the table's slots and its items are).
+        static BoxCollider Box(Transform parent, Vector3 position, float size)
+        {
+            var b = Child<BoxCollider>("box", parent);
+            b.transform.position = position;
+            b.size = Vector3.one * size;
+            b.gameObject.layer = 2;
+            return b;
+        }
+    }
+
     // A PC case (code 50) in front of the player with a slot per part along its width and a switch,
     // and a prefab per part whose locpos is its slot; the power supply carries a cable to connector 1
     // of the motherboard.

@@ -62,11 +62,21 @@ namespace UnityEngine.UI
 
         public Rect GetPixelAdjustedRect() => rectTransform.rect;
 
-        // Unity rebuilds before the canvas is drawn; here the mesh is rebuilt at once, for a graphic
-        // that is active on a canvas.
+        // Unity rebuilds before the canvas is drawn, so fields set after the call are seen: here the
+        // mesh of a graphic active on a canvas is rebuilt at the end of the frame.
         public virtual void SetVerticesDirty()
         {
-            if (!IsActive() || canvas == null) return;
+            if (!IsActive() || canvas == null || rebuilding) return;
+            rebuilding = true;
+            StartCoroutine(Rebuild());
+        }
+
+        bool rebuilding;
+
+        System.Collections.IEnumerator Rebuild()
+        {
+            yield return new WaitForEndOfFrame();
+            rebuilding = false;
             mesh.Clear();
             OnPopulateMesh(mesh);
         }
