@@ -140,6 +140,47 @@ public class ComputerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The app store (cachedApps[2]) lists every app: buying by card refuses an empty card (153), then the
+    // bought app installs after its download time, a download can be cancelled, an installed app is
+    // deleted, and a native one refuses deletion (154).
+    [Fact]
+    public void TheAppStoreBuysInstallsCancelsAndDeletesApps()
+    {
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc);
+        var apps = os.os.cachedApps;
+        (apps[3].price, apps[1].native) = (50, true);
+        Click(os.os.appPivot.GetChild(0));
+        EngineLoop.Run(0.2f);
+        Click(os.Row(apps[3], "label/buy"));
+        var box = os.os.wndPivot.GetComponentsInChildren<NotifyBox>().Single();
+        Assert.Equal(Language.ReadSentence(153), box.text.text);
+        Click(box.ok);
+        pc.scene.money.AddMoney(60, PayType.Card);
+        Click(os.Row(apps[3], "label/buy"));
+        EngineLoop.Step();
+        Assert.Equal(new[] { apps[3] }, os.os.buyedApps);
+        Assert.Equal("10$", pc.scene.money.GetCardMoney());
+        Click(os.Row(apps[3], "label/buy"));
+        EngineLoop.Step();
+        Click(os.Row(apps[3], "progressBar/cancel"));
+        EngineLoop.Run(3);
+        Assert.False(os.os.HasOnDisk(apps[3]));
+        Click(os.Row(apps[3], "label/buy"));
+        EngineLoop.Run(3);
+        Assert.True(os.os.HasOnDisk(apps[3]));
+        Click(os.os.appPivot.Cast<Transform>().First(x => x.GetComponent<Image>().sprite == apps[3].sprite));
+        Click(os.store.transform.Find("layout").GetChild(0));
+        EngineLoop.Step();
+        Click(os.Row(apps[3], "label/buy"));
+        EngineLoop.Run(3);
+        Assert.False(os.os.HasOnDisk(apps[3]));
+        Click(os.Row(apps[1], "label/buy"));
+        Assert.Equal(Language.ReadSentence(154), os.os.wndPivot.GetComponentsInChildren<NotifyBox>().Last().text.text);
+        Assert.True(os.os.HasOnDisk(apps[1]));
+        GameScene.AssertNoErrors();
+    }
+
     // A click as the EventSystem sends it, at the middle of the element.
     static void Click(Component c)
     {
@@ -157,6 +198,11 @@ public class ComputerJobTests : TestBase
     {
         public readonly OSInterface os;
         public readonly label leave;
+        public readonly AppStore store;
+
+        // The store's row for the app (found by its icon), or the part of it at path.
+        public Transform Row(DiskData.AppWrapper app, string path) =>
+            store.appPivot.Cast<Transform>().Last(x => x.Find("ico").GetComponent<Image>().sprite == app.sprite).Find(path);
 
         public Os(Pc pc)
         {
@@ -205,6 +251,26 @@ public class ComputerJobTests : TestBase
             os.selbox = Window(templates, "question", true);
             os.cachedApps = Enumerable.Range(0, 7).Select(i => new DiskData.AppWrapper { size = 10, name = 1000 + i, sprite = Resources.Load<Sprite>("app" + i) }).ToArray();
             os.cachedApps[0].window = Window(os.wndPivot, "app0", false);
+            os.cachedApps[2].window = Window(os.wndPivot, "store", false);
+            store = os.cachedApps[2].window.gameObject.AddComponent<AppStore>();
+            store.appPivot = Rect(store.transform, 200, 100, "apps");
+            store.layout = Rect(store.transform, 200, 10, "layout");
+            store.layoutPref = Button(store.transform, "tab").transform;
+            var row = Rect(store.transform, 200, 100, "row");
+            Child<Image>("ico", row);
+            Child<Text>("name", row);
+            var labels = Rect(row, 200, 100, "label");
+            Child<Text>("size", labels);
+            Child<Text>("state", labels);
+            Button(labels, "buy");
+            var bar = Rect(row, 200, 100, "progressBar");
+            Child<Image>("bar", bar);
+            Child<Text>("state", bar);
+            Button(bar, "cancel");
+            bar.gameObject.SetActive(false);
+            store.appPref = row.gameObject;
+            row.gameObject.SetActive(false);
+            store.layoutPref.gameObject.SetActive(false);
             os.buyedApps = new System.Collections.Generic.List<DiskData.AppWrapper>();
             root.SetActive(true);
             EngineLoop.Step();
@@ -241,6 +307,15 @@ public class ComputerJobTests : TestBase
             var r = Child<RectTransform>(name, parent);
             r.sizeDelta = new Vector2(w, h);
             return r;
+        }
+
+        // A label with its Image and its Text.
+        static label Button(Transform parent, string name)
+        {
+            var b = Child<label>(name, parent);
+            b.gameObject.AddComponent<Image>();
+            Child<Text>("text", b.transform);
+            return b;
         }
 
         // A 200 x 100 window with its Image; templates are destroyable copies.
