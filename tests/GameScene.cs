@@ -17,7 +17,7 @@ using Xunit;
 //   GameScene.Item(id)                        // an item prefab under Resources/Items, for GlobalLoader.CreateItem
 //   scene.LookAt(obj)                         // turns the player and its camera toward an object
 //   GameScene.Register()                      // the scene for the menu to load by name ("SampleScene", index 2)
-//   GameScene.Click(go)                       // pointer down, up and click on go, as the EventSystem sends them
+//   GameScene.Click(go)                       // pointer down, up and click at go's middle, as the EventSystem sends them
 //   using var folder = new GameScene.Folder(); // Application.dataPath in a temp folder (folder.root/Data)
 //   GameScene.AssertNoErrors()                // no exception or error in EngineLoop.log
 public class GameScene
@@ -174,7 +174,8 @@ public class GameScene
 
     public static void Click(GameObject target)
     {
-        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        var rect = (RectTransform)target.transform;
+        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = rect.TransformPoint(rect.rect.center) };
         ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
         ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
         ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);

@@ -7,12 +7,19 @@ using Xunit;
 // The game scene's session: GlobalLoader.Start's Steam check, the autosave it registers, leaving the game.
 public class SessionTests : TestBase
 {
+    // The menu's (host/'s scene 1) "Steam is not running" notice.
+    static GameObject SteamNotice() => GameObject.Find("Canvas").transform.Find("initialized").gameObject;
+
+
     [Fact]
     public void WithoutSteamTheGameSceneEndsItsSessionAndLoadsTheMenu()
     {
+        Scenes.Register();
         var scene = GameScene.Build(steam: false);
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
         Assert.True(scene.loader == null && scene.player == null);
+        EngineLoop.Run(0.1f);
+        Assert.True(SteamNotice().activeSelf);
         GameScene.AssertNoErrors();
     }
 
@@ -39,6 +46,7 @@ public class SessionTests : TestBase
     [Fact]
     public void LeavingTheGameClearsTheCursorHoldersForTheNextGame()
     {
+        Scenes.Register();
         var scene = GameScene.Build();
         EngineLoop.Press(KeyCode.Alpha1);
         EngineLoop.Step();
@@ -48,8 +56,9 @@ public class SessionTests : TestBase
         EngineLoop.Release(KeyCode.Escape);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
         GameScene.Click(scene.exitMenu.GetChild(0).gameObject);
-        EngineLoop.Step();
+        EngineLoop.Run(0.1f);
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+        Assert.False(SteamNotice().activeSelf);
         GameScene.Build();
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         GameScene.AssertNoErrors();
