@@ -9,25 +9,29 @@ using Xunit;
 public class SaveTests : TestBase
 {
     [Fact]
-    public void ANewGameSavedIsListedByTheMenuAndLoadsBackWithItsValuesAndTheHeldItem()
+    public void ANewGameSavedIsListedByTheMenuAndLoadsBackWithItsValuesAndTheHeldItems()
     {
         using var folder = new GameScene.Folder();
         Scenes.Register();
         GameScene.Register();
         GameScene.Item(7);
+        GameScene.Item(8);
         SceneData.SetTransferData(150, new SceneSaveData { name = "club" });
         var scene = GameScene.Build();
         Assert.Equal((400f, 0f), (scene.money.walletmoney.val, scene.money.cardmoney.val));
         Assert.False(scene.day.isNight);
-        var item = scene.loader.CreateItem(7);
-        item.transform.position = scene.player.cam.transform.position + new Vector3(0.5f, -0.5f, 1);
-        scene.LookAt(item);
-        EngineLoop.Step();
-        EngineLoop.Press(Controls.Interact);
-        EngineLoop.Step();
-        EngineLoop.Release(Controls.Interact);
-        EngineLoop.Run(1);
-        Assert.Equal(item, scene.player.GetCurrentItem());
+        foreach (int id in new[] { 7, 8 })
+        {
+            var item = scene.loader.CreateItem(id);
+            item.transform.position = scene.player.cam.transform.position + new Vector3(0.5f, -0.5f, 1);
+            scene.LookAt(item);
+            EngineLoop.Step();
+            EngineLoop.Press(Controls.Interact);
+            EngineLoop.Step();
+            EngineLoop.Release(Controls.Interact);
+            EngineLoop.Run(1);
+            Assert.Equal(item, scene.player.GetCurrentItem());
+        }
         scene.money.AddMoney(250, PayType.Wallet);
         scene.money.AddMoney(70, PayType.Card);
         scene.day.SetNight();
@@ -51,7 +55,9 @@ public class SaveTests : TestBase
         Assert.True(UnityEngine.Object.FindObjectOfType<DayCycle>().isNight);
         var player = UnityEngine.Object.FindObjectOfType<Player>();
         Assert.Equal(new Vector3(3, 0, 4), player.transform.position);
-        Assert.Equal(7, player.GetCurrentItem().getId);
+        Assert.Equal(2, player.itemholder.childCount);
+        Assert.Equal(8, player.GetCurrentItem().getId);
+        Assert.False(player.itemholder.GetChild(1).gameObject.activeSelf);
         GameScene.AssertNoErrors();
     }
 }
