@@ -15,7 +15,9 @@ using Xunit;
 //   scene.loader / player / money / day / saves / leftMenu / errors / shower / descriptor / stats
 //   scene.canvas, scene.exitMenu              // the UI canvas (EventSystem + GraphicRaycaster), the pause menu
 //   GameScene.Item(id)                        // an item prefab under Resources/Items, for GlobalLoader.CreateItem
+//   scene.Hold(id)                            // creates item id, looks at it, takes it with Interact: held
 //   scene.LookAt(obj)                         // turns the player and its camera toward an object
+//   GameScene.Tap(key)                        // a key pressed for one frame
 //   GameScene.Register()                      // the scene for the menu to load by name ("SampleScene", index 2)
 //   GameScene.Click(go)                       // pointer down, up and click at go's middle, as the EventSystem sends them
 //   using var folder = new GameScene.Folder(); // Application.dataPath in a temp folder (folder.root/Data)
@@ -162,6 +164,27 @@ public class GameScene
         Set(item, "id", id);
         EngineLoop.RegisterResource("Items/item" + id, box.gameObject);
         return item;
+    }
+
+    // An item from GlobalLoader put within reach in front of the camera, taken as the player takes it
+    // (looks at it, presses Interact) and held after the take animation.
+    public Item Hold(int id)
+    {
+        var item = loader.CreateItem(id);
+        item.transform.position = player.cam.transform.position + new Vector3(0.5f, -0.5f, 1);
+        LookAt(item);
+        EngineLoop.Step();
+        Tap(Controls.Interact);
+        EngineLoop.Run(1);
+        return item;
+    }
+
+    // A key pressed for one frame.
+    public static void Tap(KeyCode key)
+    {
+        EngineLoop.Press(key);
+        EngineLoop.Step();
+        EngineLoop.Release(key);
     }
 
     // Turns the player's body (yaw) and camera pivot (pitch) so the camera looks at the object.

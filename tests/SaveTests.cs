@@ -20,18 +20,8 @@ public class SaveTests : TestBase
         var scene = GameScene.Build();
         Assert.Equal((400f, 0f), (scene.money.walletmoney.val, scene.money.cardmoney.val));
         Assert.False(scene.day.isNight);
-        foreach (int id in new[] { 7, 8 })
-        {
-            var item = scene.loader.CreateItem(id);
-            item.transform.position = scene.player.cam.transform.position + new Vector3(0.5f, -0.5f, 1);
-            scene.LookAt(item);
-            EngineLoop.Step();
-            EngineLoop.Press(Controls.Interact);
-            EngineLoop.Step();
-            EngineLoop.Release(Controls.Interact);
-            EngineLoop.Run(1);
-            Assert.Equal(item, scene.player.GetCurrentItem());
-        }
+        Assert.Equal(scene.Hold(7), scene.player.GetCurrentItem());
+        Assert.Equal(scene.Hold(8), scene.player.GetCurrentItem());
         scene.money.AddMoney(250, PayType.Wallet);
         scene.money.AddMoney(70, PayType.Card);
         scene.day.SetNight();

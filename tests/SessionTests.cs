@@ -10,7 +10,6 @@ public class SessionTests : TestBase
     // The menu's (host/'s scene 1) "Steam is not running" notice.
     static GameObject SteamNotice() => GameObject.Find("Canvas").transform.Find("initialized").gameObject;
 
-
     [Fact]
     public void WithoutSteamTheGameSceneEndsItsSessionAndLoadsTheMenu()
     {
@@ -48,12 +47,8 @@ public class SessionTests : TestBase
     {
         Scenes.Register();
         var scene = GameScene.Build();
-        EngineLoop.Press(KeyCode.Alpha1);
-        EngineLoop.Step();
-        EngineLoop.Release(KeyCode.Alpha1);
-        EngineLoop.Press(KeyCode.Escape);
-        EngineLoop.Step();
-        EngineLoop.Release(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Alpha1);
+        GameScene.Tap(KeyCode.Escape);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
         GameScene.Click(scene.exitMenu.GetChild(0).gameObject);
         EngineLoop.Run(0.1f);
