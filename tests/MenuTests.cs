@@ -15,23 +15,21 @@ using Xunit;
 public class MenuTests : TestBase
 {
     static readonly FieldInfo words = typeof(Language).GetField("words", BindingFlags.NonPublic | BindingFlags.Static);
-    readonly string root = Path.Combine(Path.GetTempPath(), "menu-" + Guid.NewGuid().ToString("N"));
+    readonly GameScene.Folder folder = new GameScene.Folder();
     readonly object table = words.GetValue(null);
     readonly LanguageType lang = Controls.lang;
 
     public MenuTests()
     {
-        Directory.CreateDirectory(Path.Combine(root, "lang"));
+        Directory.CreateDirectory(Path.Combine(folder.root, "lang"));
         foreach (var f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "lang")))
-            File.Copy(f, Path.Combine(root, "lang", Path.GetFileName(f)));
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(root, "Data"));
+            File.Copy(f, Path.Combine(folder.root, "lang", Path.GetFileName(f)));
     }
 
     public override void Dispose()
     {
         base.Dispose();
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-        Directory.Delete(root, true);
+        folder.Dispose();
         // The game's settings and table are static: the tests after these start from the built-in ones.
         GameSettings.LoadDefaultSettings();
         Controls.lang = lang;
@@ -53,20 +51,16 @@ public class MenuTests : TestBase
     // A click as the EventSystem sends it: pointer down, up and click at the middle of the element.
     static void Click(Component c)
     {
-        var rect = (RectTransform)c.transform;
-        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = rect.TransformPoint(rect.rect.center) };
-        ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerUpHandler);
-        ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerClickHandler);
+        GameScene.Click(c.gameObject);
         EngineLoop.Step();
     }
 
     // A save file as SaveManager writes it: the descriptor's length, the descriptor, the game data.
     void WriteSave(string name, DateTime date, string data)
     {
-        Directory.CreateDirectory(Path.Combine(root, "Saves"));
+        Directory.CreateDirectory(Path.Combine(folder.root, "Saves"));
         var head = Encoding.UTF8.GetBytes("{\"date\":\"" + date + "\"}");
-        File.WriteAllBytes(Path.Combine(root, "Saves", name + ".sav"), BitConverter.GetBytes(head.Length).Concat(head).Concat(Encoding.UTF8.GetBytes(data)).ToArray());
+        File.WriteAllBytes(Path.Combine(folder.root, "Saves", name + ".sav"), BitConverter.GetBytes(head.Length).Concat(head).Concat(Encoding.UTF8.GetBytes(data)).ToArray());
     }
 
     [Fact]
@@ -141,7 +135,7 @@ public class MenuTests : TestBase
         Assert.Equal(Language.ReadSentence(7200) + "\n" + older, list.GetChild(2).Find("date").GetComponent<Text>().text);
 
         Click(list.GetChild(1).Find("delete"));
-        Assert.False(File.Exists(Path.Combine(root, "Saves", "new.sav")));
+        Assert.False(File.Exists(Path.Combine(folder.root, "Saves", "new.sav")));
         Assert.Equal(2, list.childCount);
 
         Click(list.GetChild(1).GetChild(0));
@@ -165,7 +159,7 @@ public class MenuTests : TestBase
 
         Click(Button(5));
         Assert.True(EngineLoop.quitting);
-        Assert.True(File.Exists(Path.Combine(root, "settings.json")));
+        Assert.True(File.Exists(Path.Combine(folder.root, "settings.json")));
 
         GameSettings.LoadDefaultSettings();
         EngineLoop.Reset();
