@@ -620,7 +620,7 @@ public class PathFinder : MonoBehaviour
             staticboxes.Add(ob, extents);
             var _Goblocal = transform.InverseTransformPoint(ob.transform.position);
             var block_pos = new Vector2(_Goblocal.x, _Goblocal.z);
-            var block = GetBlock(block_pos, extents);
+            var block = GetBlock(block_pos, new Vector2(extents.x, extents.z));
             for (int x = block[0].x; x < block[1].x; x++)
             {
                 for (int y = block[1].y; y < block[0].y; y++)

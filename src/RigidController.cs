@@ -17,6 +17,7 @@ public class RigidController : MonoBehaviour
     void Awake()
     {
         rigid = GetComponent<Rigidbody>();
+        coll = GetComponent<CapsuleCollider>();
         // Large downward start velocity drops the body onto the ground on its first physics step.
         rigid.velocity = -Vector3.up * 30000;
     }

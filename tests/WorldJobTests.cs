@@ -139,6 +139,132 @@ public class WorldJobTests : TestBase
         Assert.Equal(45, fan.transform.localEulerAngles.y, 0);
     }
 
+    // A 10 x 10 floor of unit quads; a wall across it leaves a gap at z > 3 that the path goes
+    // through; a moving obstacle closing the gap leaves no path until it moves away.
+    [Fact]
+    public void PathFinderFindsAPathAroundItsObstacles()
+    {
+        var finder = Floor();
+        var wall = Add<StaticObstacle>();
+        wall.path = finder;
+        wall.transform.position = new Vector3(0, 0, -1);
+        wall.extents = new Vector3(0.5f, 0.5f, 4);
+        EngineLoop.Step();
+        var path = FindPath(finder);
+        Assert.NotNull(path);
+        Assert.Equal(new Vector3(-3, 0, 0), path[0], new Near(0.6f));
+        Assert.Equal(new Vector3(3, 0, 0), path[^1], new Near(0.6f));
+        Assert.Contains(path, p => p.z > 3 && Mathf.Abs(p.x) < 1);
+        Assert.DoesNotContain(path, p => p.z < 3 && Mathf.Abs(p.x) < 0.5f);
+
+        var door = new GameObject("door");
+        door.SetActive(false);
+        door.transform.position = new Vector3(0, 0, 4.25f);
+        var closer = door.AddComponent<PathObstacle>();
+        closer.path = finder;
+        closer.extents = new Vector3(0.5f, 0.5f, 1);
+        door.SetActive(true);
+        EngineLoop.Step();
+        Assert.Null(FindPath(finder));
+        door.transform.position = new Vector3(4, 0, 10);
+        EngineLoop.Step();
+        Assert.NotNull(FindPath(finder));
+        GameScene.AssertNoErrors();
+    }
+
+    // H and N shift every root object 10 units along -x and back; while a non-floater has no ground
+    // within 10 units below it, the keys do nothing, and for 2 s after.
+    [Fact]
+    public void TestFloatShiftsTheWorldByKeysUnlessSomethingHasNoGroundBelow()
+    {
+        Add<TESTFLOAT>().floater = true;
+        var other = new GameObject("other").transform;
+        Key(KeyCode.H);
+        Assert.Equal(-10, other.position.x);
+        Key(KeyCode.N);
+        Assert.Equal(0, other.position.x);
+        var faller = Add<TESTFLOAT>();
+        EngineLoop.Step();
+        Key(KeyCode.H);
+        Assert.Equal(0, other.position.x);
+        Object.Destroy(faller.gameObject);
+        EngineLoop.Run(1.5f, 0.1f);
+        Key(KeyCode.H);
+        Assert.Equal(0, other.position.x);
+        EngineLoop.Run(0.6f, 0.1f);
+        Key(KeyCode.H);
+        Assert.Equal(-10, other.position.x);
+    }
+
+    [Fact]
+    public void TestWhistleLoopsItsClipFromStart()
+    {
+        var whistle = Add<TestWhistle>();
+        whistle.clip = Resources.Load<AudioClip>("whistle");
+        EngineLoop.Run(30, 0.5f);
+        var source = whistle.GetComponent<AudioSource>();
+        Assert.Same(whistle.clip, source.clip);
+        Assert.True(source.isPlaying);
+    }
+
+    // The body is dropped at once; it is grounded while a floor lies within half its height plus
+    // 0.12 below its centre; Move sets the velocity to ten times mass; Disable makes the capsule a
+    // trigger and Enable solid again.
+    [Fact]
+    public void RigidControllerDropsAtOnceFeelsTheGroundAndMovesByMass()
+    {
+        Scenery.Box("floor", new Vector3(10, 1, 10), new Vector3(0, -0.5f, 0)).gameObject.AddComponent<BoxCollider>();
+        var body = new GameObject("body");
+        body.transform.position = new Vector3(0, 1.05f, 0);
+        body.AddComponent<Rigidbody>().mass = 2;
+        var capsule = body.AddComponent<CapsuleCollider>();
+        body.SetActive(false);
+        var rc = body.AddComponent<RigidController>();
+        rc.height = 2;
+        body.SetActive(true);
+        var rigid = body.GetComponent<Rigidbody>();
+        Assert.Equal(-30000, rigid.velocity.y);
+        Assert.True(rc.isGrounded);
+        body.transform.position = new Vector3(0, 1.2f, 0);
+        Assert.False(rc.isGrounded);
+        rc.Move(Vector3.forward);
+        Assert.Equal(new Vector3(0, 0, 20), rigid.velocity);
+        rc.Disable();
+        Assert.True(capsule.isTrigger);
+        rc.Enable();
+        Assert.False(capsule.isTrigger);
+    }
+
+    // Each leg over ground pushes the body up with its spring force (1400 at no distance, 0 at 1.1;
+    // the damper adds nothing while the leg keeps its length) and turns its joints to the foothold.
+    [Fact]
+    public void RobotMuscleLegsPushTheBodyUpFromTheGround()
+    {
+        var floor = Scenery.Box("floor", new Vector3(10, 1, 10), new Vector3(0, -0.5f, 0)).gameObject;
+        floor.AddComponent<BoxCollider>();
+        floor.layer = 8;
+        var robot = new GameObject("robot");
+        robot.transform.position = new Vector3(0, 1, 0);
+        var rigid = robot.AddComponent<Rigidbody>();
+        rigid.mass = 10;
+        robot.SetActive(false);
+        var muscle = robot.AddComponent<RobotMuscle>();
+        muscle.left_leg = Leg(robot.transform, -0.3f);
+        muscle.right_leg = Leg(robot.transform, 0.3f);
+        muscle.pointer = robot.transform;
+        robot.SetActive(true);
+        EngineLoop.Step(0.04f);
+        var v = rigid.velocity.y;
+        EngineLoop.Step(0.02f);
+        Assert.Equal(2 * 700 / 10f * 0.02f, rigid.velocity.y - v, 3);
+        var knee = muscle.left_leg.leg.GetChild(0);
+        Assert.NotEqual(Quaternion.identity, knee.localRotation);
+        robot.transform.position = new Vector3(0, 3, 0);
+        v = rigid.velocity.y;
+        EngineLoop.Step(0.02f);
+        Assert.Equal(v, rigid.velocity.y);
+    }
+
     static Transform Child(Transform parent, string name, Vector3 localPosition, Vector3 localScale)
     {
         var t = new GameObject(name).transform;
@@ -156,6 +282,60 @@ public class WorldJobTests : TestBase
         box.gameObject.AddComponent<CellLOD>().hideComponents = new Component[] { box };
         box.gameObject.SetActive(true);
         return box;
+    }
+
+    static void Key(KeyCode key)
+    {
+        EngineLoop.Press(key);
+        EngineLoop.Step();
+        EngineLoop.Release(key);
+    }
+
+    // A 10 x 10 floor of unit quads (two triangles each) around the origin, with its path finder.
+    static PathFinder Floor()
+    {
+        var verts = new System.Collections.Generic.List<Vector3>();
+        var tris = new System.Collections.Generic.List<int>();
+        for (int x = -5; x < 5; x++)
+            for (int z = -5; z < 5; z++)
+            {
+                int n = verts.Count;
+                verts.AddRange(new[] { new Vector3(x, 0, z), new Vector3(x, 0, z + 1), new Vector3(x + 1, 0, z + 1), new Vector3(x + 1, 0, z) });
+                tris.AddRange(new[] { n, n + 1, n + 2, n, n + 2, n + 3 });
+            }
+        var go = new GameObject("floor");
+        go.SetActive(false);
+        go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = verts.ToArray(), triangles = tris.ToArray() };
+        go.AddComponent<MeshRenderer>();
+        var finder = go.AddComponent<PathFinder>();
+        go.SetActive(true);
+        return finder;
+    }
+
+    // The points from (-3, 0, 0) to (3, 0, 0), or null when no path is found.
+    static Vector3[] FindPath(PathFinder finder)
+    {
+        Vector3[] path = null;
+        bool done = false;
+        finder.GoTo(new Vector3(-3, 0, 0), new Vector3(3, 0, 0), finder, (id, found, points, last) => { path = points; done = true; }, out _);
+        Assert.True(EngineLoop.RunUntil(() => done, 5, 0.02f));
+        return path;
+    }
+
+    // A leg 0.55 above the ground under the body: the leg joint with its knee, the foot's touch point.
+    static RobotMuscle.LegData Leg(Transform body, float x)
+    {
+        var leg = Child(body, "leg", new Vector3(x, 0, 0), Vector3.one);
+        Child(leg, "knee", new Vector3(0, -0.3f, 0.1f), Vector3.one);
+        return new RobotMuscle.LegData(Child(body, "foot", new Vector3(x, -0.45f, 0), Vector3.one), leg, Vector3.down);
+    }
+
+    class Near : System.Collections.Generic.IEqualityComparer<Vector3>
+    {
+        readonly float d;
+        public Near(float d) => this.d = d;
+        public bool Equals(Vector3 a, Vector3 b) => (a - b).magnitude <= d;
+        public int GetHashCode(Vector3 v) => 0;
     }
 
     static void Set(object target, string field, object value) =>
