@@ -6,6 +6,38 @@ using Xunit;
 // components no other file calls but that a scene can hold.
 public class WorldJobTests : TestBase
 {
+    // The tutorial starts on its first stage (the desk) at that stage's spawn: the mebel-mode key
+    // shown, no marker. The key moves it to taking the table: no key icon, the marker on the table
+    // (pinned to the screen's edge while the table lies aside, hidden while it lies behind).
+    [Fact]
+    public void TutorialStartsWithTheDeskStageAndPointsAtTheTableOnceMebelModeIsOn()
+    {
+        GameScene.Item(7);
+        var scene = GameScene.Build();
+        var tut = Tutorial(scene, out var table);
+        EngineLoop.Step();
+        var img = (UnityEngine.UI.Image)Get(tut, "img");
+        var marker = ((UnityEngine.UI.Image)Get(tut, "targetShower")).gameObject;
+        Assert.Equal(new Vector3(0, 0, -3), scene.player.transform.position);
+        Assert.True(img.enabled);
+        Assert.Same(scene.descriptor.GetIco(Controls.MebelMode), img.sprite);
+        Assert.False(marker.activeSelf);
+
+        Key(Controls.MebelMode);
+        EngineLoop.Step();
+        Assert.False(img.enabled);
+        Assert.True(marker.activeSelf);
+        var view = scene.player.cam.WorldToViewportPoint(table.transform.position + Vector3.up * 0.3f);
+        Assert.Equal(new Vector3(view.x * Screen.width, view.y * Screen.height, 0), marker.transform.position, new Near(20));
+        table.transform.position = new Vector3(30, 0, 0);
+        EngineLoop.Step();
+        Assert.Equal(0.98f * Screen.width, marker.transform.position.x, 1);
+        table.transform.position = new Vector3(0, 0, -10);
+        EngineLoop.Step();
+        Assert.False(marker.activeSelf);
+        GameScene.AssertNoErrors();
+    }
+
     // Junk appears at its pivot every ~10 s and is removed once it has lain in the area for its
     // lifetime; a piece carried out of the area is left alone.
     [Fact]
@@ -283,6 +315,44 @@ public class WorldJobTests : TestBase
         box.gameObject.SetActive(true);
         return box;
     }
+
+    // The tutorial as the scene holds it: the hint panel with its text, the key icon and the target
+    // marker on the canvas, and its four stages, each with its spawn point. The desk stage has its
+    // table; the later stages are not reached here and hold only what their Init reads.
+    static Education Tutorial(GameScene scene, out Transform table)
+    {
+        var go = new GameObject("education");
+        go.SetActive(false);
+        go.transform.SetParent(scene.canvas.transform, false);
+        var tut = go.AddComponent<Education>();
+        var panel = Child(go.transform, "hint", Vector3.zero, Vector3.one);
+        Set(tut, "texter", Child(panel, "text", Vector3.zero, Vector3.one).gameObject.AddComponent<UnityEngine.UI.Text>());
+        Set(tut, "img", Child(panel, "key", Vector3.zero, Vector3.one).gameObject.AddComponent<UnityEngine.UI.Image>());
+        Set(tut, "targetShower", Child(go.transform, "target", Vector3.zero, Vector3.one).gameObject.AddComponent<UnityEngine.UI.Image>());
+        table = scene.loader.CreateItem(7).transform;
+        table.position = new Vector3(0, 0.5f, 0);
+        var stages = new System.Collections.Generic.Dictionary<string, object>();
+        foreach (var (field, type) in new[] { ("tableEduc", "SetTable"), ("pcEduc", "SetPC"), ("ibayEduc", "SetIbay"), ("vendingEduc", "SetVending") })
+        {
+            var stage = System.Activator.CreateInstance(typeof(Education).GetNestedType(type, System.Reflection.BindingFlags.NonPublic), true);
+            Set(stage, "spawn", Child(null, type, new Vector3(0, 0, -3 - 10 * stages.Count), Vector3.one));
+            Set(tut, field, stage);
+            stages[type] = stage;
+        }
+        table.gameObject.SetActive(false);
+        var desk = table.gameObject.AddComponent<ComputerTable>();
+        Set(desk, "foodPositions_t", new Transform[0]);
+        table.gameObject.SetActive(true);
+        Set(stages["SetTable"], "table", desk);
+        var machine = new GameObject("vending");
+        machine.SetActive(false);
+        Set(stages["SetVending"], "clubMachine", machine.AddComponent<VendingMachineClub>());
+        go.SetActive(true);
+        return tut;
+    }
+
+    static object Get(object target, string field) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
 
     static void Key(KeyCode key)
     {
