@@ -1,0 +1,193 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The club: decoration with tile boxes and the tile remover.
+public class ClubJobTests : TestBase
+{
+    // Leaving a game clears the clubs it registered (GlobalLoader's finalizers); each test is a new game.
+    public ClubJobTests() => MyClub.ClearAll();
+
+    // A floor box places its tile on an empty floor cell in reach, one use each; the sixth use ends the
+    // box. A tiled cell refuses (171), a box of another kind does nothing.
+    [Fact]
+    public void TileBoxTilesEmptyFloorCellsInReachUntilItsUsesRunOut()
+    {
+        TileBox(300, 0);
+        TileBox(301, 1);
+        var (scene, club) = Build();
+        var floor = club.walls[0];
+        Hold(scene, scene.loader.CreateItem(301));
+        Hold(scene, scene.loader.CreateItem(300));
+        Use(scene, floor, 0, 0);
+        Use(scene, floor, 0, 0);
+        Assert.Equal(Language.ReadSentence(171), scene.errors.GetComponent<Text>().text);
+        Use(scene, floor, 0, 3);
+        Assert.Equal(1f / 16, floor.fullness);
+        Assert.Equal(5, scene.player.GetCurrentItem().GetComponent<TileBox>().currentUse);
+        for (int i = 1; i < 6; i++) Use(scene, floor, i % 4, i / 4);
+        Assert.Equal(6f / 16, floor.fullness);
+        Assert.Equal(301, scene.player.GetCurrentItem().getId);
+        Use(scene, floor, 2, 1);
+        Assert.Equal(6f / 16, floor.fullness);
+        GameScene.AssertNoErrors();
+    }
+
+    // The remover takes the tile off the cell aimed at when its animation reaches its wait time and
+    // wears 1 %; an empty cell costs nothing; a worn-out remover only warns (8796).
+    [Fact]
+    public void TileRemoverTakesTilesOffAndWearsUntilBroken()
+    {
+        var item = GameScene.Item(302);
+        var remover = item.gameObject.AddComponent<TileRemover>();
+        remover.clip = new AnimationClip { length = 1f };
+        remover.waittime = 0.5f;
+        item.gameObject.AddComponent<TechnicItem>().mats = new Material[0];
+        var (scene, club) = Build();
+        scene.loader.wallRemoveSounds = new AudioClip[3];
+        var floor = club.walls[0];
+        Tiles(floor, 1, 1);
+        var tech = scene.loader.CreateItem(302).GetComponent<TechnicItem>();
+        Hold(scene, tech.GetComponent<Item>());
+        Use(scene, floor, 0, 0);
+        Assert.Equal(2f / 16, floor.fullness);
+        EngineLoop.Run(1f);
+        Assert.Equal((1f / 16, 0.99f), (floor.fullness, tech.weartear));
+        Use(scene, floor, 0, 0);
+        EngineLoop.Run(1f);
+        Assert.Equal(0.99f, tech.weartear);
+        tech.SetWearTearExtern(0);
+        Use(scene, floor, 1, 0);
+        EngineLoop.Run(1f);
+        Assert.Equal(1f / 16, floor.fullness);
+        Assert.Equal(Language.ReadSentence(8796), scene.errors.GetComponent<Text>().text);
+        GameScene.AssertNoErrors();
+    }
+
+    // The club's walls (tile ids per cell) and floor dirt go into the save and come back on loading it.
+    [Fact]
+    public void ClubWallsAndFloorDirtAreSavedAndLoaded()
+    {
+        using var folder = new GameScene.Folder();
+        SceneData.SetTransferData(150, new Club.Saves.SceneSaveData { name = "club" });
+        var (scene, club) = Build();
+        Tiles(club.walls[0], 1, 0);
+        Floor(club).Stain(club.transform.position, 0.5f, 0.5f);
+        var clearness = Floor(club).clearness;
+        scene.saves.Save();
+        var bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder.root, "Saves", "club.sav"));
+        var data = System.Text.Encoding.UTF8.GetString(bytes, 4 + System.BitConverter.ToInt32(bytes, 0), bytes.Length - 4 - System.BitConverter.ToInt32(bytes, 0));
+
+        EngineLoop.Reset();
+        MyClub.ClearAll();
+        SceneData.SetTransferData(150, new Club.Saves.SceneSaveData { name = "club", data = data });
+        (scene, club) = Build();
+        EngineLoop.Run(0.2f);
+        Assert.Equal(new[] { 1, 0, -1, -1 }, Enumerable.Range(0, 4).Select(c => club.walls[0].GetCell(Tri(club.walls[0], c, 0)).wallid));
+        Assert.True(clearness < 1f);
+        Assert.Equal(clearness, Floor(club).clearness);
+        GameScene.AssertNoErrors();
+    }
+
+    // ---- scene pieces ----
+
+    // The game scene with a club, made first as the scene holds it before the save is read. The player
+    // is on its layer (which the game's casts leave out) with its eyes 1.6 m over the floor.
+    static (GameScene, MyClub) Build()
+    {
+        var club = Club();
+        var scene = GameScene.Build();
+        scene.player.gameObject.layer = LayerMask.NameToLayer("Player");
+        scene.player.campivot.localPosition = new Vector3(0, 0.6f, 0);
+        scene.loader.clubWalls = new[] { Resources.Load<Sprite>("wall0"), Resources.Load<Sprite>("wall1") };
+        return (scene, club);
+    }
+
+    // A club room 4 m square around (0, 0, 2): its bounds, door, washable floor and a tiled floor of
+    // 1 m cells (CustomizedWall kind 0).
+    static MyClub Club()
+    {
+        var go = new GameObject("club");
+        go.SetActive(false);
+        go.transform.position = new Vector3(0, 1.5f, 2);
+        var bounds = go.AddComponent<BoxCollider>();
+        bounds.size = new Vector3(4, 3.2f, 4);
+        bounds.isTrigger = true;
+        go.layer = 2;
+        var club = go.AddComponent<MyClub>();
+        var floorGo = new GameObject("floor");
+        floorGo.transform.SetParent(go.transform, false);
+        floorGo.transform.localPosition = new Vector3(0, -1.5f, 0);
+        var mesh = new Mesh { vertices = new[] { new Vector3(-2, 0, -2), new Vector3(-2, 0, 2), new Vector3(2, 0, 2), new Vector3(2, 0, -2) } };
+        mesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+        mesh.RecalculateBounds();
+        floorGo.AddComponent<MeshFilter>().sharedMesh = mesh;
+        floorGo.AddComponent<MeshRenderer>();
+        var wall = floorGo.AddComponent<CustomizedWall>();
+        wall.sizeX = wall.sizeY = 1;
+        Set(club, "floor", floorGo.AddComponent<WashableFloor>());
+        club.walls = new[] { wall };
+        var door = new GameObject("door").transform;
+        door.SetParent(go.transform, false);
+        door.localPosition = new Vector3(0, -1.5f, -2.5f);
+        Set(club, "doorPosition", door);
+        go.SetActive(true);
+        return club;
+    }
+
+    // A tile box prefab of a kind (0 floor, 1 ceiling, 2 roll) with tile 0.
+    static void TileBox(int id, int kind)
+    {
+        var item = GameScene.Item(id);
+        item.GetComponent<MeshFilter>().sharedMesh.uv = new Vector2[8];
+        item.gameObject.AddComponent<TileBox>().id = kind;
+    }
+
+    static WashableFloor Floor(MyClub club) => club.GetComponentInChildren<WashableFloor>();
+
+    // Tiles the first cells of the near row with the given tile ids.
+    static void Tiles(CustomizedWall wall, params int[] ids)
+    {
+        for (int i = 0; i < ids.Length; i++) wall.PlaceWall(Tri(wall, i, 0), ids[i]);
+    }
+
+    // The first triangle of a cell.
+    static int Tri(CustomizedWall wall, int col, int row) =>
+        Enumerable.Range(0, 100).First(t => wall.GetCell(t).id == row * 4 + col);
+
+    // The player takes an item into the hand.
+    static void Hold(GameScene scene, Item item)
+    {
+        item.transform.position = scene.player.transform.position + scene.player.transform.forward * 0.8f + Vector3.up * 0.5f;
+        scene.LookAt(item);
+        Click(Controls.Interact);
+        EngineLoop.Run(1f);
+    }
+
+    // Aims at the centre of a cell of a 1 m grid (column, row from the near left corner) and clicks.
+    static void Use(GameScene scene, CustomizedWall wall, int col, int row)
+    {
+        Aim(scene, wall.transform.TransformPoint(new Vector3(col - 1.5f, 0, row - 1.5f)));
+        Click(KeyCode.Mouse0);
+    }
+
+    static void Aim(GameScene scene, Vector3 point)
+    {
+        var mark = new GameObject("mark").transform;
+        mark.position = point;
+        scene.LookAt(mark);
+        Object.Destroy(mark.gameObject);
+    }
+
+    static void Click(KeyCode key)
+    {
+        EngineLoop.Press(key);
+        EngineLoop.Step();
+        EngineLoop.Release(key);
+        EngineLoop.Step();
+    }
+
+    static void Set(object target, string field, object value) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+}
