@@ -34,6 +34,32 @@ public class ClubJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A computer table put down in the club takes each part put into its slot; its checklist is drawn
+    // until the desk is complete and again when a part is taken off. A part outside its slot or a second
+    // part of a kind stays out. The recommended price follows the parts' rating (none: 7, all 1: 7 + 12).
+    [Fact]
+    public void DeskPartsSnapIntoTheirSlotsUntilTheDeskIsComplete()
+    {
+        Desk(310);
+        var (scene, club) = Build();
+        var table = scene.loader.CreateItem(310).GetComponent<ComputerTable>();
+        Put(scene, table.GetComponent<Item>(), new Vector3(0, 0, 1.6f));
+        Assert.Equal(new[] { table }, club.tables);
+        Assert.True(Checklist(table));
+        Assert.Equal((7, 7), (table.price, table.recommendedPrice));
+        var parts = DeskParts(scene, 310);
+        Assert.Equal(new ComputerItem[] { table.monitor, table.pc, table.keyboard, table.mouse, table.headphone, table.seat },
+            new[] { 0, 1, 3, 4, 5, 6 }.Select(i => parts[i]));
+        Assert.False(Checklist(table));
+        Assert.Equal(19, table.recommendedPrice);
+        Hold(scene, parts[0].GetComponent<Item>());
+        EngineLoop.Step();
+        Assert.Null(table.monitor);
+        Assert.True(Checklist(table));
+        Assert.Equal(7, table.recommendedPrice);
+        GameScene.AssertNoErrors();
+    }
+
     // The remover takes the tile off the cell aimed at when its animation reaches its wait time and
     // wears 1 %; an empty cell costs nothing; a worn-out remover only warns (8796).
     [Fact]
@@ -101,6 +127,9 @@ public class ClubJobTests : TestBase
         scene.player.gameObject.layer = LayerMask.NameToLayer("Player");
         scene.player.campivot.localPosition = new Vector3(0, 0.6f, 0);
         scene.loader.clubWalls = new[] { Resources.Load<Sprite>("wall0"), Resources.Load<Sprite>("wall1") };
+        new GameObject("table", typeof(RectTransform), typeof(TableDescriptor)).transform.SetParent(scene.shower.transform, false);
+        EngineLoop.Call(scene.shower, "Start");
+        scene.loader.compTableDescrMats = new[] { new Material(Shader.Find("descr")), new Material(Shader.Find("descr")) };
         return (scene, club);
     }
 
@@ -144,6 +173,84 @@ public class ClubJobTests : TestBase
         item.gameObject.AddComponent<TileBox>().id = kind;
     }
 
+    // A computer table prefab (id) and its parts (id + 1...: monitor, pc, keyboard, mouse, headphone,
+    // seat), all of rating 1. The table is 1.2 x 0.75 x 0.6 m with its slots (triggers, table space):
+    // monitor back left, keyboard/mouse/headphone front, pc back right on the top; the seat before it.
+    static void Desk(int id)
+    {
+        var table = Part<ComputerTable>(id, new Vector3(1.2f, 0.75f, 0.6f));
+        Set(table, "foodPositions_t", new Transform[0]);
+        table.restPos = Child("restPos", table.transform, new Vector3(0, 0, -0.65f));
+        table.checkCollid_c = Slot(table, new Vector3(0, 0.8f, -0.2f), new Vector3(1.4f, 1.6f, 1.6f));
+        table.monitor_c = Slot(table, new Vector3(-0.35f, 1f, 0.1f), new Vector3(0.4f, 0.5f, 0.4f));
+        table.keyMouse_c = Slot(table, new Vector3(0.05f, 0.9f, -0.1f), new Vector3(1f, 0.3f, 0.4f));
+        table.pc_c = Slot(table, new Vector3(0.45f, 1f, 0.15f), new Vector3(0.3f, 0.5f, 0.3f));
+        table.seat_c = Slot(table, new Vector3(0, 0.3f, -0.65f), new Vector3(0.6f, 0.6f, 0.5f));
+        var monitor = Part<MonitorClub>(id + 1, Vector3.zero);
+        Child("display", monitor.transform, Vector3.zero).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("screen"));
+        var pc = Part<PcClub>(id + 2, Vector3.zero);
+        pc.gameObject.AddComponent<TechnicItem>().mats = new Material[0];
+        pc.gameObject.AddComponent<PCBlock>().wireRenderer = Child("wires", pc.transform, Vector3.zero).gameObject.AddComponent<MeshFilter>();
+        Part<KeyboardClub>(id + 3, Vector3.zero);
+        Part<MouseClub>(id + 4, Vector3.zero);
+        Part<HeadphoneClub>(id + 5, Vector3.zero);
+        var seat = Part<ClubSeat>(id + 6, Vector3.zero);
+        Set(seat, "standPos", Child("standPos", seat.transform, Vector3.zero));
+    }
+
+    // Puts the parts of a desk (see Desk) on a table standing at (0, 0, 1.6): monitor, pc, a keyboard on
+    // the floor beside it (clear of its slot), keyboard, mouse, headphone, seat, and a second mouse in
+    // the keyboard's slot. Returns them in that order.
+    static ComputerItem[] DeskParts(GameScene scene, int id)
+    {
+        var kinds = new[] { 1, 2, 3, 3, 4, 5, 6, 4 };
+        var at = new[] { new Vector3(-0.35f, 0.75f, 1.7f), new Vector3(0.45f, 0.75f, 1.75f), new Vector3(0.5f, 0, 0.9f),
+            new Vector3(0, 0.75f, 1.45f), new Vector3(-0.25f, 0.75f, 1.45f), new Vector3(0.3f, 0.75f, 1.45f), new Vector3(0, 0, 0.95f),
+            new Vector3(0.15f, 0.75f, 1.6f) };
+        var parts = new ComputerItem[at.Length];
+        for (int i = 0; i < at.Length; i++)
+        {
+            parts[i] = scene.loader.CreateItem(id + kinds[i]).GetComponent<ComputerItem>();
+            Put(scene, parts[i].GetComponent<Item>(), at[i]);
+        }
+        return parts;
+    }
+
+    // Whether the table draws its checklist of parts over itself.
+    static bool Checklist(ComputerTable table) => (bool)Get(table, "descriptorCreated");
+
+    static T Part<T>(int id, Vector3 size) where T : ClubEquipment
+    {
+        var item = GameScene.Item(id);
+        item.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("part"));
+        var part = item.gameObject.AddComponent<T>();
+        part.rating = 1;
+        if (size == Vector3.zero) return part;
+        var mesh = item.GetComponent<MeshFilter>().sharedMesh;
+        mesh.vertices = mesh.vertices.Select(v => Vector3.Scale(v * 5, size) + Vector3.up * size.y / 2).ToArray();
+        mesh.RecalculateBounds();
+        var box = item.GetComponent<BoxCollider>();
+        (box.size, box.center) = (size, Vector3.up * size.y / 2);
+        return part;
+    }
+
+    // A trigger on the layer the player's casts leave out.
+    static BoxCollider Slot(Component table, Vector3 center, Vector3 size)
+    {
+        var slot = Child("slot", table.transform, Vector3.zero).gameObject.AddComponent<BoxCollider>();
+        (slot.center, slot.size, slot.isTrigger) = (center, size, true);
+        slot.gameObject.layer = 2;
+        return slot;
+    }
+
+    static Transform Child(string name, Transform parent, Vector3 position)
+    {
+        var t = new GameObject(name).transform;
+        t.SetParent(parent, false);
+        t.localPosition = position;
+        return t;
+    }
+
     static WashableFloor Floor(MyClub club) => club.GetComponentInChildren<WashableFloor>();
 
     // Tiles the first cells of the near row with the given tile ids.
@@ -155,6 +262,16 @@ public class ClubJobTests : TestBase
     // The first triangle of a cell.
     static int Tri(CustomizedWall wall, int col, int row) =>
         Enumerable.Range(0, 100).First(t => wall.GetCell(t).id == row * 4 + col);
+
+    // The player puts an item down at a point: takes it, aims, turns put mode on and clicks.
+    static void Put(GameScene scene, Item item, Vector3 point)
+    {
+        Hold(scene, item);
+        Aim(scene, point);
+        Click(Controls.PutMode);
+        Click(KeyCode.Mouse0);
+        EngineLoop.Run(0.5f);
+    }
 
     // The player takes an item into the hand.
     static void Hold(GameScene scene, Item item)
@@ -188,6 +305,10 @@ public class ClubJobTests : TestBase
         EngineLoop.Step();
     }
 
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+
+    static object Get(object target, string field) => Field(target, field).GetValue(target);
+
+    static System.Reflection.FieldInfo Field(object target, string field) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 }
