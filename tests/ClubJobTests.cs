@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.UI;
 using Xunit;
 
@@ -112,6 +113,49 @@ public class ClubJobTests : TestBase
         EngineLoop.Run(0.2f);
         Assert.Equal(new[] { 1, 0, -1, -1 }, Enumerable.Range(0, 4).Select(c => club.walls[0].GetCell(Tri(club.walls[0], c, 0)).wallid));
         Assert.True(clearness < 1f);
+        Assert.Equal(clearness, Floor(club).clearness);
+        GameScene.AssertNoErrors();
+    }
+
+    // The pedestrian manager sends a pooled walker out at a linked point only where the player is more
+    // than 22 m away and can't see it; the walker then walks the links from point to point.
+    [Fact]
+    public void PedestrianWalksThePathsOfTheLinkedPoints()
+    {
+        var (scene, _) = Build();
+        var points = new[] { new Vector3(0, 0, -30), new Vector3(10, 0, -30), new Vector3(10, 0, -40) };
+        scene.player.transform.position = new Vector3(0, 1, -25);
+        var walker = Street(points);
+        EngineLoop.Run(0.5f);
+        Assert.False(walker.gameObject.activeSelf);
+        scene.player.transform.position = new Vector3(0, 1, 0);
+        var seen = new System.Collections.Generic.HashSet<int>();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            seen.UnionWith(Enumerable.Range(0, 3).Where(i => (walker.transform.position - points[i]).magnitude < 0.6f));
+            return seen.Count == 3;
+        }, 40));
+        GameScene.AssertNoErrors();
+    }
+
+    // A walker's steps (the walk animation's FeetDown events) leave footprints that lower the club
+    // floor's clearness, which the customers rate; a step on the street leaves the floor as it was.
+    [Fact]
+    public void FootprintsLowerTheClubFloorsClearness()
+    {
+        var (scene, club) = Build();
+        scene.player.transform.SetPositionAndRotation(new Vector3(0, 1, -40), Quaternion.Euler(0, 180, 0));
+        var walker = Street(new Vector3(-1, 0, 0.5f), new Vector3(1, 0, 3.5f));
+        for (int i = 0; i < 20; i++)
+        {
+            EngineLoop.Run(0.25f);
+            EngineLoop.Call(walker, "FeetDown", i % 2);
+        }
+        Assert.True(walker.gameObject.activeSelf && club.GetComponent<Collider>().bounds.Contains(walker.transform.position + Vector3.up));
+        var clearness = Floor(club).clearness;
+        Assert.InRange(clearness, 0.5f, 0.999f);
+        walker.transform.position = new Vector3(0, 0, -3);
+        EngineLoop.Call(walker, "FeetDown", 0);
         Assert.Equal(clearness, Floor(club).clearness);
         GameScene.AssertNoErrors();
     }
@@ -249,6 +293,29 @@ public class ClubJobTests : TestBase
         t.SetParent(parent, false);
         t.localPosition = position;
         return t;
+    }
+
+    // The street: ground around the club (just below its floor), linked points (each to the next and
+    // back), a walker with its feet 0.1 m to each side, and the pedestrian manager; started.
+    static StreetWalker Street(params Vector3[] at)
+    {
+        var ground = new GameObject("ground").AddComponent<BoxCollider>();
+        (ground.center, ground.size) = (new Vector3(0, -0.06f, -25), new Vector3(60, 0.1f, 70));
+        var points = at.Select(p => Child("point", null, p).gameObject.AddComponent<LinkedPoint>()).ToArray();
+        for (int i = 0; i < points.Length; i++)
+            points[i].linkedpoints = points.Where((p, j) => System.Math.Abs(i - j) == 1).ToArray();
+        var go = new GameObject("walker");
+        go.SetActive(false);
+        go.AddComponent<NavMeshAgent>();
+        go.AddComponent<Animator>();
+        go.AddComponent<AudioSource>();
+        var dirt = Child("dirt", go.transform, Vector3.zero).gameObject.AddComponent<DirtSpawner>();
+        dirt.feet = new[] { Child("left", go.transform, Vector3.left * 0.1f), Child("right", go.transform, Vector3.right * 0.1f) };
+        go.AddComponent<StreetWalker>().dirtspawner = dirt;
+        go.SetActive(true);
+        new GameObject("PedestrManager").AddComponent<PedestrManager>();
+        EngineLoop.Step();
+        return go.GetComponent<StreetWalker>();
     }
 
     static WashableFloor Floor(MyClub club) => club.GetComponentInChildren<WashableFloor>();
