@@ -4,7 +4,8 @@ using UnityEngine.AI;
 using UnityEngine.UI;
 using Xunit;
 
-// The club: decoration with tile boxes and the tile remover.
+// The club's jobs (issue 15: desks, decoration, the club saved) and the street's (issue 8: pedestrians
+// walking the linked points, their footprints on a club floor).
 public class ClubJobTests : TestBase
 {
     // Leaving a game clears the clubs it registered (GlobalLoader's finalizers); each test is a new game.
