@@ -1,0 +1,382 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
+using Xunit;
+
+// The club's jobs (issue 15: desks, decoration, the club saved) and the street's (issue 8: pedestrians
+// walking the linked points, their footprints on a club floor).
+public class ClubJobTests : TestBase
+{
+    // Leaving a game clears the clubs it registered (GlobalLoader's finalizers); each test is a new game.
+    public ClubJobTests() => MyClub.ClearAll();
+
+    // A floor box places its tile on an empty floor cell in reach, one use each; the sixth use ends the
+    // box. A tiled cell refuses (171), a box of another kind does nothing.
+    [Fact]
+    public void TileBoxTilesEmptyFloorCellsInReachUntilItsUsesRunOut()
+    {
+        TileBox(300, 0);
+        TileBox(301, 1);
+        var (scene, club) = Build();
+        var floor = club.walls[0];
+        Hold(scene, scene.loader.CreateItem(301));
+        Hold(scene, scene.loader.CreateItem(300));
+        Use(scene, floor, 0, 0);
+        Use(scene, floor, 0, 0);
+        Assert.Equal(Language.ReadSentence(171), scene.errors.GetComponent<Text>().text);
+        Use(scene, floor, 0, 3);
+        Assert.Equal(1f / 16, floor.fullness);
+        Assert.Equal(5, scene.player.GetCurrentItem().GetComponent<TileBox>().currentUse);
+        for (int i = 1; i < 6; i++) Use(scene, floor, i % 4, i / 4);
+        Assert.Equal(6f / 16, floor.fullness);
+        Assert.Equal(301, scene.player.GetCurrentItem().getId);
+        Use(scene, floor, 2, 1);
+        Assert.Equal(6f / 16, floor.fullness);
+        GameScene.AssertNoErrors();
+    }
+
+    // A computer table put down in the club takes each part put into its slot; its checklist is drawn
+    // until the desk is complete and again when a part is taken off. A part outside its slot or a second
+    // part of a kind stays out. The recommended price follows the parts' rating (none: 7, all 1: 7 + 12).
+    [Fact]
+    public void DeskPartsSnapIntoTheirSlotsUntilTheDeskIsComplete()
+    {
+        Desk(310);
+        var (scene, club) = Build();
+        var table = scene.loader.CreateItem(310).GetComponent<ComputerTable>();
+        Put(scene, table.GetComponent<Item>(), new Vector3(0, 0, 1.6f));
+        Assert.Equal(new[] { table }, club.tables);
+        Assert.True(Checklist(table));
+        Assert.Equal((7, 7), (table.price, table.recommendedPrice));
+        var parts = DeskParts(scene, 310);
+        Assert.Equal(new ComputerItem[] { table.monitor, table.pc, table.keyboard, table.mouse, table.headphone, table.seat },
+            new[] { 0, 1, 3, 4, 5, 6 }.Select(i => parts[i]));
+        Assert.False(Checklist(table));
+        Assert.Equal(19, table.recommendedPrice);
+        Hold(scene, parts[0].GetComponent<Item>());
+        EngineLoop.Step();
+        Assert.Null(table.monitor);
+        Assert.True(Checklist(table));
+        Assert.Equal(7, table.recommendedPrice);
+        GameScene.AssertNoErrors();
+    }
+
+    // The remover takes the tile off the cell aimed at when its animation reaches its wait time and
+    // wears 1 %; an empty cell costs nothing; a worn-out remover only warns (8796).
+    [Fact]
+    public void TileRemoverTakesTilesOffAndWearsUntilBroken()
+    {
+        var item = GameScene.Item(302);
+        var remover = item.gameObject.AddComponent<TileRemover>();
+        remover.clip = new AnimationClip { length = 1f };
+        remover.waittime = 0.5f;
+        item.gameObject.AddComponent<TechnicItem>().mats = new Material[0];
+        var (scene, club) = Build();
+        scene.loader.wallRemoveSounds = new AudioClip[3];
+        var floor = club.walls[0];
+        Tiles(floor, 1, 1);
+        var tech = scene.loader.CreateItem(302).GetComponent<TechnicItem>();
+        Hold(scene, tech.GetComponent<Item>());
+        Use(scene, floor, 0, 0);
+        Assert.Equal(2f / 16, floor.fullness);
+        EngineLoop.Run(1f);
+        Assert.Equal((1f / 16, 0.99f), (floor.fullness, tech.weartear));
+        Use(scene, floor, 0, 0);
+        EngineLoop.Run(1f);
+        Assert.Equal(0.99f, tech.weartear);
+        tech.SetWearTearExtern(0);
+        Use(scene, floor, 1, 0);
+        EngineLoop.Run(1f);
+        Assert.Equal(1f / 16, floor.fullness);
+        Assert.Equal(Language.ReadSentence(8796), scene.errors.GetComponent<Text>().text);
+        GameScene.AssertNoErrors();
+    }
+
+    // The club's walls (tile ids per cell) and floor dirt go into the save and come back on loading it.
+    [Fact]
+    public void ClubWallsAndFloorDirtAreSavedAndLoaded()
+    {
+        using var folder = new GameScene.Folder();
+        SceneData.SetTransferData(150, new Club.Saves.SceneSaveData { name = "club" });
+        var (scene, club) = Build();
+        Tiles(club.walls[0], 1, 0);
+        Floor(club).Stain(club.transform.position, 0.5f, 0.5f);
+        var clearness = Floor(club).clearness;
+        scene.saves.Save();
+        var bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder.root, "Saves", "club.sav"));
+        var data = System.Text.Encoding.UTF8.GetString(bytes, 4 + System.BitConverter.ToInt32(bytes, 0), bytes.Length - 4 - System.BitConverter.ToInt32(bytes, 0));
+
+        EngineLoop.Reset();
+        MyClub.ClearAll();
+        SceneData.SetTransferData(150, new Club.Saves.SceneSaveData { name = "club", data = data });
+        (scene, club) = Build();
+        EngineLoop.Run(0.2f);
+        Assert.Equal(new[] { 1, 0, -1, -1 }, Enumerable.Range(0, 4).Select(c => club.walls[0].GetCell(Tri(club.walls[0], c, 0)).wallid));
+        Assert.True(clearness < 1f);
+        Assert.Equal(clearness, Floor(club).clearness);
+        GameScene.AssertNoErrors();
+    }
+
+    // The pedestrian manager sends a pooled walker out at a linked point only where the player is more
+    // than 22 m away and can't see it; the walker then walks the links from point to point.
+    [Fact]
+    public void PedestrianWalksThePathsOfTheLinkedPoints()
+    {
+        var (scene, _) = Build();
+        var points = new[] { new Vector3(0, 0, -30), new Vector3(10, 0, -30), new Vector3(10, 0, -40) };
+        scene.player.transform.position = new Vector3(0, 1, -25);
+        var walker = Street(points);
+        EngineLoop.Run(0.5f);
+        Assert.False(walker.gameObject.activeSelf);
+        scene.player.transform.position = new Vector3(0, 1, 0);
+        var seen = new System.Collections.Generic.HashSet<int>();
+        Assert.True(EngineLoop.RunUntil(() =>
+        {
+            seen.UnionWith(Enumerable.Range(0, 3).Where(i => (walker.transform.position - points[i]).magnitude < 0.6f));
+            return seen.Count == 3;
+        }, 40));
+        GameScene.AssertNoErrors();
+    }
+
+    // A walker's steps (the walk animation's FeetDown events) leave footprints that lower the club
+    // floor's clearness, which the customers rate; a step on the street leaves the floor as it was.
+    [Fact]
+    public void FootprintsLowerTheClubFloorsClearness()
+    {
+        var (scene, club) = Build();
+        scene.player.transform.SetPositionAndRotation(new Vector3(0, 1, -40), Quaternion.Euler(0, 180, 0));
+        var walker = Street(new Vector3(-1, 0, 0.5f), new Vector3(1, 0, 3.5f));
+        for (int i = 0; i < 20; i++)
+        {
+            EngineLoop.Run(0.25f);
+            EngineLoop.Call(walker, "FeetDown", i % 2);
+        }
+        Assert.True(walker.gameObject.activeSelf && club.GetComponent<Collider>().bounds.Contains(walker.transform.position + Vector3.up));
+        var clearness = Floor(club).clearness;
+        Assert.InRange(clearness, 0.5f, 0.999f);
+        walker.transform.position = new Vector3(0, 0, -3);
+        EngineLoop.Call(walker, "FeetDown", 0);
+        Assert.Equal(clearness, Floor(club).clearness);
+        GameScene.AssertNoErrors();
+    }
+
+    // ---- scene pieces ----
+
+    // The game scene with a club, made first as the scene holds it before the save is read. The player
+    // is on its layer (which the game's casts leave out) with its eyes 1.6 m over the floor.
+    static (GameScene, MyClub) Build()
+    {
+        var club = Club();
+        var scene = GameScene.Build();
+        scene.player.gameObject.layer = LayerMask.NameToLayer("Player");
+        scene.player.campivot.localPosition = new Vector3(0, 0.6f, 0);
+        scene.loader.clubWalls = new[] { Resources.Load<Sprite>("wall0"), Resources.Load<Sprite>("wall1") };
+        new GameObject("table", typeof(RectTransform), typeof(TableDescriptor)).transform.SetParent(scene.shower.transform, false);
+        EngineLoop.Call(scene.shower, "Start");
+        scene.loader.compTableDescrMats = new[] { new Material(Shader.Find("descr")), new Material(Shader.Find("descr")) };
+        return (scene, club);
+    }
+
+    // A club room 4 m square around (0, 0, 2): its bounds, door, washable floor and a tiled floor of
+    // 1 m cells (CustomizedWall kind 0).
+    static MyClub Club()
+    {
+        var go = new GameObject("club");
+        go.SetActive(false);
+        go.transform.position = new Vector3(0, 1.5f, 2);
+        var bounds = go.AddComponent<BoxCollider>();
+        bounds.size = new Vector3(4, 3.2f, 4);
+        bounds.isTrigger = true;
+        go.layer = 2;
+        var club = go.AddComponent<MyClub>();
+        var floorGo = new GameObject("floor");
+        floorGo.transform.SetParent(go.transform, false);
+        floorGo.transform.localPosition = new Vector3(0, -1.5f, 0);
+        var mesh = new Mesh { vertices = new[] { new Vector3(-2, 0, -2), new Vector3(-2, 0, 2), new Vector3(2, 0, 2), new Vector3(2, 0, -2) } };
+        mesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+        mesh.RecalculateBounds();
+        floorGo.AddComponent<MeshFilter>().sharedMesh = mesh;
+        floorGo.AddComponent<MeshRenderer>();
+        var wall = floorGo.AddComponent<CustomizedWall>();
+        wall.sizeX = wall.sizeY = 1;
+        Set(club, "floor", floorGo.AddComponent<WashableFloor>());
+        club.walls = new[] { wall };
+        var door = new GameObject("door").transform;
+        door.SetParent(go.transform, false);
+        door.localPosition = new Vector3(0, -1.5f, -2.5f);
+        Set(club, "doorPosition", door);
+        go.SetActive(true);
+        return club;
+    }
+
+    // A tile box prefab of a kind (0 floor, 1 ceiling, 2 roll) with tile 0.
+    static void TileBox(int id, int kind)
+    {
+        var item = GameScene.Item(id);
+        item.GetComponent<MeshFilter>().sharedMesh.uv = new Vector2[8];
+        item.gameObject.AddComponent<TileBox>().id = kind;
+    }
+
+    // A computer table prefab (id) and its parts (id + 1...: monitor, pc, keyboard, mouse, headphone,
+    // seat), all of rating 1. The table is 1.2 x 0.75 x 0.6 m with its slots (triggers, table space):
+    // monitor back left, keyboard/mouse/headphone front, pc back right on the top; the seat before it.
+    static void Desk(int id)
+    {
+        var table = Part<ComputerTable>(id, new Vector3(1.2f, 0.75f, 0.6f));
+        Set(table, "foodPositions_t", new Transform[0]);
+        table.restPos = Child("restPos", table.transform, new Vector3(0, 0, -0.65f));
+        table.checkCollid_c = Slot(table, new Vector3(0, 0.8f, -0.2f), new Vector3(1.4f, 1.6f, 1.6f));
+        table.monitor_c = Slot(table, new Vector3(-0.35f, 1f, 0.1f), new Vector3(0.4f, 0.5f, 0.4f));
+        table.keyMouse_c = Slot(table, new Vector3(0.05f, 0.9f, -0.1f), new Vector3(1f, 0.3f, 0.4f));
+        table.pc_c = Slot(table, new Vector3(0.45f, 1f, 0.15f), new Vector3(0.3f, 0.5f, 0.3f));
+        table.seat_c = Slot(table, new Vector3(0, 0.3f, -0.65f), new Vector3(0.6f, 0.6f, 0.5f));
+        var monitor = Part<MonitorClub>(id + 1, Vector3.zero);
+        Child("display", monitor.transform, Vector3.zero).gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("screen"));
+        var pc = Part<PcClub>(id + 2, Vector3.zero);
+        pc.gameObject.AddComponent<TechnicItem>().mats = new Material[0];
+        pc.gameObject.AddComponent<PCBlock>().wireRenderer = Child("wires", pc.transform, Vector3.zero).gameObject.AddComponent<MeshFilter>();
+        Part<KeyboardClub>(id + 3, Vector3.zero);
+        Part<MouseClub>(id + 4, Vector3.zero);
+        Part<HeadphoneClub>(id + 5, Vector3.zero);
+        var seat = Part<ClubSeat>(id + 6, Vector3.zero);
+        Set(seat, "standPos", Child("standPos", seat.transform, Vector3.zero));
+    }
+
+    // Puts the parts of a desk (see Desk) on a table standing at (0, 0, 1.6): monitor, pc, a keyboard on
+    // the floor beside it (clear of its slot), keyboard, mouse, headphone, seat, and a second mouse in
+    // the keyboard's slot. Returns them in that order.
+    static ComputerItem[] DeskParts(GameScene scene, int id)
+    {
+        var kinds = new[] { 1, 2, 3, 3, 4, 5, 6, 4 };
+        var at = new[] { new Vector3(-0.35f, 0.75f, 1.7f), new Vector3(0.45f, 0.75f, 1.75f), new Vector3(0.5f, 0, 0.9f),
+            new Vector3(0, 0.75f, 1.45f), new Vector3(-0.25f, 0.75f, 1.45f), new Vector3(0.3f, 0.75f, 1.45f), new Vector3(0, 0, 0.95f),
+            new Vector3(0.15f, 0.75f, 1.6f) };
+        var parts = new ComputerItem[at.Length];
+        for (int i = 0; i < at.Length; i++)
+        {
+            parts[i] = scene.loader.CreateItem(id + kinds[i]).GetComponent<ComputerItem>();
+            Put(scene, parts[i].GetComponent<Item>(), at[i]);
+        }
+        return parts;
+    }
+
+    // Whether the table draws its checklist of parts over itself.
+    static bool Checklist(ComputerTable table) => (bool)Get(table, "descriptorCreated");
+
+    static T Part<T>(int id, Vector3 size) where T : ClubEquipment
+    {
+        var item = GameScene.Item(id);
+        item.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("part"));
+        var part = item.gameObject.AddComponent<T>();
+        part.rating = 1;
+        if (size == Vector3.zero) return part;
+        var mesh = item.GetComponent<MeshFilter>().sharedMesh;
+        mesh.vertices = mesh.vertices.Select(v => Vector3.Scale(v * 5, size) + Vector3.up * size.y / 2).ToArray();
+        mesh.RecalculateBounds();
+        var box = item.GetComponent<BoxCollider>();
+        (box.size, box.center) = (size, Vector3.up * size.y / 2);
+        return part;
+    }
+
+    // A trigger on the layer the player's casts leave out.
+    static BoxCollider Slot(Component table, Vector3 center, Vector3 size)
+    {
+        var slot = Child("slot", table.transform, Vector3.zero).gameObject.AddComponent<BoxCollider>();
+        (slot.center, slot.size, slot.isTrigger) = (center, size, true);
+        slot.gameObject.layer = 2;
+        return slot;
+    }
+
+    static Transform Child(string name, Transform parent, Vector3 position)
+    {
+        var t = new GameObject(name).transform;
+        t.SetParent(parent, false);
+        t.localPosition = position;
+        return t;
+    }
+
+    // The street: ground around the club (just below its floor), linked points (each to the next and
+    // back), a walker with its feet 0.1 m to each side, and the pedestrian manager; started.
+    static StreetWalker Street(params Vector3[] at)
+    {
+        var ground = new GameObject("ground").AddComponent<BoxCollider>();
+        (ground.center, ground.size) = (new Vector3(0, -0.06f, -25), new Vector3(60, 0.1f, 70));
+        var points = at.Select(p => Child("point", null, p).gameObject.AddComponent<LinkedPoint>()).ToArray();
+        for (int i = 0; i < points.Length; i++)
+            points[i].linkedpoints = points.Where((p, j) => System.Math.Abs(i - j) == 1).ToArray();
+        var go = new GameObject("walker");
+        go.SetActive(false);
+        go.AddComponent<NavMeshAgent>();
+        go.AddComponent<Animator>();
+        go.AddComponent<AudioSource>();
+        var dirt = Child("dirt", go.transform, Vector3.zero).gameObject.AddComponent<DirtSpawner>();
+        dirt.feet = new[] { Child("left", go.transform, Vector3.left * 0.1f), Child("right", go.transform, Vector3.right * 0.1f) };
+        go.AddComponent<StreetWalker>().dirtspawner = dirt;
+        go.SetActive(true);
+        new GameObject("PedestrManager").AddComponent<PedestrManager>();
+        EngineLoop.Step();
+        return go.GetComponent<StreetWalker>();
+    }
+
+    static WashableFloor Floor(MyClub club) => club.GetComponentInChildren<WashableFloor>();
+
+    // Tiles the first cells of the near row with the given tile ids.
+    static void Tiles(CustomizedWall wall, params int[] ids)
+    {
+        for (int i = 0; i < ids.Length; i++) wall.PlaceWall(Tri(wall, i, 0), ids[i]);
+    }
+
+    // The first triangle of a cell.
+    static int Tri(CustomizedWall wall, int col, int row) =>
+        Enumerable.Range(0, 100).First(t => wall.GetCell(t).id == row * 4 + col);
+
+    // The player puts an item down at a point: takes it, aims, turns put mode on and clicks.
+    static void Put(GameScene scene, Item item, Vector3 point)
+    {
+        Hold(scene, item);
+        Aim(scene, point);
+        Click(Controls.PutMode);
+        Click(KeyCode.Mouse0);
+        EngineLoop.Run(0.5f);
+    }
+
+    // The player takes an item into the hand.
+    static void Hold(GameScene scene, Item item)
+    {
+        item.transform.position = scene.player.transform.position + scene.player.transform.forward * 0.8f + Vector3.up * 0.5f;
+        scene.LookAt(item);
+        Click(Controls.Interact);
+        EngineLoop.Run(1f);
+    }
+
+    // Aims at the centre of a cell of a 1 m grid (column, row from the near left corner) and clicks.
+    static void Use(GameScene scene, CustomizedWall wall, int col, int row)
+    {
+        Aim(scene, wall.transform.TransformPoint(new Vector3(col - 1.5f, 0, row - 1.5f)));
+        Click(KeyCode.Mouse0);
+    }
+
+    static void Aim(GameScene scene, Vector3 point)
+    {
+        var mark = new GameObject("mark").transform;
+        mark.position = point;
+        scene.LookAt(mark);
+        Object.Destroy(mark.gameObject);
+    }
+
+    static void Click(KeyCode key)
+    {
+        EngineLoop.Press(key);
+        EngineLoop.Step();
+        EngineLoop.Release(key);
+        EngineLoop.Step();
+    }
+
+    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+
+    static object Get(object target, string field) => Field(target, field).GetValue(target);
+
+    static System.Reflection.FieldInfo Field(object target, string field) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+}
