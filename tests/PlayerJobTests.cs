@@ -68,6 +68,67 @@ public class PlayerJobTests : TestBase
         }
     }
 
+    // Taken items stack in the hand; Q throws the current one (45° up, 3 m/s whatever its mass), F
+    // shows where it would go and a click puts it there on the 5 cm grid.
+    [Fact]
+    public void ItemsAreTakenThrownAndPutOnTheGrid()
+    {
+        Prefab(1);
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        var a = Take(scene, scene.loader.CreateItem(1));
+        var b = Take(scene, scene.loader.CreateItem(1));
+        Assert.Equal(b, scene.player.GetCurrentItem());
+        b.GetComponent<Rigidbody>().mass = 7;
+        Tap(Controls.Throw);
+        Assert.Null(b.transform.parent);
+        Assert.Equal(3 * Mathf.Sin(Mathf.PI / 4), b.GetComponent<Rigidbody>().velocity.y, 3);
+        Assert.Equal(3 * Mathf.Sin(Mathf.PI / 4), b.GetComponent<Rigidbody>().velocity.z, 3);
+        EngineLoop.Run(0.5f);
+        Assert.Equal(a, scene.player.GetCurrentItem());
+        scene.LookAt(Table(new Vector3(0.33f, 0, 1.2f)));
+        var cam = scene.player.cam.transform;
+        var hit = cam.position + cam.forward * ((cam.position.y - 0.5f) / -cam.forward.y);
+        Tap(Controls.PutMode);
+        EngineLoop.Step();
+        Tap(Controls.MouseHit);
+        EngineLoop.Run(0.5f);
+        Assert.Null(a.transform.parent);
+        Assert.Null(scene.player.GetCurrentItem());
+        var pos = a.transform.position;
+        Assert.Equal(new Vector3(Mathf.Round(hit.x * 20) / 20, 0.5f + a.yUp, Mathf.Round(hit.z * 20) / 20), pos);
+        GameScene.AssertNoErrors();
+    }
+
+    // Five items fill the hand; a basket taken up carries the items inside it up to 0.027 m³ each.
+    [Fact]
+    public void TheHandHoldsFiveItemsAndABasketOnlySmallOnes()
+    {
+        Prefab(1);
+        Prefab(2, 0.4f);
+        Prefab(3, 0.2f, true);
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        for (int i = 0; i < 5; i++) Take(scene, scene.loader.CreateItem(1));
+        var sixth = Take(scene, scene.loader.CreateItem(1));
+        Assert.Null(sixth.transform.parent);
+        Assert.Equal(5, scene.player.itemholder.childCount);
+        for (int i = 0; i < 5; i++) Tap(Controls.Throw);
+        var basket = scene.loader.CreateItem(3);
+        basket.transform.localScale = Vector3.one * 3;
+        var small = scene.loader.CreateItem(1);
+        var big = scene.loader.CreateItem(2);
+        small.transform.position = big.transform.position = basket.transform.position = new Vector3(0, 0, 1.5f);
+        scene.LookAt(basket);
+        EngineLoop.Step();
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.6f);
+        Assert.Equal(basket, scene.player.GetCurrentItem());
+        Assert.Equal(basket.transform, small.transform.parent);
+        Assert.Null(big.transform.parent);
+        GameScene.AssertNoErrors();
+    }
+
     static void Tap(KeyCode key)
     {
         EngineLoop.Press(key);
@@ -92,6 +153,51 @@ public class PlayerJobTests : TestBase
         var s = floor.gameObject.AddComponent<Surface>();
         s.surface = type;
         return s;
+    }
+
+    // The game scene with the player on its own layer, which the look and put rays leave out.
+    static GameScene Build()
+    {
+        var scene = GameScene.Build();
+        scene.player.gameObject.layer = CachedLayers.player;
+        return scene;
+    }
+
+    // An item prefab with a material, as the put preview copies its texture.
+    // A basket holds what lies inside its mesh.
+    static Item Prefab(int id, float size = 0.2f, bool basket = false)
+    {
+        var item = GameScene.Item(id);
+        item.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        var mesh = item.GetComponent<MeshFilter>().sharedMesh;
+        mesh.vertices = mesh.vertices.Select(v => v * (size / 0.2f)).ToArray();
+        mesh.RecalculateBounds();
+        item.GetComponent<BoxCollider>().size = Vector3.one * size;
+        if (basket)
+        {
+            var b = item.gameObject.AddComponent<Basket>();
+            b.rend = item.GetComponent<MeshRenderer>();
+            b.rootT = item.transform;
+        }
+        return item;
+    }
+
+    // A 1 m box with its top at 0.5 m.
+    static MeshRenderer Table(Vector3 position)
+    {
+        var table = Scenery.Box("table", Vector3.one, position);
+        table.gameObject.AddComponent<BoxCollider>();
+        return table;
+    }
+
+    // Looks at the item 1.5 m ahead and takes it into the hand.
+    static Item Take(GameScene scene, Item item)
+    {
+        Ahead(scene, item, 1.5f);
+        EngineLoop.Step();
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.6f);
+        return item;
     }
 
     // Puts the object on the camera's line of sight, dist metres ahead.
