@@ -57,7 +57,7 @@ public class BookRead : CommandReceiver
     /// </summary>
     private void StartRead()
     {
-        Stats stat = base.GetComponentInParent<Stats>();
+        Stats stat = Sing<Stats>.get;
         if (animer.isPlaying || !stat.AllowRead(this, true))
         {
             return;

@@ -129,6 +129,35 @@ public class PlayerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Food in the hand is eaten with the left button and used up; a book is read with it; holding
+    // P relieves the toilet need (missing the toilet spoils the mood).
+    [Fact]
+    public void EatingReadingAndPeeingChangeTheNeeds()
+    {
+        Food(4, 1, 0.3f);
+        Book(5, 7);
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        scene.stats.SetValNT(1, 0.5f);
+        var food = Take(scene, scene.loader.CreateItem(4));
+        Tap(Controls.MouseHit);
+        EngineLoop.Run(3);
+        Assert.True(food == null);
+        Assert.Equal(0.8f, scene.stats.hungry, 2);
+        Assert.Equal(0.3f, scene.stats.eated, 3);
+        Take(scene, scene.loader.CreateItem(5));
+        Tap(Controls.MouseHit);
+        EngineLoop.Run(2.2f);
+        Assert.Equal(scene.stats.eruditionPerRead, scene.stats.erudition);
+        Assert.Equal(Language.ReadSentence(281), scene.errors.GetComponent<Text>().text);
+        scene.stats.SetValNT(3, 0.2f);
+        EngineLoop.Press(Controls.Piss);
+        EngineLoop.Run(4.2f);
+        Assert.True(scene.stats.toilet > 0.95f);
+        Assert.Equal(0.6f, scene.stats.smile, 1);
+        GameScene.AssertNoErrors();
+    }
+
     static void Tap(KeyCode key)
     {
         EngineLoop.Press(key);
@@ -188,6 +217,23 @@ public class PlayerJobTests : TestBase
         var table = Scenery.Box("table", Vector3.one, position);
         table.gameObject.AddComponent<BoxCollider>();
         return table;
+    }
+
+    // Food that replenishes need index by val.
+    static Eatable Food(int id, int index, float val)
+    {
+        var food = Prefab(id).gameObject.AddComponent<Eatable>();
+        food.stat = new[] { new Eatable.Stat { index = index, val = val } };
+        return food;
+    }
+
+    // A book whose reading animation lasts 2 s.
+    static BookRead Book(int id, int name)
+    {
+        var book = Prefab(id).gameObject.AddComponent<BookRead>();
+        book.clip = new AnimationClip { length = 2 };
+        book.bookName = name;
+        return book;
     }
 
     // Looks at the item 1.5 m ahead and takes it into the hand.
