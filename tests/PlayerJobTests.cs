@@ -149,7 +149,7 @@ public class PlayerJobTests : TestBase
         Tap(Controls.MouseHit);
         EngineLoop.Run(2.2f);
         Assert.Equal(scene.stats.eruditionPerRead, scene.stats.erudition);
-        Assert.Equal(Language.ReadSentence(281), scene.errors.GetComponent<Text>().text);
+        Assert.Contains(scene.errors.GetComponent<Text>().text, Phrases(281));
         scene.stats.SetValNT(3, 0.2f);
         EngineLoop.Press(Controls.Piss);
         EngineLoop.Run(4.2f);
@@ -157,6 +157,39 @@ public class PlayerJobTests : TestBase
         Assert.Equal(0.6f, scene.stats.smile, 1);
         GameScene.AssertNoErrors();
     }
+
+    // A second reading of a book on the same day is refused with sentence 278; the next day the
+    // book reads again.
+    [Fact]
+    public void ABookIsReadOnceADay()
+    {
+        Book(5, 7);
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        Take(scene, scene.loader.CreateItem(5));
+        var text = scene.errors.GetComponent<Text>();
+        Read(281);
+        Read(278);
+        Assert.Equal(scene.stats.eruditionPerRead, scene.stats.erudition);
+        Time.fixedDeltaTime = 0.2f;
+        EngineLoop.RunUntil(() => scene.day.GetDay() == 1, 1700, 1);
+        Read(281);
+        Assert.Equal(2 * scene.stats.eruditionPerRead, scene.stats.erudition);
+        GameScene.AssertNoErrors();
+
+        void Read(int sentence)
+        {
+            EngineLoop.Run(2.5f);
+            Tap(Controls.MouseHit);
+            EngineLoop.Run(2.2f);
+            Assert.Contains(text.text, Phrases(sentence));
+        }
+    }
+
+    // The phrases a sentence code may show (ReadSentence picks one of them).
+    static System.Collections.Generic.List<string> Phrases(int code) =>
+        ((System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<string>>)typeof(Language)
+            .GetField("words", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))[code];
 
     static void Tap(KeyCode key)
     {
