@@ -186,6 +186,49 @@ public class PlayerJobTests : TestBase
         }
     }
 
+    // Escape pauses the game behind the exit menu: time stops, the cursor is free and the blur fades
+    // in on unscaled time; Escape again resumes and fades it out.
+    [Fact]
+    public void EscapePausesBehindABlurAndResumes()
+    {
+        var scene = Build();
+        Tap(KeyCode.Escape);
+        Assert.True(scene.exitMenu.gameObject.activeSelf);
+        Assert.Equal(0, Time.timeScale);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        EngineLoop.Step(0.1f);
+        Assert.Equal(0.5f, GaussianBlur.intensity, 2);
+        EngineLoop.Step(0.1f);
+        Assert.Equal(1, GaussianBlur.intensity);
+        Tap(KeyCode.Escape);
+        Assert.False(scene.exitMenu.gameObject.activeSelf);
+        Assert.Equal(1, Time.timeScale);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        EngineLoop.Run(0.25f);
+        Assert.Equal(0, GaussianBlur.intensity);
+        GameScene.AssertNoErrors();
+    }
+
+    // With the settings open from the pause menu, Escape closes the settings first and only the
+    // next one the menu.
+    [Fact]
+    public void EscapeClosesTheSettingsBeforeThePauseMenu()
+    {
+        var scene = Build();
+        Tap(KeyCode.Escape);
+        var settings = scene.exitMenu.GetComponentInChildren<GameSettings>(true).gameObject;
+        GameScene.Click(scene.exitMenu.GetChild(1).gameObject);
+        Assert.True(settings.activeSelf);
+        Tap(KeyCode.Escape);
+        Assert.False(settings.activeSelf);
+        Assert.True(scene.exitMenu.gameObject.activeSelf && scene.exitMenu.GetChild(0).gameObject.activeSelf);
+        Assert.Equal(0, Time.timeScale);
+        Tap(KeyCode.Escape);
+        Assert.False(scene.exitMenu.gameObject.activeSelf);
+        Assert.Equal(1, Time.timeScale);
+        GameScene.AssertNoErrors();
+    }
+
     // The phrases a sentence code may show (ReadSentence picks one of them).
     static System.Collections.Generic.List<string> Phrases(int code) =>
         ((System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<string>>)typeof(Language)
