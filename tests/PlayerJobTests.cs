@@ -229,6 +229,61 @@ public class PlayerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Interact opens and closes a door, pushes a jointed door open and shut (its hinge swapped for a
+    // fixed joint when shut), and presses a button that toggles its target.
+    [Fact]
+    public void InteractOpensDoorsAndPressesButtons()
+    {
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        var door = Door(scene);
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.4f);
+        Assert.False(door.isclosed);
+        Assert.Equal(90, door.transform.localEulerAngles.y, 1);
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.4f);
+        Assert.True(door.isclosed && door.actuallyClosed);
+        Object.DestroyImmediate(door.gameObject);
+
+        var dynamicDoor = JointDoor(scene);
+        var rb = dynamicDoor.GetComponent<Rigidbody>();
+        EngineLoop.Step();
+        Assert.NotNull(rb.GetComponent<FixedJoint>());
+        Tap(Controls.Interact);
+        Assert.True(dynamicDoor.opened);
+        Assert.True(rb.GetComponent<FixedJoint>() == null && rb.velocity.z > 0);
+        Tap(Controls.Interact);
+        EngineLoop.Step();
+        Assert.False(dynamicDoor.opened);
+        Assert.True(rb.GetComponent<HingeJoint>() == null && rb.GetComponent<FixedJoint>() != null);
+        Object.DestroyImmediate(dynamicDoor.gameObject);
+
+        var lamp = Add<Light>("lamp");
+        LampButton(scene, lamp);
+        EngineLoop.Step();
+        Tap(Controls.Interact);
+        Assert.False(lamp.enabled);
+        Tap(Controls.Interact);
+        Assert.True(lamp.enabled);
+        GameScene.AssertNoErrors();
+    }
+
+    // An opened door closes itself 2.5 s after it finished opening, and not before.
+    [Fact]
+    public void ADoorClosesItselfAfterTwoAndAHalfSeconds()
+    {
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        var door = Door(scene);
+        Tap(Controls.Interact);
+        EngineLoop.Run(2.8f);
+        Assert.False(door.isclosed);
+        EngineLoop.Run(0.5f);
+        Assert.True(door.isclosed && door.actuallyClosed);
+        GameScene.AssertNoErrors();
+    }
+
     // The phrases a sentence code may show (ReadSentence picks one of them).
     static System.Collections.Generic.List<string> Phrases(int code) =>
         ((System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<string>>)typeof(Language)
@@ -310,6 +365,47 @@ public class PlayerJobTests : TestBase
         book.clip = new AnimationClip { length = 2 };
         book.bookName = name;
         return book;
+    }
+
+    // A door 1.2 m ahead that swings 90° in 0.35 s.
+    static Door Door(GameScene scene)
+    {
+        var door = Ahead(scene, Scenery.Box("door", new Vector3(1, 2, 0.1f), Vector3.zero).gameObject.AddComponent<Door>(), 1.2f);
+        door.gameObject.AddComponent<BoxCollider>();
+        door.openrt = new Vector3(0, 90, 0);
+        door.rotateAxis = Vector3.up;
+        door.animCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        door.onopen = new UnityEngine.Events.UnityEvent();
+        door.onclose = new UnityEngine.Events.UnityEvent();
+        EngineLoop.Step();
+        return door;
+    }
+
+    // A door on a hinge joint with its rigidbody, 1.2 m ahead.
+    static DynamicDoor JointDoor(GameScene scene)
+    {
+        var door = Ahead(scene, Scenery.Box("door", new Vector3(1, 2, 0.1f), Vector3.zero).gameObject.AddComponent<DynamicDoor>(), 1.2f);
+        door.gameObject.AddComponent<BoxCollider>();
+        var rb = door.gameObject.AddComponent<Rigidbody>();
+        door.gameObject.AddComponent<HingeJoint>();
+        door.onOpen = new UnityEngine.Events.UnityEvent();
+        door.onClose = new UnityEngine.Events.UnityEvent();
+        typeof(DynamicDoor).GetField("rb", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(door, rb);
+        return door;
+    }
+
+    // A button 1.2 m ahead whose press toggles the lamp, the state it shows.
+    static Button LampButton(GameScene scene, Light lamp)
+    {
+        var button = Ahead(scene, Scenery.Box("button", Vector3.one * 0.1f, Vector3.zero).gameObject.AddComponent<Button>(), 1.2f);
+        button.gameObject.AddComponent<BoxCollider>();
+        button.gameObject.AddComponent<AudioSource>();
+        button.target = lamp;
+        button.stateMethod = "get_enabled";
+        button.OnPress = new UnityEngine.Events.UnityEvent();
+        button.OnPress.AddListener(() => lamp.enabled = !lamp.enabled);
+        return button;
     }
 
     // Looks at the item 1.5 m ahead and takes it into the hand.
