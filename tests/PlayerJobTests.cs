@@ -284,6 +284,37 @@ public class PlayerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Keys 1, 2 and 3 bring up the phone (the player stops), the wallet and the card with their
+    // money; the same key again puts it away. Paused, the keys do nothing.
+    [Fact]
+    public void TheQuickMenuShowsThePhoneTheWalletAndTheCard()
+    {
+        var scene = Build();
+        var lm = scene.leftMenu;
+        Tap(KeyCode.Alpha1);
+        EngineLoop.Run(0.5f);
+        Assert.Equal("Phone", lm.text.text);
+        Assert.True(lm.lefth_t.GetChild(0).gameObject.activeSelf);
+        Assert.True(scene.player.busier.IsBusy(ItemBusy.Phone));
+        Tap(KeyCode.Alpha2);
+        EngineLoop.Run(1);
+        Assert.Equal("400$", lm.text.text);
+        Assert.False(scene.player.busier.IsBusy(ItemBusy.Phone));
+        Assert.True(!lm.lefth_t.GetChild(0).gameObject.activeSelf && lm.lefth_t.GetChild(1).gameObject.activeSelf);
+        Tap(KeyCode.Alpha3);
+        EngineLoop.Run(1);
+        Assert.Equal("0$", lm.text.text);
+        Tap(KeyCode.Alpha3);
+        EngineLoop.Run(1);
+        Assert.Equal(0, lm.leftholder.fillAmount);
+        Assert.False(lm.lefth_t.GetChild(2).gameObject.activeSelf);
+        Tap(KeyCode.Escape);
+        Tap(KeyCode.Alpha1);
+        EngineLoop.Run(0.5f);
+        Assert.False(lm.lefth_t.GetChild(0).gameObject.activeSelf);
+        GameScene.AssertNoErrors();
+    }
+
     // The phrases a sentence code may show (ReadSentence picks one of them).
     static System.Collections.Generic.List<string> Phrases(int code) =>
         ((System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<string>>)typeof(Language)
