@@ -315,6 +315,43 @@ public class PlayerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A day lasts 2100 s: night comes at 1050 s (the moon lights, the street lights go on), the
+    // next day starts at 06:00 with the date moved on, DayNightChange and IDay.DayUpdate telling it.
+    [Fact]
+    public void DayAndNightTakeTurnsEvery2100Seconds()
+    {
+        var scene = Build();
+        var changes = new System.Collections.Generic.List<bool>();
+        scene.day.DayNightChange += changes.Add;
+        var days = new Days();
+        scene.day.RegisterSelf(days);
+        var lights = Add<StreetLightManager>("streetlights");
+        lights.arrange = false;
+        lights.pivot = Scenery.Box("lamp", Vector3.one, Vector3.zero).transform;
+        lights.emitMats = new[] { new Material(Shader.Find("Standard")) };
+        string date = scene.day.sData.sData;
+        Time.fixedDeltaTime = 0.2f;
+        EngineLoop.RunUntil(() => scene.day.relativeTime > 0.5f, 600, 1);
+        EngineLoop.Run(0.1f);
+        Assert.Equal(new[] { true, false }, changes);
+        Assert.True(scene.day.moonlight.enabled && !scene.day.dirlight.enabled);
+        Assert.True(lights.gameObject.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => scene.day.GetDay() == 1, 1100, 1));
+        Assert.Equal("06:00", scene.day.sTime.sTime);
+        Assert.NotEqual(date, scene.day.sData.sData);
+        Assert.Equal(new[] { 1 }, days.updates);
+        EngineLoop.Run(1);
+        Assert.Equal(new[] { true, false, true }, changes);
+        Assert.False(lights.gameObject.activeSelf);
+        GameScene.AssertNoErrors();
+    }
+
+    class Days : IDay
+    {
+        public readonly System.Collections.Generic.List<int> updates = new System.Collections.Generic.List<int>();
+        public void DayUpdate(int day) => updates.Add(day);
+    }
+
     // The phrases a sentence code may show (ReadSentence picks one of them).
     static System.Collections.Generic.List<string> Phrases(int code) =>
         ((System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<string>>)typeof(Language)
