@@ -365,12 +365,14 @@ public class PlayerJobTests : TestBase
     }
 
     // The frame time the player's real clock (TrueTime) reads: 60 frames a second, as EngineLoop steps.
+    // The clock and the blur are static: the tests after these find them as they were.
     public PlayerJobTests() => TrueTime.deltaTime = 1f / 60;
 
     public override void Dispose()
     {
         base.Dispose();
         TrueTime.deltaTime = 0;
+        GaussianBlur.SetIntensity(0, 0);
     }
 
     // Ground under the player's feet (the controller's bottom is 1 m below its position).
