@@ -1,0 +1,191 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The car (issue 16) in the game scene: its doors and salon, the starter, driving, lights, the
+// dashboard, cargo, saving; the trailer and the lift jack; the wheels' ground contact (issue 8).
+public class CarJobTests : TestBase
+{
+    [Fact]
+    public void ThePlayerEntersByAnOpenDoorTakesTheSeatAndLeavesByADoor()
+    {
+        var car = Car.Build();
+        var scene = GameScene.Build();
+        var pl = scene.player;
+        Teleport(pl, new Vector3(-2.2f, 1, 0));
+        pl.transform.rotation = Quaternion.Euler(0, 90, 0);
+        EngineLoop.Press(KeyCode.W);
+        EngineLoop.Run(0.3f);
+        EngineLoop.Release(KeyCode.W);
+        EngineLoop.Run(0.3f);
+        Assert.False(pl.busier.IsBusy(ItemBusy.Salon));
+        scene.LookAt(car.door);
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.5f);
+        Assert.False(car.door.actuallyClosed);
+        EngineLoop.Press(KeyCode.W);
+        EngineLoop.Run(0.2f);
+        EngineLoop.Release(KeyCode.W);
+        Assert.True(pl.busier.IsBusy(ItemBusy.Salon));
+        Assert.Equal(car.salon.transform, pl.transform.parent);
+        EngineLoop.Run(0.5f);
+        Tap(Controls.EnterCar);
+        EngineLoop.Run(0.2f);
+        Assert.True(car.salon.saddled && pl.busier.IsBusy(ItemBusy.Driving));
+        Tap(Controls.EnterCar);
+        EngineLoop.Run(0.2f);
+        Assert.False(car.salon.saddled || pl.busier.IsBusy(ItemBusy.Driving));
+        EngineLoop.Press(KeyCode.A);
+        Assert.True(EngineLoop.RunUntil(() => !pl.busier.IsBusy(ItemBusy.Salon), 2));
+        Assert.Null(pl.transform.parent);
+        Assert.Equal(car.salon.left.exitPoint.position + Vector3.up, pl.transform.position);
+        GameScene.AssertNoErrors();
+    }
+
+    static void Tap(KeyCode key)
+    {
+        EngineLoop.Press(key);
+        EngineLoop.Step();
+        EngineLoop.Release(key);
+    }
+
+    // The player's body is not in the way of its own look ray (layer 2, Ignore Raycast, which the
+    // look and wheel rays leave out).
+    static void Teleport(Player pl, Vector3 pos)
+    {
+        pl.gameObject.layer = 2;
+        pl.controller.enabled = false;
+        pl.transform.position = pos;
+        pl.controller.enabled = true;
+    }
+
+    // A car as the scene holds it, standing on the ground with its nose to +z: two side entrances
+    // (the left door opens, the right one stays shut), the seat, the starter ahead of the driver's
+    // eyes, four raycast wheels (soft springs and strong gears, as nothing is simulated), the
+    // fluids, a battery, the lights, the dashboard and the trunk.
+    class Car
+    {
+        public ScrCarController ctl;
+        public CarSalon salon;
+        public CarStarter starter;
+        public Door door;
+        public CarBattery battery;
+        public CarDashboard dash;
+        public ScrWheel[] wheels;
+        public BoxCollider trunk;
+
+        public static Car Build(bool battery = true)
+        {
+            var ground = Add<BoxCollider>("ground");
+            ground.transform.position = new Vector3(0, -0.5f, 0);
+            ground.size = new Vector3(60, 1, 60);
+            var c = new Car();
+            var root = new GameObject("car");
+            root.SetActive(false);
+            root.transform.position = new Vector3(0, 0.5f, 0);
+            root.AddComponent<Rigidbody>().mass = 1000;
+            var ctl = c.ctl = root.AddComponent<ScrCarController>();
+            var tech = Tech(root.transform, 7, -1);
+            ctl.engineShake = root.AddComponent<Animator>();
+            c.salon = root.AddComponent<CarSalon>();
+            c.salon.inout = c.salon.inCurve = c.salon.outCurve = AnimationCurve.Linear(0, 0, 1, 1);
+            c.salon.enterSeat = Part<Transform>("seat", root.transform, new Vector3(-0.4f, 0.6f, 0));
+            c.door = Door(root.transform, -1, true);
+            c.salon.left = Entrance(root.transform, -1, c.door);
+            c.salon.right = Entrance(root.transform, 1, Door(root.transform, 1, false));
+            c.starter = Part<CarStarter>("starter", root.transform, new Vector3(-0.4f, 2.2f, 0.8f));
+            c.starter.gameObject.AddComponent<AudioSource>();
+            c.starter.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+            c.starter.FlushProcess = new AudioClip { length = 0.5f };
+            c.wheels = new[] { -1, 1 }.SelectMany(z => new[] { -1, 1 }.Select(x => Wheel(root.transform, x, z))).ToArray();
+            ctl.front = c.wheels.Where(w => w.transform.localPosition.z > 0).ToArray();
+            ctl.rear = ctl.torqued = c.wheels.Except(ctl.front).ToArray();
+            ctl.front[0].wheelFrontLeft = ctl.front[1].wheelFrontRight = true;
+            ctl.wheelBase = 2.6f;
+            ctl.rearTrack = 1.6f;
+            ctl.turnRadius = 5;
+            ctl.gearForce = Enumerable.Repeat(20000f, 6).ToArray();
+            ctl.engineRoar = AnimationCurve.Linear(0, 1, 1, 1);
+            ctl.brakeCurve = AnimationCurve.Linear(0, 40000, 1, 40000);
+            ctl.fuel = Fluid(root.transform, "fuel", 40);
+            ctl.motorOil = Fluid(root.transform, "oil", 10);
+            ctl.tosol = Fluid(root.transform, "tosol", 10);
+            if (battery) c.battery = Tech(Part<Transform>("battery", root.transform, new Vector3(0, 0.6f, 1.6f)), 0, 7).gameObject.AddComponent<CarBattery>();
+            ctl.exhaustParticle = Part<ParticleSystem>("exhaust", root.transform, Vector3.zero);
+            ctl.motorSmoke = Part<ParticleSystem>("smoke", root.transform, Vector3.zero);
+            var sounds = typeof(ScrCarController).GetFields().Where(f => f.FieldType == typeof(AudioSource));
+            foreach (var f in sounds) f.SetValue(ctl, Part<AudioSource>(f.Name, root.transform, Vector3.zero));
+            ctl.knocks = new AudioClip[0];
+            ctl.backviews = new Camera[0];
+            ctl.lefthd = Headlight(root.transform, -1);
+            ctl.righthd = Headlight(root.transform, 1);
+            var glass = Part<MeshRenderer>("headlights", root.transform, Vector3.zero);
+            glass.sharedMaterials = new[] { new Material(Shader.Find("lamp")), new Material(Shader.Find("glow")) };
+            ctl.emitters = new[] { glass };
+            ctl.steeringWheel = Part<Transform>("steeringWheel", root.transform, new Vector3(-0.4f, 1.6f, 0.5f));
+            c.trunk = Part<BoxCollider>("trunk", root.transform, new Vector3(0, 0.8f, -1.8f));
+            c.trunk.size = new Vector3(1.4f, 0.8f, 0.8f);
+            c.trunk.isTrigger = true;
+            ctl.trBoxes = new[] { new TransportBox { collid = c.trunk } };
+            c.dash = root.AddComponent<CarDashboard>();
+            var arrows = new[] { "speed", "fuel", "oil", "time", "temp" }.Select(n => Part<Transform>(n, root.transform, Vector3.zero)).ToArray();
+            (c.dash.speedarrow, c.dash.fuelarrow, c.dash.oilarrow, c.dash.timearrow, c.dash.temparrow) = (arrows[0], arrows[1], arrows[2], arrows[3], arrows[4]);
+            root.SetActive(true);
+            return c;
+        }
+
+        static T Part<T>(string name, Transform parent, Vector3 pos) where T : Component
+        {
+            var t = Add<T>(name, parent);
+            t.transform.localPosition = pos;
+            return t;
+        }
+
+        static TechnicItem Tech(Transform t, int code, int parentcode)
+        {
+            var tech = t.gameObject.AddComponent<TechnicItem>();
+            (tech.notitem, tech.code, tech.parentcode, tech.mats) = (true, code, parentcode, new Material[0]);
+            return tech;
+        }
+
+        static Door Door(Transform car, int side, bool opens)
+        {
+            var door = Part<Door>(side < 0 ? "leftDoor" : "rightDoor", car, new Vector3(side, 1, 0));
+            door.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.05f, 1, 1);
+            (door.openrt, door.rotateAxis, door.closeauto, door.animCurve) = (new Vector3(0, opens ? -80 : 0, 0), Vector3.up, false, AnimationCurve.Linear(0, 0, 1, 1));
+            (door.onopen, door.onclose) = (new UnityEngine.Events.UnityEvent(), new UnityEngine.Events.UnityEvent());
+            return door;
+        }
+
+        static CarEntrance Entrance(Transform car, int side, Door door)
+        {
+            var e = Part<CarEntrance>(side < 0 ? "left" : "right", car, new Vector3(0.9f * side, 0, 0));
+            (e.door, e.enterVector, e.center, e.radius) = (door, new Vector3(-side, 0, 0), new Vector3(0, 1.5f, 0), 1);
+            e.exitPoint = Part<Transform>("exit", e.transform, new Vector3(0.9f * side, -0.5f, 0));
+            return e;
+        }
+
+        static ScrWheel Wheel(Transform car, int x, int z)
+        {
+            var w = Part<ScrWheel>("wheel" + x + z, car, new Vector3(0.8f * x, 0, 1.3f * z));
+            (w.restLength, w.springTravel, w.springStiffness, w.wheelRadius) = (0.3f, 0.2f, 1, 0.3f);
+            w.origWheel = Part<Transform>("mesh", w.transform, Vector3.zero);
+            return w;
+        }
+
+        static Fillable Fluid(Transform car, string name, float max)
+        {
+            var f = Part<Fillable>(name, car, Vector3.zero);
+            f.maxCapacity = max;
+            return f;
+        }
+
+        static ScrCarController.CarLightning Headlight(Transform car, int side) => new ScrCarController.CarLightning
+        {
+            light = Part<Light>("headlight" + side, car, new Vector3(0.6f * side, 0.5f, 2)),
+            volume = Part<VolumeLightInstance>("cone" + side, car, new Vector3(0.6f * side, 0.5f, 2.5f)),
+            maxIntensity = 2
+        };
+    }
+}
