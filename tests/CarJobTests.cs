@@ -43,6 +43,80 @@ public class CarJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Cranking lasts (wear-rounded eighths of charge missing + 2) starter-clip lengths: 3 s at half
+    // wear; letting go of the key starts the count again.
+    [Fact]
+    public void TheStarterCranksForATimeSetByTheBatteryThenStartsAndStopsTheEngine()
+    {
+        var car = Car.Build();
+        var scene = Seat(car);
+        car.battery.GetComponent<TechnicItem>().SetWearTearExtern(0.5f);
+        EngineLoop.Press(Controls.Interact);
+        EngineLoop.Run(2f);
+        EngineLoop.Release(Controls.Interact);
+        EngineLoop.Step();
+        EngineLoop.Press(Controls.Interact);
+        EngineLoop.Run(2.9f);
+        Assert.False(car.ctl.isWorking);
+        EngineLoop.Run(0.2f);
+        EngineLoop.Release(Controls.Interact);
+        Assert.True(car.ctl.isWorking);
+        Assert.True(car.ctl.engineShake.enabled);
+        Tap(Controls.Interact);
+        Assert.False(car.ctl.isWorking);
+        GameScene.AssertNoErrors();
+    }
+
+    [Fact]
+    public void WithoutABatteryTheStarterTellsSo()
+    {
+        var car = Car.Build(battery: false);
+        var scene = Seat(car);
+        Assert.False(Crank(car, 5));
+        Assert.False(car.ctl.isWorking);
+        Assert.Equal(Language.ReadSentence(8808), scene.errors.GetComponent<Text>().text);
+        GameScene.AssertNoErrors();
+    }
+
+    [Fact]
+    public void AWeakBatteryOrAnEmptyTankNeverStartsTheEngine()
+    {
+        var car = Car.Build();
+        Seat(car);
+        car.battery.GetComponent<TechnicItem>().SetWearTearExtern(0.15f);
+        Assert.True(Crank(car, 20));
+        Assert.False(car.ctl.isWorking);
+        car.battery.GetComponent<TechnicItem>().SetWearTearExtern(1);
+        car.ctl.fuel.Use(40);
+        Assert.True(Crank(car, 20));
+        Assert.False(car.ctl.isWorking);
+        GameScene.AssertNoErrors();
+    }
+
+    // Holds the key on the starter; true when it is still cranking at the end.
+    static bool Crank(Car car, float seconds)
+    {
+        EngineLoop.Press(Controls.Interact);
+        EngineLoop.Run(seconds, 0.1f);
+        bool cranking = car.starter.GetComponent<AudioSource>().clip == car.starter.FlushProcess;
+        EngineLoop.Release(Controls.Interact);
+        EngineLoop.Step();
+        return cranking;
+    }
+
+    // The game scene with the car, its driver in the seat looking ahead (at the starter).
+    static GameScene Seat(Car car)
+    {
+        var scene = GameScene.Build();
+        scene.player.gameObject.layer = 2;
+        scene.player.EnterCar(car.salon, car.salon.left);
+        EngineLoop.Run(0.5f);
+        Tap(Controls.EnterCar);
+        EngineLoop.Run(0.6f);
+        Assert.True(car.salon.saddled);
+        return scene;
+    }
+
     static void Tap(KeyCode key)
     {
         EngineLoop.Press(key);
