@@ -1,4 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text;
+using Club.Saves;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -93,6 +97,145 @@ public class CarJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Throttle drives the rear wheels and the gearbox shifts up by itself; the steering wheel turns
+    // the front wheels, the inner one more (Ackermann); the brake slows the car. Fuel, oil and
+    // coolant are used, and the engine warms up.
+    [Fact]
+    public void DrivingSteersShiftsUpBrakesAndUsesFuelOilAndCoolant()
+    {
+        var car = Car.Build();
+        Seat(car);
+        Crank(car, 1.5f);
+        var c = car.ctl;
+        var rb = c.GetComponent<Rigidbody>();
+        float fuel = c.fuel.currentLitres, oil = c.motorOil.currentLitres, tosol = c.tosol.currentLitres;
+        EngineLoop.SetAxis("SteeringWheel", 1);
+        EngineLoop.Press(KeyCode.W);
+        EngineLoop.Run(6);
+        EngineLoop.Release(KeyCode.W);
+        Assert.InRange(rb.velocity.z, 15, 25);
+        Assert.Equal(1, c.currentGear);
+        Assert.InRange(c.front[0].steerAngle, 20, c.front[1].steerAngle - 5);
+        Assert.Equal(c.front[1].steerAngle, c.front[1].transform.localEulerAngles.y, 2);
+        Assert.Equal(240, c.steeringWheel.localEulerAngles.z, 1);
+        Assert.True(c.fuel.currentLitres < fuel && c.motorOil.currentLitres < oil && c.tosol.currentLitres < tosol);
+        Assert.InRange(c.RelativeTemperature, 0.05f, 0.5f);
+        EngineLoop.SetAxis("SteeringWheel", 0);
+        float speed = rb.velocity.magnitude;
+        EngineLoop.Run(1);
+        Assert.Equal(speed, rb.velocity.magnitude, 0);
+        EngineLoop.Press(KeyCode.Space);
+        EngineLoop.Run(1);
+        Assert.InRange(rb.velocity.magnitude, 1, speed - 5);
+        GameScene.AssertNoErrors();
+    }
+
+    // Without coolant the engine overheats under load and cuts out past 97 %.
+    [Fact]
+    public void ADryRadiatorOverheatsTheEngineUntilItCutsOut()
+    {
+        var car = Car.Build();
+        Seat(car);
+        Crank(car, 1.5f);
+        car.ctl.tosol.Use(10);
+        EngineLoop.Press(KeyCode.W);
+        Assert.True(EngineLoop.RunUntil(() => !car.ctl.isWorking, 120, 0.1f));
+        Assert.InRange(car.ctl.RelativeTemperature, 0.97f, 0.99f);
+        Assert.True(car.ctl.RelativeFuel > 0.1f);
+        GameScene.AssertNoErrors();
+    }
+
+    // The dashboard's light switch turns the headlights on and off; they go out, and stay out,
+    // once the battery is flat.
+    [Fact]
+    public void TheLightSwitchNeedsACharge()
+    {
+        var car = Car.Build();
+        var scene = GameScene.Build();
+        scene.player.gameObject.layer = 2;
+        scene.player.EnterCar(car.salon, car.salon.left);
+        EngineLoop.Run(0.5f);
+        scene.LookAt(car.lights);
+        var hd = car.ctl.lefthd;
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.2f);
+        Assert.True(car.ctl.LightState() && hd.light.enabled && hd.volume.gameObject.activeSelf);
+        Assert.Equal(2, hd.light.intensity);
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.2f);
+        Assert.False(car.ctl.LightState() || hd.light.enabled || hd.volume.gameObject.activeSelf);
+        Tap(Controls.Interact);
+        car.battery.Use(0.98f);
+        EngineLoop.Run(0.2f);
+        Assert.False(car.ctl.LightState() || hd.light.enabled);
+        Tap(Controls.Interact);
+        Assert.False(car.ctl.LightState());
+        GameScene.AssertNoErrors();
+    }
+
+    // The needles turn from 359 degrees by the relative speed, fuel, oil and temperature while the
+    // engine runs and fall back when it stops; the clock hand goes twice round per day.
+    [Fact]
+    public void TheDashboardNeedlesFollowTheCar()
+    {
+        var car = Car.Build();
+        var scene = Seat(car);
+        Crank(car, 1.5f);
+        EngineLoop.Run(4);
+        var (c, d) = (car.ctl, car.dash);
+        Assert.Equal(359 - c.RelativeFuel * 100, d.fuelarrow.localEulerAngles.z, 0);
+        Assert.Equal(259, d.oilarrow.localEulerAngles.z, 0);
+        Assert.Equal(359, d.speedarrow.localEulerAngles.z, 0);
+        Assert.Equal(Mathf.Repeat(-scene.day.relativeTime * 720, 360), d.timearrow.localEulerAngles.z, 0);
+        Tap(Controls.Interact);
+        EngineLoop.Run(2);
+        Assert.Equal(359, d.oilarrow.localEulerAngles.z, 0);
+        GameScene.AssertNoErrors();
+    }
+
+    // Items in the trunk are parented to the car while it is driven, and let go once taken out.
+    [Fact]
+    public void CargoInTheTrunkRidesAlong()
+    {
+        GameScene.Item(1);
+        var car = Car.Build();
+        var scene = Seat(car);
+        var item = scene.loader.CreateItem(1);
+        item.transform.position = car.trunk.transform.position;
+        EngineLoop.Run(0.5f);
+        Assert.Null(item.transform.parent);
+        Crank(car, 1.5f);
+        EngineLoop.Run(0.5f);
+        Assert.Equal(car.ctl.transform, item.transform.parent);
+        item.transform.position += Vector3.up * 3;
+        EngineLoop.Run(1);
+        Assert.Null(item.transform.parent);
+        GameScene.AssertNoErrors();
+    }
+
+    // The fuel, oil and coolant levels are saved with the game and loaded back; a load leaves at
+    // least 2 litres of fuel.
+    [Fact]
+    public void TheLevelsAreSavedAndLoaded()
+    {
+        using var folder = new GameScene.Folder();
+        SceneData.SetTransferData(150, new SceneSaveData { name = "club" });
+        var c = Car.Build().ctl;
+        var scene = GameScene.Build();
+        c.fuel.Use(9);
+        c.motorOil.Use(3);
+        c.tosol.Use(1);
+        scene.saves.Save();
+        var file = File.ReadAllBytes(Path.Combine(folder.root, "Saves", "club.sav"));
+        int head = BitConverter.ToInt32(file, 0);
+        EngineLoop.Reset();
+        SceneData.SetTransferData(150, new SceneSaveData { name = "club", data = Encoding.UTF8.GetString(file, 4 + head, file.Length - 4 - head) });
+        c = Car.Build().ctl;
+        GameScene.Build();
+        Assert.Equal(new[] { 2f, 7, 9 }, new[] { c.fuel, c.motorOil, c.tosol }.Select(f => f.currentLitres));
+        GameScene.AssertNoErrors();
+    }
+
     // Holds the key on the starter; true when it is still cranking at the end.
     static bool Crank(Car car, float seconds)
     {
@@ -148,6 +291,7 @@ public class CarJobTests : TestBase
         public CarDashboard dash;
         public ScrWheel[] wheels;
         public BoxCollider trunk;
+        public Button lights;
 
         public static Car Build(bool battery = true)
         {
@@ -205,6 +349,11 @@ public class CarJobTests : TestBase
             c.dash = root.AddComponent<CarDashboard>();
             var arrows = new[] { "speed", "fuel", "oil", "time", "temp" }.Select(n => Part<Transform>(n, root.transform, Vector3.zero)).ToArray();
             (c.dash.speedarrow, c.dash.fuelarrow, c.dash.oilarrow, c.dash.timearrow, c.dash.temparrow) = (arrows[0], arrows[1], arrows[2], arrows[3], arrows[4]);
+            c.lights = Part<Button>("lightSwitch", root.transform, new Vector3(-0.2f, 1.2f, 0.6f));
+            c.lights.gameObject.AddComponent<AudioSource>();
+            c.lights.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+            (c.lights.target, c.lights.stateMethod, c.lights.OnPress) = (ctl, nameof(ctl.LightState), new UnityEngine.Events.UnityEvent());
+            c.lights.OnPress.AddListener(() => ctl.Light());
             root.SetActive(true);
             return c;
         }
