@@ -236,6 +236,129 @@ public class CarJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Issue 8: each wheel casts down for the ground: touching it, the spring is compressed and the
+    // wheel pushes the car up; lifted, it hangs at full travel and reports no contact.
+    [Fact]
+    public void TheWheelsReportGroundContact()
+    {
+        var car = Car.Build();
+        GameScene.Build();
+        var rb = car.ctl.GetComponent<Rigidbody>();
+        EngineLoop.Run(0.2f);
+        Assert.All(car.wheels, w => Assert.Equal(1, w.grounded));
+        Assert.All(car.wheels, w => Assert.Equal(-0.2f, w.origWheel.localPosition.y, 4));
+        Assert.True(rb.velocity.y > 0);
+        car.ctl.transform.position += Vector3.up;
+        float vy = rb.velocity.y;
+        EngineLoop.Run(0.2f);
+        Assert.All(car.wheels, w => Assert.Equal(0, w.grounded));
+        Assert.All(car.wheels, w => Assert.Equal(-0.5f, w.origWheel.localPosition.y, 4));
+        Assert.Equal(vy, rb.velocity.y);
+        GameScene.AssertNoErrors();
+    }
+
+    // The jack under the car's jack point: a click raises it a step (of three, 0 to 2) and pushes
+    // the car up, harder the higher it stands; a right click lowers it, and at the bottom it no
+    // longer pushes.
+    [Fact]
+    public void TheLiftJackRaisesAndLowersTheCarInThreeSteps()
+    {
+        var steps = new[] { 0.2f, 0.4f, 0.6f }.Select(h => Scenery.Box("step", new Vector3(0.2f, h, 0.2f), Vector3.zero).GetComponent<MeshFilter>().sharedMesh).ToArray();
+        var prefab = GameScene.Item(2);
+        prefab.castDistance = 4;
+        var jack = prefab.gameObject.AddComponent<LiftJack>();
+        typeof(LiftJack).GetField("meshStates", Private).SetValue(jack, steps);
+        typeof(LiftJack).GetField("liftSounds", Private).SetValue(jack, new[] { new AudioClip(), new AudioClip() });
+        var car = Car.Build();
+        var scene = GameScene.Build();
+        jack = scene.loader.CreateItem(2).GetComponent<LiftJack>();
+        jack.transform.position = new Vector3(-0.45f, 0.1f, 0.8f);
+        Teleport(scene.player, new Vector3(-3.45f, 1, 0.8f));
+        scene.LookAt(jack);
+        var rb = car.ctl.GetComponent<Rigidbody>();
+        EngineLoop.Run(0.2f);
+        var filter = jack.GetComponent<MeshFilter>();
+        float Push(float seconds) { float v = rb.velocity.y; EngineLoop.Run(seconds); return (rb.velocity.y - v) / seconds; }
+        float rest = Push(0.2f);
+        Tap(Controls.MouseHit);
+        Assert.Equal(steps[1], filter.sharedMesh);
+        float low = Push(0.2f) - rest;
+        Tap(Controls.MouseHit);
+        Tap(Controls.MouseHit);
+        Assert.Equal(steps[2], filter.sharedMesh);
+        float high = Push(0.2f) - rest;
+        Assert.InRange(low, 4, 5);
+        Assert.InRange(high, 10, 11);
+        Tap(Controls.MouseRight);
+        Tap(Controls.MouseRight);
+        Tap(Controls.MouseRight);
+        Assert.Equal(steps[0], filter.sharedMesh);
+        Assert.Equal(rest, Push(0.2f), 3);
+        GameScene.AssertNoErrors();
+    }
+
+    // Holding the mouse on the trailer's hitch drags it by a pivot ahead of the player's eyes; the
+    // hitch brought (the stand-in does not pull bodies by joints) within reach of the car's tow
+    // ball hooks the trailer on, and a click on the hitch lets it go.
+    [Fact]
+    public void TheTrailerHitchesToTheCarAndIsReleased()
+    {
+        var car = Car.Build();
+        var trailer = Trailer(new Vector3(0, 0.5f, -6.5f));
+        var scene = GameScene.Build();
+        var hitch = trailer.GetComponentInChildren<TrailerManager>();
+        Teleport(scene.player, new Vector3(-1.5f, 1, -3.9f));
+        scene.LookAt(hitch);
+        EngineLoop.Press(Controls.MouseHit);
+        EngineLoop.Run(0.2f);
+        var drag = trailer.GetComponent<ConfigurableJoint>();
+        Assert.Equal("handpivot", drag.connectedBody.name);
+        Assert.NotEqual(hitch.transform.position, drag.connectedBody.position);
+        Assert.False(trailer.attached);
+        trailer.transform.position += new Vector3(0, 0, 1.35f);
+        scene.LookAt(hitch);
+        EngineLoop.Run(0.2f);
+        EngineLoop.Release(Controls.MouseHit);
+        Assert.True(trailer.attached);
+        var joint = trailer.GetComponent<ConfigurableJoint>();
+        Assert.Equal(car.ctl.GetComponent<Rigidbody>(), joint.connectedBody);
+        Assert.Equal(car.towball.position, hitch.transform.position);
+        scene.LookAt(hitch);
+        EngineLoop.Step();
+        Tap(Controls.MouseHit);
+        EngineLoop.Step();
+        Assert.False(trailer.attached);
+        Assert.Null(trailer.GetComponent<ConfigurableJoint>());
+        GameScene.AssertNoErrors();
+    }
+
+    const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+
+    // A two-wheeled trailer with its cargo box and, 2.6 ahead, the hitch handle.
+    static TrailerBehaviour Trailer(Vector3 pos)
+    {
+        var root = new GameObject("trailer", typeof(Rigidbody), typeof(AudioSource));
+        root.SetActive(false);
+        root.transform.position = pos;
+        var t = root.AddComponent<TrailerBehaviour>();
+        (t.centerOfMass, t.anchor) = (Add<Transform>("center", root.transform), new Vector3(0, 0, 2.6f));
+        var box = Add<BoxCollider>("box", root.transform);
+        (box.size, box.isTrigger) = (new Vector3(1.4f, 0.6f, 2), true);
+        t.checkBox = new TransportBox { collid = box };
+        foreach (int x in new[] { -1, 1 })
+        {
+            var w = Add<TrailerWheel>("wheel" + x, root.transform);
+            w.transform.localPosition = new Vector3(0.8f * x, 0, 0);
+            (w.restLength, w.springTravel, w.springStiffness, w.wheelRadius) = (0.3f, 0.2f, 1, 0.3f);
+            w.origWheel = Add<Transform>("mesh", w.transform);
+        }
+        var hitch = Add<TrailerManager>("hitch", root.transform);
+        hitch.transform.localPosition = t.anchor;
+        hitch.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        root.SetActive(true);
+        return t;
+    }
+
     // Holds the key on the starter; true when it is still cranking at the end.
     static bool Crank(Car car, float seconds)
     {
@@ -292,6 +415,7 @@ public class CarJobTests : TestBase
         public ScrWheel[] wheels;
         public BoxCollider trunk;
         public Button lights;
+        public Transform towball;
 
         public static Car Build(bool battery = true)
         {
@@ -354,6 +478,11 @@ public class CarJobTests : TestBase
             c.lights.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
             (c.lights.target, c.lights.stateMethod, c.lights.OnPress) = (ctl, nameof(ctl.LightState), new UnityEngine.Events.UnityEvent());
             c.lights.OnPress.AddListener(() => ctl.Light());
+            var ball = Part<TrailerAttachable>("towball", root.transform, new Vector3(0, 0, -2.4f));
+            ball.gameObject.AddComponent<SphereCollider>().radius = 0.05f;
+            (ball.attachPivot, ball.rootRb, c.towball) = (ball.transform, root.GetComponent<Rigidbody>(), ball.transform);
+            var lift = Part<BoxCollider>("jackPoint", root.transform, new Vector3(-0.45f, -0.2f, 0.8f));
+            (lift.size, lift.gameObject.layer) = (new Vector3(0.2f, 0.1f, 0.2f), CachedLayers.jackArea);
             root.SetActive(true);
             return c;
         }
