@@ -332,6 +332,75 @@ public class CarJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The floating-origin demo: its start hides the cursor, shows the avatar from behind and spawns
+    // the jaloppy (parked) and the physics building's cubes; then the keys move the world (the
+    // NavRoot) the other way while the avatar stays put, and the mouse turns the avatar. With the
+    // jaloppy made current (the framework's vehicle switch is outside the project), V lowers the
+    // world by one, takes the jaloppy's camera distance and locks the view to turning, and the keys
+    // steer the jaloppy. The viewpoints put the world so the chosen place is around the player.
+    [Fact]
+    public void TheFloatingOriginDemoMovesTheWorldAroundThePlayer()
+    {
+        SimState.state = SimState.SETTLE;
+        var nav = Tagged("world", null, "NavRoot");
+        var building = Tagged("building", nav, "PhysicsBuilding");
+        building.transform.localPosition = new Vector3(20, 0, 40);
+        Tagged("sphere", nav, "AboveBlackSphere").transform.localPosition = new Vector3(-30, 4, 10);
+        var group = Tagged("vehicles", null, "PlayerVehichleGroup");
+        var capsule = Tagged("capsule", Tagged("avatar", group, "Untagged"), "playerCapsule");
+        capsule.AddComponent<Rigidbody>();
+        var cam1 = Tagged("cam", capsule, "CFOMainCam");
+        var cam3 = Tagged("cam3", capsule, "CFO3PCam");
+        EngineLoop.RegisterResource("BounceyCube", new GameObject("cube", typeof(Rigidbody), typeof(BoxCollider)));
+        var jj = new GameObject("jaloppy");
+        var body = Tagged("body", jj, "Untagged");
+        body.AddComponent<Rigidbody>();
+        foreach (var w in new[] { "frontLeftW", "frontRightW", "backLeftW", "backRightW" }) Tagged(w, Tagged("axle", body, "Untagged"), w);
+        EngineLoop.RegisterResource("JauntyJaloppy", jj);
+        Add<CFODemo>();
+        EngineLoop.Step();
+        Assert.True(!Cursor.visible && Cursor.lockState == CursorLockMode.Locked);
+        Assert.True(cam3.activeSelf && !cam1.activeSelf);
+        Assert.Equal(new Vector3(0, 0, -3.5f), cam3.transform.localPosition);
+        var car = group.transform.GetChild(1).gameObject;
+        Assert.False(car.activeSelf);
+        Assert.Equal(4000, building.GetComponentsInChildren<Rigidbody>().Length);
+        Assert.True(building.activeSelf && capsule.GetComponent<Rigidbody>().useGravity);
+        EngineLoop.Run(0.1f);
+        EngineLoop.Press(KeyCode.W);
+        EngineLoop.Run(1, 0.1f);
+        EngineLoop.Release(KeyCode.W);
+        Near(new Vector3(0, 0, -3), nav.transform.position);
+        Near(Vector3.zero, capsule.transform.position);
+        EngineLoop.SetAxis("Mouse X", 90);
+        EngineLoop.Step();
+        Assert.Equal(90, capsule.transform.eulerAngles.y, 3);
+        OC.Vehicles.currentVehicle = new Vehicle();
+        OC.Vehicles.currentVehicle.VehicleInit(car, Animator.StringToHash("JauntyJaloppy"));
+        Tap(KeyCode.V);
+        Near(new Vector3(0, -1, -3), nav.transform.position);
+        Assert.Equal(new Vector3(0, 0.5f, -5.5f), cam3.transform.localPosition);
+        Assert.Equal(SimState.SimStateMachine.PROCESS_IO_H_LOCK, SimState.state);
+        EngineLoop.Press(KeyCode.D);
+        EngineLoop.Run(0.5f);
+        EngineLoop.Release(KeyCode.D);
+        Assert.InRange(car.transform.GetChild(0).localEulerAngles.y, 10, 30);
+        var loc = DemoElements.localAreas.Next();
+        DemoElements.localAreas.ReverseMoveTo(loc);
+        Near(new Vector3(0, -6.5f, 50), nav.transform.position);
+        Assert.Equal(180, capsule.transform.localEulerAngles.y, 3);
+        GameScene.AssertNoErrors();
+    }
+
+    static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, expected + " != " + actual);
+
+    static GameObject Tagged(string name, GameObject parent, string tag)
+    {
+        var go = new GameObject(name) { tag = tag };
+        if (parent != null) go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
     const System.Reflection.BindingFlags Private = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 
     // A two-wheeled trailer with its cargo box and, 2.6 ahead, the hitch handle.
