@@ -15,7 +15,7 @@ public class CarJobTests : TestBase
     public void ThePlayerEntersByAnOpenDoorTakesTheSeatAndLeavesByADoor()
     {
         var car = Car.Build();
-        var scene = GameScene.Build();
+        var scene = Scene();
         var pl = scene.player;
         Teleport(pl, new Vector3(-2.2f, 1, 0));
         pl.transform.rotation = Quaternion.Euler(0, 90, 0);
@@ -53,7 +53,7 @@ public class CarJobTests : TestBase
     public void TheStarterCranksForATimeSetByTheBatteryThenStartsAndStopsTheEngine()
     {
         var car = Car.Build();
-        var scene = Seat(car);
+        Seat(car);
         car.battery.GetComponent<TechnicItem>().SetWearTearExtern(0.5f);
         EngineLoop.Press(Controls.Interact);
         EngineLoop.Run(2f);
@@ -151,8 +151,7 @@ public class CarJobTests : TestBase
     public void TheLightSwitchNeedsACharge()
     {
         var car = Car.Build();
-        var scene = GameScene.Build();
-        scene.player.gameObject.layer = 2;
+        var scene = Scene();
         scene.player.EnterCar(car.salon, car.salon.left);
         EngineLoop.Run(0.5f);
         scene.LookAt(car.lights);
@@ -270,7 +269,7 @@ public class CarJobTests : TestBase
         typeof(LiftJack).GetField("meshStates", Private).SetValue(jack, steps);
         typeof(LiftJack).GetField("liftSounds", Private).SetValue(jack, new[] { new AudioClip(), new AudioClip() });
         var car = Car.Build();
-        var scene = GameScene.Build();
+        var scene = Scene();
         jack = scene.loader.CreateItem(2).GetComponent<LiftJack>();
         jack.transform.position = new Vector3(-0.45f, 0.1f, 0.8f);
         Teleport(scene.player, new Vector3(-3.45f, 1, 0.8f));
@@ -305,7 +304,7 @@ public class CarJobTests : TestBase
     {
         var car = Car.Build();
         var trailer = Trailer(new Vector3(0, 0.5f, -6.5f));
-        var scene = GameScene.Build();
+        var scene = Scene();
         var hitch = trailer.GetComponentInChildren<TrailerManager>();
         Teleport(scene.player, new Vector3(-1.5f, 1, -3.9f));
         scene.LookAt(hitch);
@@ -442,8 +441,7 @@ public class CarJobTests : TestBase
     // The game scene with the car, its driver in the seat looking ahead (at the starter).
     static GameScene Seat(Car car)
     {
-        var scene = GameScene.Build();
-        scene.player.gameObject.layer = 2;
+        var scene = Scene();
         scene.player.EnterCar(car.salon, car.salon.left);
         EngineLoop.Run(0.5f);
         Tap(Controls.EnterCar);
@@ -459,11 +457,17 @@ public class CarJobTests : TestBase
         EngineLoop.Release(key);
     }
 
-    // The player's body is not in the way of its own look ray (layer 2, Ignore Raycast, which the
-    // look and wheel rays leave out).
+    // The game scene, the player's body out of the way of its own look ray (layer 2, Ignore
+    // Raycast, which the look and wheel rays leave out).
+    static GameScene Scene()
+    {
+        var scene = GameScene.Build();
+        scene.player.gameObject.layer = 2;
+        return scene;
+    }
+
     static void Teleport(Player pl, Vector3 pos)
     {
-        pl.gameObject.layer = 2;
         pl.controller.enabled = false;
         pl.transform.position = pos;
         pl.controller.enabled = true;
@@ -497,7 +501,7 @@ public class CarJobTests : TestBase
             root.transform.position = new Vector3(0, 0.5f, 0);
             root.AddComponent<Rigidbody>().mass = 1000;
             var ctl = c.ctl = root.AddComponent<ScrCarController>();
-            var tech = Tech(root.transform, 7, -1);
+            Tech(root.transform, 7, -1);
             ctl.engineShake = root.AddComponent<Animator>();
             c.salon = root.AddComponent<CarSalon>();
             c.salon.inout = c.salon.inCurve = c.salon.outCurve = AnimationCurve.Linear(0, 0, 1, 1);
