@@ -163,13 +163,12 @@ public class ClubJobTests : TestBase
 
     // ---- scene pieces ----
 
-    // The game scene with a club, made first as the scene holds it before the save is read. The player
-    // is on its layer (which the game's casts leave out) with its eyes 1.6 m over the floor.
+    // The game scene with a club, made first as the scene holds it before the save is read, the
+    // player's eyes 1.6 m over the floor.
     static (GameScene, MyClub) Build()
     {
         var club = Club();
         var scene = GameScene.Build();
-        scene.player.gameObject.layer = LayerMask.NameToLayer("Player");
         scene.player.campivot.localPosition = new Vector3(0, 0.6f, 0);
         scene.loader.clubWalls = new[] { Resources.Load<Sprite>("wall0"), Resources.Load<Sprite>("wall1") };
         new GameObject("table", typeof(RectTransform), typeof(TableDescriptor)).transform.SetParent(scene.shower.transform, false);

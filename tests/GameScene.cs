@@ -86,6 +86,7 @@ public class GameScene
         p.source = p.GetComponent<AudioSource>();
         p.walkAnim = p.gameObject.AddComponent<Animator>();
         p.campivot = Add<Transform>("campivot", p.transform);
+        p.gameObject.layer = CachedLayers.player;
         p.campivot.localPosition = new Vector3(0, 1.6f, 0);
         p.cam = Add<Camera>("cam", p.campivot);
         p.itemholder_anim = Add<Animator>("itemholder_anim", p.cam.transform);

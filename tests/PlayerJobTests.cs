@@ -75,7 +75,7 @@ public class PlayerJobTests : TestBase
     {
         Prefab(1);
         Floor(SurfaceType.Wood);
-        var scene = Build();
+        var scene = GameScene.Build();
         var a = Take(scene, scene.loader.CreateItem(1));
         var b = Take(scene, scene.loader.CreateItem(1));
         Assert.Equal(b, scene.player.GetCurrentItem());
@@ -108,7 +108,7 @@ public class PlayerJobTests : TestBase
         Prefab(2, 0.4f);
         Prefab(3, 0.2f, true);
         Floor(SurfaceType.Wood);
-        var scene = Build();
+        var scene = GameScene.Build();
         for (int i = 0; i < 5; i++) Take(scene, scene.loader.CreateItem(1));
         var sixth = Take(scene, scene.loader.CreateItem(1));
         Assert.Null(sixth.transform.parent);
@@ -137,7 +137,7 @@ public class PlayerJobTests : TestBase
         Food(4, 1, 0.3f);
         Book(5, 7);
         Floor(SurfaceType.Wood);
-        var scene = Build();
+        var scene = GameScene.Build();
         scene.stats.SetValNT(1, 0.5f);
         var food = Take(scene, scene.loader.CreateItem(4));
         Tap(Controls.MouseHit);
@@ -165,7 +165,7 @@ public class PlayerJobTests : TestBase
     {
         Book(5, 7);
         Floor(SurfaceType.Wood);
-        var scene = Build();
+        var scene = GameScene.Build();
         Take(scene, scene.loader.CreateItem(5));
         var text = scene.errors.GetComponent<Text>();
         Read(281);
@@ -191,7 +191,7 @@ public class PlayerJobTests : TestBase
     [Fact]
     public void EscapePausesBehindABlurAndResumes()
     {
-        var scene = Build();
+        var scene = GameScene.Build();
         Tap(KeyCode.Escape);
         Assert.True(scene.exitMenu.gameObject.activeSelf);
         Assert.Equal(0, Time.timeScale);
@@ -214,7 +214,7 @@ public class PlayerJobTests : TestBase
     [Fact]
     public void EscapeClosesTheSettingsBeforeThePauseMenu()
     {
-        var scene = Build();
+        var scene = GameScene.Build();
         Tap(KeyCode.Escape);
         var settings = scene.exitMenu.GetComponentInChildren<GameSettings>(true).gameObject;
         GameScene.Click(scene.exitMenu.GetChild(1).gameObject);
@@ -235,7 +235,7 @@ public class PlayerJobTests : TestBase
     public void InteractOpensDoorsAndPressesButtons()
     {
         Floor(SurfaceType.Wood);
-        var scene = Build();
+        var scene = GameScene.Build();
         var door = Door(scene);
         Tap(Controls.Interact);
         EngineLoop.Run(0.4f);
@@ -274,7 +274,7 @@ public class PlayerJobTests : TestBase
     public void ADoorClosesItselfAfterTwoAndAHalfSeconds()
     {
         Floor(SurfaceType.Wood);
-        var scene = Build();
+        var scene = GameScene.Build();
         var door = Door(scene);
         Tap(Controls.Interact);
         EngineLoop.Run(2.8f);
@@ -289,7 +289,7 @@ public class PlayerJobTests : TestBase
     [Fact]
     public void TheQuickMenuShowsThePhoneTheWalletAndTheCard()
     {
-        var scene = Build();
+        var scene = GameScene.Build();
         var lm = scene.leftMenu;
         Tap(KeyCode.Alpha1);
         EngineLoop.Run(0.5f);
@@ -320,7 +320,7 @@ public class PlayerJobTests : TestBase
     [Fact]
     public void DayAndNightTakeTurnsEvery2100Seconds()
     {
-        var scene = Build();
+        var scene = GameScene.Build();
         var changes = new System.Collections.Generic.List<bool>();
         scene.day.DayNightChange += changes.Add;
         var days = new Days();
@@ -385,13 +385,6 @@ public class PlayerJobTests : TestBase
         return s;
     }
 
-    // The game scene with the player on its own layer, which the look and put rays leave out.
-    static GameScene Build()
-    {
-        var scene = GameScene.Build();
-        scene.player.gameObject.layer = CachedLayers.player;
-        return scene;
-    }
 
     // An item prefab with a material, as the put preview copies its texture.
     // A basket holds what lies inside its mesh.
