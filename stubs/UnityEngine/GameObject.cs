@@ -52,6 +52,8 @@ namespace UnityEngine
 
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && !asset && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        // Searches of a prefab asset see its active objects, as in Unity.
+        bool searchable => active && !destroyed && (asset || transform.parent == null || transform.parent.gameObject.searchable);
 
         // Makes this tree a prefab asset, as Resources holds it: out of the scene, never woken, active
         // itself so that Instantiate makes active copies. Built inactive, so that it never woke.
@@ -134,7 +136,7 @@ namespace UnityEngine
 
         internal IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            if (!includeInactive && !searchable) yield break;
             foreach (var c in GetComponents(type)) yield return c;
             foreach (var child in transform.children.ToArray())
                 foreach (var c in child.gameObject.InChildren(type, includeInactive)) yield return c;

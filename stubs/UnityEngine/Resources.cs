@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources (Unity is not on this machine). Art is not here: a missing asset
 // is a blank placeholder of the asked type. Prefabs are scene data: they are what the host or a test
-// registered with EngineLoop.RegisterResource, else Load gives null and LoadAll nothing.
+// registered with EngineLoop.RegisterResource, else Load gives null and LoadAll nothing. Paths match
+// whatever their case, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +26,7 @@ namespace UnityEngine
         public static Object Load(string path, Type type)
         {
             foreach (var r in registered)
-                if (r.path == path && r.asset != null && AssetOf(r.asset, type) is Object found) return found;
+                if (r.path.Equals(path, StringComparison.OrdinalIgnoreCase) && r.asset != null && AssetOf(r.asset, type) is Object found) return found;
             if (IsPrefab(type) || type.IsAbstract) return null;
             if (!blanks.TryGetValue((path, type), out var blank) || blank == null)
             {
@@ -42,7 +43,7 @@ namespace UnityEngine
         {
             string folder = path.TrimEnd('/');
             return registered
-                .Where(r => r.asset != null && (folder == "" || r.path == folder || r.path.StartsWith(folder + "/")))
+                .Where(r => r.asset != null && (folder == "" || r.path.Equals(folder, StringComparison.OrdinalIgnoreCase) || r.path.StartsWith(folder + "/", StringComparison.OrdinalIgnoreCase)))
                 .Select(r => AssetOf(r.asset, type)).Where(a => a != null).ToArray();
         }
     }

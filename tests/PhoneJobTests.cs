@@ -1,0 +1,406 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Xunit;
+
+// The phone, its camera and gallery, the Ibay marketplace and the mail counter (issue 13), driven by
+// frames, keys and clicks on the phone's screen.
+public class PhoneJobTests : TestBase
+{
+    [Fact]
+    public void MailCounterHandsOutADeliveredParcelInABox()
+    {
+        var p = PhoneScene.Build();
+        var bought = p.ibay.ibayitems[0];
+        p.ibay.AddBuyedItems(new[] { bought });
+        EngineLoop.Run(245, 0.5f);
+        Assert.False(bought.OnWay);
+        p.OpenCounter();
+        GameScene.Click(p.dialog.getButton.gameObject);
+        EngineLoop.Run(0.5f);
+        var row = p.dialog.gt_pack_pivot.GetChild(0).GetChild(0).gameObject;
+        GameScene.Click(row);
+        Assert.Contains(bought.name, p.dialog.packinfo.text);
+        float wallet = p.s.money.walletmoney.val;
+        GameScene.Click(p.dialog.take_pack.gameObject);
+        EngineLoop.Run(2);
+        Assert.Equal(wallet - bought.deliveryPrice, p.s.money.walletmoney.val);
+        Assert.Empty(p.ibay.buyedItems);
+        var box = UnityEngine.Object.FindObjectsOfType<BoxedItem>().Single();
+        Assert.Equal(bought.item.getId, box.GetItemID());
+        GameScene.AssertNoErrors();
+    }
+
+    // From the listings through categories, details, a like and the basket to a card payment that
+    // is refused without money and goes through with it; the parcel arrives 120-240 s later.
+    [Fact]
+    public void IbayBuysTheBasketByCardAndTheParcelArrives()
+    {
+        var p = PhoneScene.Build();
+        var ibay = p.ibay;
+        Assert.InRange(ibay.ibayitems.Count, 4, 10);
+        p.OpenApp(2);
+        var find = ibay.window.Find("pageFind");
+        Assert.Equal(Math.Min(6, ibay.ibayitems.Count), find.Find("list").childCount);
+        var wanted = ibay.ibayitems[0];
+        GameScene.Click(find.Find("categories").gameObject);
+        Assert.Equal(9, ibay.categories.pivot.childCount);
+        GameScene.Click(ibay.categories.pivot.GetChild(wanted.category).gameObject);
+        EngineLoop.Run(0.5f);
+        var rows = find.Find("list");
+        Assert.Equal(ibay.ibayitems.Get().Count(x => x.category == wanted.category), rows.childCount);
+        GameScene.Click(rows.GetChild(0).Find("tosaves").gameObject);
+        Assert.True(wanted.liked);
+        GameScene.Click(find.Find("saved").gameObject);
+        Assert.Equal(wanted.name, ibay.saves.pivot.GetChild(0).Find("name").GetComponent<Text>().text);
+        GameScene.Click(ibay.saves.pivot.GetChild(0).gameObject);
+        Assert.Equal(wanted.name, ibay.descriptor.prodName.text);
+        GameScene.Click(ibay.descriptor.basket.gameObject);
+        Assert.True(wanted.inBasket);
+        EngineLoop.Run(0.5f);
+        Assert.False(ibay.descriptor.gameObject.activeSelf);
+
+        GameScene.Click(ibay.basket_pref.gameObject);
+        var buy = ibay.basketList.buy.mainbuy.gameObject;
+        GameScene.Click(buy);
+        EngineLoop.Run(1);
+        Assert.Equal(Language.ReadSentence(60, false), NotifierText(p));
+        Assert.Empty(ibay.buyedItems);
+        p.s.money.AddMoney(wanted.price + 5, PayType.Card);
+        GameScene.Click(buy);
+        EngineLoop.Run(1);
+        Assert.Equal(5, p.s.money.cardmoney.val, 3);
+        Assert.Equal(wanted, ibay.buyedItems.Single());
+        Assert.DoesNotContain(wanted, ibay.ibayitems.Get());
+        Assert.True(EngineLoop.RunUntil(() => !wanted.OnWay, 250, 0.5f));
+        Assert.InRange(Time.time, 120, 245);
+        EngineLoop.Run(1);
+        Assert.True(ibay.getNotify.notifier.gameObject.activeSelf);
+        GameScene.AssertNoErrors();
+    }
+
+    static string NotifierText(PhoneScene p) => p.phone.notifier.text.text.Split('\n')[1];
+}
+
+// The phone as the scene holds it: one object with the Phone, its camera, gallery, wallet and the
+// Ibay app, its app windows under windowsRoot, the Ibay pages with their row templates; the mail
+// counter in front of the player with its dialog among the DataShower's panels. The Ibay templates'
+// items are RAM sticks (PC parts that Ibay can sell), and 623 is the parcel.
+public class PhoneScene
+{
+    public GameScene s;
+    public Phone phone;
+    public Ibay ibay;
+    public PhoneCamera cam;
+    public CameraPage camPage;
+    public Mailman counter;
+    public MailDialog dialog;
+
+    static readonly int[] Templates = { 450, 452, 454, 500, 501, 502, 503, 504, 505, 506, 507, 508, 509, 296, 298, 300,
+        900, 901, 902, 903, 904, 905, 800, 801, 802, 803, 850, 851, 852, 400, 402, 404, 406, 408, 410, 412, 630, 631, 651, 650 };
+
+    public static PhoneScene Build()
+    {
+        foreach (int id in Templates) Part(id);
+        var parcel = GameScene.Item(623);
+        parcel.gameObject.AddComponent<BoxedItem>().collid = parcel.GetComponent<BoxCollider>();
+        // The Ibay pictures are drawn once per run by the first loader: this test's loader draws its own.
+        typeof(GlobalLoader).GetField("ibayItemsInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        var p = new PhoneScene { s = GameScene.Build() };
+        new GameObject("ObjectLOD").AddComponent<ObjectLOD>();
+        var root = N(p.s.canvas.transform, "phone~").gameObject;
+        root.SetActive(false);
+        p.BuildPhone(root.transform);
+        p.BuildCounter();
+        root.SetActive(true);
+        EngineLoop.Call(p.s.shower, "Start");
+        EngineLoop.Step();
+        return p;
+    }
+
+    // Takes the phone out (key 1) and taps the app's icon; the window has opened after.
+    public void OpenApp(int icon)
+    {
+        EngineLoop.Press(KeyCode.Alpha1);
+        EngineLoop.Step();
+        EngineLoop.Release(KeyCode.Alpha1);
+        EngineLoop.Run(0.5f);
+        GameScene.Click(phone.icos[icon].ico.gameObject);
+        EngineLoop.Run(0.5f);
+    }
+
+    // Looks at the counter and presses Interact; the dialog's opening animation has run after.
+    public void OpenCounter()
+    {
+        s.LookAt(counter);
+        EngineLoop.Press(Controls.Interact);
+        EngineLoop.Step();
+        EngineLoop.Release(Controls.Interact);
+        EngineLoop.Run(0.5f);
+    }
+
+    void BuildPhone(Transform r)
+    {
+        var go = r.gameObject;
+        go.AddComponent<AudioSource>();
+        phone = go.AddComponent<Phone>();
+        cam = go.AddComponent<PhoneCamera>();
+        var photos = go.AddComponent<PhonePhotos>();
+        ibay = go.AddComponent<Ibay>();
+        go.AddComponent<PhoneWallet>();
+        var curve = AnimationCurve.Linear(0, 0, 1, 1);
+        phone.phoneTrans = s.leftMenu.lefth_t.GetChild(0);
+        phone.smoothcurve = phone.smoothcurveOff = phone.notifcurve = curve;
+        phone.notifier = new Phone.Notifier { main = (RectTransform)N(r, "notifier~"), image = C<Image>(r, "notifier~/img#"), text = C<Text>(r, "notifier~/text") };
+        phone.lockpanel = N(r, "lock~").gameObject;
+        phone.masker = (RectTransform)N(r, "masker~");
+        phone.windowsRoot = N(r, "windows~");
+        var w = phone.windowsRoot;
+        phone.lockpanel.SetActive(false);
+        phone.masker.gameObject.SetActive(false);
+        phone.notifier.main.gameObject.SetActive(false);
+
+        cam.mask = N(r, "blur~").gameObject.AddComponent<BlurMask>();
+        cam.mask.gameObject.SetActive(false);
+        cam.cam = N(s.player.cam.transform, "phonecam~").gameObject.AddComponent<Camera>();
+        cam.cam.targetTexture = new RenderTexture(64, 64, 0);
+        cam.camlight = N(r, "light~").gameObject.AddComponent<Light>();
+
+        camPage = Window<CameraPage>(w, "camera");
+        camPage.imageIco = C<RawImage>(camPage.transform, "last%");
+        camPage.button = C<label>(camPage.transform, "shoot!");
+        camPage.zoom = C<Text>(camPage.transform, "zoom");
+        camPage.lightning = C<label>(camPage.transform, "light!");
+        camPage.lightIco = C<Image>(camPage.transform, "light!/ico#");
+        camPage.photoanimer = C<RawImage>(camPage.transform, "anim@");
+        camPage.nullphoto = new Texture2D(4, 4, TextureFormat.RGBA32, false);
+        var photoPage = Window<PhotoPage>(w, "photos");
+        photoPage.pivot = N(photoPage.transform, "list~");
+        photoPage.imagepref = Pref(photoPage.transform, "%");
+        photos.windHolder = w;
+        photos.photomanager = Window<PF_PhotoManager>(w, "picker");
+        photos.photomanager.exit = C<label>(photos.photomanager.transform, "exit!");
+        photos.photomanager.photoPivot = N(photos.photomanager.transform, "list~");
+        photos.photomanager.photoPref = Pref(photos.photomanager.transform, "%");
+        photos.photomanager.textlabel = C<Text>(photos.photomanager.transform, "title");
+        photos.photoviewer = Window<PF_PhotoViewer>(w, "viewer");
+        photos.photoviewer.exit = C<label>(photos.photoviewer.transform, "exit!");
+        photos.photoviewer.trash = C<label>(photos.photoviewer.transform, "trash!");
+        photos.photoviewer.image = C<RawImage>(photos.photoviewer.transform, "photo@");
+
+        var win = Window<RectTransform>(w, "ibay").transform;
+        ibay.window = win;
+        foreach (var tab in new[] { "finder", "profile", "notific", "sells" }) N(win, "lowpanel~/" + tab + "!/i#");
+        var find = N(win, "pageFind~").gameObject.AddComponent<PageFind>();
+        N(find.transform, "categories!");
+        N(find.transform, "saved!");
+        find.labelname = C<Text>(find.transform, "title");
+        find.pivot = N(find.transform, "list~");
+        find.productPref = Pref(find.transform, "!", "ico~/i#", "name", "using", "tosaves!", "rating*", "price");
+        var profile = Page<PageProfile>(win, "pageProfile");
+        profile.rater = Rating(profile.transform);
+        profile.sellcount = C<Text>(profile.transform, "sells");
+        profile.tracking = C<label>(profile.transform, "tracking!");
+        profile.saved = C<label>(profile.transform, "saved!");
+        profile.reviews = C<label>(profile.transform, "reviews!");
+        profile.fines = C<label>(profile.transform, "fines!");
+        var sells = Page<PageSells>(win, "pageSells");
+        sells.placeAdvert = C<label>(sells.transform, "place!");
+        sells.pivot = N(sells.transform, "list~");
+        sells.sellPref = Pref(sells.transform, "!", "name", "categ", "likes~/n", "views~/n", "price", "buyed~", "Ico@");
+        var notify = Page<PageNotify>(win, "pageNotify");
+        ibay.getNotify = notify;
+        notify.icos = new ColoredSprite[4];
+        notify.pivot = N(notify.transform, "list~");
+        notify.pref = Pref(notify.transform, "!", "head/i#", "text").transform;
+        notify.notifier = N(win, "lowpanel~/notific!/badge#");
+        notify.notifier.gameObject.SetActive(false);
+        notify.nonotifies = C<Text>(notify.transform, "none");
+        ibay.basket_pref = N(win, "basket!");
+        N(win, "basket!/notify#").gameObject.SetActive(false);
+        ibay.categs = Enumerable.Range(300, 9).Select(i => new PFCategories.Category(null, i)).ToArray();
+
+        ibay.categories = Window<PFCategories>(w, "categories");
+        ibay.categories.exit = C<label>(ibay.categories.transform, "exit!");
+        ibay.categories.pivot = N(ibay.categories.transform, "list~");
+        ibay.categories.categPref = Pref(ibay.categories.transform, "!", "ico~/i#", "name");
+        var d = ibay.descriptor = Window<PFItemDescription>(w, "description");
+        d.exit = C<label>(d.transform, "exit!");
+        d.prodName = C<Text>(d.transform, "name");
+        d.image = C<Image>(d.transform, "image#");
+        d.description = C<Text>(d.transform, "description");
+        d.price = C<Text>(d.transform, "price");
+        d.delivery = C<Text>(d.transform, "delivery");
+        d.state = C<Text>(d.transform, "state");
+        d.rating = Rating(d.transform);
+        d.username = C<Text>(d.transform, "user");
+        d.sellcount = C<Text>(d.transform, "sells");
+        d.tracker = C<label>(d.transform, "like$");
+        d.basket = C<label>(d.transform, "tobasket$");
+        d.scbar = N(d.transform, "scroll~").gameObject.AddComponent<Scrollbar>();
+        ibay.saves = Window<PFSaves>(w, "saves");
+        ibay.saves.exit = C<label>(ibay.saves.transform, "exit!");
+        ibay.saves.pivot = N(ibay.saves.transform, "list~");
+        ibay.saves.prodPref = Pref(ibay.saves.transform, "!", "ico~/i#", "using", "price", "name");
+        var b = ibay.basketList = Window<PF_Basket>(w, "basketList");
+        b.exit = C<label>(b.transform, "exit!");
+        b.basketText = C<Text>(b.transform, "total");
+        b.pivot = N(b.transform, "list~");
+        b.productPref = Pref(b.transform, "!", "ico~/i#", "name", "price", "delete!");
+        b.buy = new WaitedBuy { mainbuy = C<label>(b.transform, "buy!"), labelpivot = N(b.transform, "buy!/text").gameObject, waiter = (RectTransform)N(b.transform, "wait#") };
+        b.emptybasket_pref = Window<RectTransform>(w, "empty").transform;
+        N(b.emptybasket_pref, "panel~/back!");
+        ibay.tracking = Window<PFTracking>(w, "tracking");
+        ibay.tracking.exit = C<label>(ibay.tracking.transform, "exit!");
+        ibay.tracking.pivot = N(ibay.tracking.transform, "list~");
+        ibay.tracking.productPref = Pref(ibay.tracking.transform, "~", "ico~/i#", "name", "data", "status");
+        ibay.reviewList = Window<PFReviews>(w, "reviews");
+        ibay.reviewList.exit = C<label>(ibay.reviewList.transform, "exit!");
+        ibay.reviewList.pivot = N(ibay.reviewList.transform, "list~");
+        ibay.reviewList.reviewPref = Pref(ibay.reviewList.transform, "~", "ico~/i@", "name", "sellerName", "rating*", "data", "descr");
+        var a = ibay.setAdvert = Window<PFSetAdvert>(w, "setAdvert");
+        a.exit = C<label>(a.transform, "exit!");
+        a.chPhoto = C<label>(a.transform, "photo!");
+        a.notice = C<Text>(a.transform, "notice");
+        N(a.transform, "notice/i#");
+        a.condition = N(a.transform, "condition~").gameObject.AddComponent<ExDropdown>();
+        a.condition.captionText = C<Text>(a.transform, "condition~/caption");
+        a.allData = N(a.transform, "data~");
+        a.category = C<Text>(a.allData, "category");
+        a.itemName = C<Text>(a.allData, "name");
+        a.recommendPrice = C<Text>(a.allData, "recommended");
+        a.placeAdvert = C<label>(a.transform, "place!");
+        a.inpfield = N(a.transform, "price~").gameObject.AddComponent<InputField>();
+        a.actualImage = C<RawImage>(a.transform, "image@");
+        a.chosePhoto = C<Text>(a.transform, "choose");
+        var g = ibay.getAdvert = Window<PF_GetAdvert>(w, "getAdvert");
+        g.exit = C<label>(g.transform, "exit!");
+        g.image = C<RawImage>(g.transform, "image@");
+        g.description = C<Text>(g.transform, "state");
+        g._name = C<Text>(g.transform, "name");
+        g.likes = C<Text>(g.transform, "likes");
+        g.views = C<Text>(g.transform, "views");
+        g.delete = C<label>(g.transform, "delete!");
+        g.stateLabel = C<Text>(g.transform, "sent");
+        g.sendingLabel = N(g.transform, "sending~").gameObject;
+        g.sendcode = C<Text>(g.transform, "sending~/code");
+        g.waittime = C<Text>(g.transform, "sending~/time");
+        g.inpfield = N(g.transform, "price~").gameObject.AddComponent<InputField>();
+        g.editable = C<Image>(g.transform, "price~/edit#");
+        ibay.getFines = Window<PF_Fines>(w, "fines");
+        ibay.getFines.exit = C<label>(ibay.getFines.transform, "exit!");
+        ibay.getFines.pivot = N(ibay.getFines.transform, "list~");
+        ibay.getFines.productPref = Pref(ibay.getFines.transform, "~", "ico#", "i#", "type", "date", "pay!", "cost");
+
+        phone.icos = new[] { "camera", "photos", "ibay" }.Select(n => new Phone.Ico { ico = C<label>(r, "home~/" + n + "!"), window = w.Find(n) }).ToArray();
+    }
+
+    void BuildCounter()
+    {
+        var box = Scenery.Box("counter", Vector3.one, s.player.cam.transform.position + new Vector3(0, 0, 1.2f));
+        box.gameObject.AddComponent<BoxCollider>();
+        counter = box.gameObject.AddComponent<Mailman>();
+        counter.cam = N(box.transform, "zonecam~").gameObject.AddComponent<Camera>();
+        counter.getSpawn = N(box.transform, "get~");
+        counter.getSpawn.position = new Vector3(-2, 0, 1);
+        counter.junkSpawn = counter.getSpawn;
+        var zone = N(box.transform, "zone~");
+        zone.position = new Vector3(2, 0.5f, 1);
+        var trigger = zone.gameObject.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        counter.sendBounds = counter.getBounds = trigger;
+
+        var m = dialog = Page<MailDialog>(s.shower.transform, "mail");
+        m.getButton = C<label>(m.transform, "get!");
+        m.sendButton = C<label>(m.transform, "send!");
+        m.getDialog = (RectTransform)N(m.transform, "getDialog~");
+        m.gt_pack_pivot = N(m.getDialog, "list~");
+        m.pack_instance = Pref(m.getDialog, "~", "row!/i#", "row!/seller");
+        m.packinfo = C<Text>(m.getDialog, "info");
+        m.payInfo = C<Text>(m.getDialog, "pay");
+        m.paymentIco = C<Image>(m.getDialog, "payico#");
+        m.take_pack = C<label>(m.getDialog, "take!");
+        m.enterCode = N(m.transform, "enterCode~");
+        m.codeField = N(m.enterCode, "code~").gameObject.AddComponent<InputField>();
+        m.codesendlab = C<label>(m.enterCode, "ok!");
+        m.sendDialog = N(m.transform, "sendDialog~");
+        m.sendWindow = C<RawImage>(m.sendDialog, "zone@");
+        m.sendtext = C<Text>(m.sendDialog, "text");
+        m.send = C<label>(m.sendDialog, "send!");
+        m.sendlabtext = C<Text>(m.sendDialog, "send!/text");
+        foreach (var t in new[] { m.getDialog, m.enterCode, m.sendDialog }) t.gameObject.SetActive(false);
+    }
+
+    // A RAM stick for sale: an item prefab with its wear and Ibay prices.
+    static void Part(int id)
+    {
+        var item = GameScene.Item(id);
+        item.gameObject.AddComponent<TechnicItem>().mats = new Material[0];
+        var ram = item.gameObject.AddComponent<Ram>();
+        ram.mName = "ram" + id;
+        ram.normalPrice = 100;
+        ram.minPrice = 10;
+    }
+
+    static T Window<T>(Transform windows, string name) where T : Component
+    {
+        var t = N(windows, name + "~");
+        t.gameObject.SetActive(false);
+        return t.GetComponent<T>() ?? t.gameObject.AddComponent<T>();
+    }
+
+    static T Page<T>(Transform parent, string name) where T : Component => Window<T>(parent, name);
+
+    // A row template (inactive) with its graphic mark and its children, as N makes them.
+    static GameObject Pref(Transform parent, string mark, params string[] children)
+    {
+        var row = N(parent, "row" + mark);
+        foreach (var c in children)
+            if (c == "rating*") Rating(row);
+            else N(row, c);
+        row.gameObject.SetActive(false);
+        return row.gameObject;
+    }
+
+    // The star rating widget: five star images and the number.
+    static Transform Rating(Transform parent)
+    {
+        for (int i = 0; i < 5; i++) N(parent, "rating~/stars~/s" + i + "#");
+        N(parent, "rating~/number");
+        return parent.Find("rating");
+    }
+
+    static T C<T>(Transform parent, string path) where T : Component => N(parent, path).GetComponent<T>();
+
+    // Finds or makes the path of UI objects under parent; the last one gets the graphic its mark
+    // names: '!' Image + label, '$' Text + label, '%' RawImage + Rawlabel, '@' RawImage, '#' Image,
+    // '~' none; no mark, a Text.
+    static Transform N(Transform parent, string path)
+    {
+        var t = parent;
+        var parts = path.Split('/');
+        for (int i = 0; i < parts.Length; i++)
+        {
+            string part = parts[i];
+            char mark = "!$%@#~".IndexOf(part[^1]) >= 0 ? part[^1] : 'T';
+            string name = mark == 'T' ? part : part[..^1];
+            var next = t.Find(name);
+            if (next == null)
+            {
+                next = new GameObject(name, typeof(RectTransform)).transform;
+                next.SetParent(t, false);
+                var go = next.gameObject;
+                if (mark == '!' || mark == '#') go.AddComponent<Image>();
+                if (mark == 'T' || mark == '$') go.AddComponent<Text>();
+                if (mark == '%' || mark == '@') go.AddComponent<RawImage>();
+                if (mark == '!' || mark == '$') go.AddComponent<label>();
+                if (mark == '%') go.AddComponent<Rawlabel>().OnClick = new UnityEvent();
+            }
+            t = next;
+        }
+        return t;
+    }
+}
