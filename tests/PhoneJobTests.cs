@@ -82,6 +82,68 @@ public class PhoneJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Shipping a reserved sale: the code field keeps only the code's letters; an unknown code (114),
+    // an empty zone (112) and a wrong item (113) are refused; the loose item is boxed first (the
+    // parcel holds its id), then sent (117); the buyer pays and reviews 120-240 s later.
+    [Fact]
+    public void MailCounterBoxesAndShipsAReservedSale()
+    {
+        var p = PhoneScene.Build();
+        var ibay = p.ibay;
+        var sale = new SellItem(new Texture2D(64, 64, TextureFormat.RGBA32, false), 80, ibay, ibay.itemTemplates[0], ItemState.Good);
+        ibay.mySellItems.Change(x => x.Add(sale));
+        sale.Reserve();
+        string code = sale.GetShipCode();
+        p.OpenCounter();
+        var d = p.dialog;
+        GameScene.Click(d.sendButton.gameObject);
+        EngineLoop.Run(0.5f);
+        d.codeField.text = "AAAAA";
+        GameScene.Click(d.codesendlab.gameObject);
+        Assert.Equal(Language.ReadSentence(114, false), p.s.errors.GetComponent<Text>().text);
+        Assert.Equal("", d.codeField.text);
+        d.codeField.text = "e" + code.ToLower() + "-9";
+        Assert.Equal(code, d.codeField.text);
+        GameScene.Click(d.codesendlab.gameObject);
+        EngineLoop.Run(0.5f);
+        Assert.True(d.sendDialog.gameObject.activeSelf);
+        EngineLoop.Run(2.5f);
+
+        Assert.Equal(Sent(112), Send(d));
+        var zone = p.counter.sendBounds.bounds.center;
+        var wrong = p.s.loader.CreateItem(ibay.itemTemplates[1].item.getId);
+        wrong.transform.position = zone;
+        Assert.Equal(Sent(113), Send(d));
+        UnityEngine.Object.Destroy(wrong.gameObject);
+        var loose = p.s.loader.CreateItem(sale.item.getId);
+        loose.transform.position = zone;
+        EngineLoop.Step();
+        Send(d);
+        EngineLoop.Run(0.1f);
+        Assert.True(loose == null);
+        var box = UnityEngine.Object.FindObjectsOfType<BoxedItem>().Single();
+        Assert.Equal(sale.item.getId, box.GetItemID());
+        Assert.Equal(Language.ReadSentence(90, false), d.sendlabtext.text);
+        Send(d);
+        Assert.Equal(Language.ReadSentence(117, false), p.s.errors.GetComponent<Text>().text);
+        Assert.True(sale.sended);
+        EngineLoop.Run(0.5f);
+        Assert.True(box == null);
+        Assert.True(EngineLoop.RunUntil(() => ibay.mySells == 1, 250, 0.5f));
+        Assert.Equal(80, p.s.money.cardmoney.val, 3);
+        Assert.Equal(ibay.reviews[0].rating, ibay.myrating);
+        Assert.Empty(ibay.mySellItems.Get());
+        GameScene.AssertNoErrors();
+    }
+
+    static string Sent(int code) => "<color=red>" + Language.ReadSentence(code, false) + "</color>";
+
+    static string Send(MailDialog d)
+    {
+        GameScene.Click(d.send.gameObject);
+        return d.sendtext.text;
+    }
+
     static string NotifierText(PhoneScene p) => p.phone.notifier.text.text.Split('\n')[1];
 }
 
