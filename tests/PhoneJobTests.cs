@@ -136,6 +136,63 @@ public class PhoneJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A session from the camera page: a shot of the part 3 m ahead carries its sale data, one 8 m
+    // away none; 15 shots are kept; the wheel zooms; right click ends it. The gallery opens the
+    // last shot and its bin deletes it.
+    [Fact]
+    public void CameraShotsAreTaggedKeptAndDeletedInTheGallery()
+    {
+        var p = PhoneScene.Build();
+        var part = p.s.loader.CreateItem(452);
+        var eye = p.s.player.cam.transform;
+        part.transform.position = eye.position + Vector3.left * 3;
+        p.s.LookAt(part);
+        p.OpenApp(0);
+        GameScene.Click(p.camPage.button.gameObject);
+        EngineLoop.Run(0.3f);
+        Assert.True(p.cam.SessStart);
+        Tap(KeyCode.Mouse0);
+        Assert.True(p.cam.allImages[0].ReadData(0, out string data));
+        var tag = IbaySold.ReadCameraData(data);
+        Assert.Equal(("ram452", 1, 300), (tag.name, tag.templateId, tag.category));
+        part.transform.position = eye.position + Vector3.left * 8;
+        Tap(KeyCode.Mouse0);
+        Assert.False(p.cam.allImages[1].ReadData(0, out _));
+        var first = p.cam.allImages[0];
+        for (int i = 0; i < 14; i++) Tap(KeyCode.Mouse0);
+        Assert.Equal(15, p.cam.allImages.Count);
+        Assert.DoesNotContain(first, p.cam.allImages.Get());
+        EngineLoop.SetAxis("Mouse ScrollWheel", 1);
+        EngineLoop.Run(0.5f);
+        EngineLoop.SetAxis("Mouse ScrollWheel", 0);
+        Assert.Equal(1, p.cam.zoom_value, 3);
+        Assert.Equal("5x", p.camPage.zoom.text);
+        Tap(KeyCode.Mouse1);
+        Assert.False(p.cam.SessStart);
+
+        EngineLoop.Run(0.5f);
+        GameScene.Click(p.camPage.imageIco.gameObject);
+        EngineLoop.Run(0.5f);
+        var photos = p.phone.GetComponent<PhonePhotos>();
+        Assert.Equal(15, photos.photomanager.photoPivot.childCount);
+        var last = p.cam.allImages[14];
+        GameScene.Click(photos.photomanager.photoPivot.GetChild(14).gameObject);
+        EngineLoop.Run(0.5f);
+        Assert.Equal(last.texture, photos.photoviewer.image.texture);
+        GameScene.Click(photos.photoviewer.trash.gameObject);
+        Assert.Equal(14, p.cam.allImages.Count);
+        Assert.DoesNotContain(last, p.cam.allImages.Get());
+        GameScene.AssertNoErrors();
+    }
+
+    static void Tap(KeyCode key)
+    {
+        EngineLoop.Press(key);
+        EngineLoop.Step();
+        EngineLoop.Release(key);
+        EngineLoop.Step();
+    }
+
     static string Sent(int code) => "<color=red>" + Language.ReadSentence(code, false) + "</color>";
 
     static string Send(MailDialog d)
@@ -459,7 +516,12 @@ public class PhoneScene
                 if (mark == 'T' || mark == '$') go.AddComponent<Text>();
                 if (mark == '%' || mark == '@') go.AddComponent<RawImage>();
                 if (mark == '!' || mark == '$') go.AddComponent<label>();
-                if (mark == '%') go.AddComponent<Rawlabel>().OnClick = new UnityEvent();
+                if (mark == '%')
+                {
+                    // Its events are serialized fields, which the scene data holds.
+                    var raw = go.AddComponent<Rawlabel>();
+                    raw.OnClick = new UnityEvent(); raw.enter = new UnityEvent(); raw.up = new UnityEvent(); raw.ondisable = new UnityEvent();
+                }
             }
             t = next;
         }
