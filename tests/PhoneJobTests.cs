@@ -185,6 +185,84 @@ public class PhoneJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // An advert from a tagged photo: refused without a photo (73), without a price (86) and over
+    // twice the normal price (87); placed, it is viewed until a buyer reserves it with a ship code;
+    // not shipped in time it comes back on sale with a fine, which blocks adverts (104) until it is
+    // paid on the fines page.
+    [Fact]
+    public void IbayAdvertIsCheckedReservedAndFinedWhenNotShipped()
+    {
+        var p = PhoneScene.Build();
+        var ibay = p.ibay;
+        var part = p.s.loader.CreateItem(452);
+        part.transform.position = p.s.player.cam.transform.position + Vector3.left * 3;
+        p.s.LookAt(part);
+        p.OpenApp(0);
+        GameScene.Click(p.camPage.button.gameObject);
+        EngineLoop.Run(0.3f);
+        Tap(KeyCode.Mouse0);
+        Tap(KeyCode.Mouse1);
+        GameScene.Click(p.home.gameObject);
+        EngineLoop.Run(0.5f);
+        p.OpenApp(2);
+        GameScene.Click(ibay.window.Find("lowpanel/sells").gameObject);
+        GameScene.Click(ibay.window.Find("pageSells/place").gameObject);
+        EngineLoop.Step();
+        var a = ibay.setAdvert;
+        Assert.Equal(Language.ReadSentence(73, false), Notice(a));
+        ChoosePhoto(p);
+        Assert.Equal("100$", a.inpfield.text);
+        a.inpfield.text = "";
+        Assert.Equal(Language.ReadSentence(86, false), Notice(a));
+        a.inpfield.text = "201";
+        Assert.Equal(Language.ReadSentence(87, false), Notice(a));
+        a.inpfield.text = "100";
+        GameScene.Click(a.placeAdvert.gameObject);
+        var sale = ibay.mySellItems.Get().Single();
+        Assert.Equal((100, ItemState.Great), (sale.price, sale.itmstate));
+        EngineLoop.Run(0.5f);
+        Assert.Equal(1, ibay.window.Find("pageSells/list").childCount);
+
+        UnityEngine.Random.InitState(13);
+        Assert.True(EngineLoop.RunUntil(() => sale.reserved, 3000, 0.5f));
+        Assert.True(sale.views > 0);
+        Assert.Matches("^[ABCDFG123467]{5}$", sale.GetShipCode());
+        Assert.True(ibay.getNotify.notifier.gameObject.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => ibay.fines.Count > 0, 901, 0.5f));
+        Assert.False(sale.reserved);
+        Assert.Equal("", sale.GetShipCode());
+        GameScene.Click(ibay.window.Find("pageSells/place").gameObject);
+        ChoosePhoto(p);
+        Assert.Equal(Language.ReadSentence(104, false), Notice(a));
+        GameScene.Click(a.exit.gameObject);
+        EngineLoop.Run(0.5f);
+
+        GameScene.Click(ibay.window.Find("lowpanel/profile").gameObject);
+        GameScene.Click(ibay.window.Find("pageProfile/fines").gameObject);
+        p.s.money.AddMoney(15, PayType.Card);
+        GameScene.Click(ibay.getFines.pivot.GetChild(0).GetChild(4).gameObject);
+        Assert.Empty(ibay.fines.Get());
+        Assert.Equal(5, p.s.money.cardmoney.val, 3);
+        GameScene.AssertNoErrors();
+    }
+
+    // Taps "place advert" and gives the notice it shows.
+    static string Notice(PFSetAdvert a)
+    {
+        a.notice.text = "";
+        GameScene.Click(a.placeAdvert.gameObject);
+        return a.notice.text;
+    }
+
+    static void ChoosePhoto(PhoneScene p)
+    {
+        EngineLoop.Run(0.5f);
+        GameScene.Click(p.ibay.setAdvert.chPhoto.gameObject);
+        EngineLoop.Run(0.5f);
+        GameScene.Click(p.phone.GetComponent<PhonePhotos>().photomanager.photoPivot.GetChild(0).gameObject);
+        EngineLoop.Run(0.5f);
+    }
+
     static void Tap(KeyCode key)
     {
         EngineLoop.Press(key);
@@ -215,6 +293,7 @@ public class PhoneScene
     public Ibay ibay;
     public PhoneCamera cam;
     public CameraPage camPage;
+    public label home;
     public Mailman counter;
     public MailDialog dialog;
 
@@ -243,10 +322,13 @@ public class PhoneScene
     // Takes the phone out (key 1) and taps the app's icon; the window has opened after.
     public void OpenApp(int icon)
     {
-        EngineLoop.Press(KeyCode.Alpha1);
-        EngineLoop.Step();
-        EngineLoop.Release(KeyCode.Alpha1);
-        EngineLoop.Run(0.5f);
+        if (s.leftMenu.currentid != 0)
+        {
+            EngineLoop.Press(KeyCode.Alpha1);
+            EngineLoop.Step();
+            EngineLoop.Release(KeyCode.Alpha1);
+            EngineLoop.Run(0.5f);
+        }
         GameScene.Click(phone.icos[icon].ico.gameObject);
         EngineLoop.Run(0.5f);
     }
@@ -414,6 +496,8 @@ public class PhoneScene
         ibay.getFines.pivot = N(ibay.getFines.transform, "list~");
         ibay.getFines.productPref = Pref(ibay.getFines.transform, "~", "ico#", "i#", "type", "date", "pay!", "cost");
 
+        home = C<label>(r, "homebutton!");
+        home.OnClick.AddListener(phone.Home);
         phone.icos = new[] { "camera", "photos", "ibay" }.Select(n => new Phone.Ico { ico = C<label>(r, "home~/" + n + "!"), window = w.Find(n) }).ToArray();
     }
 
