@@ -10,6 +10,16 @@ using Xunit;
 // frames, keys and clicks on the phone's screen.
 public class PhoneJobTests : TestBase
 {
+    // The blur is static: a dialog or camera session left open must not blur the next test.
+    public override void Dispose()
+    {
+        GaussianBlur.SetIntensity(0, 0);
+        base.Dispose();
+    }
+
+    // Interact at the counter opens its dialog, whose Start runs then (the loader, Ibay, phone and
+    // player it looks up); a delivered parcel is chosen, its delivery is paid from the wallet and a
+    // box with the item comes out.
     [Fact]
     public void MailCounterHandsOutADeliveredParcelInABox()
     {
@@ -82,9 +92,29 @@ public class PhoneJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A new day adds 4-10 listings from the templates; 100-400 s later the expired ones are dropped
+    // and another batch comes.
+    [Fact]
+    public void IbayListingsAreRefreshedDaily()
+    {
+        var p = PhoneScene.Build();
+        var items = p.ibay.ibayitems;
+        int first = items.Count;
+        Assert.True(EngineLoop.RunUntil(() => p.s.day.GetDay() == 1, 2000, 0.5f));
+        Assert.InRange(items.Count - first, 4, 10);
+        Assert.All(items.Get(), x => Assert.Contains(x.item, p.ibay.itemTemplates.Select(t => t.item)));
+        var expired = items.Get().Where(x => x.Overdued()).ToList();
+        int left = items.Count - expired.Count;
+        EngineLoop.Run(401, 0.5f);
+        Assert.DoesNotContain(items.Get(), x => expired.Contains(x));
+        Assert.InRange(items.Count - left, 4, 10);
+        GameScene.AssertNoErrors();
+    }
+
     // Shipping a reserved sale: the code field keeps only the code's letters; an unknown code (114),
     // an empty zone (112) and a wrong item (113) are refused; the loose item is boxed first (the
-    // parcel holds its id), then sent (117); the buyer pays and reviews 120-240 s later.
+    // parcel holds its id), then sent (117); the buyer pays and reviews 120-240 s later, which the
+    // profile and reviews pages show.
     [Fact]
     public void MailCounterBoxesAndShipsAReservedSale()
     {
@@ -133,6 +163,11 @@ public class PhoneJobTests : TestBase
         Assert.Equal(80, p.s.money.cardmoney.val, 3);
         Assert.Equal(ibay.reviews[0].rating, ibay.myrating);
         Assert.Empty(ibay.mySellItems.Get());
+        p.OpenApp(2);
+        GameScene.Click(ibay.window.Find("lowpanel/profile").gameObject);
+        Assert.Equal("1", ibay.window.Find("pageProfile/sells").GetComponent<Text>().text);
+        GameScene.Click(ibay.window.Find("pageProfile/reviews").gameObject);
+        Assert.Equal(sale.name, ibay.reviewList.pivot.GetChild(0).Find("sellerName").GetComponent<Text>().text);
         GameScene.AssertNoErrors();
     }
 
@@ -279,6 +314,41 @@ public class PhoneJobTests : TestBase
         return d.sendtext.text;
     }
 
+    // An app opens from its icon and the home button closes it; a notification slides in and out;
+    // the feed keeps the last 10, and a tapped one opens its page (the fines) and leaves the feed;
+    // the wallet pays the fine by card and says so.
+    [Fact]
+    public void PhoneOpensAppsGoesHomeAndShowsNotifications()
+    {
+        var p = PhoneScene.Build();
+        var ibay = p.ibay;
+        p.OpenApp(2);
+        Assert.True(ibay.window.gameObject.activeSelf);
+        GameScene.Click(p.home.gameObject);
+        EngineLoop.Run(0.5f);
+        Assert.False(ibay.window.gameObject.activeSelf);
+        for (int i = 0; i < 11; i++) ibay.AddFine(new IbayFine(69, 10 + i));
+        var note = p.phone.notifier.main;
+        Assert.True(note.gameObject.activeSelf);
+        EngineLoop.Run(0.5f);
+        Assert.Equal(p.phone.endYpos, note.localPosition.y);
+        EngineLoop.Run(2);
+        Assert.False(note.gameObject.activeSelf);
+
+        p.OpenApp(2);
+        GameScene.Click(ibay.window.Find("lowpanel/notific").gameObject);
+        Assert.Equal(10, ibay.getNotify.pivot.childCount);
+        GameScene.Click(ibay.getNotify.pivot.GetChild(0).gameObject);
+        EngineLoop.Run(0.5f);
+        Assert.Equal(9, ibay.getNotify.pivot.childCount);
+        Assert.True(ibay.getFines.gameObject.activeSelf);
+        p.s.money.AddMoney(10, PayType.Card);
+        GameScene.Click(ibay.getFines.pivot.GetChild(0).GetChild(4).gameObject);
+        Assert.Equal(Language.ReadSentence(59, false) + " - 10$", NotifierText(p));
+        Assert.Equal(10, ibay.fines.Count);
+        GameScene.AssertNoErrors();
+    }
+
     static string NotifierText(PhoneScene p) => p.phone.notifier.text.text.Split('\n')[1];
 }
 
@@ -355,6 +425,7 @@ public class PhoneScene
         var curve = AnimationCurve.Linear(0, 0, 1, 1);
         phone.phoneTrans = s.leftMenu.lefth_t.GetChild(0);
         phone.smoothcurve = phone.smoothcurveOff = phone.notifcurve = curve;
+        phone.endYpos = -50;
         phone.notifier = new Phone.Notifier { main = (RectTransform)N(r, "notifier~"), image = C<Image>(r, "notifier~/img#"), text = C<Text>(r, "notifier~/text") };
         phone.lockpanel = N(r, "lock~").gameObject;
         phone.masker = (RectTransform)N(r, "masker~");
@@ -401,18 +472,18 @@ public class PhoneScene
         find.labelname = C<Text>(find.transform, "title");
         find.pivot = N(find.transform, "list~");
         find.productPref = Pref(find.transform, "!", "ico~/i#", "name", "using", "tosaves!", "rating*", "price");
-        var profile = Page<PageProfile>(win, "pageProfile");
+        var profile = Window<PageProfile>(win, "pageProfile");
         profile.rater = Rating(profile.transform);
         profile.sellcount = C<Text>(profile.transform, "sells");
         profile.tracking = C<label>(profile.transform, "tracking!");
         profile.saved = C<label>(profile.transform, "saved!");
         profile.reviews = C<label>(profile.transform, "reviews!");
         profile.fines = C<label>(profile.transform, "fines!");
-        var sells = Page<PageSells>(win, "pageSells");
+        var sells = Window<PageSells>(win, "pageSells");
         sells.placeAdvert = C<label>(sells.transform, "place!");
         sells.pivot = N(sells.transform, "list~");
         sells.sellPref = Pref(sells.transform, "!", "name", "categ", "likes~/n", "views~/n", "price", "buyed~", "Ico@");
-        var notify = Page<PageNotify>(win, "pageNotify");
+        var notify = Window<PageNotify>(win, "pageNotify");
         ibay.getNotify = notify;
         notify.icos = new ColoredSprite[4];
         notify.pivot = N(notify.transform, "list~");
@@ -516,7 +587,7 @@ public class PhoneScene
         trigger.isTrigger = true;
         counter.sendBounds = counter.getBounds = trigger;
 
-        var m = dialog = Page<MailDialog>(s.shower.transform, "mail");
+        var m = dialog = Window<MailDialog>(s.shower.transform, "mail");
         m.getButton = C<label>(m.transform, "get!");
         m.sendButton = C<label>(m.transform, "send!");
         m.getDialog = (RectTransform)N(m.transform, "getDialog~");
@@ -554,8 +625,6 @@ public class PhoneScene
         t.gameObject.SetActive(false);
         return t.GetComponent<T>() ?? t.gameObject.AddComponent<T>();
     }
-
-    static T Page<T>(Transform parent, string name) where T : Component => Window<T>(parent, name);
 
     // A row template (inactive) with its graphic mark and its children, as N makes them.
     static GameObject Pref(Transform parent, string mark, params string[] children)
