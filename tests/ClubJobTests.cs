@@ -8,9 +8,6 @@ using Xunit;
 // walking the linked points, their footprints on a club floor).
 public class ClubJobTests : TestBase
 {
-    // Leaving a game clears the clubs it registered (GlobalLoader's finalizers); each test is a new game.
-    public ClubJobTests() => MyClub.ClearAll();
-
     // A floor box places its tile on an empty floor cell in reach, one use each; the sixth use ends the
     // box. A tiled cell refuses (171), a box of another kind does nothing.
     [Fact]

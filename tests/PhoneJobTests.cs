@@ -10,13 +10,6 @@ using Xunit;
 // frames, keys and clicks on the phone's screen.
 public class PhoneJobTests : TestBase
 {
-    // The blur is static: a dialog or camera session left open must not blur the next test.
-    public override void Dispose()
-    {
-        GaussianBlur.SetIntensity(0, 0);
-        base.Dispose();
-    }
-
     // Interact at the counter opens its dialog, whose Start runs then (the loader, Ibay, phone and
     // player it looks up); a delivered parcel is chosen, its delivery is paid from the wallet and a
     // box with the item comes out.
@@ -375,8 +368,6 @@ public class PhoneScene
         foreach (int id in Templates) Part(id);
         var parcel = GameScene.Item(623);
         parcel.gameObject.AddComponent<BoxedItem>().collid = parcel.GetComponent<BoxCollider>();
-        // The Ibay pictures are drawn once per run by the first loader: this test's loader draws its own.
-        typeof(GlobalLoader).GetField("ibayItemsInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         var p = new PhoneScene { s = GameScene.Build() };
         new GameObject("ObjectLOD").AddComponent<ObjectLOD>();
         var root = N(p.s.canvas.transform, "phone~").gameObject;

@@ -365,14 +365,13 @@ public class PlayerJobTests : TestBase
     }
 
     // The frame time the player's real clock (TrueTime) reads: 60 frames a second, as EngineLoop steps.
-    // The clock and the blur are static: the tests after these find them as they were.
+    // The clock is static: the tests after these find it as it was.
     public PlayerJobTests() => TrueTime.deltaTime = 1f / 60;
 
     public override void Dispose()
     {
         base.Dispose();
         TrueTime.deltaTime = 0;
-        GaussianBlur.SetIntensity(0, 0);
     }
 
     // Ground under the player's feet (the controller's bottom is 1 m below its position).

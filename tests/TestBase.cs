@@ -11,11 +11,15 @@ public abstract class TestBase : IDisposable
 
     public virtual void Dispose() => Clear();
 
-    // Steam is not running unless the test marks it (GameScene.Build does).
+    // Steam is not running unless the test marks it (GameScene.Build does). The game's static state
+    // (the blur, the club list, the drawn Ibay pictures) starts anew too.
     static void Clear()
     {
         EngineLoop.Reset();
         Steamworks.SteamAPI.SetRunning(false, null);
+        GaussianBlur.SetIntensity(0, 0);
+        MyClub.ClearAll();
+        typeof(GlobalLoader).GetField("ibayItemsInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
     protected static T Add<T>(string name = null, Transform parent = null) where T : Component
