@@ -11,7 +11,8 @@ using Xunit;
 // The game scene's core objects as the scene holds them, with the serialized fields their Awake and
 // Start read. Build wakes them in hierarchy order (the loader first, as the scene's script order has
 // it) and steps one frame, so every Start has run:
-//   var scene = GameScene.Build();            // Steam marked running; Build(steam: false) leaves it off
+//   var scene = GameScene.Build();            // Steam marked running; Build(steam: false) leaves it off;
+//                                             // Build(setup: s => …) adds scene pieces before the first frame
 //   scene.loader / player / money / day / saves / leftMenu / errors / shower / descriptor / stats
 //   scene.canvas, scene.exitMenu              // the UI canvas (EventSystem + GraphicRaycaster), the pause menu
 //   GameScene.Item(id)                        // an item prefab under Resources/Items, for GlobalLoader.CreateItem
@@ -37,10 +38,13 @@ public class GameScene
     public Canvas canvas;
     public Transform exitMenu;
 
-    public static GameScene Build(bool steam = true)
+    // setup adds what a job's scene holds besides (a dialog panel under the DataShower, say) before
+    // the first frame's Starts.
+    public static GameScene Build(bool steam = true, Action<GameScene> setup = null)
     {
         if (steam) Steamworks.SteamAPI.SetRunning(true, "persona");
         var s = Create();
+        setup?.Invoke(s);
         EngineLoop.Step();
         return s;
     }
