@@ -97,6 +97,52 @@ public class MoneyJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Interact on a shelf item packs a display copy on the table and hides the shelf item (5100
+    // when it does not fit); Interact on the copy puts it back. The terminal refuses an empty table
+    // (8802) and a blocked spawn place (8801), else buys through Money.Buy and spawns the items.
+    [Fact]
+    public void ShopPacksTheTableAndTheTerminalBuysIt()
+    {
+        GameScene.Item(5);
+        GameScene.Item(6).transform.localScale = Vector3.one * 5;
+        var scene = Build();
+        var shop = Shop(new Vector3(1.2f, 0.8f, 0.5f), new Vector3(0, 0, 4));
+        var cup = Shelf(shop, 5, new Vector3(0.4f, 1.2f, 0.8f));
+        var crate = Shelf(shop, 6, new Vector3(-0.4f, 1.2f, 0.8f));
+        var terminal = Add<Terminal>("terminal");
+        terminal.transform.position = new Vector3(0, 1.0f, 0.8f);
+        terminal.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        terminal.shop = shop;
+        terminal.castDistance = 2;
+        EngineLoop.Step();
+        Interact(scene, terminal);
+        Assert.Equal(Language.ReadSentence(8802, false), Error(scene));
+        EngineLoop.Run(2.5f);
+        Interact(scene, crate);
+        Assert.Equal(Language.ReadSentence(5100, false), Error(scene));
+        Assert.True(crate.GetComponent<Collider>().enabled);
+        Interact(scene, cup);
+        Assert.False(cup.GetComponent<Collider>().enabled || cup.GetComponent<Renderer>().enabled);
+        var copy = UnityEngine.Object.FindObjectOfType<ToBoxItem>();
+        Assert.True(copy.GetComponent<Renderer>().bounds.Intersects(shop.stole.GetComponent<Renderer>().bounds));
+        Interact(scene, copy);
+        Assert.True(copy == null && cup.GetComponent<Collider>().enabled && cup.GetComponent<Renderer>().enabled);
+        Interact(scene, cup);
+
+        var blocker = Scenery.Box("blocker", Vector3.one * 0.3f, shop.spawnPlace.position).gameObject.AddComponent<BoxCollider>();
+        EngineLoop.Run(2.5f);
+        Interact(scene, terminal);
+        Assert.Equal(Language.ReadSentence(8801, false), Error(scene));
+        UnityEngine.Object.Destroy(blocker.gameObject);
+        Interact(scene, terminal);
+        EngineLoop.Run(1.5f);
+        Assert.Equal(370, scene.money.walletmoney.val);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<ToBoxItem>());
+        var bought = Array.Find(UnityEngine.Object.FindObjectsOfType<Item>(), x => x.getId == 5);
+        Assert.True(Vector3.Distance(bought.transform.position, shop.spawnPlace.position) < 0.5f);
+        GameScene.AssertNoErrors();
+    }
+
     // A click at the middle of the element, as the EventSystem sends it.
     static void Click(GameObject target)
     {
@@ -107,10 +153,12 @@ public class MoneyJobTests : TestBase
         ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
     }
 
-    // The game scene, with the screen cursor its CursorFade lists among customCursors.
+    // The game scene, with the screen cursor its CursorFade lists among customCursors, and its
+    // ObjectLOD (which the shop's goods register with).
     static GameScene Build()
     {
         var scene = GameScene.Build();
+        Add<ObjectLOD>();
         var cursors = (System.Collections.Generic.Dictionary<CursorType, Sprite>)Get(UnityEngine.Object.FindObjectOfType<CursorFade>(), "cp");
         cursors.Add(CursorType.Computer, Resources.Load<Sprite>("Icons/computer"));
         return scene;
@@ -130,6 +178,15 @@ public class MoneyJobTests : TestBase
         scene.money.Buy(() => price, x => paid = x);
         EngineLoop.RunUntil(() => paid != null, 3);
         return paid;
+    }
+
+    // Turns the player toward the object and presses Interact.
+    static void Interact(GameScene scene, Component target)
+    {
+        scene.LookAt(target);
+        EngineLoop.Step();
+        Key(Controls.Interact);
+        EngineLoop.Step();
     }
 
     static string Error(GameScene scene) => scene.errors.GetComponent<Text>().text;
@@ -177,6 +234,30 @@ public class MoneyJobTests : TestBase
         Add<RectTransform>("wait", putTake);
         atm.canvas.gameObject.SetActive(false);
         return atm;
+    }
+
+    // A packing table (a 0.7 x 2.2 top) whose bought items land at a spawn place it checks first.
+    static Shop Shop(Vector3 table, Vector3 spawn)
+    {
+        var shop = Add<Shop>("shop");
+        shop.stole = Scenery.Box("table", new Vector3(0.7f, 0.05f, 2.2f), table).transform;
+        shop.spawnPlace = new GameObject("spawn").transform;
+        shop.spawnPlace.position = spawn;
+        shop.checkPlace = true;
+        shop.spawnChecker = Scenery.Box("checker", Vector3.one * 0.5f, spawn);
+        return shop;
+    }
+
+    // A shelf item of the shop: its look (a 0.2 box), collider, id and price.
+    static Shopitem Shelf(Shop shop, int id, Vector3 position)
+    {
+        var box = Scenery.Box("shelf" + id, Vector3.one * 0.2f, position);
+        box.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        var item = box.gameObject.AddComponent<Shopitem>();
+        item.shp = shop;
+        item.id = id;
+        item.price = 30;
+        return item;
     }
 
     static void Labels(Transform parent, params string[] names)
