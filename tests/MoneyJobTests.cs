@@ -143,6 +143,57 @@ public class MoneyJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The pump's dialog orders 0-100 litres (±1, ±5 with Shift) and pays litres × cost; a busy pump
+    // refuses (1702) until its order runs out or is 120 s old. The nozzle carried into an open fuel
+    // tank fills it at 2 L/s while the pump shows litres and sum.
+    [Fact]
+    public void GasStationOrdersFuelAndTheNozzleFillsTheTank()
+    {
+        var scene = Build();
+        var dialog = Dialog(scene);
+        var refueller = Pump(new Vector3(0.5f, 1.5f, 0.9f), new Vector3(0, 1.2f, 1.8f));
+        var station = refueller.GetComponentInChildren<GasStation>(true);
+        var tank = Tank(new Vector3(0, 1.34f, 1.17f));
+        EngineLoop.Step();
+        Order(scene, refueller, dialog, 0);
+        Assert.Equal(Language.ReadSentence(1703, false), Error(scene));
+        Click(dialog.Find("filling/minus").gameObject);
+        Assert.Equal("000", Digits(dialog, "litres"));
+        EngineLoop.Run(2.5f);
+        EngineLoop.Press(KeyCode.LeftShift);
+        Click(dialog.Find("filling/plus").gameObject);
+        Click(dialog.Find("filling/plus").gameObject);
+        EngineLoop.Release(KeyCode.LeftShift);
+        Click(dialog.Find("filling/plus").gameObject);
+        Assert.Equal("011", Digits(dialog, "litres"));
+        Assert.Equal("022", Digits(dialog, "money"));
+        Click(dialog.Find("filling/minus").gameObject);
+        Click(dialog.Find("filling/buy").gameObject);
+        EngineLoop.Run(1.5f);
+        Assert.Equal(380, scene.money.walletmoney.val);
+        Order(scene, refueller, dialog, 1);
+        Assert.Equal(Language.ReadSentence(1702, false), Error(scene));
+        Key(KeyCode.Escape);
+        Key(KeyCode.Escape);
+        EngineLoop.Run(121, 0.1f);
+        Order(scene, refueller, dialog, 10);
+        EngineLoop.Run(1.5f);
+        Assert.Equal(360, scene.money.walletmoney.val);
+
+        scene.LookAt(station.GetComponentInChildren<FuelPistol>());
+        EngineLoop.Press(Controls.MouseHit);
+        EngineLoop.Run(0.1f);
+        EngineLoop.Release(Controls.MouseHit);
+        EngineLoop.Run(2);
+        Assert.InRange(tank.currentLitres, 13.9f, 14.3f);
+        EngineLoop.Run(4);
+        Assert.InRange(tank.currentLitres, 19.9f, 20.1f);
+        Assert.Equal(0, refueller.orders[0].Item1);
+        Assert.Equal("10", station.liters.text);
+        Assert.Equal("20", station.sum.text);
+        GameScene.AssertNoErrors();
+    }
+
     // A click at the middle of the element, as the EventSystem sends it.
     static void Click(GameObject target)
     {
@@ -187,6 +238,22 @@ public class MoneyJobTests : TestBase
         EngineLoop.Step();
         Key(Controls.Interact);
         EngineLoop.Step();
+    }
+
+    // Opens the pump's dialog, picks pump 1, dials the litres (one click each) and buys.
+    static void Order(GameScene scene, Refueller pump, Transform dialog, int litres)
+    {
+        Interact(scene, pump);
+        EngineLoop.Run(0.3f);
+        Click(dialog.Find("main").GetChild(1).gameObject);
+        for (int i = 0; i < litres; i++) Click(dialog.Find("filling/plus").gameObject);
+        Click(dialog.Find("filling/buy").gameObject);
+    }
+
+    static string Digits(Transform dialog, string row)
+    {
+        var t = dialog.Find("filling/" + row).GetComponentsInChildren<Text>();
+        return t[2].text + t[1].text + t[0].text;
     }
 
     static string Error(GameScene scene) => scene.errors.GetComponent<Text>().text;
@@ -258,6 +325,84 @@ public class MoneyJobTests : TestBase
         item.id = id;
         item.price = 30;
         return item;
+    }
+
+    // The gas station dialog among the DataShower's panels: the pump list (a title, then one button
+    // per pump) and the filling page (plus, minus, buy, the pump number button, three digits each
+    // for litres and money). DataShower gathers its panels as it starts, so it starts again here
+    // as if the panel had been in the scene.
+    static Transform Dialog(GameScene scene)
+    {
+        var d = Add<GasStationDialog>("gasDialog", scene.shower.transform);
+        d.gameObject.AddComponent<RectTransform>();
+        var main = Add<RectTransform>("main", d.transform);
+        Add<Text>("title", main);
+        Labels(main, "pump1");
+        var filling = Add<RectTransform>("filling", d.transform);
+        Labels(filling, "plus", "minus", "buy", "back");
+        Set(d, "bakNumber", Add<Image>("number", filling.Find("back")));
+        d.numbers = new[] { Resources.Load<Sprite>("Numbers/1") };
+        foreach (var row in new[] { "litres", "money" })
+        {
+            var r = Add<RectTransform>(row, filling);
+            Set(d, row == "litres" ? "fnumbers" : "fmoney", new[] { Add<Text>("0", r), Add<Text>("1", r), Add<Text>("2", r) });
+        }
+        d.gameObject.SetActive(false);
+        EngineLoop.Call(scene.shower, "Start");
+        return d.transform;
+    }
+
+    // A pump: the Refueller's terminal, and its GasStation (built inactive, then woken as the scene
+    // would) with the hose pivot, the nozzle and its holder (on layer 2, where the nozzle docks).
+    static Refueller Pump(Vector3 terminal, Vector3 holder)
+    {
+        var pump = Add<Refueller>("refueller");
+        pump.transform.position = terminal;
+        pump.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        var stand = new GameObject("stand");
+        stand.SetActive(false);
+        stand.transform.SetParent(pump.transform, false);
+        var st = Add<GasStation>("station", stand.transform);
+        var hose = Add<Rigidbody>("hose", st.transform);
+        hose.transform.position = new Vector3(-1, 0.5f, 2.5f);
+        var home = Add<BoxCollider>("home", hose.transform);
+        home.transform.position = holder;
+        home.size = Vector3.one * 0.1f;
+        home.gameObject.layer = 2;
+        var nozzle = Add<FuelPistol>("nozzle", st.transform);
+        nozzle.transform.position = holder;
+        nozzle.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+        nozzle.gameObject.AddComponent<AudioSource>();
+        nozzle.gameObject.AddComponent<ConfigurableJoint>();
+        Set(nozzle, "homeCheck", home);
+        Set(nozzle, "checkPivot", Add<Transform>("check", nozzle.transform));
+        Set(nozzle, "endPivot", Add<Transform>("end", nozzle.transform));
+        Set(st, "pistol", nozzle);
+        Set(st, "stationPivot", hose);
+        Set(st, "pistolPivot", nozzle.GetComponent<Rigidbody>());
+        st.wireBindObject = Add<MeshFilter>("wire", st.transform).transform;
+        Set(st, "stationNumber", Add<MeshFilter>("number", st.transform));
+        Set(st, "numberSprite", Resources.Load<Sprite>("Numbers/1"));
+        st.cost = Add<TMPro.TextMeshPro>("cost", st.transform);
+        st.liters = Add<TMPro.TextMeshPro>("liters", st.transform);
+        st.sum = Add<TMPro.TextMeshPro>("sum", st.transform);
+        Set(pump, "stations", new[] { st });
+        stand.SetActive(true);
+        return pump;
+    }
+
+    // A car's open fuel tank (60 L, 10 in it) with its filler collider on layer 2 and its cap.
+    static Fillable Tank(Vector3 position)
+    {
+        var tank = Add<Fillable>("tank");
+        tank.transform.position = position;
+        tank.gameObject.layer = 2;
+        tank.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+        tank.gameObject.AddComponent<Rigidbody>();
+        tank.filltyp = FillType.Fuel;
+        tank.maxCapacity = 60;
+        tank.cap_obj = Add<MeshRenderer>("cap", tank.transform);
+        return tank;
     }
 
     static void Labels(Transform parent, params string[] names)
