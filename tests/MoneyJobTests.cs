@@ -194,6 +194,37 @@ public class MoneyJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A canister held in hand pours into a Fillable of its own kind while the button is held, at
+    // 0.25 L/s; a full target refuses (8810), and so does an empty canister (8809).
+    [Fact]
+    public void CanisterPoursIntoAMatchingFillable()
+    {
+        Canister(40);
+        var scene = Build();
+        var label = Panel<PoilDescriptor>(scene);
+        label.image = Add<Image>("icon", label.transform);
+        label.text = Add<Text>("text", label.transform);
+        var can = scene.loader.CreateItem(40).GetComponent<Canister>();
+        can.transform.position = new Vector3(0, 1.2f, 0.6f);
+        var full = Target(new Vector3(-0.4f, 1.2f, 1), 4);
+        var tank = Target(new Vector3(0.4f, 1.2f, 1), 60);
+        EngineLoop.Step();
+        Interact(scene, can);
+        EngineLoop.Run(1);
+        Assert.Equal(scene.player.itemholder, can.transform.parent);
+        Pour(scene, full, 0.5f);
+        Assert.Equal(Language.ReadSentence(8810, false), Error(scene));
+        Pour(scene, tank, 1);
+        Assert.InRange(tank.currentLitres, 10.15f, 10.25f);
+        EngineLoop.Run(2.5f);
+        Pour(scene, tank, 3);
+        Assert.InRange(tank.currentLitres, 10.49f, 10.5f);
+        EngineLoop.Run(2.5f);
+        Pour(scene, tank, 0.5f);
+        Assert.Equal(Language.ReadSentence(8809, false), Error(scene));
+        GameScene.AssertNoErrors();
+    }
+
     // A click at the middle of the element, as the EventSystem sends it.
     static void Click(GameObject target)
     {
@@ -254,6 +285,16 @@ public class MoneyJobTests : TestBase
     {
         var t = dialog.Find("filling/" + row).GetComponentsInChildren<Text>();
         return t[2].text + t[1].text + t[0].text;
+    }
+
+    // Looks at the target and holds the button for the given time, then lets the canister return.
+    static void Pour(GameScene scene, Component target, float seconds)
+    {
+        scene.LookAt(target);
+        EngineLoop.Press(Controls.MouseHit);
+        EngineLoop.Run(seconds);
+        EngineLoop.Release(Controls.MouseHit);
+        EngineLoop.Run(0.5f);
     }
 
     static string Error(GameScene scene) => scene.errors.GetComponent<Text>().text;
@@ -333,8 +374,7 @@ public class MoneyJobTests : TestBase
     // as if the panel had been in the scene.
     static Transform Dialog(GameScene scene)
     {
-        var d = Add<GasStationDialog>("gasDialog", scene.shower.transform);
-        d.gameObject.AddComponent<RectTransform>();
+        var d = Panel<GasStationDialog>(scene);
         var main = Add<RectTransform>("main", d.transform);
         Add<Text>("title", main);
         Labels(main, "pump1");
@@ -347,9 +387,43 @@ public class MoneyJobTests : TestBase
             var r = Add<RectTransform>(row, filling);
             Set(d, row == "litres" ? "fnumbers" : "fmoney", new[] { Add<Text>("0", r), Add<Text>("1", r), Add<Text>("2", r) });
         }
-        d.gameObject.SetActive(false);
-        EngineLoop.Call(scene.shower, "Start");
         return d.transform;
+    }
+
+    // A panel of the DataShower, hidden until shown. DataShower gathers its panels as it starts, so
+    // it starts again here as if the panel had been in the scene.
+    static T Panel<T>(GameScene scene) where T : DataShowerDescr
+    {
+        var panel = Add<RectTransform>(typeof(T).Name, scene.shower.transform);
+        panel.gameObject.SetActive(false);
+        var t = panel.gameObject.AddComponent<T>();
+        EngineLoop.Call(scene.shower, "Start");
+        return t;
+    }
+
+    // A fuel canister prefab of 0.5 L: the item with its cap, neck and pouring stream.
+    static void Canister(int id)
+    {
+        var item = GameScene.Item(id);
+        var cap = Scenery.Box("cap", Vector3.one * 0.05f, Vector3.up * 0.12f);
+        cap.transform.SetParent(item.transform, false);
+        Add<Transform>("neck", item.transform).localPosition = Vector3.up * 0.12f;
+        Add<ParticleSystem>("stream", item.transform);
+        item.gameObject.AddComponent<AudioSource>();
+        var can = item.gameObject.AddComponent<Canister>();
+        can.filltype = FillType.Fuel;
+        can.maxLitres = 0.5f;
+    }
+
+    // A fuel filler of the given capacity (10 L in it) that a canister can pour into.
+    static Fillable Target(Vector3 position, float capacity)
+    {
+        var target = Scenery.Box("filler", Vector3.one * 0.2f, position).gameObject.AddComponent<Fillable>();
+        target.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        target.filltyp = FillType.Fuel;
+        target.maxCapacity = capacity;
+        target.cap_obj = Add<MeshRenderer>("cap", target.transform);
+        return target;
     }
 
     // A pump: the Refueller's terminal, and its GasStation (built inactive, then woken as the scene
