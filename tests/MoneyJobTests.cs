@@ -9,6 +9,13 @@ using Xunit;
 // the vending machine and the gas station.
 public class MoneyJobTests : TestBase
 {
+    // The blur of an opened dialog is static: the next test starts sharp.
+    public override void Dispose()
+    {
+        base.Dispose();
+        GaussianBlur.SetIntensity(0, 0);
+    }
+
     // Money.Buy pays from the slot the quick menu has open; with none open it prefers the wallet.
     // Each refusal names its reason on the ErrorHandler.
     [Fact]
@@ -222,6 +229,66 @@ public class MoneyJobTests : TestBase
         EngineLoop.Run(2.5f);
         Pour(scene, tank, 0.5f);
         Assert.Equal(Language.ReadSentence(8809, false), Error(scene));
+        GameScene.AssertNoErrors();
+    }
+
+    // The owner's price screen lists what the shelf holds and sets a product's price (±1, ±5 with
+    // Shift, at least 1, reset); the shelf is rescanned when the door closes; a customer's purchase
+    // leaves its price in the machine until it is taken into the wallet (5102 when empty).
+    [Fact]
+    public void VendingMachinePricesSellsAndCollects()
+    {
+        GameScene.Item(1);
+        GameScene.Item(2);
+        var machine = Vending(new Vector3(0, 0, 1.2f));
+        var scene = Build();
+        foreach (var (id, x) in new[] { (1, -0.1f), (1, 0.1f) })
+            scene.loader.CreateItem(id).transform.position = new Vector3(x, 1, 1.3f);
+        var door = machine.GetComponentInChildren<DynamicDoor>();
+        Interact(scene, door);
+        Assert.True(door.opened);
+        scene.loader.CreateItem(2).transform.position = new Vector3(0, 1.1f, 1.3f);
+        Assert.False(machine.CanGetItem(2));
+        Interact(scene, door);
+        Assert.False(door.opened);
+        Assert.True(machine.CanGetItem(2));
+
+        var menu = machine.GetComponentInChildren<VendingMachineMenu>();
+        var page = machine.GetComponentInChildren<Canvas>(true).transform.GetChild(0);
+        Interact(scene, menu);
+        EngineLoop.Run(1.2f);
+        var rows = page.GetChild(1).GetChild(0);
+        Assert.Equal(3, rows.childCount);
+        Assert.Equal("5$", rows.GetChild(1).GetChild(1).GetComponent<Text>().text);
+        Click(rows.GetChild(1).gameObject);
+        var settings = page.GetChild(2);
+        Assert.Equal(Language.ReadSentence(8853, false) + 2, settings.Find("amount").GetComponent<Text>().text);
+        EngineLoop.Press(KeyCode.LeftShift);
+        Click(settings.Find("right").gameObject);
+        Assert.Equal(10, machine.GetPrice(1));
+        Click(settings.Find("left").gameObject);
+        Click(settings.Find("left").gameObject);
+        EngineLoop.Release(KeyCode.LeftShift);
+        Assert.Equal(1, machine.GetPrice(1));
+        Click(settings.Find("right").gameObject);
+        Assert.Equal(Language.ReadSentence(8854, false) + "2$", settings.Find("price").GetComponent<Text>().text);
+        Click(settings.Find("return").gameObject);
+        Assert.Equal(5, machine.GetPrice(1));
+        Click(settings.Find("right").gameObject);
+        Key(KeyCode.Escape);
+        EngineLoop.Run(1);
+
+        // A customer at the machine, as a walker takes its product with the door shut.
+        var user = machine.GetComponent<VendingMachineClub>().GetMachineUser().mchUser;
+        Assert.True(user.TakeItem(1, out _, out bool free) && !free);
+        Assert.Equal(6, machine.money);
+        var slot = machine.GetComponentInChildren<MoneyGetter>();
+        Interact(scene, slot);
+        Assert.Equal(406, scene.money.walletmoney.val);
+        Assert.Equal(Language.ReadSentence(5103, false) + " 6$", Error(scene));
+        EngineLoop.Run(2.5f);
+        Interact(scene, slot);
+        Assert.Equal(Language.ReadSentence(5102, false), Error(scene));
         GameScene.AssertNoErrors();
     }
 
@@ -477,6 +544,65 @@ public class MoneyJobTests : TestBase
         tank.maxCapacity = 60;
         tank.cap_obj = Add<MeshRenderer>("cap", tank.transform);
         return tank;
+    }
+
+    // A club vending machine (an item, woken with the scene, so its save data is new): its door on a
+    // hinge, the shelf space it scans, the price screen (camera, canvas with the product
+    // list and the product page) and the cash slot.
+    static VendingMachine Vending(Vector3 position)
+    {
+        var root = new GameObject("vending");
+        root.SetActive(false);
+        root.transform.position = position;
+        root.AddComponent<Club.Saves.Save>();
+        root.AddComponent<Rigidbody>();
+        root.AddComponent<AudioSource>();
+        var machine = root.AddComponent<VendingMachine>();
+        var club = root.AddComponent<VendingMachineClub>();
+        root.AddComponent<Item>();
+        Set(club, "standPos_t", Add<Transform>("stand", root.transform));
+        var door = Scenery.Box("door", Vector3.one * 0.2f, position + new Vector3(0, 1, -0.1f));
+        door.transform.SetParent(root.transform, true);
+        door.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        door.gameObject.AddComponent<HingeJoint>();
+        var dd = door.gameObject.AddComponent<DynamicDoor>();
+        Set(dd, "rb", door.gameObject.AddComponent<Rigidbody>());
+        dd.onOpen = new UnityEngine.Events.UnityEvent();
+        dd.onClose = new UnityEngine.Events.UnityEvent();
+        var shelf = Scenery.Box("shelf", Vector3.one * 0.5f, position + new Vector3(0, 1, 0.1f));
+        shelf.transform.SetParent(root.transform, true);
+        Set(machine, "checkBounds", shelf.GetComponent<MeshFilter>());
+        var screen = Scenery.Box("screen", Vector3.one * 0.2f, position + new Vector3(0.4f, 1.5f, -0.1f));
+        screen.transform.SetParent(root.transform, true);
+        screen.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
+        var menu = screen.gameObject.AddComponent<VendingMachineMenu>();
+        var cam = Add<Camera>("camera", screen.transform);
+        cam.gameObject.SetActive(false);
+        Set(menu, "cam", cam);
+        var canvas = Add<Canvas>("canvas", screen.transform);
+        canvas.gameObject.AddComponent<GraphicRaycaster>();
+        canvas.gameObject.SetActive(false);
+        Set(menu, "canvas", canvas);
+        var pages = Add<RectTransform>("pages", canvas.transform);
+        Add<RectTransform>("title", pages);
+        var list = Add<RectTransform>("products", pages);
+        var rows = Add<RectTransform>("rows", list);
+        Labels(list, "resetAll");
+        var row = Add<Text>("row", rows).gameObject;
+        row.AddComponent<label>();
+        Add<Text>("name", row.transform);
+        Add<Text>("price", row.transform);
+        row.SetActive(false);
+        Set(menu, "prdPref", row);
+        var product = Add<RectTransform>("product", pages);
+        Add<Text>("amount", product);
+        Add<Text>("price", product);
+        Labels(product, "right", "left", "return", "back");
+        var slot = Add<MoneyGetter>("slot", root.transform);
+        slot.transform.position = position + new Vector3(-0.4f, 1.3f, -0.1f);
+        slot.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+        root.SetActive(true);
+        return machine;
     }
 
     static void Labels(Transform parent, params string[] names)
