@@ -7,12 +7,18 @@ using Xunit;
 // The game scene's session: GlobalLoader.Start's Steam check, the autosave it registers, leaving the game.
 public class SessionTests : TestBase
 {
+    // The menu's (host/'s scene 1) "Steam is not running" notice.
+    static GameObject SteamNotice() => GameObject.Find("Canvas").transform.Find("initialized").gameObject;
+
     [Fact]
     public void WithoutSteamTheGameSceneEndsItsSessionAndLoadsTheMenu()
     {
+        Scenes.Register();
         var scene = GameScene.Build(steam: false);
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
         Assert.True(scene.loader == null && scene.player == null);
+        EngineLoop.Run(0.1f);
+        Assert.True(SteamNotice().activeSelf);
         GameScene.AssertNoErrors();
     }
 
@@ -39,17 +45,15 @@ public class SessionTests : TestBase
     [Fact]
     public void LeavingTheGameClearsTheCursorHoldersForTheNextGame()
     {
+        Scenes.Register();
         var scene = GameScene.Build();
-        EngineLoop.Press(KeyCode.Alpha1);
-        EngineLoop.Step();
-        EngineLoop.Release(KeyCode.Alpha1);
-        EngineLoop.Press(KeyCode.Escape);
-        EngineLoop.Step();
-        EngineLoop.Release(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Alpha1);
+        GameScene.Tap(KeyCode.Escape);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
         GameScene.Click(scene.exitMenu.GetChild(0).gameObject);
-        EngineLoop.Step();
+        EngineLoop.Run(0.1f);
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+        Assert.False(SteamNotice().activeSelf);
         GameScene.Build();
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
         GameScene.AssertNoErrors();

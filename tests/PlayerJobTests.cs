@@ -1,0 +1,498 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The player in the game scene (issue 11): walking and looking, the interact ray, carrying items,
+// needs, doors, day and night, the pause menu and the quick menu, driven by keys and frames.
+public class PlayerJobTests : TestBase
+{
+    [Fact]
+    public void TheInteractRayShowsThePromptAndTakesTheItemInFront()
+    {
+        GameScene.Item(1);
+        Floor(SurfaceType.Wood);
+        var scene = GameScene.Build();
+        var item = Ahead(scene, scene.loader.CreateItem(1), 1.5f);
+        EngineLoop.Run(0.5f);
+        var row = scene.descriptor.descr_pivot.GetChild(0).GetChild(0);
+        Assert.True(row.gameObject.activeSelf);
+        Assert.Equal(Language.ReadSentence(8790, true), row.GetComponent<Text>().text);
+        Assert.Equal(scene.descriptor.GetIco(Controls.Interact), row.GetChild(0).GetComponent<Image>().sprite);
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.6f);
+        Assert.Equal(item, scene.player.GetCurrentItem());
+        Assert.Equal(scene.player.itemholder, item.transform.parent);
+        GameScene.AssertNoErrors();
+    }
+
+    [Fact]
+    public void WalkingRunningJumpingAndLookingMoveAndTurnThePlayer()
+    {
+        Floor(SurfaceType.Wood);
+        var scene = GameScene.Build();
+        var p = scene.player.transform;
+        EngineLoop.Press(KeyCode.W);
+        EngineLoop.Run(1);
+        Assert.InRange(p.position.z, 2.9f, 3.1f);
+        Assert.InRange(scene.stats.kilometres, 0.0029f, 0.0031f);
+        Assert.Equal(true, scene.player.walkAnim.parameters[Animator.StringToHash("walk")]);
+        EngineLoop.Press(Controls.Run);
+        float z = p.position.z;
+        EngineLoop.Run(1);
+        Assert.InRange(p.position.z - z, 5.9f, 6.15f);
+        EngineLoop.Release(Controls.Run);
+        EngineLoop.Release(KeyCode.W);
+        float y = p.position.y;
+        Tap(Controls.Jump);
+        EngineLoop.Run(0.2f);
+        Assert.True(p.position.y > y + 0.1f);
+        EngineLoop.Run(1);
+        Assert.Equal(y, p.position.y, 3);
+        EngineLoop.SetAxis("Mouse X", 1);
+        EngineLoop.Step();
+        Assert.Equal(800 * Controls.sensitivity / 60, p.eulerAngles.y, 3);
+        GameScene.AssertNoErrors();
+    }
+
+    // The camera pitch stops at 75° up and 85° down however far the mouse goes.
+    [Fact]
+    public void ThePitchIsClampedToSeventyFiveUpAndEightyFiveDown()
+    {
+        var scene = GameScene.Build();
+        foreach (var (mouse, pitch) in new[] { (1000f, -75f), (-1000f, 85f) })
+        {
+            EngineLoop.SetAxis("Mouse Y", mouse);
+            EngineLoop.Step();
+            Assert.Equal(pitch, Utils.eulerRotation(scene.player.campivot.localRotation).x, 2);
+        }
+    }
+
+    // Taken items stack in the hand; Q throws the current one (45° up, 3 m/s whatever its mass), F
+    // shows where it would go and a click puts it there on the 5 cm grid.
+    [Fact]
+    public void ItemsAreTakenThrownAndPutOnTheGrid()
+    {
+        Prefab(1);
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        var a = Take(scene, scene.loader.CreateItem(1));
+        var b = Take(scene, scene.loader.CreateItem(1));
+        Assert.Equal(b, scene.player.GetCurrentItem());
+        b.GetComponent<Rigidbody>().mass = 7;
+        Tap(Controls.Throw);
+        Assert.Null(b.transform.parent);
+        Assert.Equal(3 * Mathf.Sin(Mathf.PI / 4), b.GetComponent<Rigidbody>().velocity.y, 3);
+        Assert.Equal(3 * Mathf.Sin(Mathf.PI / 4), b.GetComponent<Rigidbody>().velocity.z, 3);
+        EngineLoop.Run(0.5f);
+        Assert.Equal(a, scene.player.GetCurrentItem());
+        scene.LookAt(Table(new Vector3(0.33f, 0, 1.2f)));
+        var cam = scene.player.cam.transform;
+        var hit = cam.position + cam.forward * ((cam.position.y - 0.5f) / -cam.forward.y);
+        Tap(Controls.PutMode);
+        EngineLoop.Step();
+        Tap(Controls.MouseHit);
+        EngineLoop.Run(0.5f);
+        Assert.Null(a.transform.parent);
+        Assert.Null(scene.player.GetCurrentItem());
+        var pos = a.transform.position;
+        Assert.Equal(new Vector3(Mathf.Round(hit.x * 20) / 20, 0.5f + a.yUp, Mathf.Round(hit.z * 20) / 20), pos);
+        GameScene.AssertNoErrors();
+    }
+
+    // Five items fill the hand; a basket taken up carries the items inside it up to 0.027 m³ each.
+    [Fact]
+    public void TheHandHoldsFiveItemsAndABasketOnlySmallOnes()
+    {
+        Prefab(1);
+        Prefab(2, 0.4f);
+        Prefab(3, 0.2f, true);
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        for (int i = 0; i < 5; i++) Take(scene, scene.loader.CreateItem(1));
+        var sixth = Take(scene, scene.loader.CreateItem(1));
+        Assert.Null(sixth.transform.parent);
+        Assert.Equal(5, scene.player.itemholder.childCount);
+        for (int i = 0; i < 5; i++) Tap(Controls.Throw);
+        var basket = scene.loader.CreateItem(3);
+        basket.transform.localScale = Vector3.one * 3;
+        var small = scene.loader.CreateItem(1);
+        var big = scene.loader.CreateItem(2);
+        small.transform.position = big.transform.position = basket.transform.position = new Vector3(0, 0, 1.5f);
+        scene.LookAt(basket);
+        EngineLoop.Step();
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.6f);
+        Assert.Equal(basket, scene.player.GetCurrentItem());
+        Assert.Equal(basket.transform, small.transform.parent);
+        Assert.Null(big.transform.parent);
+        GameScene.AssertNoErrors();
+    }
+
+    // Food in the hand is eaten with the left button and used up; a book is read with it; holding
+    // P relieves the toilet need (missing the toilet spoils the mood).
+    [Fact]
+    public void EatingReadingAndPeeingChangeTheNeeds()
+    {
+        Food(4, 1, 0.3f);
+        Book(5, 7);
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        scene.stats.SetValNT(1, 0.5f);
+        var food = Take(scene, scene.loader.CreateItem(4));
+        Tap(Controls.MouseHit);
+        EngineLoop.Run(3);
+        Assert.True(food == null);
+        Assert.Equal(0.8f, scene.stats.hungry, 2);
+        Assert.Equal(0.3f, scene.stats.eated, 3);
+        Take(scene, scene.loader.CreateItem(5));
+        Tap(Controls.MouseHit);
+        EngineLoop.Run(2.2f);
+        Assert.Equal(scene.stats.eruditionPerRead, scene.stats.erudition);
+        Assert.Contains(scene.errors.GetComponent<Text>().text, Phrases(281));
+        scene.stats.SetValNT(3, 0.2f);
+        EngineLoop.Press(Controls.Piss);
+        EngineLoop.Run(4.2f);
+        Assert.True(scene.stats.toilet > 0.95f);
+        Assert.Equal(0.6f, scene.stats.smile, 1);
+        GameScene.AssertNoErrors();
+    }
+
+    // A second reading of a book on the same day is refused with sentence 278; the next day the
+    // book reads again.
+    [Fact]
+    public void ABookIsReadOnceADay()
+    {
+        Book(5, 7);
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        Take(scene, scene.loader.CreateItem(5));
+        var text = scene.errors.GetComponent<Text>();
+        Read(281);
+        Read(278);
+        Assert.Equal(scene.stats.eruditionPerRead, scene.stats.erudition);
+        Time.fixedDeltaTime = 0.2f;
+        EngineLoop.RunUntil(() => scene.day.GetDay() == 1, 1700, 1);
+        Read(281);
+        Assert.Equal(2 * scene.stats.eruditionPerRead, scene.stats.erudition);
+        GameScene.AssertNoErrors();
+
+        void Read(int sentence)
+        {
+            EngineLoop.Run(2.5f);
+            Tap(Controls.MouseHit);
+            EngineLoop.Run(2.2f);
+            Assert.Contains(text.text, Phrases(sentence));
+        }
+    }
+
+    // Escape pauses the game behind the exit menu: time stops, the cursor is free and the blur fades
+    // in on unscaled time; Escape again resumes and fades it out.
+    [Fact]
+    public void EscapePausesBehindABlurAndResumes()
+    {
+        var scene = Build();
+        Tap(KeyCode.Escape);
+        Assert.True(scene.exitMenu.gameObject.activeSelf);
+        Assert.Equal(0, Time.timeScale);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        EngineLoop.Step(0.1f);
+        Assert.Equal(0.5f, GaussianBlur.intensity, 2);
+        EngineLoop.Step(0.1f);
+        Assert.Equal(1, GaussianBlur.intensity);
+        Tap(KeyCode.Escape);
+        Assert.False(scene.exitMenu.gameObject.activeSelf);
+        Assert.Equal(1, Time.timeScale);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        EngineLoop.Run(0.25f);
+        Assert.Equal(0, GaussianBlur.intensity);
+        GameScene.AssertNoErrors();
+    }
+
+    // With the settings open from the pause menu, Escape closes the settings first and only the
+    // next one the menu.
+    [Fact]
+    public void EscapeClosesTheSettingsBeforeThePauseMenu()
+    {
+        var scene = Build();
+        Tap(KeyCode.Escape);
+        var settings = scene.exitMenu.GetComponentInChildren<GameSettings>(true).gameObject;
+        GameScene.Click(scene.exitMenu.GetChild(1).gameObject);
+        Assert.True(settings.activeSelf);
+        Tap(KeyCode.Escape);
+        Assert.False(settings.activeSelf);
+        Assert.True(scene.exitMenu.gameObject.activeSelf && scene.exitMenu.GetChild(0).gameObject.activeSelf);
+        Assert.Equal(0, Time.timeScale);
+        Tap(KeyCode.Escape);
+        Assert.False(scene.exitMenu.gameObject.activeSelf);
+        Assert.Equal(1, Time.timeScale);
+        GameScene.AssertNoErrors();
+    }
+
+    // Interact opens and closes a door, pushes a jointed door open and shut (its hinge swapped for a
+    // fixed joint when shut), and presses a button that toggles its target.
+    [Fact]
+    public void InteractOpensDoorsAndPressesButtons()
+    {
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        var door = Door(scene);
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.4f);
+        Assert.False(door.isclosed);
+        Assert.Equal(90, door.transform.localEulerAngles.y, 1);
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.4f);
+        Assert.True(door.isclosed && door.actuallyClosed);
+        Object.DestroyImmediate(door.gameObject);
+
+        var dynamicDoor = JointDoor(scene);
+        var rb = dynamicDoor.GetComponent<Rigidbody>();
+        EngineLoop.Step();
+        Assert.NotNull(rb.GetComponent<FixedJoint>());
+        Tap(Controls.Interact);
+        Assert.True(dynamicDoor.opened);
+        Assert.True(rb.GetComponent<FixedJoint>() == null && rb.velocity.z > 0);
+        Tap(Controls.Interact);
+        EngineLoop.Step();
+        Assert.False(dynamicDoor.opened);
+        Assert.True(rb.GetComponent<HingeJoint>() == null && rb.GetComponent<FixedJoint>() != null);
+        Object.DestroyImmediate(dynamicDoor.gameObject);
+
+        var lamp = Add<Light>("lamp");
+        LampButton(scene, lamp);
+        EngineLoop.Step();
+        Tap(Controls.Interact);
+        Assert.False(lamp.enabled);
+        Tap(Controls.Interact);
+        Assert.True(lamp.enabled);
+        GameScene.AssertNoErrors();
+    }
+
+    // An opened door closes itself 2.5 s after it finished opening, and not before.
+    [Fact]
+    public void ADoorClosesItselfAfterTwoAndAHalfSeconds()
+    {
+        Floor(SurfaceType.Wood);
+        var scene = Build();
+        var door = Door(scene);
+        Tap(Controls.Interact);
+        EngineLoop.Run(2.8f);
+        Assert.False(door.isclosed);
+        EngineLoop.Run(0.5f);
+        Assert.True(door.isclosed && door.actuallyClosed);
+        GameScene.AssertNoErrors();
+    }
+
+    // Keys 1, 2 and 3 bring up the phone (the player stops), the wallet and the card with their
+    // money; the same key again puts it away. Paused, the keys do nothing.
+    [Fact]
+    public void TheQuickMenuShowsThePhoneTheWalletAndTheCard()
+    {
+        var scene = Build();
+        var lm = scene.leftMenu;
+        Tap(KeyCode.Alpha1);
+        EngineLoop.Run(0.5f);
+        Assert.Equal("Phone", lm.text.text);
+        Assert.True(lm.lefth_t.GetChild(0).gameObject.activeSelf);
+        Assert.True(scene.player.busier.IsBusy(ItemBusy.Phone));
+        Tap(KeyCode.Alpha2);
+        EngineLoop.Run(1);
+        Assert.Equal("400$", lm.text.text);
+        Assert.False(scene.player.busier.IsBusy(ItemBusy.Phone));
+        Assert.True(!lm.lefth_t.GetChild(0).gameObject.activeSelf && lm.lefth_t.GetChild(1).gameObject.activeSelf);
+        Tap(KeyCode.Alpha3);
+        EngineLoop.Run(1);
+        Assert.Equal("0$", lm.text.text);
+        Tap(KeyCode.Alpha3);
+        EngineLoop.Run(1);
+        Assert.Equal(0, lm.leftholder.fillAmount);
+        Assert.False(lm.lefth_t.GetChild(2).gameObject.activeSelf);
+        Tap(KeyCode.Escape);
+        Tap(KeyCode.Alpha1);
+        EngineLoop.Run(0.5f);
+        Assert.False(lm.lefth_t.GetChild(0).gameObject.activeSelf);
+        GameScene.AssertNoErrors();
+    }
+
+    // A day lasts 2100 s: night comes at 1050 s (the moon lights, the street lights go on), the
+    // next day starts at 06:00 with the date moved on, DayNightChange and IDay.DayUpdate telling it.
+    [Fact]
+    public void DayAndNightTakeTurnsEvery2100Seconds()
+    {
+        var scene = Build();
+        var changes = new System.Collections.Generic.List<bool>();
+        scene.day.DayNightChange += changes.Add;
+        var days = new Days();
+        scene.day.RegisterSelf(days);
+        var lights = Add<StreetLightManager>("streetlights");
+        lights.arrange = false;
+        lights.pivot = Scenery.Box("lamp", Vector3.one, Vector3.zero).transform;
+        lights.emitMats = new[] { new Material(Shader.Find("Standard")) };
+        string date = scene.day.sData.sData;
+        Time.fixedDeltaTime = 0.2f;
+        EngineLoop.RunUntil(() => scene.day.relativeTime > 0.5f, 600, 1);
+        EngineLoop.Run(0.1f);
+        Assert.Equal(new[] { true, false }, changes);
+        Assert.True(scene.day.moonlight.enabled && !scene.day.dirlight.enabled);
+        Assert.True(lights.gameObject.activeSelf);
+        Assert.True(EngineLoop.RunUntil(() => scene.day.GetDay() == 1, 1100, 1));
+        Assert.Equal("06:00", scene.day.sTime.sTime);
+        Assert.NotEqual(date, scene.day.sData.sData);
+        Assert.Equal(new[] { 1 }, days.updates);
+        EngineLoop.Run(1);
+        Assert.Equal(new[] { true, false, true }, changes);
+        Assert.False(lights.gameObject.activeSelf);
+        GameScene.AssertNoErrors();
+    }
+
+    class Days : IDay
+    {
+        public readonly System.Collections.Generic.List<int> updates = new System.Collections.Generic.List<int>();
+        public void DayUpdate(int day) => updates.Add(day);
+    }
+
+    // The phrases a sentence code may show (ReadSentence picks one of them).
+    static System.Collections.Generic.List<string> Phrases(int code) =>
+        ((System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<string>>)typeof(Language)
+            .GetField("words", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))[code];
+
+    static void Tap(KeyCode key)
+    {
+        EngineLoop.Press(key);
+        EngineLoop.Step();
+        EngineLoop.Release(key);
+    }
+
+    // The frame time the player's real clock (TrueTime) reads: 60 frames a second, as EngineLoop steps.
+    // The clock and the blur are static: the tests after these find them as they were.
+    public PlayerJobTests() => TrueTime.deltaTime = 1f / 60;
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        TrueTime.deltaTime = 0;
+        GaussianBlur.SetIntensity(0, 0);
+    }
+
+    // Ground under the player's feet (the controller's bottom is 1 m below its position).
+    static Surface Floor(SurfaceType type)
+    {
+        var floor = Scenery.Box("floor", new Vector3(40, 1, 40), new Vector3(0, -1.5f, 0));
+        floor.gameObject.AddComponent<BoxCollider>().size = new Vector3(40, 1, 40);
+        var s = floor.gameObject.AddComponent<Surface>();
+        s.surface = type;
+        return s;
+    }
+
+    // The game scene with the player on its own layer, which the look and put rays leave out.
+    static GameScene Build()
+    {
+        var scene = GameScene.Build();
+        scene.player.gameObject.layer = CachedLayers.player;
+        return scene;
+    }
+
+    // An item prefab with a material, as the put preview copies its texture.
+    // A basket holds what lies inside its mesh.
+    static Item Prefab(int id, float size = 0.2f, bool basket = false)
+    {
+        var item = GameScene.Item(id);
+        item.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        var mesh = item.GetComponent<MeshFilter>().sharedMesh;
+        mesh.vertices = mesh.vertices.Select(v => v * (size / 0.2f)).ToArray();
+        mesh.RecalculateBounds();
+        item.GetComponent<BoxCollider>().size = Vector3.one * size;
+        if (basket)
+        {
+            var b = item.gameObject.AddComponent<Basket>();
+            b.rend = item.GetComponent<MeshRenderer>();
+            b.rootT = item.transform;
+        }
+        return item;
+    }
+
+    // A 1 m box with its top at 0.5 m.
+    static MeshRenderer Table(Vector3 position)
+    {
+        var table = Scenery.Box("table", Vector3.one, position);
+        table.gameObject.AddComponent<BoxCollider>();
+        return table;
+    }
+
+    // Food that replenishes need index by val.
+    static Eatable Food(int id, int index, float val)
+    {
+        var food = Prefab(id).gameObject.AddComponent<Eatable>();
+        food.stat = new[] { new Eatable.Stat { index = index, val = val } };
+        return food;
+    }
+
+    // A book whose reading animation lasts 2 s.
+    static BookRead Book(int id, int name)
+    {
+        var book = Prefab(id).gameObject.AddComponent<BookRead>();
+        book.clip = new AnimationClip { length = 2 };
+        book.bookName = name;
+        return book;
+    }
+
+    // A door 1.2 m ahead that swings 90° in 0.35 s.
+    static Door Door(GameScene scene)
+    {
+        var door = Ahead(scene, Scenery.Box("door", new Vector3(1, 2, 0.1f), Vector3.zero).gameObject.AddComponent<Door>(), 1.2f);
+        door.gameObject.AddComponent<BoxCollider>();
+        door.openrt = new Vector3(0, 90, 0);
+        door.rotateAxis = Vector3.up;
+        door.animCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        door.onopen = new UnityEngine.Events.UnityEvent();
+        door.onclose = new UnityEngine.Events.UnityEvent();
+        EngineLoop.Step();
+        return door;
+    }
+
+    // A door on a hinge joint with its rigidbody, 1.2 m ahead.
+    static DynamicDoor JointDoor(GameScene scene)
+    {
+        var door = Ahead(scene, Scenery.Box("door", new Vector3(1, 2, 0.1f), Vector3.zero).gameObject.AddComponent<DynamicDoor>(), 1.2f);
+        door.gameObject.AddComponent<BoxCollider>();
+        var rb = door.gameObject.AddComponent<Rigidbody>();
+        door.gameObject.AddComponent<HingeJoint>();
+        door.onOpen = new UnityEngine.Events.UnityEvent();
+        door.onClose = new UnityEngine.Events.UnityEvent();
+        typeof(DynamicDoor).GetField("rb", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(door, rb);
+        return door;
+    }
+
+    // A button 1.2 m ahead whose press toggles the lamp, the state it shows.
+    static Button LampButton(GameScene scene, Light lamp)
+    {
+        var button = Ahead(scene, Scenery.Box("button", Vector3.one * 0.1f, Vector3.zero).gameObject.AddComponent<Button>(), 1.2f);
+        button.gameObject.AddComponent<BoxCollider>();
+        button.gameObject.AddComponent<AudioSource>();
+        button.target = lamp;
+        button.stateMethod = "get_enabled";
+        button.OnPress = new UnityEngine.Events.UnityEvent();
+        button.OnPress.AddListener(() => lamp.enabled = !lamp.enabled);
+        return button;
+    }
+
+    // Looks at the item 1.5 m ahead and takes it into the hand.
+    static Item Take(GameScene scene, Item item)
+    {
+        Ahead(scene, item, 1.5f);
+        EngineLoop.Step();
+        Tap(Controls.Interact);
+        EngineLoop.Run(0.6f);
+        return item;
+    }
+
+    // Puts the object on the camera's line of sight, dist metres ahead.
+    static T Ahead<T>(GameScene scene, T obj, float dist) where T : Component
+    {
+        var cam = scene.player.cam.transform;
+        obj.transform.position = cam.position + cam.forward * dist;
+        return obj;
+    }
+}
