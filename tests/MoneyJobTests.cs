@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -22,14 +21,14 @@ public class MoneyJobTests : TestBase
     public void BuyPaysFromTheOpenSlotOrShowsWhyItCannot()
     {
         var scene = GameScene.Build();
-        Key(KeyCode.Alpha3);
+        GameScene.Tap(KeyCode.Alpha3);
         Assert.False(Buy(scene, 100));
         Assert.Equal(Language.ReadSentence(8804, false), Error(scene));
-        Key(KeyCode.Alpha2);
+        GameScene.Tap(KeyCode.Alpha2);
         EngineLoop.Run(2.5f);
         Assert.False(Buy(scene, 401));
         Assert.Equal(Language.ReadSentence(8805, false), Error(scene));
-        Key(KeyCode.Alpha2);
+        GameScene.Tap(KeyCode.Alpha2);
         EngineLoop.Run(2.5f);
         Assert.False(Buy(scene, 1000));
         Assert.Equal(Language.ReadSentence(8803, false), Error(scene));
@@ -52,51 +51,51 @@ public class MoneyJobTests : TestBase
         scene.player.transform.position = new Vector3(0, 0, -0.3f);
         EngineLoop.Step();
         scene.LookAt(atm);
-        Key(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         Assert.False(atm.canvas.gameObject.activeSelf);
         scene.player.transform.position = Vector3.zero;
         scene.LookAt(atm);
-        Key(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(1);
         Assert.True(atm.canvas.gameObject.activeSelf);
         var form = atm.canvas.transform.Find("putTake").GetChild(0);
         var input = form.Find("summ").GetComponent<InputField>();
         var note = form.Find("text").GetComponent<Text>();
-        Click(atm.canvas.transform.Find("main/puton").gameObject);
+        GameScene.Click(atm.canvas.transform.Find("main/puton").gameObject);
         input.text = "2";
-        Click(form.Find("submit").gameObject);
+        GameScene.Click(form.Find("submit").gameObject);
         Assert.Contains(Language.ReadSentence(296, false), note.text);
         input.text = "-401";
         Assert.Equal("401", input.text);
-        Click(form.Find("submit").gameObject);
+        GameScene.Click(form.Find("submit").gameObject);
         Assert.Contains(Language.ReadSentence(1700, false), note.text);
         input.text = "100";
-        Click(form.Find("submit").gameObject);
+        GameScene.Click(form.Find("submit").gameObject);
         EngineLoop.Run(1.8f);
         Assert.Equal(0, scene.money.cardmoney.val);
         EngineLoop.Run(0.4f);
         Assert.Equal(300, scene.money.walletmoney.val);
         Assert.Equal(100, scene.money.cardmoney.val);
-        Click(atm.canvas.transform.Find("main/check").gameObject);
+        GameScene.Click(atm.canvas.transform.Find("main/check").gameObject);
         Assert.Equal(Language.ReadSentence(294, false) + "100$", atm.canvas.transform.Find("balance/text").GetComponent<Text>().text);
 
-        Click(atm.canvas.transform.Find("balance/back").gameObject);
-        Click(atm.canvas.transform.Find("main/withdraw").gameObject);
+        GameScene.Click(atm.canvas.transform.Find("balance/back").gameObject);
+        GameScene.Click(atm.canvas.transform.Find("main/withdraw").gameObject);
         input.text = "60";
-        Click(form.Find("submit").gameObject);
+        GameScene.Click(form.Find("submit").gameObject);
         EngineLoop.Run(2.8f);
         Assert.Null(UnityEngine.Object.FindObjectOfType<MoneyStack>());
         EngineLoop.Run(0.4f);
         var cash = UnityEngine.Object.FindObjectOfType<MoneyStack>();
         Assert.Equal(60, cash.moneyCount);
         Assert.Equal(40, scene.money.cardmoney.val);
-        Click(atm.canvas.transform.Find("putTake").GetChild(1).Find("take").gameObject);
+        GameScene.Click(atm.canvas.transform.Find("putTake").GetChild(1).Find("take").gameObject);
         EngineLoop.Run(1);
         Assert.False(atm.canvas.gameObject.activeSelf);
 
         scene.LookAt(cash.GetComponentInChildren<MoneyGetter>());
         EngineLoop.Run(2.5f);
-        Key(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         Assert.Equal(360, scene.money.walletmoney.val);
         Assert.Equal(Language.ReadSentence(5103, false) + " 60$", Error(scene));
         EngineLoop.Step();
@@ -164,24 +163,24 @@ public class MoneyJobTests : TestBase
         EngineLoop.Step();
         Order(scene, refueller, dialog, 0);
         Assert.Equal(Language.ReadSentence(1703, false), Error(scene));
-        Click(dialog.Find("filling/minus").gameObject);
+        GameScene.Click(dialog.Find("filling/minus").gameObject);
         Assert.Equal("000", Digits(dialog, "litres"));
         EngineLoop.Run(2.5f);
         EngineLoop.Press(KeyCode.LeftShift);
-        Click(dialog.Find("filling/plus").gameObject);
-        Click(dialog.Find("filling/plus").gameObject);
+        GameScene.Click(dialog.Find("filling/plus").gameObject);
+        GameScene.Click(dialog.Find("filling/plus").gameObject);
         EngineLoop.Release(KeyCode.LeftShift);
-        Click(dialog.Find("filling/plus").gameObject);
+        GameScene.Click(dialog.Find("filling/plus").gameObject);
         Assert.Equal("011", Digits(dialog, "litres"));
         Assert.Equal("022", Digits(dialog, "money"));
-        Click(dialog.Find("filling/minus").gameObject);
-        Click(dialog.Find("filling/buy").gameObject);
+        GameScene.Click(dialog.Find("filling/minus").gameObject);
+        GameScene.Click(dialog.Find("filling/buy").gameObject);
         EngineLoop.Run(1.5f);
         Assert.Equal(380, scene.money.walletmoney.val);
         Order(scene, refueller, dialog, 1);
         Assert.Equal(Language.ReadSentence(1702, false), Error(scene));
-        Key(KeyCode.Escape);
-        Key(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Escape);
         EngineLoop.Run(121, 0.1f);
         Order(scene, refueller, dialog, 10);
         EngineLoop.Run(1.5f);
@@ -211,13 +210,9 @@ public class MoneyJobTests : TestBase
         var label = Panel<PoilDescriptor>(scene);
         label.image = Add<Image>("icon", label.transform);
         label.text = Add<Text>("text", label.transform);
-        var can = scene.loader.CreateItem(40).GetComponent<Canister>();
-        can.transform.position = new Vector3(0, 1.2f, 0.6f);
-        var full = Target(new Vector3(-0.4f, 1.2f, 1), 4);
-        var tank = Target(new Vector3(0.4f, 1.2f, 1), 60);
-        EngineLoop.Step();
-        Interact(scene, can);
-        EngineLoop.Run(1);
+        var full = Target(new Vector3(-0.5f, 1.2f, 1), 4);
+        var tank = Target(new Vector3(-0.1f, 1.9f, 1.2f), 60);
+        var can = scene.Hold(40);
         Assert.Equal(scene.player.itemholder, can.transform.parent);
         Pour(scene, full, 0.5f);
         Assert.Equal(Language.ReadSentence(8810, false), Error(scene));
@@ -260,22 +255,22 @@ public class MoneyJobTests : TestBase
         var rows = page.GetChild(1).GetChild(0);
         Assert.Equal(3, rows.childCount);
         Assert.Equal("5$", rows.GetChild(1).GetChild(1).GetComponent<Text>().text);
-        Click(rows.GetChild(1).gameObject);
+        GameScene.Click(rows.GetChild(1).gameObject);
         var settings = page.GetChild(2);
         Assert.Equal(Language.ReadSentence(8853, false) + 2, settings.Find("amount").GetComponent<Text>().text);
         EngineLoop.Press(KeyCode.LeftShift);
-        Click(settings.Find("right").gameObject);
+        GameScene.Click(settings.Find("right").gameObject);
         Assert.Equal(10, machine.GetPrice(1));
-        Click(settings.Find("left").gameObject);
-        Click(settings.Find("left").gameObject);
+        GameScene.Click(settings.Find("left").gameObject);
+        GameScene.Click(settings.Find("left").gameObject);
         EngineLoop.Release(KeyCode.LeftShift);
         Assert.Equal(1, machine.GetPrice(1));
-        Click(settings.Find("right").gameObject);
+        GameScene.Click(settings.Find("right").gameObject);
         Assert.Equal(Language.ReadSentence(8854, false) + "2$", settings.Find("price").GetComponent<Text>().text);
-        Click(settings.Find("return").gameObject);
+        GameScene.Click(settings.Find("return").gameObject);
         Assert.Equal(5, machine.GetPrice(1));
-        Click(settings.Find("right").gameObject);
-        Key(KeyCode.Escape);
+        GameScene.Click(settings.Find("right").gameObject);
+        GameScene.Tap(KeyCode.Escape);
         EngineLoop.Run(1);
 
         // A customer at the machine, as a walker takes its product with the door shut.
@@ -292,16 +287,6 @@ public class MoneyJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
-    // A click at the middle of the element, as the EventSystem sends it.
-    static void Click(GameObject target)
-    {
-        var rect = (RectTransform)target.transform;
-        var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = rect.TransformPoint(rect.rect.center) };
-        ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
-        ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
-    }
-
     // The game scene, with the screen cursor its CursorFade lists among customCursors, and its
     // ObjectLOD (which the shop's goods register with).
     static GameScene Build()
@@ -311,13 +296,6 @@ public class MoneyJobTests : TestBase
         var cursors = (System.Collections.Generic.Dictionary<CursorType, Sprite>)Get(UnityEngine.Object.FindObjectOfType<CursorFade>(), "cp");
         cursors.Add(CursorType.Computer, Resources.Load<Sprite>("Icons/computer"));
         return scene;
-    }
-
-    static void Key(KeyCode key)
-    {
-        EngineLoop.Press(key);
-        EngineLoop.Step();
-        EngineLoop.Release(key);
     }
 
     // Runs Money.Buy until it answers; null if it never does.
@@ -334,7 +312,7 @@ public class MoneyJobTests : TestBase
     {
         scene.LookAt(target);
         EngineLoop.Step();
-        Key(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Step();
     }
 
@@ -343,9 +321,9 @@ public class MoneyJobTests : TestBase
     {
         Interact(scene, pump);
         EngineLoop.Run(0.3f);
-        Click(dialog.Find("main").GetChild(1).gameObject);
-        for (int i = 0; i < litres; i++) Click(dialog.Find("filling/plus").gameObject);
-        Click(dialog.Find("filling/buy").gameObject);
+        GameScene.Click(dialog.Find("main").GetChild(1).gameObject);
+        for (int i = 0; i < litres; i++) GameScene.Click(dialog.Find("filling/plus").gameObject);
+        GameScene.Click(dialog.Find("filling/buy").gameObject);
     }
 
     static string Digits(Transform dialog, string row)
