@@ -208,9 +208,6 @@ public class ComputerJobTests : TestBase
         {
             var l = pc.scene.loader;
             l.borders = l.bar = l.exit = l.fullscreen = l.rollup = Resources.Load<Sprite>("ui");
-            // The scene's custom cursor for the monitor (the fixture's cursor has none).
-            var cursors = (System.Collections.Generic.Dictionary<CursorType, Sprite>)typeof(CursorFade).GetField("cp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pc.scene.descriptor.cursor);
-            cursors[CursorType.Computer] = Resources.Load<Sprite>("Icons/computer");
             var root = new GameObject("os", typeof(RectTransform));
             root.SetActive(false);
             os = root.AddComponent<OSInterface>();

@@ -82,6 +82,7 @@ public class GameScene
         s.exitMenu.gameObject.SetActive(false);
 
         Add<FloatingOrigin>("FloatingOrigin", root.transform);
+        Add<ObjectLOD>("ObjectLOD", root.transform);
         Add<CellLODManager>("CellLODManager", root.transform);
         s.stats = Add<Stats>("Stats", root.transform);
         s.player = Add<Player>("Player", root.transform, typeof(CharacterController), typeof(AudioSource));
@@ -125,7 +126,7 @@ public class GameScene
         var cursor = Add<CursorFade>("cursor", ui.transform, typeof(RectTransform));
         cursor.cursor = Add<Image>("cursor", cursor.transform);
         cursor.cursordelta = Add<Image>("cursordelta", cursor.transform);
-        cursor.customCursors = new CursorFade.CursorImage[0];
+        cursor.customCursors = new[] { new CursorFade.CursorImage { ctype = CursorType.Computer, image = Resources.Load<Sprite>("Icons/computer") } };
         s.descriptor = Add<MainItemDescriptor>("MainItemDescriptor", ui.transform, typeof(RectTransform));
         s.descriptor.fade = AnimationCurve.Linear(0, 0, 1, 1);
         s.descriptor.cursor = cursor;

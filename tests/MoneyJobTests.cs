@@ -45,7 +45,7 @@ public class MoneyJobTests : TestBase
     [Fact]
     public void AtmDepositsWithdrawsAndTheCashIsPickedUp()
     {
-        var scene = Build();
+        var scene = GameScene.Build();
         CashPrefab();
         var atm = Atm(new Vector3(0, 1.6f, 1.0f));
         scene.player.transform.position = new Vector3(0, 0, -0.3f);
@@ -111,7 +111,7 @@ public class MoneyJobTests : TestBase
     {
         GameScene.Item(5);
         GameScene.Item(6).transform.localScale = Vector3.one * 5;
-        var scene = Build();
+        var scene = GameScene.Build();
         var shop = Shop(new Vector3(1.2f, 0.8f, 0.5f), new Vector3(0, 0, 4));
         var cup = Shelf(shop, 5, new Vector3(0.4f, 1.2f, 0.8f));
         var crate = Shelf(shop, 6, new Vector3(-0.4f, 1.2f, 0.8f));
@@ -155,7 +155,7 @@ public class MoneyJobTests : TestBase
     [Fact]
     public void GasStationOrdersFuelAndTheNozzleFillsTheTank()
     {
-        var scene = Build();
+        var scene = GameScene.Build();
         var dialog = Dialog(scene);
         var refueller = Pump(new Vector3(0.5f, 1.5f, 0.9f), new Vector3(0, 1.2f, 1.8f));
         var station = refueller.GetComponentInChildren<GasStation>(true);
@@ -206,7 +206,7 @@ public class MoneyJobTests : TestBase
     public void CanisterPoursIntoAMatchingFillable()
     {
         Canister(40);
-        var scene = Build();
+        var scene = GameScene.Build();
         var label = Panel<PoilDescriptor>(scene);
         label.image = Add<Image>("icon", label.transform);
         label.text = Add<Text>("text", label.transform);
@@ -236,7 +236,7 @@ public class MoneyJobTests : TestBase
         GameScene.Item(1);
         GameScene.Item(2);
         var machine = Vending(new Vector3(0, 0, 1.2f));
-        var scene = Build();
+        var scene = GameScene.Build();
         foreach (var (id, x) in new[] { (1, -0.1f), (1, 0.1f) })
             scene.loader.CreateItem(id).transform.position = new Vector3(x, 1, 1.3f);
         var door = machine.GetComponentInChildren<DynamicDoor>();
@@ -287,16 +287,6 @@ public class MoneyJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
-    // The game scene, with the screen cursor its CursorFade lists among customCursors, and its
-    // ObjectLOD (which the shop's goods register with).
-    static GameScene Build()
-    {
-        var scene = GameScene.Build();
-        Add<ObjectLOD>();
-        var cursors = (System.Collections.Generic.Dictionary<CursorType, Sprite>)Get(UnityEngine.Object.FindObjectOfType<CursorFade>(), "cp");
-        cursors.Add(CursorType.Computer, Resources.Load<Sprite>("Icons/computer"));
-        return scene;
-    }
 
     // Runs Money.Buy until it answers; null if it never does.
     static bool? Buy(GameScene scene, int price)

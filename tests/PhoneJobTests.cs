@@ -369,7 +369,6 @@ public class PhoneScene
         var parcel = GameScene.Item(623);
         parcel.gameObject.AddComponent<BoxedItem>().collid = parcel.GetComponent<BoxCollider>();
         var p = new PhoneScene { s = GameScene.Build() };
-        new GameObject("ObjectLOD").AddComponent<ObjectLOD>();
         var root = N(p.s.canvas.transform, "phone~").gameObject;
         root.SetActive(false);
         p.BuildPhone(root.transform);

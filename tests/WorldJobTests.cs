@@ -146,7 +146,6 @@ public class WorldJobTests : TestBase
     public void ObjectLODShowsLODItemsWhileThePlayerIsWithinTheirGroupsDistance()
     {
         var scene = GameScene.Build();
-        Add<ObjectLOD>();
         Add<LODSub>().transform.position = new Vector3(30, 0, 0);
         var part = Scenery.Box("part", Vector3.one, new Vector3(30, 0, 1));
         part.gameObject.AddComponent<LODItem>().beh = new Component[] { part };
