@@ -158,14 +158,82 @@ public class ClubJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A walker whose path ends at the club's door point comes in (the club has no reviews yet), takes
+    // foods at the vending machine (paying it), takes the free desk, plays its games (one here) and eats
+    // its foods, leaves the hour's tariff in cash at the desk and reviews the club: floor clearness,
+    // viruses and interior weigh 0.8 each, games 1.6, FPS 1, a tariff under 60 % of the recommended 0.6.
+    [Fact]
+    public void CustomerBuysFoodPlaysAtTheDeskPaysAndReviews()
+    {
+        Random.InitState(1);
+        var (scene, club, table, machine) = Customers();
+        Tiles(club.walls[0], 1, 1, 1, 1);
+        Floor(club).Stain(club.transform.position, 2, 0);
+        float clearness = Floor(club).clearness;
+        var walker = Street(new Vector3(0, 0, -30), new Vector3(0, 0, -3));
+        var door = Object.FindObjectsOfType<LinkedPoint>().Single(x => x.transform.position.z == -3);
+        (door.eventType, door.arg) = (LinkedPoint.EventType.Club, club.gameObject);
+        Assert.True(EngineLoop.RunUntil(() => Take(walker) && table.earnedMoney > 0, 60));
+        Assert.Equal(machine.GetPrice(1) + machine.GetPrice(8), machine.money);
+        Assert.True(EngineLoop.RunUntil(() => club.reviewsTexts.Count > 0, 200, 0.5f));
+        EngineLoop.Run(1);
+        Assert.Equal(table.price, Object.FindObjectOfType<MoneyStack>().moneyCount);
+        Assert.Equal(2, Object.FindObjectsOfType<Eatable>().Length);
+        Assert.False(table.used);
+        Assert.Equal((clearness * 0.8f + 0.8f + 0.25f * 0.8f + 1.6f + 1 + 0.6f) / 5, club.reviewsTexts.Single().rating, 4);
+        Assert.Equal((1, club.reviewsTexts[0].rating), (club.positiveRating, club.overallRating));
+        GameScene.AssertNoErrors();
+    }
+
+    // Sends the walker's vending take animation event when the animation starts (its trigger consumed
+    // as the animator's state machine would).
+    static bool Take(StreetWalker walker)
+    {
+        var parameters = walker.GetComponent<Animator>().parameters;
+        if (parameters.Remove(Animator.StringToHash("takeVending")) | parameters.Remove(Animator.StringToHash("takeItem")))
+            EngineLoop.Call(walker, "TakeVendingItem");
+        return true;
+    }
+
+    // The working desk with what customers use: the vending machine (MoneyJobTests') in the club's
+    // front left corner stocked with foods 1, 2, 8 and 9, placed; the store (no store games) and the
+    // antivirus the PC session reads; the cash prefab; the player out of the way.
+    static (GameScene, MyClub, ComputerTable, VendingMachine) Customers()
+    {
+        foreach (int id in Foods)
+        {
+            var food = GameScene.Item(id);
+            food.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("food"));
+            food.gameObject.AddComponent<Eatable>();
+        }
+        MoneyJobTests.CashPrefab();
+        var machine = MoneyJobTests.Vending(new Vector3(-1.4f, 0, 0.6f));
+        var box = machine.gameObject.AddComponent<BoxCollider>();
+        (box.center, box.size) = (new Vector3(0, 0.9f, 0), new Vector3(0.8f, 1.8f, 0.6f));
+        var (scene, club, table) = WorkingDesk(f => f());
+        for (int i = 0; i < Foods.Length; i++)
+            scene.loader.CreateItem(Foods[i]).transform.position = machine.transform.position + new Vector3(i % 2 * 0.2f - 0.1f, 0.9f + i / 2 * 0.2f, 0.1f);
+        var shop = new GameObject("SteamShop");
+        shop.SetActive(false);
+        shop.AddComponent<SteamShop>().cachedSteamApps = new SteamShop.SteamAppWrapper[0];
+        shop.SetActive(true);
+        new GameObject("Antivirus").AddComponent<Antivirus>();
+        EngineLoop.Step();
+        machine.GetComponent<VendingMachineClub>().Place();
+        scene.player.transform.position = new Vector3(0, 1, 0);
+        return (scene, club, table, machine);
+    }
+
+    static readonly int[] Foods = { 1, 2, 8, 9 };
+
     // ---- scene pieces ----
 
     // The game scene with a club, made first as the scene holds it before the save is read, the
     // player's eyes 1.6 m over the floor.
-    static (GameScene, MyClub) Build()
+    static (GameScene, MyClub) Build(System.Func<GameScene> make = null)
     {
         var club = Club();
-        var scene = GameScene.Build();
+        var scene = make == null ? GameScene.Build() : make();
         scene.player.campivot.localPosition = new Vector3(0, 0.6f, 0);
         scene.loader.clubWalls = new[] { Resources.Load<Sprite>("wall0"), Resources.Load<Sprite>("wall1") };
         new GameObject("table", typeof(RectTransform), typeof(TableDescriptor)).transform.SetParent(scene.shower.transform, false);
@@ -216,15 +284,16 @@ public class ClubJobTests : TestBase
 
     // A computer table prefab (id) and its parts (id + 1...: monitor, pc, keyboard, mouse, headphone,
     // seat), all of rating 1. The table is 1.2 x 0.75 x 0.6 m with its slots (triggers, table space):
-    // monitor back left, keyboard/mouse/headphone front, pc back right on the top; the seat before it.
+    // monitor back left to middle, keyboard/mouse/headphone front, pc back right on the top; the seat
+    // before it. A customer's seat sets the monitor and keyboard in the middle, inside their slots.
     static void Desk(int id)
     {
         var table = Part<ComputerTable>(id, new Vector3(1.2f, 0.75f, 0.6f));
-        Set(table, "foodPositions_t", new Transform[0]);
+        Set(table, "foodPositions_t", new[] { -0.45f, 0.45f, 0.3f }.Select(x => Child("food", table.transform, new Vector3(x, 0.8f, 0.15f))).ToArray());
         table.restPos = Child("restPos", table.transform, new Vector3(0, 0, -0.65f));
         table.checkCollid_c = Slot(table, new Vector3(0, 0.8f, -0.2f), new Vector3(1.4f, 1.6f, 1.6f));
-        table.monitor_c = Slot(table, new Vector3(-0.35f, 1f, 0.1f), new Vector3(0.4f, 0.5f, 0.4f));
-        table.keyMouse_c = Slot(table, new Vector3(0.05f, 0.9f, -0.1f), new Vector3(1f, 0.3f, 0.4f));
+        table.monitor_c = Slot(table, new Vector3(-0.15f, 1f, 0.1f), new Vector3(0.8f, 0.5f, 0.4f));
+        table.keyMouse_c = Slot(table, new Vector3(0.05f, 0.9f, -0.15f), new Vector3(1f, 0.3f, 0.5f));
         table.pc_c = Slot(table, new Vector3(0.45f, 1f, 0.15f), new Vector3(0.3f, 0.5f, 0.3f));
         table.seat_c = Slot(table, new Vector3(0, 0.3f, -0.65f), new Vector3(0.6f, 0.6f, 0.5f));
         var monitor = Part<MonitorClub>(id + 1, Vector3.zero);
@@ -241,8 +310,8 @@ public class ClubJobTests : TestBase
 
     // Puts the parts of a desk (see Desk) on a table standing at (0, 0, 1.6): monitor, pc, a keyboard on
     // the floor beside it (clear of its slot), keyboard, mouse, headphone, seat, and a second mouse in
-    // the keyboard's slot. Returns them in that order.
-    static ComputerItem[] DeskParts(GameScene scene, int id)
+    // the keyboard's slot. Returns them in that order (without the pc when pc is false).
+    static ComputerItem[] DeskParts(GameScene scene, int id, bool pc = true)
     {
         var kinds = new[] { 1, 2, 3, 3, 4, 5, 6, 4 };
         var at = new[] { new Vector3(-0.35f, 0.75f, 1.7f), new Vector3(0.45f, 0.75f, 1.75f), new Vector3(0.5f, 0, 0.9f),
@@ -251,10 +320,37 @@ public class ClubJobTests : TestBase
         var parts = new ComputerItem[at.Length];
         for (int i = 0; i < at.Length; i++)
         {
+            if (kinds[i] == 2 && !pc) continue;
             parts[i] = scene.loader.CreateItem(id + kinds[i]).GetComponent<ComputerItem>();
             Put(scene, parts[i].GetComponent<Item>(), at[i]);
         }
         return parts;
+    }
+
+    // The club with a complete desk at (0, 0, 1.6) whose PC is ComputerJobTests' case: assembled, its
+    // disk holding the games customers pick from (StreetWalker.appPlayDataArr), switched on, then set
+    // in the desk's pc slot and placed as the club places its equipment. around builds the game scene
+    // around the one the case makes (the phone's, say).
+    static (GameScene, MyClub, ComputerTable) WorkingDesk(System.Func<System.Func<GameScene>, GameScene> around)
+    {
+        Desk(310);
+        ComputerJobTests.Pc pc = null;
+        var (scene, club) = Build(() => around(() => (pc = new ComputerJobTests.Pc(500)).scene));
+        foreach (var t in ComputerJobTests.Pc.Parts) pc.Fit(t);
+        var disk = pc.block.hdds[0].diskDat = new DiskData();
+        foreach (var (app, _, _) in StreetWalker.appPlayDataArr)
+            disk.AddApp(new DiskData.AppWrapper { name = app, specifications = new DiskData.AppSpecifications { cpCf = 1, gpCf = 1, ramGb = 4 } });
+        pc.Switch();
+        var table = scene.loader.CreateItem(310).GetComponent<ComputerTable>();
+        Put(scene, table.GetComponent<Item>(), new Vector3(0, 0, 1.6f));
+        DeskParts(scene, 310, false);
+        var clubPc = pc.block.gameObject.AddComponent<PcClub>();
+        pc.block.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+        pc.block.transform.position = table.pc_c.bounds.center;
+        EngineLoop.Step();
+        clubPc.Place();
+        EngineLoop.Step();
+        return (scene, club, table);
     }
 
     // Whether the table draws its checklist of parts over itself.
@@ -293,7 +389,8 @@ public class ClubJobTests : TestBase
     }
 
     // The street: ground around the club (just below its floor), linked points (each to the next and
-    // back), a walker with its feet 0.1 m to each side, and the pedestrian manager; started.
+    // back), a walker with its feet 0.1 m to each side and the hand it holds food in, and the pedestrian
+    // manager; started.
     static StreetWalker Street(params Vector3[] at)
     {
         var ground = new GameObject("ground").AddComponent<BoxCollider>();
@@ -308,11 +405,13 @@ public class ClubJobTests : TestBase
         go.AddComponent<AudioSource>();
         var dirt = Child("dirt", go.transform, Vector3.zero).gameObject.AddComponent<DirtSpawner>();
         dirt.feet = new[] { Child("left", go.transform, Vector3.left * 0.1f), Child("right", go.transform, Vector3.right * 0.1f) };
-        go.AddComponent<StreetWalker>().dirtspawner = dirt;
+        var walker = go.AddComponent<StreetWalker>();
+        walker.dirtspawner = dirt;
+        Set(walker, "itemBindTransform", Child("hand", go.transform, new Vector3(0.3f, 1, 0.2f)));
         go.SetActive(true);
         new GameObject("PedestrManager").AddComponent<PedestrManager>();
         EngineLoop.Step();
-        return go.GetComponent<StreetWalker>();
+        return walker;
     }
 
     static WashableFloor Floor(MyClub club) => club.GetComponentInChildren<WashableFloor>();

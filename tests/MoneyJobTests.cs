@@ -335,7 +335,7 @@ public class MoneyJobTests : TestBase
     static string Error(GameScene scene) => scene.errors.GetComponent<Text>().text;
 
     // The "MoneyStack" prefab: the pile, with its pick-up collider on a child.
-    static void CashPrefab()
+    internal static void CashPrefab()
     {
         var stack = new GameObject("MoneyStack");
         stack.SetActive(false);
@@ -517,7 +517,7 @@ public class MoneyJobTests : TestBase
     // A club vending machine (an item, woken with the scene, so its save data is new): its door on a
     // hinge, the shelf space it scans, the price screen (camera, canvas with the product
     // list and the product page) and the cash slot.
-    static VendingMachine Vending(Vector3 position)
+    internal static VendingMachine Vending(Vector3 position)
     {
         var root = new GameObject("vending");
         root.SetActive(false);

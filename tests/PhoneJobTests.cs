@@ -363,12 +363,12 @@ public class PhoneScene
     static readonly int[] Templates = { 450, 452, 454, 500, 501, 502, 503, 504, 505, 506, 507, 508, 509, 296, 298, 300,
         900, 901, 902, 903, 904, 905, 800, 801, 802, 803, 850, 851, 852, 400, 402, 404, 406, 408, 410, 412, 630, 631, 651, 650 };
 
-    public static PhoneScene Build()
+    public static PhoneScene Build(Func<GameScene> scene = null)
     {
         foreach (int id in Templates) Part(id);
         var parcel = GameScene.Item(623);
         parcel.gameObject.AddComponent<BoxedItem>().collid = parcel.GetComponent<BoxCollider>();
-        var p = new PhoneScene { s = GameScene.Build() };
+        var p = new PhoneScene { s = scene == null ? GameScene.Build() : scene() };
         var root = N(p.s.canvas.transform, "phone~").gameObject;
         root.SetActive(false);
         p.BuildPhone(root.transform);
@@ -617,7 +617,7 @@ public class PhoneScene
     }
 
     // A row template (inactive) with its graphic mark and its children, as N makes them.
-    static GameObject Pref(Transform parent, string mark, params string[] children)
+    internal static GameObject Pref(Transform parent, string mark, params string[] children)
     {
         var row = N(parent, "row" + mark);
         foreach (var c in children)
@@ -628,19 +628,19 @@ public class PhoneScene
     }
 
     // The star rating widget: five star images and the number.
-    static Transform Rating(Transform parent)
+    internal static Transform Rating(Transform parent)
     {
         for (int i = 0; i < 5; i++) N(parent, "rating~/stars~/s" + i + "#");
         N(parent, "rating~/number");
         return parent.Find("rating");
     }
 
-    static T C<T>(Transform parent, string path) where T : Component => N(parent, path).GetComponent<T>();
+    internal static T C<T>(Transform parent, string path) where T : Component => N(parent, path).GetComponent<T>();
 
     // Finds or makes the path of UI objects under parent; the last one gets the graphic its mark
     // names: '!' Image + label, '$' Text + label, '%' RawImage + Rawlabel, '@' RawImage, '#' Image,
     // '~' none; no mark, a Text.
-    static Transform N(Transform parent, string path)
+    internal static Transform N(Transform parent, string path)
     {
         var t = parent;
         var parts = path.Split('/');
