@@ -185,6 +185,29 @@ public class ClubJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Walkers always come while the club has six reviews or fewer, then with the chance rating^1.5. The
+    // rating is the average weighted by each review's coefficient over every review (a banished or tired
+    // customer's counts half); the list keeps the 12 newest, newest first; 0.6 and over is positive.
+    [Fact]
+    public void ClubKeepsTheTwelveNewestReviewsAndPastSixVisitorsComeByRating()
+    {
+        Random.InitState(2);
+        var (_, club) = Build();
+        var user = club.GetClubUser(() => { });
+        for (int i = 0; i < 7; i++)
+        {
+            Assert.True(MyClub.ClubUser.GoClubChance(club));
+            user.LeaveReview(new MyClub.Review { rating = 0, ratingCoeff = 0.5f, words = new[] { 4000 + i } });
+        }
+        Assert.False(MyClub.ClubUser.GoClubChance(club));
+        for (int i = 7; i < 14; i++) user.LeaveReview(new MyClub.Review { rating = 0.6f, ratingCoeff = 1, words = new[] { 4000 + i } });
+        Assert.Equal(Enumerable.Range(4002, 12).Reverse(), club.reviewsTexts.Select(r => r.words[0]));
+        Assert.Equal((7, 7), (club.positiveRating, club.negativeRating));
+        Assert.Equal(0.6f * 7 / 10.5f, club.overallRating, 5);
+        Assert.InRange(Enumerable.Range(0, 1000).Count(_ => MyClub.ClubUser.GoClubChance(club)), 210, 300);
+        GameScene.AssertNoErrors();
+    }
+
     // Sends the walker's vending take animation event when the animation starts (its trigger consumed
     // as the animator's state machine would).
     static bool Take(StreetWalker walker)
