@@ -208,6 +208,83 @@ public class ClubJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The club page on the phone: closing the club asks first (no keeps it open), opening doesn't; a
+    // desk's row shows its customer and earnings (at the tariff the customer sat down at), keeps the
+    // tariff within 80-120 % of the recommended price (a stored price outside is brought to the edge),
+    // kicks the customer and switches the PC;
+    // the reviews come three to a page.
+    [Fact]
+    public void ClubPageOpensAndClosesTheClubSetsTariffsKicksSwitchesAndPagesReviews()
+    {
+        PhoneScene p = null;
+        var (scene, club, table) = WorkingDesk(f => (p = PhoneScene.Build(f)).s);
+        var page = Page(p);
+        p.phone.ShowUp(page.gameObject);
+        EngineLoop.Run(0.5f);
+        var clubRow = page.transform.Find("computers/list").GetChild(1);
+        Assert.Equal(club.clubName, clubRow.GetChild(0).GetComponent<Text>().text);
+        var ask = page.transform.Find("ask");
+        foreach (var answer in new[] { "no", "yes" })
+        {
+            GameScene.Click(clubRow.GetChild(2).gameObject);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(Language.ReadSentence(4102, true), ask.Find("panel/text").GetComponent<Text>().text);
+            GameScene.Click(ask.Find("panel/" + answer).gameObject);
+            EngineLoop.Run(0.5f);
+            Assert.Equal(answer == "no", club.open);
+        }
+        GameScene.Click(clubRow.GetChild(2).gameObject);
+        Assert.True(club.open && !ask.gameObject.activeSelf);
+
+        table.price = 3;
+        var user = default(ComputerTable.TableUser);
+        user = table.GetTableUser(() => user.Release());
+        user.StartCountMoney();
+        GameScene.Click(clubRow.gameObject);
+        EngineLoop.Run(8.75f);
+        var row = Row(page, "computers");
+        Assert.Equal(Mathf.RoundToInt(table.recommendedPrice * 0.8f), table.price);
+        Assert.Equal(Language.ReadSentence(1706) + Language.ReadSentence(1708), row.Find("status").GetComponent<Text>().text);
+        Assert.Equal(Language.ReadSentence(1709) + 0.3f + Money.currency, row.Find("collmoney").GetComponent<Text>().text);
+        var bar = row.Find("tarif").GetComponent<FloatingBar>();
+        bar.SetProgress(1.5f);
+        Assert.Equal(Mathf.RoundToInt(table.recommendedPrice * 1.2f), table.price);
+        Assert.Equal(Language.ReadSentence(1705) + "\n" + table.price + Money.currency + "/h.", row.Find("tarif/text").GetComponent<Text>().text);
+        bar.SetProgress(0.5f);
+        Assert.Equal(table.recommendedPrice, table.price);
+        GameScene.Click(row.Find("kick").gameObject);
+        EngineLoop.Step();
+        Assert.False(table.used);
+        row = Row(page, "computers");
+        Assert.Equal(Language.ReadSentence(1706) + Language.ReadSentence(1707), row.Find("status").GetComponent<Text>().text);
+        foreach (var on in new[] { false, true })
+        {
+            GameScene.Click(row.Find("disable").gameObject);
+            Assert.Equal((on, Language.ReadSentence(on ? 8858 : 8859)), (table.pc.runned, row.Find("disable/text").GetComponent<Text>().text));
+        }
+
+        var reviewer = club.GetClubUser(() => { });
+        for (int i = 0; i < 7; i++) reviewer.LeaveReview(new MyClub.Review { rating = i / 6f, ratingCoeff = 1, words = new[] { 4000 + i }, senderName = 640 + i });
+        GameScene.Click(page.transform.Find("tabs").GetChild(1).gameObject);
+        var reviewsClub = page.transform.Find("reviews/list").GetChild(1);
+        Assert.Equal(club.overallRating, reviewsClub.Find("bar/fill").GetComponent<Image>().fillAmount);
+        GameScene.Click(reviewsClub.gameObject);
+        var pager = page.transform.Find("reviews/detail/page");
+        foreach (var (first, count, number) in new[] { (4006, 3, 1), (4003, 3, 2), (4000, 1, 3), (4000, 1, 3) })
+        {
+            EngineLoop.Step();
+            var rows = page.transform.Find("reviews/detail/rows");
+            Assert.Equal(count, rows.childCount - 1);
+            Assert.Equal(Language.ReadSentence(first) + " ", rows.GetChild(1).Find("words").GetComponent<Text>().text);
+            Assert.Equal(Language.ReadSentence(8860) + number + "/3", pager.GetComponent<Text>().text);
+            GameScene.Click(pager.GetChild(0).gameObject);
+        }
+        Assert.Equal(new[] { "3", "4" }, new[] { "pos", "neg" }.Select(n => page.transform.Find("reviews/detail/" + n).GetComponent<Text>().text));
+        GameScene.AssertNoErrors();
+    }
+
+    static Transform Row(ClubPage page, string tab) => page.transform.Find(tab + "/detail/rows").Cast<Transform>().Last();
+
     // Sends the walker's vending take animation event when the animation starts (its trigger consumed
     // as the animator's state machine would).
     static bool Take(StreetWalker walker)
@@ -374,6 +451,47 @@ public class ClubJobTests : TestBase
         clubPc.Place();
         EngineLoop.Step();
         return (scene, club, table);
+    }
+
+    // The club page as a window among the phone's: its computers and reviews tabs, each a club list
+    // (its row template first) and a detail page (back, pager, rows with their template); the rating,
+    // smile and review counts; the yes/no question.
+    static ClubPage Page(PhoneScene p)
+    {
+        var w = PhoneScene.N(p.phone.windowsRoot, "club~");
+        w.gameObject.SetActive(false);
+        var page = w.gameObject.AddComponent<ClubPage>();
+        PhoneScene.N(w, "tabs~/computers!/i#");
+        Set(page, "lowpanelsPivot", PhoneScene.N(w, "tabs~/reviews!/i#").parent.parent);
+        var comp = PhoneScene.N(w, "computers~");
+        Set(page, "computersPivot", comp);
+        Set(page, "clubPref", PhoneScene.Pref(PhoneScene.N(comp, "list~"), "!", "name", "x~", "lock!"));
+        var row = PhoneScene.Pref(PhoneScene.N(Detail(comp), "rows~"), "~", "name", "tarif~/bar#", "tarif~/text", "status", "collmoney", "kick!", "disable!/text");
+        Set(row.transform.Find("tarif").gameObject.AddComponent<FloatingBar>(), "imag", row.transform.Find("tarif/bar").GetComponent<Image>());
+        Set(page, "computerPref", row);
+        var rev = PhoneScene.N(w, "reviews~");
+        Set(page, "reviewsPivot", rev);
+        Set(page, "reviewClubPref", PhoneScene.Pref(PhoneScene.N(rev, "list~"), "!", "name", "bar~/fill#"));
+        var detail = Detail(rev);
+        Set(page, "reviewPref", PhoneScene.Pref(PhoneScene.N(detail, "rows~"), "~", "name", "words", "date", "rating*"));
+        Set(page, "posnegReviews", new[] { PhoneScene.C<Text>(detail, "pos"), PhoneScene.C<Text>(detail, "neg") });
+        Set(page, "smileImage", PhoneScene.C<Image>(detail, "smile#"));
+        Set(page, "smile", Enumerable.Range(0, 3).Select(i => Resources.Load<Sprite>("smile" + i)).ToArray());
+        Set(page, "rater", PhoneScene.Rating(detail));
+        Set(page, "lockSprites", new[] { Resources.Load<Sprite>("locked"), Resources.Load<Sprite>("open") });
+        Set(page, "tarifColor", new Gradient());
+        var ask = PhoneScene.N(w, "ask~");
+        foreach (var n in new[] { "no!", "yes!", "text" }) PhoneScene.N(ask, "panel~/" + n);
+        ask.gameObject.SetActive(false);
+        Set(page, "notifier", ask.gameObject);
+        return page;
+    }
+
+    static Transform Detail(Transform tab)
+    {
+        var detail = PhoneScene.N(tab, "detail~");
+        foreach (var n in new[] { "back!", "page/next!", "page/prev!" }) PhoneScene.N(detail, n);
+        return detail;
     }
 
     // Whether the table draws its checklist of parts over itself.
