@@ -57,7 +57,7 @@ public class BookRead : CommandReceiver
     /// </summary>
     private void StartRead()
     {
-        Stats stat = Sing<Stats>.get;
+        Stats stat = base.GetComponentInParent<Stats>();
         if (animer.isPlaying || !stat.AllowRead(this, true))
         {
             return;

@@ -84,9 +84,9 @@ public class GameScene
         Add<FloatingOrigin>("FloatingOrigin", root.transform);
         Add<ObjectLOD>("ObjectLOD", root.transform);
         Add<CellLODManager>("CellLODManager", root.transform);
-        s.stats = Add<Stats>("Stats", root.transform);
         s.player = Add<Player>("Player", root.transform, typeof(CharacterController), typeof(AudioSource));
         var p = s.player;
+        s.stats = p.gameObject.AddComponent<Stats>();
         p.controller = p.GetComponent<CharacterController>();
         p.source = p.GetComponent<AudioSource>();
         p.walkAnim = p.gameObject.AddComponent<Animator>();
