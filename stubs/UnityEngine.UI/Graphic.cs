@@ -24,7 +24,6 @@ namespace UnityEngine.UI
         readonly List<int> indices = new List<int>();
 
         public int currentVertCount => vertices.Count;
-        public int currentIndexCount => indices.Count;
 
         public void Clear() { vertices.Clear(); indices.Clear(); }
         public void AddVert(UIVertex v) => vertices.Add(v);

@@ -136,6 +136,5 @@ namespace UnityEngine
 
         public bool useGUILayout { get; set; } = true;
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

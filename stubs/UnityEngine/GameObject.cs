@@ -17,7 +17,6 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
         public GameObject gameObject => this;
         public Scene scene => keptOnLoad ? Scene.dontDestroy : SceneManager.GetActiveScene();
 
@@ -180,7 +179,6 @@ namespace UnityEngine
             return null;
         }
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
 
         internal override void DestroyNow()

@@ -38,8 +38,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
         public static Vector3 mousePosition => mousePos;
 
@@ -54,7 +52,6 @@ namespace UnityEngine
             }
             return 0;
         }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static bool GetButton(string buttonName) => GetAxis(buttonName) != 0;
 
         static float Pair(KeyCode a, KeyCode b) => GetKey(a) || GetKey(b) ? 1 : 0;

@@ -23,17 +23,5 @@ namespace UnityEngine
             return names.Count - 1;
         }
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Count ? names[layer] : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) mask |= 1 << l;
-            }
-            return mask;
-        }
     }
 }

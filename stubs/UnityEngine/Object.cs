@@ -14,7 +14,6 @@ namespace UnityEngine
         string objName = "";
 
         public virtual string name { get => objName; set => objName = value; }
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => instanceId;
         public override int GetHashCode() => instanceId;
@@ -104,7 +103,4 @@ namespace UnityEngine
             return map[original];
         }
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
 
     public struct Scene
     {
@@ -14,7 +13,6 @@ namespace UnityEngine.SceneManagement
         internal int handle;
         public int buildIndex { get; internal set; }
         public string name { get; internal set; }
-        public bool isLoaded => handle != 0;
         public bool IsValid() => handle != 0;
 
         public GameObject[] GetRootGameObjects()
@@ -66,7 +64,6 @@ namespace UnityEngine.SceneManagement
             foreach (var go in GameObject.all.ToArray())
                 if (!go.destroyed && go.transform.parent == null && !go.keptOnLoad) go.DestroyNow();
             active = new Scene { handle = ++handles, buildIndex = index, name = EngineLoop.SceneName(index) ?? "" };
-            Time.LevelLoaded();
             Debug.Log($"Loaded scene {index} '{active.name}'");
             EngineLoop.BuildScene(index);
             if (GameObject.all.All(g => g.transform.root.gameObject.keptOnLoad)) Debug.Log($"Scene '{active.name}' is empty: no scene data here");

@@ -32,7 +32,7 @@ namespace UnityEngine
         {
             var st = source.transform;
             var t = (Transform)Activator.CreateInstance(st.GetType(), true);
-            var go = new GameObject(source.name, t) { layer = source.layer, tag = source.tag, isStatic = source.isStatic };
+            var go = new GameObject(source.name, t) { layer = source.layer, tag = source.tag };
             if (!source.activeSelf) go.SetActive(false);
             map[source] = go;
             map[st] = t;

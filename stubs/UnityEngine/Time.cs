@@ -16,8 +16,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        static float levelLoadTime;
 
         internal static void Advance(float step)
         {
@@ -28,11 +26,9 @@ namespace UnityEngine
             time += dt;
         }
 
-        internal static void LevelLoaded() => levelLoadTime = time;
-
         internal static void Reset()
         {
-            time = unscaledTime = unscaledDeltaTime = fixedTime = dt = levelLoadTime = 0;
+            time = unscaledTime = unscaledDeltaTime = fixedTime = dt = 0;
             fixedStep = 0.02f;
             timeScale = 1;
             frameCount = 0;

@@ -67,8 +67,6 @@ namespace UnityEngine
             return i;
         }
 
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-
         public float Evaluate(float time)
         {
             int n = m_Keys.Count;
@@ -149,12 +147,6 @@ namespace UnityEngine
                 m_AlphaKeys = value == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])value.Clone();
                 Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time));
             }
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
         }
 
         public Color Evaluate(float time)

@@ -66,17 +66,6 @@ namespace UnityEngine
         }
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
 
         public static Matrix4x4 Translate(Vector3 v)
         {
@@ -145,16 +134,6 @@ namespace UnityEngine
                     for (int c = 0; c < 4; c++)
                         t[r, c] = this[c, r];
                 return t;
-            }
-        }
-
-        public float determinant
-        {
-            get
-            {
-                double[] a = ToArray();
-                double[] inv = Adjugate(a);
-                return (float)(a[0] * inv[0] + a[1] * inv[4] + a[2] * inv[8] + a[3] * inv[12]);
             }
         }
 
