@@ -169,15 +169,63 @@ public class ComputerJobTests : TestBase
         Click(os.Row(apps[3], "label/buy"));
         EngineLoop.Run(3);
         Assert.True(os.os.HasOnDisk(apps[3]));
-        Click(os.os.appPivot.Cast<Transform>().First(x => x.GetComponent<Image>().sprite == apps[3].sprite));
+        os.Open(apps[3]);
         Click(os.store.transform.Find("layout").GetChild(0));
         EngineLoop.Step();
         Click(os.Row(apps[3], "label/buy"));
         EngineLoop.Run(3);
         Assert.False(os.os.HasOnDisk(apps[3]));
         Click(os.Row(apps[1], "label/buy"));
-        Assert.Equal(Language.ReadSentence(154), os.os.wndPivot.GetComponentsInChildren<NotifyBox>().Last().text.text);
+        Assert.Equal(Language.ReadSentence(154), os.Notice);
         Assert.True(os.os.HasOnDisk(apps[1]));
+        GameScene.AssertNoErrors();
+    }
+
+    // The antivirus (app 6) locks its checks without a licence; a tier is bought by card (8819 when the
+    // card can't pay) and replacing the active one asks first (240); a quick scan of a badly infected
+    // disk only advises the full one (266), which clears the disks.
+    [Fact]
+    public void TheAntivirusSellsLicencesByCardAndItsFullScanClearsTheDisks()
+    {
+        AntivirusApp app = null;
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => app = Antivirus(o));
+        var page = app.transform.GetChild(0);
+        var antivirus = os.os.GetComponent<Antivirus>();
+        os.os.disks[0].virusCoeff = 0.9f;
+        os.Open(os.os.cachedApps[6]);
+        Click(page.Find("mainPage/checking"));
+        Assert.False(page.Find("verifyPage").gameObject.activeSelf);
+        Click(page.Find("mainPage/buy"));
+        Click(page.Find("buyLicensePage/low/buy"));
+        Assert.Equal(Language.ReadSentence(8819), os.Notice);
+        pc.scene.money.AddMoney(100, PayType.Card);
+        Click(page.Find("buyLicensePage/low/buy"));
+        Assert.Equal(235, antivirus.currentLic.name);
+        foreach (var yes in new[] { false, true })
+        {
+            Click(page.Find("buyLicensePage/mid/buy"));
+            var question = os.os.wndPivot.GetComponentsInChildren<SelectBox>().Single();
+            Assert.Equal(Language.ReadSentence(240), question.text.text);
+            Click(yes ? question.ok : question.cancel);
+            EngineLoop.Run(0.2f);
+        }
+        Assert.Equal(236, antivirus.currentLic.name);
+        Assert.Equal("35$", pc.scene.money.GetCardMoney());
+
+        Click(page.Find("buyLicensePage/back"));
+        Click(page.Find("mainPage/checking"));
+        Click(page.Find("verifyPage/fast"));
+        EngineLoop.Run(3.2f);
+        var result = page.Find("checkPage/progressText").GetComponent<Text>();
+        Assert.Equal(Language.ReadSentence(266), result.text);
+        Assert.Equal(0.9f, os.os.disks[0].virusCoeff);
+        Click(page.Find("checkPage/cancel"));
+        Click(page.Find("mainPage/checking"));
+        Click(page.Find("verifyPage/total"));
+        EngineLoop.Run(9.2f);
+        Assert.StartsWith(Language.ReadSentence(261), result.text);
+        Assert.Equal(0, os.os.disks[0].virusCoeff);
         GameScene.AssertNoErrors();
     }
 
@@ -204,7 +252,27 @@ public class ComputerJobTests : TestBase
         public Transform Row(DiskData.AppWrapper app, string path) =>
             store.appPivot.Cast<Transform>().Last(x => x.Find("ico").GetComponent<Image>().sprite == app.sprite).Find(path);
 
-        public Os(Pc pc)
+        // The newest notice's text.
+        public string Notice => os.wndPivot.GetComponentsInChildren<NotifyBox>().Last().text.text;
+
+        // App i's window among the desktop's, holding the app's T; its content is child 0.
+        public T App<T>(int i) where T : WindowData
+        {
+            var w = Window(os.wndPivot, "app" + i, false);
+            PhoneScene.N(w.transform, "content~");
+            os.cachedApps[i].window = w;
+            return w.gameObject.AddComponent<T>();
+        }
+
+        // Clicks the app's icon on the desktop; its window has opened after.
+        public void Open(DiskData.AppWrapper app)
+        {
+            Click(os.appPivot.Cast<Transform>().Last(x => x.GetComponent<Image>().sprite == app.sprite));
+            EngineLoop.Run(0.2f);
+        }
+
+        // apps adds the apps' windows and the objects they rest on before the computer wakes.
+        public Os(Pc pc, Action<Os> apps = null)
         {
             var l = pc.scene.loader;
             l.borders = l.bar = l.exit = l.fullscreen = l.rollup = Resources.Load<Sprite>("ui");
@@ -246,6 +314,9 @@ public class ComputerJobTests : TestBase
             notice.locker = Child<RectTransform>("locker", notice.transform);
             notice.ntfyCurve = os.exitcurve;
             os.selbox = Window(templates, "question", true);
+            var question = os.selbox.gameObject.AddComponent<SelectBox>();
+            (question.text, question.ok, question.cancel) = (PhoneScene.C<Text>(question.transform, "text"), PhoneScene.C<label>(question.transform, "ok!"), PhoneScene.C<label>(question.transform, "cancel!"));
+            (question.locker, question.ntfyCurve) = (PhoneScene.N(question.transform, "locker~"), os.exitcurve);
             os.cachedApps = Enumerable.Range(0, 7).Select(i => new DiskData.AppWrapper { size = 10, name = 1000 + i, sprite = Resources.Load<Sprite>("app" + i) }).ToArray();
             os.cachedApps[0].window = Window(os.wndPivot, "app0", false);
             os.cachedApps[2].window = Window(os.wndPivot, "store", false);
@@ -269,6 +340,7 @@ public class ComputerJobTests : TestBase
             row.gameObject.SetActive(false);
             store.layoutPref.gameObject.SetActive(false);
             os.buyedApps = new System.Collections.Generic.List<DiskData.AppWrapper>();
+            apps?.Invoke(this);
             root.SetActive(true);
             EngineLoop.Step();
 
@@ -498,6 +570,43 @@ public class ComputerJobTests : TestBase
         }
 
         static BezierWire.Point Point(Transform t) => new BezierWire.Point { trans = t };
+    }
+
+    // The antivirus as app 6 with its Antivirus and the phone's wallet it pays through: eight pages
+    // under the content, each licence tier with its buy button and service row template.
+    static AntivirusApp Antivirus(Os o)
+    {
+        o.os.gameObject.AddComponent<Antivirus>();
+        Wallet(o.os.transform);
+        var app = o.App<AntivirusApp>(6);
+        var c = app.transform.GetChild(0);
+        foreach (var p in new[] { "mainPage~/buy!", "mainPage~/reports!", "mainPage~/safePayments!", "mainPage~/updating!", "mainPage~/checking!",
+            "mainPage~/compState#", "mainPage~/compStateText", "mainPage~/compStateText2", "checkPage~/cancel!/text", "checkPage~/progressBar~/bar#",
+            "checkPage~/progressText", "checkPage~/label", "checkPage~/compState#", "verifyPage~/back!", "verifyPage~/fast!", "verifyPage~/total!",
+            "safePaymentPage~/back!", "safePaymentPage~/enable!/text", "updatePage~/text", "updatePage~/back!", "reportsPage~/back!",
+            "reportsPage~/reportPref~/name", "reportsPage~/reportPref~/date", "licensePage~/back!", "licensePage~/funcPref~/name",
+            "licensePage~/funcPref~/tick~", "licensePage~/label", "buyLicensePage~/back!" })
+            PhoneScene.N(c, p);
+        foreach (var tier in new[] { "low", "mid", "high" })
+            foreach (var p in new[] { "buy!/text", "name", "funcPref~/name", "funcPref~/tick~" })
+                PhoneScene.N(c, "buyLicensePage~/" + tier + "~/" + p);
+        foreach (Transform page in c) page.gameObject.SetActive(false);
+        app.licenseButton = PhoneScene.C<label>(c, "license!");
+        app.securityStates = Enumerable.Range(0, 3).Select(i => Resources.Load<Sprite>("security" + i)).ToArray();
+        app.gravityCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        return app;
+    }
+
+    // The phone's wallet, which pays by card and tells of it in the phone's notifier.
+    static void Wallet(Transform parent)
+    {
+        var r = PhoneScene.N(parent, "phone~");
+        r.gameObject.AddComponent<PhoneWallet>();
+        var phone = r.gameObject.AddComponent<Phone>();
+        phone.phoneTrans = phone.masker = (RectTransform)PhoneScene.N(r, "masker~");
+        phone.icos = new Phone.Ico[0];
+        phone.notifcurve = AnimationCurve.Linear(0, 0, 1, 1);
+        phone.notifier = new Phone.Notifier { main = (RectTransform)PhoneScene.N(r, "notifier~"), image = PhoneScene.C<Image>(r, "notifier~/img#"), text = PhoneScene.C<Text>(r, "notifier~/text") };
     }
 
     static T Child<T>(string name, Transform parent) where T : Component

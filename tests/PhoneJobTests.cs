@@ -635,12 +635,12 @@ public class PhoneScene
         return parent.Find("rating");
     }
 
-    static T C<T>(Transform parent, string path) where T : Component => N(parent, path).GetComponent<T>();
+    internal static T C<T>(Transform parent, string path) where T : Component => N(parent, path).GetComponent<T>();
 
     // Finds or makes the path of UI objects under parent; the last one gets the graphic its mark
     // names: '!' Image + label, '$' Text + label, '%' RawImage + Rawlabel, '@' RawImage, '#' Image,
     // '~' none; no mark, a Text.
-    static Transform N(Transform parent, string path)
+    internal static Transform N(Transform parent, string path)
     {
         var t = parent;
         var parts = path.Split('/');
