@@ -229,6 +229,33 @@ public class ComputerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The cleaner (app 6) removes the disks' junk, a tenth of a second per Gb, and reports it; hiding
+    // its window mid-clean stops it (274) and keeps the junk.
+    [Fact]
+    public void TheCleanerRemovesTheJunkAndReportsIt()
+    {
+        FCleanerApp app = null;
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => app = Cleaner(o));
+        var page = app.transform.GetChild(0);
+        os.os.disks[0].AddJunk(25);
+        os.Open(os.os.cachedApps[6]);
+        Click(page.Find("clean"));
+        EngineLoop.Run(1);
+        Click(app.transform.Find("borders/rollup"));
+        EngineLoop.Run(0.3f);
+        Assert.Equal(Language.ReadSentence(274), os.Notice);
+        Assert.Equal(25, os.os.disks[0].junk);
+        os.Open(os.os.cachedApps[6]);
+        Click(page.Find("clean"));
+        EngineLoop.Run(2.4f);
+        Assert.Equal(25, os.os.disks[0].junk);
+        EngineLoop.Run(0.2f);
+        Assert.Equal(Language.ReadSentence(276) + " 25 Gb", page.Find("endText").GetComponent<Text>().text);
+        Assert.Equal(0, os.os.disks[0].junk);
+        GameScene.AssertNoErrors();
+    }
+
     // A click as the EventSystem sends it, at the middle of the element.
     static void Click(Component c)
     {
@@ -594,6 +621,14 @@ public class ComputerJobTests : TestBase
         app.licenseButton = PhoneScene.C<label>(c, "license!");
         app.securityStates = Enumerable.Range(0, 3).Select(i => Resources.Load<Sprite>("security" + i)).ToArray();
         app.gravityCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        return app;
+    }
+
+    // The cleaner as app 6: its report, clean button, progress bar and cancel button.
+    static FCleanerApp Cleaner(Os o)
+    {
+        var app = o.App<FCleanerApp>(6);
+        foreach (var p in new[] { "endText", "clean!", "progressBar~/bar#", "cancel!/text" }) PhoneScene.N(app.transform.GetChild(0), p);
         return app;
     }
 
