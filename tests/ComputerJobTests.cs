@@ -256,6 +256,37 @@ public class ComputerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // My computer (app 6) shows the disk's free space and size, lists the PC's parts under a device row
+    // (pushing the rows below down) and sets the wallpaper picked in its preferences.
+    [Fact]
+    public void MyComputerShowsTheDiskSpaceTheDevicesAndSetsTheWallpaper()
+    {
+        DesktopApp app = null;
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => app = MyComputer(o));
+        os.Open(os.os.cachedApps[6]);
+        var drive = app.drivePivot.GetChild(0);
+        Assert.Equal(Language.ReadSentence(159) + " (C:)", drive.GetChild(0).GetComponent<Text>().text);
+        Assert.Equal(40 / 500f, drive.GetChild(1).GetChild(0).GetComponent<Image>().fillAmount, 4);
+        Assert.Equal(string.Join(" ", Language.ReadSentence(161), 460, Language.ReadSentence(163), Language.ReadSentence(162), 500, Language.ReadSentence(163)),
+            drive.GetChild(2).GetComponent<Text>().text);
+
+        Click(app.lbPivot.GetChild(1));
+        var rows = app.deviceLabel.transform.parent.Cast<Transform>().Where(x => x.gameObject.activeSelf).ToArray();
+        var gpuRow = rows[2].localPosition.y;
+        Click(rows[1].GetChild(0));
+        Assert.Equal("CPU", rows[1].GetChild(4).GetChild(0).GetComponent<Text>().text);
+        Assert.Equal(gpuRow - 21, rows[2].localPosition.y, 3);
+
+        Click(app.lbPivot.GetChild(2));
+        Assert.Same(os.os.cachedWalls[0].image, app.previewImage.sprite);
+        // Each wallpaper loaded is put first in the strip: child 0 is the second.
+        Click(app.phview.transform.GetChild(0).GetChild(0));
+        Assert.Same(os.os.cachedWalls[1], os.os.disks[0].wallpaper);
+        Assert.Same(os.os.cachedWalls[1].image, os.os.wallpaperImage.sprite);
+        GameScene.AssertNoErrors();
+    }
+
     // A click as the EventSystem sends it, at the middle of the element.
     static void Click(Component c)
     {
@@ -566,6 +597,7 @@ public class ComputerJobTests : TestBase
                     break;
                 case Cpu c:
                     c.watt = 100;
+                    c.mName = "CPU";
                     c.cpuCoeff = 2;
                     c.needHeatResistCoeff = 1;
                     break;
@@ -630,6 +662,37 @@ public class ComputerJobTests : TestBase
         var app = o.App<FCleanerApp>(6);
         foreach (var p in new[] { "endText", "clean!", "progressBar~/bar#", "cancel!/text" }) PhoneScene.N(app.transform.GetChild(0), p);
         return app;
+    }
+
+    // My computer as app 6: three tabs and their pages; the drive row template (name, space bar, free
+    // space), the device row template (open arrow, icon, part row template), the wallpaper strip with
+    // its markers and the preview; a second wallpaper.
+    static DesktopApp MyComputer(Os o)
+    {
+        var app = o.App<DesktopApp>(6);
+        var c = app.transform.GetChild(0);
+        o.os.cachedWalls = o.os.cachedWalls.Append(new DiskData.WallPaper { image = Resources.Load<Sprite>("wall1") }).ToArray();
+        app.lbPivot = PhoneScene.N(c, "tabs~");
+        app.pages = new[] { "drives", "devices", "preferences" }.Select(n => { PhoneScene.N(app.lbPivot, n + "!"); return PhoneScene.N(c, n + "~").gameObject; }).ToArray();
+        PhoneScene.N(app.pages[0].transform, "title");
+        app.drivePivot = PhoneScene.N(app.pages[0].transform, "list~");
+        app.drivePref = Template(app.pages[0].transform, "drive#", "name", "space~/bar#", "free");
+        app.deviceLabel = Template(app.pages[1].transform, "device", "open!/arrow~", "ico#", "gap~", "part#/name");
+        app.deviceImages = Enumerable.Range(0, 6).Select(i => Resources.Load<Sprite>("device" + i)).ToArray();
+        app.phview = PhoneScene.N(app.pages[2].transform, "walls~").gameObject.AddComponent<PhotoViewer>();
+        app.phview.selectedIco = PhoneScene.C<Image>(app.phview.transform, "strip~/selected#");
+        app.phview.highlightIco = PhoneScene.C<Image>(app.phview.transform, "strip~/highlight#");
+        app.previewImage = PhoneScene.C<Image>(app.pages[2].transform, "preview#");
+        return app;
+    }
+
+    // An inactive row template under parent with its children, as PhoneScene.N makes them.
+    static GameObject Template(Transform parent, string row, params string[] children)
+    {
+        var t = PhoneScene.N(parent, row);
+        foreach (var child in children) PhoneScene.N(t, child);
+        t.gameObject.SetActive(false);
+        return t.gameObject;
     }
 
     // The phone's wallet, which pays by card and tells of it in the phone's notifier.
