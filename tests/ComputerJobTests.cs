@@ -287,6 +287,22 @@ public class ComputerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The benchmark (app 6) plays its video at the frame rate ComputerPower.CalculateFps gives the PC
+    // for the game's needs: the CPU (2), hot without a cooler, runs at half over the game's 1 (6.5 ms),
+    // the GPU 2 over 1 (3.25 ms), the RAM 0.2 ms: 100 FPS.
+    [Fact]
+    public void TheBenchmarkShowsTheFpsThePcGivesTheGame()
+    {
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => Benchmark(o));
+        var app = os.os.cachedApps[6];
+        os.Open(app);
+        EngineLoop.Run(1);
+        var fps = app.window.transform.GetChild(0).Find("fps").GetComponent<Text>();
+        Assert.Equal("Benchmark test: <size=24>100 FPS</size>", fps.text);
+        GameScene.AssertNoErrors();
+    }
+
     // A click as the EventSystem sends it, at the middle of the element.
     static void Click(Component c)
     {
@@ -693,6 +709,18 @@ public class ComputerJobTests : TestBase
         foreach (var child in children) PhoneScene.N(t, child);
         t.gameObject.SetActive(false);
         return t.gameObject;
+    }
+
+    // The benchmark as app 6: its video player, screen and FPS readout; the game's 10 s video and its
+    // needs (CPU and GPU coefficient 1, 4 Gb of RAM).
+    static GameApp Benchmark(Os o)
+    {
+        var app = o.App<GameApp>(6);
+        app.gameObject.AddComponent<UnityEngine.Video.VideoPlayer>();
+        foreach (var p in new[] { "screen@", "fps" }) PhoneScene.N(app.transform.GetChild(0), p);
+        o.os.cachedApps[6].videoclip = new[] { new UnityEngine.Video.VideoClip { length = 10 } };
+        o.os.cachedApps[6].specifications = new DiskData.AppSpecifications { cpCf = 1, gpCf = 1, ramGb = 4 };
+        return app;
     }
 
     // The phone's wallet, which pays by card and tells of it in the phone's notifier.
