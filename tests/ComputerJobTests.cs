@@ -303,6 +303,67 @@ public class ComputerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The store app (app 6): a new account's name needs 4 letters (213) and must be new, and there are
+    // at most 20 (214); the first made is entered. Its game is bought by card (8819 when the card can't
+    // pay) and installed from the library when it fits the disk (215).
+    [Fact]
+    public void TheStoreAppMakesAccountsSellsAGameByCardAndInstallsIt()
+    {
+        SteamApp app = null;
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => app = Store(o));
+        var shop = os.os.GetComponent<SteamShop>();
+        var chooser = app.accChoose.transform.GetChild(0);
+        void Tab(int i)
+        {
+            Click(app.upLabelPref.transform.parent.GetChild(i + 1));
+            EngineLoop.Step();
+        }
+        void Create(string name)
+        {
+            Click(chooser.GetChild(2));
+            chooser.Find("accNameWindow").GetComponentInChildren<InputField>().text = name;
+            Click(chooser.Find("accNameWindow/create"));
+        }
+        os.Open(os.os.cachedApps[6]);
+        Tab(2);
+        Click(app.enterNewAcc[0]);
+        Create("abc");
+        Assert.Equal(Language.ReadSentence(213), os.Notice);
+        Create("alice");
+        Create("alice");
+        Assert.Equal(Language.ReadSentence(214), os.Notice);
+        for (int i = 1; i < 20; i++) shop.RegisterAccount("user" + i);
+        Create("bobby");
+        Assert.Equal(20, shop.accs.Count);
+        Assert.DoesNotContain(shop.accs, a => a.name == "bobby");
+        Click(app.accPref.transform.parent.GetChild(1));
+        Assert.Same(shop.accs[0], shop.currAcc);
+        Assert.Equal("alice", app.pages[2].Find("profileLabel/accYes").GetChild(1).GetComponent<Text>().text);
+
+        Tab(0);
+        Click(app.buyPref.transform.parent.GetChild(1).GetChild(1));
+        Assert.Equal(Language.ReadSentence(8819), os.Notice);
+        pc.scene.money.AddMoney(50, PayType.Card);
+        Click(app.buyPref.transform.parent.GetChild(1).GetChild(1));
+        EngineLoop.Run(2);
+        Assert.True(shop.HasApp(shop.currAcc, shop.cachedSteamApps[0]));
+        Assert.Equal("20$", pc.scene.money.GetCardMoney());
+
+        Tab(1);
+        var game = shop.cachedSteamApps[0].appwrp;
+        os.os.disks[0].AddJunk(455);
+        Click(app.gamePrefNoInst.transform.parent.GetChild(2).Find("install/button"));
+        Assert.Equal(Language.ReadSentence(215), os.Notice);
+        os.os.disks[0].RemoveJunk(455);
+        Click(app.gamePrefNoInst.transform.parent.GetChild(2).Find("install/button"));
+        EngineLoop.Run(2.9f);
+        Assert.False(os.os.HasOnDisk(game));
+        EngineLoop.Run(0.2f);
+        Assert.True(os.os.HasOnDisk(game));
+        GameScene.AssertNoErrors();
+    }
+
     // A click as the EventSystem sends it, at the middle of the element.
     static void Click(Component c)
     {
@@ -720,6 +781,43 @@ public class ComputerJobTests : TestBase
         foreach (var p in new[] { "screen@", "fps" }) PhoneScene.N(app.transform.GetChild(0), p);
         o.os.cachedApps[6].videoclip = new[] { new UnityEngine.Video.VideoClip { length = 10 } };
         o.os.cachedApps[6].specifications = new DiskData.AppSpecifications { cpCf = 1, gpCf = 1, ramGb = 4 };
+        return app;
+    }
+
+    // The store as app 6 with its SteamShop (one game: 12 Gb, 30$) and the wallet: the top menu's tab
+    // template, the shop, library and profile pages with their row templates, the account chooser (a
+    // scrolled list, the new-account window) and the purchase overlay.
+    static SteamApp Store(Os o)
+    {
+        var game = new DiskData.AppWrapper { size = 12, price = 30, name = 1100, sprite = Resources.Load<Sprite>("game") };
+        o.os.gameObject.AddComponent<SteamShop>().cachedSteamApps = new[] { new SteamShop.SteamAppWrapper { appwrp = game, description = 1101, sp = game.sprite } };
+        Wallet(o.os.transform);
+        var app = o.App<SteamApp>(6);
+        var c = app.transform.GetChild(0);
+        app.upmenu = (RectTransform)PhoneScene.N(c, "menu~");
+        app.upLabelPref = Template(app.upmenu, "tab!", "text");
+        app.pages = new[] { "shop", "library", "profile" }.Select(n => PhoneScene.N(c, n + "~")).ToArray();
+        app.buyPref = Template(app.pages[0], "row~", "price", "buy!/tick~", "buy!/text", "ico#", "name", "size", "players", "about");
+        var games = PhoneScene.N(app.pages[1], "games~");
+        PhoneScene.N(app.pages[1], "empty");
+        app.gamePrefInst = Template(games, "installed~", "hours", "gap~", "ico#", "name", "size", "players");
+        app.gamePrefNoInst = Template(games, "notInstalled~", "install~/button!", "install~/hours", "download~/cancel!", "download~/bar~/fill#", "download~/state", "ico#", "name", "size", "players");
+        foreach (Transform part in app.gamePrefNoInst.transform.Cast<Transform>().Take(2).ToArray()) part.gameObject.SetActive(false);
+        var yes = PhoneScene.N(app.pages[2], "profileLabel~/accYes~");
+        foreach (var p in new[] { "title", "name", "gamesLabel~/count", "recentlyLaunched~/title" }) PhoneScene.N(yes, p);
+        Template(yes.Find("gamesLabel"), "game#", "name");
+        Template(yes.Find("recentlyLaunched"), "game~", "ico#", "name", "hours");
+        app.enterNewAcc = new[] { PhoneScene.C<label>(app.pages[2], "profileLabel~/accNo~/enter!") };
+        var chooser = PhoneScene.N(c, "accChoose~/panel~");
+        foreach (var p in new[] { "title", "close!", "new!", "accNameWindow~/create!", "accNameWindow~/cancel!" }) PhoneScene.N(chooser, p);
+        PhoneScene.N(chooser, "accNameWindow~/name~").gameObject.AddComponent<InputField>();
+        PhoneScene.N(chooser, "scroll~").gameObject.AddComponent<ScrollRect>();
+        app.accPref = Template(PhoneScene.N(chooser, "scroll~/list~"), "acc!", "name");
+        app.accChoose = chooser.parent.gameObject;
+        app.accChoose.SetActive(false);
+        app.onBuy = PhoneScene.N(c, "onBuy~/back#").parent.gameObject;
+        PhoneScene.N(app.onBuy.transform, "tick~");
+        app.tickAnim = new Texture2D(4, 4, TextureFormat.RGBA32, false);
         return app;
     }
 
