@@ -209,8 +209,8 @@ public class ComputerJobTests : TestBase
             Assert.Equal(Language.ReadSentence(240), question.text.text);
             Click(yes ? question.ok : question.cancel);
             EngineLoop.Run(0.2f);
+            Assert.Equal(yes ? 236 : 235, antivirus.currentLic.name);
         }
-        Assert.Equal(236, antivirus.currentLic.name);
         Assert.Equal("35$", pc.scene.money.GetCardMoney());
 
         Click(page.Find("buyLicensePage/back"));
@@ -802,7 +802,7 @@ public class ComputerJobTests : TestBase
         PhoneScene.N(app.pages[1], "empty");
         app.gamePrefInst = Template(games, "installed~", "hours", "gap~", "ico#", "name", "size", "players");
         app.gamePrefNoInst = Template(games, "notInstalled~", "install~/button!", "install~/hours", "download~/cancel!", "download~/bar~/fill#", "download~/state", "ico#", "name", "size", "players");
-        foreach (Transform part in app.gamePrefNoInst.transform.Cast<Transform>().Take(2).ToArray()) part.gameObject.SetActive(false);
+        for (int i = 0; i < 2; i++) app.gamePrefNoInst.transform.GetChild(i).gameObject.SetActive(false);
         var yes = PhoneScene.N(app.pages[2], "profileLabel~/accYes~");
         foreach (var p in new[] { "title", "name", "gamesLabel~/count", "recentlyLaunched~/title" }) PhoneScene.N(yes, p);
         Template(yes.Find("gamesLabel"), "game#", "name");
