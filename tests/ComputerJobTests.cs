@@ -169,15 +169,198 @@ public class ComputerJobTests : TestBase
         Click(os.Row(apps[3], "label/buy"));
         EngineLoop.Run(3);
         Assert.True(os.os.HasOnDisk(apps[3]));
-        Click(os.os.appPivot.Cast<Transform>().First(x => x.GetComponent<Image>().sprite == apps[3].sprite));
+        os.Open(apps[3]);
         Click(os.store.transform.Find("layout").GetChild(0));
         EngineLoop.Step();
         Click(os.Row(apps[3], "label/buy"));
         EngineLoop.Run(3);
         Assert.False(os.os.HasOnDisk(apps[3]));
         Click(os.Row(apps[1], "label/buy"));
-        Assert.Equal(Language.ReadSentence(154), os.os.wndPivot.GetComponentsInChildren<NotifyBox>().Last().text.text);
+        Assert.Equal(Language.ReadSentence(154), os.Notice);
         Assert.True(os.os.HasOnDisk(apps[1]));
+        GameScene.AssertNoErrors();
+    }
+
+    // The antivirus (app 6) locks its checks without a licence; a tier is bought by card (8819 when the
+    // card can't pay) and replacing the active one asks first (240); a quick scan of a badly infected
+    // disk only advises the full one (266), which clears the disks.
+    [Fact]
+    public void TheAntivirusSellsLicencesByCardAndItsFullScanClearsTheDisks()
+    {
+        AntivirusApp app = null;
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => app = Antivirus(o));
+        var page = app.transform.GetChild(0);
+        var antivirus = os.os.GetComponent<Antivirus>();
+        os.os.disks[0].virusCoeff = 0.9f;
+        os.Open(os.os.cachedApps[6]);
+        Click(page.Find("mainPage/checking"));
+        Assert.False(page.Find("verifyPage").gameObject.activeSelf);
+        Click(page.Find("mainPage/buy"));
+        Click(page.Find("buyLicensePage/low/buy"));
+        Assert.Equal(Language.ReadSentence(8819), os.Notice);
+        pc.scene.money.AddMoney(100, PayType.Card);
+        Click(page.Find("buyLicensePage/low/buy"));
+        Assert.Equal(235, antivirus.currentLic.name);
+        foreach (var yes in new[] { false, true })
+        {
+            Click(page.Find("buyLicensePage/mid/buy"));
+            var question = os.os.wndPivot.GetComponentsInChildren<SelectBox>().Single();
+            Assert.Equal(Language.ReadSentence(240), question.text.text);
+            Click(yes ? question.ok : question.cancel);
+            EngineLoop.Run(0.2f);
+            Assert.Equal(yes ? 236 : 235, antivirus.currentLic.name);
+        }
+        Assert.Equal("35$", pc.scene.money.GetCardMoney());
+
+        Click(page.Find("buyLicensePage/back"));
+        Click(page.Find("mainPage/checking"));
+        Click(page.Find("verifyPage/fast"));
+        EngineLoop.Run(3.2f);
+        var result = page.Find("checkPage/progressText").GetComponent<Text>();
+        Assert.Equal(Language.ReadSentence(266), result.text);
+        Assert.Equal(0.9f, os.os.disks[0].virusCoeff);
+        Click(page.Find("checkPage/cancel"));
+        Click(page.Find("mainPage/checking"));
+        Click(page.Find("verifyPage/total"));
+        EngineLoop.Run(9.2f);
+        Assert.StartsWith(Language.ReadSentence(261), result.text);
+        Assert.Equal(0, os.os.disks[0].virusCoeff);
+        GameScene.AssertNoErrors();
+    }
+
+    // The cleaner (app 6) removes the disks' junk, a tenth of a second per Gb, and reports it; hiding
+    // its window mid-clean stops it (274) and keeps the junk.
+    [Fact]
+    public void TheCleanerRemovesTheJunkAndReportsIt()
+    {
+        FCleanerApp app = null;
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => app = Cleaner(o));
+        var page = app.transform.GetChild(0);
+        os.os.disks[0].AddJunk(25);
+        os.Open(os.os.cachedApps[6]);
+        Click(page.Find("clean"));
+        EngineLoop.Run(1);
+        Click(app.transform.Find("borders/rollup"));
+        EngineLoop.Run(0.3f);
+        Assert.Equal(Language.ReadSentence(274), os.Notice);
+        Assert.Equal(25, os.os.disks[0].junk);
+        os.Open(os.os.cachedApps[6]);
+        Click(page.Find("clean"));
+        EngineLoop.Run(2.4f);
+        Assert.Equal(25, os.os.disks[0].junk);
+        EngineLoop.Run(0.2f);
+        Assert.Equal(Language.ReadSentence(276) + " 25 Gb", page.Find("endText").GetComponent<Text>().text);
+        Assert.Equal(0, os.os.disks[0].junk);
+        GameScene.AssertNoErrors();
+    }
+
+    // My computer (app 6) shows the disk's free space and size, lists the PC's parts under a device row
+    // (pushing the rows below down) and sets the wallpaper picked in its preferences.
+    [Fact]
+    public void MyComputerShowsTheDiskSpaceTheDevicesAndSetsTheWallpaper()
+    {
+        DesktopApp app = null;
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => app = MyComputer(o));
+        os.Open(os.os.cachedApps[6]);
+        var drive = app.drivePivot.GetChild(0);
+        Assert.Equal(Language.ReadSentence(159) + " (C:)", drive.GetChild(0).GetComponent<Text>().text);
+        Assert.Equal(40 / 500f, drive.GetChild(1).GetChild(0).GetComponent<Image>().fillAmount, 4);
+        Assert.Equal(string.Join(" ", Language.ReadSentence(161), 460, Language.ReadSentence(163), Language.ReadSentence(162), 500, Language.ReadSentence(163)),
+            drive.GetChild(2).GetComponent<Text>().text);
+
+        Click(app.lbPivot.GetChild(1));
+        var rows = app.deviceLabel.transform.parent.Cast<Transform>().Where(x => x.gameObject.activeSelf).ToArray();
+        var gpuRow = rows[2].localPosition.y;
+        Click(rows[1].GetChild(0));
+        Assert.Equal("CPU", rows[1].GetChild(4).GetChild(0).GetComponent<Text>().text);
+        Assert.Equal(gpuRow - 21, rows[2].localPosition.y, 3);
+
+        Click(app.lbPivot.GetChild(2));
+        Assert.Same(os.os.cachedWalls[0].image, app.previewImage.sprite);
+        // Each wallpaper loaded is put first in the strip: child 0 is the second.
+        Click(app.phview.transform.GetChild(0).GetChild(0));
+        Assert.Same(os.os.cachedWalls[1], os.os.disks[0].wallpaper);
+        Assert.Same(os.os.cachedWalls[1].image, os.os.wallpaperImage.sprite);
+        GameScene.AssertNoErrors();
+    }
+
+    // The benchmark (app 6) plays its video at the frame rate ComputerPower.CalculateFps gives the PC
+    // for the game's needs: the CPU (2), hot without a cooler, runs at half over the game's 1 (6.5 ms),
+    // the GPU 2 over 1 (3.25 ms), the RAM 0.2 ms: 100 FPS.
+    [Fact]
+    public void TheBenchmarkShowsTheFpsThePcGivesTheGame()
+    {
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => Benchmark(o));
+        var app = os.os.cachedApps[6];
+        os.Open(app);
+        EngineLoop.Run(1);
+        var fps = app.window.transform.GetChild(0).Find("fps").GetComponent<Text>();
+        Assert.Equal("Benchmark test: <size=24>100 FPS</size>", fps.text);
+        GameScene.AssertNoErrors();
+    }
+
+    // The store app (app 6): a new account's name needs 4 letters (213) and must be new, and there are
+    // at most 20 (214); the first made is entered. Its game is bought by card (8819 when the card can't
+    // pay) and installed from the library when it fits the disk (215).
+    [Fact]
+    public void TheStoreAppMakesAccountsSellsAGameByCardAndInstallsIt()
+    {
+        SteamApp app = null;
+        var pc = new Pc(psuWatt: 500);
+        var os = new Os(pc, o => app = Store(o));
+        var shop = os.os.GetComponent<SteamShop>();
+        var chooser = app.accChoose.transform.GetChild(0);
+        void Tab(int i)
+        {
+            Click(app.upLabelPref.transform.parent.GetChild(i + 1));
+            EngineLoop.Step();
+        }
+        void Create(string name)
+        {
+            Click(chooser.GetChild(2));
+            chooser.Find("accNameWindow").GetComponentInChildren<InputField>().text = name;
+            Click(chooser.Find("accNameWindow/create"));
+        }
+        os.Open(os.os.cachedApps[6]);
+        Tab(2);
+        Click(app.enterNewAcc[0]);
+        Create("abc");
+        Assert.Equal(Language.ReadSentence(213), os.Notice);
+        Create("alice");
+        Create("alice");
+        Assert.Equal(Language.ReadSentence(214), os.Notice);
+        for (int i = 1; i < 20; i++) shop.RegisterAccount("user" + i);
+        Create("bobby");
+        Assert.Equal(20, shop.accs.Count);
+        Assert.DoesNotContain(shop.accs, a => a.name == "bobby");
+        Click(app.accPref.transform.parent.GetChild(1));
+        Assert.Same(shop.accs[0], shop.currAcc);
+        Assert.Equal("alice", app.pages[2].Find("profileLabel/accYes").GetChild(1).GetComponent<Text>().text);
+
+        Tab(0);
+        Click(app.buyPref.transform.parent.GetChild(1).GetChild(1));
+        Assert.Equal(Language.ReadSentence(8819), os.Notice);
+        pc.scene.money.AddMoney(50, PayType.Card);
+        Click(app.buyPref.transform.parent.GetChild(1).GetChild(1));
+        EngineLoop.Run(2);
+        Assert.True(shop.HasApp(shop.currAcc, shop.cachedSteamApps[0]));
+        Assert.Equal("20$", pc.scene.money.GetCardMoney());
+
+        Tab(1);
+        var game = shop.cachedSteamApps[0].appwrp;
+        os.os.disks[0].AddJunk(455);
+        Click(app.gamePrefNoInst.transform.parent.GetChild(2).Find("install/button"));
+        Assert.Equal(Language.ReadSentence(215), os.Notice);
+        os.os.disks[0].RemoveJunk(455);
+        Click(app.gamePrefNoInst.transform.parent.GetChild(2).Find("install/button"));
+        EngineLoop.Run(2.9f);
+        Assert.False(os.os.HasOnDisk(game));
+        EngineLoop.Run(0.2f);
+        Assert.True(os.os.HasOnDisk(game));
         GameScene.AssertNoErrors();
     }
 
@@ -204,7 +387,27 @@ public class ComputerJobTests : TestBase
         public Transform Row(DiskData.AppWrapper app, string path) =>
             store.appPivot.Cast<Transform>().Last(x => x.Find("ico").GetComponent<Image>().sprite == app.sprite).Find(path);
 
-        public Os(Pc pc)
+        // The newest notice's text.
+        public string Notice => os.wndPivot.GetComponentsInChildren<NotifyBox>().Last().text.text;
+
+        // App i's window among the desktop's, holding the app's T; its content is child 0.
+        public T App<T>(int i) where T : WindowData
+        {
+            var w = Window(os.wndPivot, "app" + i, false);
+            PhoneScene.N(w.transform, "content~");
+            os.cachedApps[i].window = w;
+            return w.gameObject.AddComponent<T>();
+        }
+
+        // Clicks the app's icon on the desktop; its window has opened after.
+        public void Open(DiskData.AppWrapper app)
+        {
+            Click(os.appPivot.Cast<Transform>().Last(x => x.GetComponent<Image>().sprite == app.sprite));
+            EngineLoop.Run(0.2f);
+        }
+
+        // apps adds the apps' windows and the objects they rest on before the computer wakes.
+        public Os(Pc pc, Action<Os> apps = null)
         {
             var l = pc.scene.loader;
             l.borders = l.bar = l.exit = l.fullscreen = l.rollup = Resources.Load<Sprite>("ui");
@@ -246,6 +449,9 @@ public class ComputerJobTests : TestBase
             notice.locker = Child<RectTransform>("locker", notice.transform);
             notice.ntfyCurve = os.exitcurve;
             os.selbox = Window(templates, "question", true);
+            var question = os.selbox.gameObject.AddComponent<SelectBox>();
+            (question.text, question.ok, question.cancel) = (PhoneScene.C<Text>(question.transform, "text"), PhoneScene.C<label>(question.transform, "ok!"), PhoneScene.C<label>(question.transform, "cancel!"));
+            (question.locker, question.ntfyCurve) = (PhoneScene.N(question.transform, "locker~"), os.exitcurve);
             os.cachedApps = Enumerable.Range(0, 7).Select(i => new DiskData.AppWrapper { size = 10, name = 1000 + i, sprite = Resources.Load<Sprite>("app" + i) }).ToArray();
             os.cachedApps[0].window = Window(os.wndPivot, "app0", false);
             os.cachedApps[2].window = Window(os.wndPivot, "store", false);
@@ -269,6 +475,7 @@ public class ComputerJobTests : TestBase
             row.gameObject.SetActive(false);
             store.layoutPref.gameObject.SetActive(false);
             os.buyedApps = new System.Collections.Generic.List<DiskData.AppWrapper>();
+            apps?.Invoke(this);
             root.SetActive(true);
             EngineLoop.Step();
 
@@ -467,6 +674,7 @@ public class ComputerJobTests : TestBase
                     break;
                 case Cpu c:
                     c.watt = 100;
+                    c.mName = "CPU";
                     c.cpuCoeff = 2;
                     c.needHeatResistCoeff = 1;
                     break;
@@ -498,6 +706,131 @@ public class ComputerJobTests : TestBase
         }
 
         static BezierWire.Point Point(Transform t) => new BezierWire.Point { trans = t };
+    }
+
+    // The antivirus as app 6 with its Antivirus and the phone's wallet it pays through: eight pages
+    // under the content, each licence tier with its buy button and service row template.
+    static AntivirusApp Antivirus(Os o)
+    {
+        o.os.gameObject.AddComponent<Antivirus>();
+        Wallet(o.os.transform);
+        var app = o.App<AntivirusApp>(6);
+        var c = app.transform.GetChild(0);
+        foreach (var p in new[] { "mainPage~/buy!", "mainPage~/reports!", "mainPage~/safePayments!", "mainPage~/updating!", "mainPage~/checking!",
+            "mainPage~/compState#", "mainPage~/compStateText", "mainPage~/compStateText2", "checkPage~/cancel!/text", "checkPage~/progressBar~/bar#",
+            "checkPage~/progressText", "checkPage~/label", "checkPage~/compState#", "verifyPage~/back!", "verifyPage~/fast!", "verifyPage~/total!",
+            "safePaymentPage~/back!", "safePaymentPage~/enable!/text", "updatePage~/text", "updatePage~/back!", "reportsPage~/back!",
+            "reportsPage~/reportPref~/name", "reportsPage~/reportPref~/date", "licensePage~/back!", "licensePage~/funcPref~/name",
+            "licensePage~/funcPref~/tick~", "licensePage~/label", "buyLicensePage~/back!" })
+            PhoneScene.N(c, p);
+        foreach (var tier in new[] { "low", "mid", "high" })
+            foreach (var p in new[] { "buy!/text", "name", "funcPref~/name", "funcPref~/tick~" })
+                PhoneScene.N(c, "buyLicensePage~/" + tier + "~/" + p);
+        foreach (Transform page in c) page.gameObject.SetActive(false);
+        app.licenseButton = PhoneScene.C<label>(c, "license!");
+        app.securityStates = Enumerable.Range(0, 3).Select(i => Resources.Load<Sprite>("security" + i)).ToArray();
+        app.gravityCurve = AnimationCurve.Linear(0, 0, 1, 1);
+        return app;
+    }
+
+    // The cleaner as app 6: its report, clean button, progress bar and cancel button.
+    static FCleanerApp Cleaner(Os o)
+    {
+        var app = o.App<FCleanerApp>(6);
+        foreach (var p in new[] { "endText", "clean!", "progressBar~/bar#", "cancel!/text" }) PhoneScene.N(app.transform.GetChild(0), p);
+        return app;
+    }
+
+    // My computer as app 6: three tabs and their pages; the drive row template (name, space bar, free
+    // space), the device row template (open arrow, icon, part row template), the wallpaper strip with
+    // its markers and the preview; a second wallpaper.
+    static DesktopApp MyComputer(Os o)
+    {
+        var app = o.App<DesktopApp>(6);
+        var c = app.transform.GetChild(0);
+        o.os.cachedWalls = o.os.cachedWalls.Append(new DiskData.WallPaper { image = Resources.Load<Sprite>("wall1") }).ToArray();
+        app.lbPivot = PhoneScene.N(c, "tabs~");
+        app.pages = new[] { "drives", "devices", "preferences" }.Select(n => { PhoneScene.N(app.lbPivot, n + "!"); return PhoneScene.N(c, n + "~").gameObject; }).ToArray();
+        PhoneScene.N(app.pages[0].transform, "title");
+        app.drivePivot = PhoneScene.N(app.pages[0].transform, "list~");
+        app.drivePref = Template(app.pages[0].transform, "drive#", "name", "space~/bar#", "free");
+        app.deviceLabel = Template(app.pages[1].transform, "device", "open!/arrow~", "ico#", "gap~", "part#/name");
+        app.deviceImages = Enumerable.Range(0, 6).Select(i => Resources.Load<Sprite>("device" + i)).ToArray();
+        app.phview = PhoneScene.N(app.pages[2].transform, "walls~").gameObject.AddComponent<PhotoViewer>();
+        app.phview.selectedIco = PhoneScene.C<Image>(app.phview.transform, "strip~/selected#");
+        app.phview.highlightIco = PhoneScene.C<Image>(app.phview.transform, "strip~/highlight#");
+        app.previewImage = PhoneScene.C<Image>(app.pages[2].transform, "preview#");
+        return app;
+    }
+
+    // An inactive row template under parent with its children, as PhoneScene.N makes them.
+    static GameObject Template(Transform parent, string row, params string[] children)
+    {
+        var t = PhoneScene.N(parent, row);
+        foreach (var child in children) PhoneScene.N(t, child);
+        t.gameObject.SetActive(false);
+        return t.gameObject;
+    }
+
+    // The benchmark as app 6: its video player, screen and FPS readout; the game's 10 s video and its
+    // needs (CPU and GPU coefficient 1, 4 Gb of RAM).
+    static GameApp Benchmark(Os o)
+    {
+        var app = o.App<GameApp>(6);
+        app.gameObject.AddComponent<UnityEngine.Video.VideoPlayer>();
+        foreach (var p in new[] { "screen@", "fps" }) PhoneScene.N(app.transform.GetChild(0), p);
+        o.os.cachedApps[6].videoclip = new[] { new UnityEngine.Video.VideoClip { length = 10 } };
+        o.os.cachedApps[6].specifications = new DiskData.AppSpecifications { cpCf = 1, gpCf = 1, ramGb = 4 };
+        return app;
+    }
+
+    // The store as app 6 with its SteamShop (one game: 12 Gb, 30$) and the wallet: the top menu's tab
+    // template, the shop, library and profile pages with their row templates, the account chooser (a
+    // scrolled list, the new-account window) and the purchase overlay.
+    static SteamApp Store(Os o)
+    {
+        var game = new DiskData.AppWrapper { size = 12, price = 30, name = 1100, sprite = Resources.Load<Sprite>("game") };
+        o.os.gameObject.AddComponent<SteamShop>().cachedSteamApps = new[] { new SteamShop.SteamAppWrapper { appwrp = game, description = 1101, sp = game.sprite } };
+        Wallet(o.os.transform);
+        var app = o.App<SteamApp>(6);
+        var c = app.transform.GetChild(0);
+        app.upmenu = (RectTransform)PhoneScene.N(c, "menu~");
+        app.upLabelPref = Template(app.upmenu, "tab!", "text");
+        app.pages = new[] { "shop", "library", "profile" }.Select(n => PhoneScene.N(c, n + "~")).ToArray();
+        app.buyPref = Template(app.pages[0], "row~", "price", "buy!/tick~", "buy!/text", "ico#", "name", "size", "players", "about");
+        var games = PhoneScene.N(app.pages[1], "games~");
+        PhoneScene.N(app.pages[1], "empty");
+        app.gamePrefInst = Template(games, "installed~", "hours", "gap~", "ico#", "name", "size", "players");
+        app.gamePrefNoInst = Template(games, "notInstalled~", "install~/button!", "install~/hours", "download~/cancel!", "download~/bar~/fill#", "download~/state", "ico#", "name", "size", "players");
+        for (int i = 0; i < 2; i++) app.gamePrefNoInst.transform.GetChild(i).gameObject.SetActive(false);
+        var yes = PhoneScene.N(app.pages[2], "profileLabel~/accYes~");
+        foreach (var p in new[] { "title", "name", "gamesLabel~/count", "recentlyLaunched~/title" }) PhoneScene.N(yes, p);
+        Template(yes.Find("gamesLabel"), "game#", "name");
+        Template(yes.Find("recentlyLaunched"), "game~", "ico#", "name", "hours");
+        app.enterNewAcc = new[] { PhoneScene.C<label>(app.pages[2], "profileLabel~/accNo~/enter!") };
+        var chooser = PhoneScene.N(c, "accChoose~/panel~");
+        foreach (var p in new[] { "title", "close!", "new!", "accNameWindow~/create!", "accNameWindow~/cancel!" }) PhoneScene.N(chooser, p);
+        PhoneScene.N(chooser, "accNameWindow~/name~").gameObject.AddComponent<InputField>();
+        PhoneScene.N(chooser, "scroll~").gameObject.AddComponent<ScrollRect>();
+        app.accPref = Template(PhoneScene.N(chooser, "scroll~/list~"), "acc!", "name");
+        app.accChoose = chooser.parent.gameObject;
+        app.accChoose.SetActive(false);
+        app.onBuy = PhoneScene.N(c, "onBuy~/back#").parent.gameObject;
+        PhoneScene.N(app.onBuy.transform, "tick~");
+        app.tickAnim = new Texture2D(4, 4, TextureFormat.RGBA32, false);
+        return app;
+    }
+
+    // The phone's wallet, which pays by card and tells of it in the phone's notifier.
+    static void Wallet(Transform parent)
+    {
+        var r = PhoneScene.N(parent, "phone~");
+        r.gameObject.AddComponent<PhoneWallet>();
+        var phone = r.gameObject.AddComponent<Phone>();
+        phone.phoneTrans = phone.masker = (RectTransform)PhoneScene.N(r, "masker~");
+        phone.icos = new Phone.Ico[0];
+        phone.notifcurve = AnimationCurve.Linear(0, 0, 1, 1);
+        phone.notifier = new Phone.Notifier { main = (RectTransform)PhoneScene.N(r, "notifier~"), image = PhoneScene.C<Image>(r, "notifier~/img#"), text = PhoneScene.C<Text>(r, "notifier~/text") };
     }
 
     static T Child<T>(string name, Transform parent) where T : Component
