@@ -26,7 +26,7 @@ public class DesktopApp : WindowData
         base.Initialize();
         // Each tab label's index in this array picks both the page and the loader in loaddefaults,
         // so tab order must match.
-        lbs = lbPivot.GetComponentsInChildren<label>(true);
+        lbs = lbPivot.GetComponentsInChildren<label>();
         var loaddefaults = new Action[] { LoadDrivesPage, LoadDevicesPage, LoadPreferencesPage };
         pages[0].transform.GetChild(0).GetComponent<Text>().text = Language.ReadSentence(156);
         Utils.Modify(lbs, (label x, int ind) => 

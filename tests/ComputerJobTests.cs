@@ -760,6 +760,8 @@ public class ComputerJobTests : TestBase
         app.phview.selectedIco = PhoneScene.C<Image>(app.phview.transform, "strip~/selected#");
         app.phview.highlightIco = PhoneScene.C<Image>(app.phview.transform, "strip~/highlight#");
         app.previewImage = PhoneScene.C<Image>(app.pages[2].transform, "preview#");
+        // Its tabs are found among the active objects as the computer starts: the scene shows it then.
+        app.gameObject.SetActive(true);
         return app;
     }
 
