@@ -507,6 +507,6 @@ public class ComputerJobTests : TestBase
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    static void Set(object target, string field, object value) =>
+    internal static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 }

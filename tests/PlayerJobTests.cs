@@ -346,6 +346,87 @@ public class PlayerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // Holding Tab brings up the stats dialog with the needs and totals as they stand, its gear
+    // turning; letting go puts it away.
+    [Fact]
+    public void HoldingTabShowsTheStatsDialog()
+    {
+        StatsDialog d = null;
+        var scene = GameScene.Build(setup: s => d = StatsPanel(s.shower.transform));
+        scene.stats.SetValNT(1, 0.25f);
+        scene.stats.eated = 12.34f;
+        EngineLoop.Press(Controls.Stats);
+        EngineLoop.Run(0.5f);
+        Assert.True(d.gameObject.activeSelf);
+        Assert.Equal(0.25f, d.hunger.progress, 3);
+        Assert.Equal(0.625f, d.strength.progress, 3);
+        Assert.Equal(Language.ReadSentence(118) + ":\n12.3 " + Language.ReadSentence(119), d.eated.text);
+        float gear = d.pulseimages[0].localEulerAngles.z;
+        EngineLoop.Run(0.2f);
+        Assert.NotEqual(gear, d.pulseimages[0].localEulerAngles.z, 1);
+        EngineLoop.Release(Controls.Stats);
+        EngineLoop.Run(0.5f);
+        Assert.False(d.gameObject.activeSelf);
+        GameScene.AssertNoErrors();
+    }
+
+    // Each footstep sounds the surface underneath: wood, then metal, then stone where the ground
+    // has no surface of its own.
+    [Fact]
+    public void FootstepsSoundTheSurfaceUnderneath()
+    {
+        Strip(SurfaceType.Wood, -5, 5);
+        Strip(SurfaceType.Metall, 5, 12);
+        Object.DestroyImmediate(Strip(SurfaceType.Grass, 12, 32));
+        var scene = GameScene.Build();
+        var l = scene.loader;
+        l.wood = new[] { Resources.Load<AudioClip>("wood") };
+        l.metall = new[] { Resources.Load<AudioClip>("metall") };
+        l.stone = new[] { Resources.Load<AudioClip>("stone") };
+        EngineLoop.Press(KeyCode.W);
+        foreach (var (time, clip) in new[] { (1f, l.wood), (2f, l.metall), (2f, l.stone) })
+        {
+            EngineLoop.Run(time);
+            Assert.Equal(clip[0], scene.player.source.oneShot);
+        }
+        GameScene.AssertNoErrors();
+
+        static Surface Strip(SurfaceType type, float from, float to)
+        {
+            var floor = Floor(type);
+            floor.transform.position = new Vector3(0, -1.5f, (from + to) / 2);
+            floor.transform.localScale = new Vector3(1, 1, (to - from) / 40);
+            return floor;
+        }
+    }
+
+    // The ambience loops the day's sound; walking into a zone crossfades to the zone's loop within
+    // its fade time and plays its random sounds; back outside at night the night's loop fades in
+    // over 10 s.
+    [Fact]
+    public void AmbienceFollowsTheZoneAndTheTimeOfDay()
+    {
+        var scene = GameScene.Build();
+        var (amb, day, night, zone) = Ambience(new Vector3(0, 0, 10));
+        var sources = amb.GetComponents<AudioSource>();
+        Assert.Equal(day.clip.clip, sources[1].clip);
+        scene.player.transform.position = new Vector3(0, 0, 10);
+        EngineLoop.Run(1.5f);
+        Assert.Equal(zone.clip.clip, sources[1].clip);
+        Assert.Equal((zone.clip.volume, 0f), (sources[1].volume, sources[0].volume));
+        Assert.Equal(zone.randomClips[0].clip, amb.randomPlayer.oneShot);
+        scene.player.transform.position = Vector3.zero;
+        EngineLoop.Run(1.5f);
+        Assert.Equal(day.clip.clip, sources[1].clip);
+        scene.day.SetNight();
+        EngineLoop.Run(5);
+        Assert.Equal(night.clip.clip, sources[1].clip);
+        Assert.InRange(sources[1].volume, 0.4f * night.clip.volume, 0.6f * night.clip.volume);
+        EngineLoop.Run(6);
+        Assert.Equal(night.clip.volume, sources[1].volume);
+        GameScene.AssertNoErrors();
+    }
+
     class Days : IDay
     {
         public readonly System.Collections.Generic.List<int> updates = new System.Collections.Generic.List<int>();
@@ -365,13 +446,58 @@ public class PlayerJobTests : TestBase
     }
 
     // The frame time the player's real clock (TrueTime) reads: 60 frames a second, as EngineLoop steps.
-    // The clock is static: the tests after these find it as it was.
-    public PlayerJobTests() => TrueTime.deltaTime = 1f / 60;
+    // The clock is static: the tests after these find it as it was. So are the cursor's holders, which
+    // an earlier test's phone or PC may have left.
+    public PlayerJobTests()
+    {
+        TrueTime.deltaTime = 1f / 60;
+        CursorData.ClearAll();
+    }
 
     public override void Dispose()
     {
         base.Dispose();
         TrueTime.deltaTime = 0;
+    }
+
+    // The stats dialog as a DataShower panel (hidden until shown): its need bars, totals and the
+    // three pulsing icons.
+    static StatsDialog StatsPanel(Transform shower)
+    {
+        var go = new GameObject("stats", typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(shower, false);
+        var d = go.AddComponent<StatsDialog>();
+        d.pulseimages = new[] { "gear", "pulse", "icon" }.Select(n => Add<Image>(n, go.transform).transform).ToArray();
+        foreach (var f in new[] { "antistress", "strength", "thirst", "hunger", "smile", "urina" }) ComputerJobTests.Set(d, f, Add<ProgressBar>(f, go.transform));
+        foreach (var f in new[] { "weight", "kilometres", "drinked", "eated" }) ComputerJobTests.Set(d, f, Add<Text>(f, go.transform));
+        return d;
+    }
+
+    // The ambience with its day and night loops and a 4 m zone with its own loop and a random sound
+    // every second, each loop fading in 1 s.
+    static (AmbienceSound, AmbienceSound.AmbienceObject day, AmbienceSound.AmbienceObject night, AmbienceSound.AmbienceObject zone) Ambience(Vector3 zoneAt)
+    {
+        var go = new GameObject("ambience");
+        go.SetActive(false);
+        Add<AudioSource>("random", go.transform);
+        var amb = go.AddComponent<AmbienceSound>();
+        var (day, night, zone) = (Loop("day", 0.5f, null), Loop("night", 0.3f, null), Loop("zone", 0.8f, "zoneRandom"));
+        ComputerJobTests.Set(amb, "dayobj", day);
+        ComputerJobTests.Set(amb, "nightobj", night);
+        var volume = Add<AmbienceVolume>("zone", go.transform);
+        volume.transform.position = zoneAt;
+        volume.size = Vector3.one * 4;
+        volume.obj = zone;
+        ComputerJobTests.Set(volume, "condition", "");
+        go.SetActive(true);
+        return (amb, day, night, zone);
+
+        static AmbienceSound.AmbienceObject Loop(string name, float volume, string random) => new AmbienceSound.AmbienceObject
+        {
+            clip = new AmbienceSound.AudioClip { clip = Resources.Load<AudioClip>(name), volume = volume, fadeTime = 1 },
+            randomClips = new[] { new AmbienceSound.AudioClip { clip = random == null ? null : Resources.Load<AudioClip>(random), randomTime = random == null ? 100 : 1 } },
+        };
     }
 
     // Ground under the player's feet (the controller's bottom is 1 m below its position).

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's AudioClip, AudioSource, AudioListener and AudioSettings (Unity is not on this
-// machine): nothing is heard; a source keeps its settings and follows its play position on the audio clock.
+// machine): nothing is heard; a source keeps its settings, follows its play position on the audio clock
+// and remembers the clip it last played one-shot.
 using System;
 
 namespace UnityEngine
@@ -57,6 +58,8 @@ namespace UnityEngine
             offset = 0f;
         }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
+        internal AudioClip oneShot;
+
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => oneShot = clip;
     }
 }
