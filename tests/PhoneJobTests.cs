@@ -113,8 +113,7 @@ public class PhoneJobTests : TestBase
     {
         var p = PhoneScene.Build();
         var ibay = p.ibay;
-        var sale = new SellItem(new Texture2D(64, 64, TextureFormat.RGBA32, false), 80, ibay, ibay.itemTemplates[0], ItemState.Good);
-        ibay.mySellItems.Change(x => x.Add(sale));
+        var sale = p.Sell(80, ItemState.Good);
         sale.Reserve();
         string code = sale.GetShipCode();
         p.OpenCounter();
@@ -274,6 +273,66 @@ public class PhoneJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A sale is judged when the buyer receives it: an item in a worse state than advertised is fined
+    // a third of the price (70), one worth far less than asked half of it, one as advertised not at
+    // all; each is paid in full.
+    [Fact]
+    public void IbayFinesAShippedItemWorseThanItsAdvertOnArrival()
+    {
+        var p = PhoneScene.Build();
+        var ibay = p.ibay;
+        Ship(p.Sell(90, ItemState.Great), 0.5f);
+        Ship(p.Sell(90, ItemState.Normal), 0.3f);
+        Ship(p.Sell(90, ItemState.Normal), 0.5f);
+        Assert.Empty(ibay.fines.Get());
+        Assert.True(EngineLoop.RunUntil(() => ibay.mySells == 3, 250, 0.5f));
+        Assert.Equal(new[] { (70, 30), (70, 45) }, ibay.fines.Get().Select(f => (f.typename, f.finecost)).OrderBy(f => f.finecost));
+        Assert.Equal(270, p.s.money.cardmoney.val, 3);
+        GameScene.AssertNoErrors();
+
+        void Ship(SellItem sale, float wear)
+        {
+            sale.Reserve();
+            var item = p.s.loader.CreateItem(sale.item.getId);
+            item.GetComponent<TechnicItem>().SetWearTearExtern(wear);
+            Assert.True(ibay.SendItem(sale.GetShipCode(), item.GetComponent<IbaySold>()));
+        }
+    }
+
+    // An own advert opens from the sells page; reserved, its price is locked and it has no bin;
+    // otherwise the price takes only digits, at least 3, and the bin deletes the advert.
+    [Fact]
+    public void OwnAdvertIsRepricedAndDeletedUntilReserved()
+    {
+        var p = PhoneScene.Build();
+        var ibay = p.ibay;
+        var sale = p.Sell(80, ItemState.Good);
+        p.Sell(80, ItemState.Good).Reserve();
+        p.OpenApp(2);
+        GameScene.Click(ibay.window.Find("lowpanel/sells").gameObject);
+        var list = ibay.window.Find("pageSells/list");
+        var g = ibay.getAdvert;
+        GameScene.Click(list.GetChild(1).gameObject);
+        Assert.True(g.inpfield.readOnly);
+        Assert.False(g.delete.gameObject.activeSelf);
+        GameScene.Click(g.exit.gameObject);
+        EngineLoop.Run(0.5f);
+        GameScene.Click(list.GetChild(0).gameObject);
+        Assert.False(g.inpfield.readOnly);
+        foreach (var (typed, shown, price) in new[] { ("1a20", "120$", 120), ("2", "3$", 3) })
+        {
+            g.inpfield.text = typed;
+            g.inpfield.onEndEdit.Invoke(g.inpfield.text);
+            Assert.Equal((shown, price), (g.inpfield.text, sale.price));
+        }
+        GameScene.Click(g.delete.gameObject);
+        EngineLoop.Run(0.5f);
+        Assert.DoesNotContain(sale, ibay.mySellItems.Get());
+        Assert.False(g.gameObject.activeSelf);
+        Assert.Equal(1, list.childCount);
+        GameScene.AssertNoErrors();
+    }
+
     // Taps "place advert" and gives the notice it shows.
     static string Notice(PFSetAdvert a)
     {
@@ -377,6 +436,14 @@ public class PhoneScene
         EngineLoop.Call(p.s.shower, "Start");
         EngineLoop.Step();
         return p;
+    }
+
+    // One of the player's adverts: the first template's item at the price and condition given.
+    public SellItem Sell(int price, ItemState state)
+    {
+        var sale = new SellItem(new Texture2D(64, 64, TextureFormat.RGBA32, false), price, ibay, ibay.itemTemplates[0], state);
+        ibay.mySellItems.Change(x => x.Add(sale));
+        return sale;
     }
 
     // Takes the phone out (key 1) and taps the app's icon; the window has opened after.
