@@ -129,6 +129,27 @@ public class PlayerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A held part fitted into its slot leaves the hand (WithdrawItem) and the item held under it
+    // comes up into the hand.
+    [Fact]
+    public void FittingTheHeldPartBringsUpTheNextItem()
+    {
+        Floor(SurfaceType.Wood);
+        var pc = new ComputerJobTests.Pc(psuWatt: 500);
+        var board = pc.Part<MotherBoard>();
+        pc.Hold(board);
+        pc.Hold(pc.Part<PowerBlock>());
+        Assert.False(board.gameObject.activeSelf);
+        pc.scene.LookAt(pc.Slot<PowerBlock>());
+        EngineLoop.Step();
+        pc.Fit();
+        EngineLoop.Run(0.5f);
+        Assert.Equal(board.GetComponent<Item>(), pc.scene.player.GetCurrentItem());
+        Assert.True(board.gameObject.activeSelf);
+        Assert.Equal(1, pc.scene.player.itemholder.childCount);
+        GameScene.AssertNoErrors();
+    }
+
     // Food in the hand is eaten with the left button and used up; a book is read with it; holding
     // P relieves the toilet need (missing the toilet spoils the mood).
     [Fact]
