@@ -467,13 +467,8 @@ public class PlayerJobTests : TestBase
     }
 
     // The frame time the player's real clock (TrueTime) reads: 60 frames a second, as EngineLoop steps.
-    // The clock is static: the tests after these find it as it was. So are the cursor's holders, which
-    // an earlier test's phone or PC may have left.
-    public PlayerJobTests()
-    {
-        TrueTime.deltaTime = 1f / 60;
-        CursorData.ClearAll();
-    }
+    // The clock is static: the tests after these find it as it was.
+    public PlayerJobTests() => TrueTime.deltaTime = 1f / 60;
 
     public override void Dispose()
     {

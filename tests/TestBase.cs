@@ -12,13 +12,14 @@ public abstract class TestBase : IDisposable
     public virtual void Dispose() => Clear();
 
     // Steam is not running unless the test marks it (GameScene.Build does). The game's static state
-    // (the blur, the club list, the drawn Ibay pictures) starts anew too.
+    // (the blur, the club list, the cursor's holders, the drawn Ibay pictures) starts anew too.
     static void Clear()
     {
         EngineLoop.Reset();
         Steamworks.SteamAPI.SetRunning(false, null);
         GaussianBlur.SetIntensity(0, 0);
         MyClub.ClearAll();
+        CursorData.ClearAll();
         typeof(GlobalLoader).GetField("ibayItemsInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
