@@ -160,23 +160,28 @@ public class ClubJobTests : TestBase
 
     // ---- scene pieces ----
 
-    // The game scene with a club, made first as the scene holds it before the save is read, the
-    // player's eyes 1.6 m over the floor.
+    // The game scene with a club, made first as the scene holds it before the save is read.
     static (GameScene, MyClub) Build()
     {
         var club = Club();
-        var scene = GameScene.Build();
+        return (Furnish(GameScene.Build()), club);
+    }
+
+    // What the club's jobs read in the built scene: the eye height, the wall sprites, the tables'
+    // checklist among the DataShower's panels and its materials.
+    internal static GameScene Furnish(GameScene scene)
+    {
         scene.player.campivot.localPosition = new Vector3(0, 0.6f, 0);
         scene.loader.clubWalls = new[] { Resources.Load<Sprite>("wall0"), Resources.Load<Sprite>("wall1") };
         new GameObject("table", typeof(RectTransform), typeof(TableDescriptor)).transform.SetParent(scene.shower.transform, false);
         EngineLoop.Call(scene.shower, "Start");
         scene.loader.compTableDescrMats = new[] { new Material(Shader.Find("descr")), new Material(Shader.Find("descr")) };
-        return (scene, club);
+        return scene;
     }
 
     // A club room 4 m square around (0, 0, 2): its bounds, door, washable floor and a tiled floor of
     // 1 m cells (CustomizedWall kind 0).
-    static MyClub Club()
+    internal static MyClub Club()
     {
         var go = new GameObject("club");
         go.SetActive(false);
@@ -217,7 +222,7 @@ public class ClubJobTests : TestBase
     // A computer table prefab (id) and its parts (id + 1...: monitor, pc, keyboard, mouse, headphone,
     // seat), all of rating 1. The table is 1.2 x 0.75 x 0.6 m with its slots (triggers, table space):
     // monitor back left, keyboard/mouse/headphone front, pc back right on the top; the seat before it.
-    static void Desk(int id)
+    internal static void Desk(int id)
     {
         var table = Part<ComputerTable>(id, new Vector3(1.2f, 0.75f, 0.6f));
         Set(table, "foodPositions_t", new Transform[0]);
@@ -242,7 +247,7 @@ public class ClubJobTests : TestBase
     // Puts the parts of a desk (see Desk) on a table standing at (0, 0, 1.6): monitor, pc, a keyboard on
     // the floor beside it (clear of its slot), keyboard, mouse, headphone, seat, and a second mouse in
     // the keyboard's slot. Returns them in that order.
-    static ComputerItem[] DeskParts(GameScene scene, int id)
+    internal static ComputerItem[] DeskParts(GameScene scene, int id)
     {
         var kinds = new[] { 1, 2, 3, 3, 4, 5, 6, 4 };
         var at = new[] { new Vector3(-0.35f, 0.75f, 1.7f), new Vector3(0.45f, 0.75f, 1.75f), new Vector3(0.5f, 0, 0.9f),
@@ -328,7 +333,7 @@ public class ClubJobTests : TestBase
         Enumerable.Range(0, 100).First(t => wall.GetCell(t).id == row * 4 + col);
 
     // The player puts an item down at a point: takes it, aims, turns put mode on and clicks.
-    static void Put(GameScene scene, Item item, Vector3 point)
+    internal static void Put(GameScene scene, Item item, Vector3 point)
     {
         Hold(scene, item);
         Aim(scene, point);
@@ -338,7 +343,7 @@ public class ClubJobTests : TestBase
     }
 
     // The player takes an item into the hand.
-    static void Hold(GameScene scene, Item item)
+    internal static void Hold(GameScene scene, Item item)
     {
         item.transform.position = scene.player.transform.position + scene.player.transform.forward * 0.8f + Vector3.up * 0.5f;
         scene.LookAt(item);

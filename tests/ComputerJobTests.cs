@@ -349,10 +349,10 @@ public class ComputerJobTests : TestBase
 
         public string errorText => scene.errors.GetComponent<Text>().text;
 
-        public Pc(int psuWatt)
+        public Pc(int psuWatt, Action<GameScene> setup = null)
         {
             for (int i = 0; i < Parts.Length; i++) Prefab(i, psuWatt);
-            scene = GameScene.Build();
+            scene = GameScene.Build(setup: setup);
             scene.loader.wearTearProgressBar = Child<Image>("progress", Child<RectTransform>("wear", scene.canvas.transform));
             scene.loader.wearTearDrawer = Child<Text>("drawer", Child<RectTransform>("wearText", scene.canvas.transform));
             scene.loader.wearTearPrecision = Child<Text>("precision", scene.loader.wearTearDrawer.transform.parent);

@@ -298,7 +298,7 @@ public class MoneyJobTests : TestBase
     }
 
     // Turns the player toward the object and presses Interact.
-    static void Interact(GameScene scene, Component target)
+    internal static void Interact(GameScene scene, Component target)
     {
         scene.LookAt(target);
         EngineLoop.Step();
@@ -517,7 +517,7 @@ public class MoneyJobTests : TestBase
     // A club vending machine (an item, woken with the scene, so its save data is new): its door on a
     // hinge, the shelf space it scans, the price screen (camera, canvas with the product
     // list and the product page) and the cash slot.
-    static VendingMachine Vending(Vector3 position)
+    internal static VendingMachine Vending(Vector3 position)
     {
         var root = new GameObject("vending");
         root.SetActive(false);

@@ -282,7 +282,7 @@ public class PhoneJobTests : TestBase
         return a.notice.text;
     }
 
-    static void ChoosePhoto(PhoneScene p)
+    internal static void ChoosePhoto(PhoneScene p)
     {
         EngineLoop.Run(0.5f);
         GameScene.Click(p.ibay.setAdvert.chPhoto.gameObject);
@@ -365,10 +365,22 @@ public class PhoneScene
 
     public static PhoneScene Build()
     {
+        Prefabs();
+        return Build(GameScene.Build());
+    }
+
+    // The Ibay templates' and the parcel's prefabs: registered before the scene is built.
+    internal static void Prefabs()
+    {
         foreach (int id in Templates) Part(id);
         var parcel = GameScene.Item(623);
         parcel.gameObject.AddComponent<BoxedItem>().collid = parcel.GetComponent<BoxCollider>();
-        var p = new PhoneScene { s = GameScene.Build() };
+    }
+
+    // The phone and the counter in a scene built with Prefabs.
+    internal static PhoneScene Build(GameScene s)
+    {
+        var p = new PhoneScene { s = s };
         var root = N(p.s.canvas.transform, "phone~").gameObject;
         root.SetActive(false);
         p.BuildPhone(root.transform);

@@ -1,40 +1,128 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 // The world's own upkeep (issue 17): junk spawning, bins, ships and birds, LOD, fans; and the
 // components no other file calls but that a scene can hold.
 public class WorldJobTests : TestBase
 {
-    // The tutorial starts on its first stage (the desk) at that stage's spawn: the mebel-mode key
-    // shown, no marker. The key moves it to taking the table: no key icon, the marker on the table
-    // (pinned to the screen's edge while the table lies aside, hidden while it lies behind).
+    // The tutorial, opened as the menu's training game: four stages in order, each at its spawn with
+    // its hints, key icon and marker, each ending when its condition is met; then the session ends
+    // and the game scene loads.
     [Fact]
-    public void TutorialStartsWithTheDeskStageAndPointsAtTheTableOnceMebelModeIsOn()
+    public void TutorialRunsItsFourStagesInOrderAndThenLoadsTheGameScene()
     {
-        GameScene.Item(7);
-        var scene = GameScene.Build();
-        var tut = Tutorial(scene, out var table);
-        EngineLoop.Step();
-        var img = (UnityEngine.UI.Image)Get(tut, "img");
-        var marker = ((UnityEngine.UI.Image)Get(tut, "targetShower")).gameObject;
-        Assert.Equal(new Vector3(0, 0, -3), scene.player.transform.position);
-        Assert.True(img.enabled);
-        Assert.Same(scene.descriptor.GetIco(Controls.MebelMode), img.sprite);
-        Assert.False(marker.activeSelf);
-
+        var t = new Tutorial();
+        var s = t.scene;
+        var table = t.Stage<ComputerTable>(0, "table");
+        Assert.Equal(t.spawns[0], s.player.transform.position, new Near(0.1f));
+        Assert.Equal((Language.ReadSentence(7000), true, false), (t.hint.text, t.key.enabled, t.marker.activeSelf));
+        Assert.Same(s.descriptor.GetIco(Controls.MebelMode), t.key.sprite);
+        // The desk: the marker on the table (pinned to the edge while it lies aside, hidden behind).
         Key(Controls.MebelMode);
         EngineLoop.Step();
-        Assert.False(img.enabled);
-        Assert.True(marker.activeSelf);
-        var view = scene.player.cam.WorldToViewportPoint(table.transform.position + Vector3.up * 0.3f);
-        Assert.Equal(new Vector3(view.x * Screen.width, view.y * Screen.height, 0), marker.transform.position, new Near(20));
+        Assert.Equal((Language.ReadSentence(7001), false, true), (t.hint.text, t.key.enabled, t.marker.activeSelf));
+        var view = s.player.cam.WorldToViewportPoint(table.transform.position + Vector3.up * 0.3f);
+        Assert.Equal(new Vector3(view.x * Screen.width, view.y * Screen.height, 0), t.marker.transform.position, new Near(20));
         table.transform.position = new Vector3(30, 0, 0);
         EngineLoop.Step();
-        Assert.Equal(0.98f * Screen.width, marker.transform.position.x, 1);
+        Assert.Equal(0.98f * Screen.width, t.marker.transform.position.x, 1);
         table.transform.position = new Vector3(0, 0, -10);
         EngineLoop.Step();
-        Assert.False(marker.activeSelf);
+        Assert.False(t.marker.activeSelf);
+        s.player.transform.position = Vector3.zero;
+        ClubJobTests.Put(s, table.GetComponent<Item>(), new Vector3(0, 0, 1.6f));
+        Assert.Equal(Language.ReadSentence(7009), t.hint.text);
+        EngineLoop.Run(2.1f);
+        Assert.Equal(Language.ReadSentence(7004), t.hint.text);
+        foreach (var (part, slot) in new (string, Collider)[] { ("monitor", table.monitor_c), ("keyboard", table.keyMouse_c), ("mouse", table.keyMouse_c), ("pc", table.pc_c), ("seat", table.seat_c) })
+        {
+            var at = slot.bounds.center;
+            ClubJobTests.Put(s, t.Stage<Component>(0, part).GetComponent<Item>(), new Vector3(at.x - (part == "mouse" ? 0.3f : 0), part == "seat" ? 0 : 0.75f, at.z));
+        }
+        Assert.Equal(Language.ReadSentence(7010), t.hint.text);
+        var deskPc = t.Stage<PcClub>(0, "pc");
+        foreach (var part in ComputerJobTests.Pc.Parts.Where(p => p != typeof(MotherBoard)))
+            t.pc.Part(part).GetComponent<TechnicItem>().AttachItem(deskPc.GetComponent<TechnicItem>());
+        MoneyJobTests.Interact(s, deskPc.transform.Find("switch"));
+        Assert.True(deskPc.runned);
+        Assert.Equal(Language.ReadSentence(7011), t.hint.text);
+        EngineLoop.Run(2.1f);
+        // The PC: parts taken and fitted by hand, the screwdriver aimed at the cooler, the cover, the
+        // motherboard, the power supply and the drive in turn.
+        Assert.Equal(t.spawns[1], s.player.transform.position, new Near(0.1f));
+        Assert.Equal(Language.ReadSentence(7013), t.hint.text);
+        foreach (var (part, place) in new[] { ("ram", "ramPlace"), ("processor", "cpuPlace"), ("videoCard", "gpuPlace") })
+        {
+            t.pc.Hold(t.Stage<Component>(1, part));
+            s.LookAt(t.Stage<Transform>(1, place));
+            EngineLoop.Step();
+            t.pc.Fit();
+        }
+        Assert.Equal(Language.ReadSentence(7016), t.hint.text);
+        t.pc.Hold(t.Stage<Component>(1, "vertka"));
+        foreach (var part in new[] { "cooler", "cap", "motherBoard", "powerBlock", "hdd" })
+        {
+            var tech = t.Stage<TechnicItem>(1, part);
+            s.LookAt(tech);
+            EngineLoop.Run(0.1f);
+            if (part == "cap") GameScene.Tap(Controls.MouseHit);
+            else tech.AttachItem(t.pc.block.GetComponent<TechnicItem>());
+            EngineLoop.Step();
+        }
+        Assert.Equal(Language.ReadSentence(7011), t.hint.text);
+        Key(Controls.Throw);
+        EngineLoop.Run(2.1f);
+        Assert.Equal(t.spawns[2], s.player.transform.position, new Near(0.1f));
+        Assert.Equal(Language.ReadSentence(7022), t.hint.text);
+        // The phone: walk up to the RAM, open the camera, zoom, shoot it, leave the camera (the right
+        // mouse button shown) and place an advert on Ibay.
+        var p = t.phone;
+        EngineLoop.SetAxis("Vertical", 1);
+        EngineLoop.Run(1);
+        EngineLoop.SetAxis("Vertical", 0);
+        Assert.Equal(Language.ReadSentence(7023), t.hint.text);
+        p.OpenApp(0);
+        GameScene.Click(p.camPage.button.gameObject);
+        EngineLoop.Run(0.3f);
+        s.LookAt(t.Stage<Component>(2, "processor"));
+        EngineLoop.Step();
+        EngineLoop.SetAxis("Mouse ScrollWheel", 1);
+        EngineLoop.Run(0.5f);
+        EngineLoop.SetAxis("Mouse ScrollWheel", 0);
+        Key(KeyCode.Mouse0);
+        EngineLoop.Step();
+        Assert.Equal((Language.ReadSentence(7029), true), (t.hint.text, t.key.enabled));
+        Assert.Same(s.descriptor.GetIco(KeyCode.Mouse1), t.key.sprite);
+        Key(KeyCode.Mouse1);
+        GameScene.Click(p.home.gameObject);
+        EngineLoop.Run(0.5f);
+        p.OpenApp(2);
+        GameScene.Click(p.ibay.window.Find("lowpanel/sells").gameObject);
+        GameScene.Click(p.ibay.window.Find("pageSells/place").gameObject);
+        PhoneJobTests.ChoosePhoto(p);
+        p.ibay.setAdvert.inpfield.text = "100";
+        GameScene.Click(p.ibay.setAdvert.placeAdvert.gameObject);
+        EngineLoop.Step();
+        Assert.Equal(Language.ReadSentence(7011), t.hint.text);
+        Key(KeyCode.Alpha1);
+        EngineLoop.Run(2.1f);
+        // The vending machine: put it in the club, open its door, put the product in and close it.
+        Assert.Equal(t.spawns[3], s.player.transform.position, new Near(0.1f));
+        Assert.Equal(Language.ReadSentence(7033), t.hint.text);
+        var machine = t.Stage<VendingMachineClub>(3, "clubMachine");
+        ClubJobTests.Put(s, machine.GetComponent<Item>(), new Vector3(-1.4f, 0, 2.8f));
+        var door = t.Stage<GameObject>(3, "door").GetComponent<DynamicDoor>();
+        MoneyJobTests.Interact(s, door);
+        Assert.Equal(Language.ReadSentence(7035), t.hint.text);
+        ClubJobTests.Put(s, t.Stage<Item>(3, "product"), machine.transform.Find("shelf").position + new Vector3(0.17f, -0.175f, 0));
+        MoneyJobTests.Interact(s, door);
+        EngineLoop.Step();
+        Assert.Equal(Language.ReadSentence(7032), t.hint.text);
+        EngineLoop.Run(2.1f);
+        Assert.Equal("SampleScene", SceneManager.GetActiveScene().name);
         GameScene.AssertNoErrors();
     }
 
@@ -315,43 +403,136 @@ public class WorldJobTests : TestBase
         return box;
     }
 
-    // The tutorial as the scene holds it: the hint panel with its text, the key icon and the target
-    // marker on the canvas, and its four stages, each with its spawn point. The desk stage has its
-    // table; the later stages are not reached here and hold only what their Init reads.
-    static Education Tutorial(GameScene scene, out Transform table)
+    // The tutorial scene as the menu's training game opens it (the menu's loader kept; the game scene
+    // registered for the end): the club of ClubJobTests with a computer table and its parts about the
+    // room (the PC with a switch), the club's vending machine (MoneyJobTests) with a base to stand on
+    // and a product, the PC case (ComputerJobTests' Pc) with loose parts, a cover, a cooler and a
+    // screwdriver, the phone (PhoneScene) with a RAM stick to sell, and the tutorial on the canvas
+    // (the hint panel with its text and key icon, the marker) with its four stages, each with its
+    // spawn point and the objects it points at.
+    class Tutorial
     {
-        var go = new GameObject("education");
-        go.SetActive(false);
-        go.transform.SetParent(scene.canvas.transform, false);
-        var tut = go.AddComponent<Education>();
-        var panel = Child(go.transform, "hint", Vector3.zero, Vector3.one);
-        Set(tut, "texter", Child(panel, "text", Vector3.zero, Vector3.one).gameObject.AddComponent<UnityEngine.UI.Text>());
-        Set(tut, "img", Child(panel, "key", Vector3.zero, Vector3.one).gameObject.AddComponent<UnityEngine.UI.Image>());
-        Set(tut, "targetShower", Child(go.transform, "target", Vector3.zero, Vector3.one).gameObject.AddComponent<UnityEngine.UI.Image>());
-        table = scene.loader.CreateItem(7).transform;
-        table.position = new Vector3(0, 0.5f, 0);
-        var stages = new System.Collections.Generic.Dictionary<string, object>();
-        foreach (var (field, type) in new[] { ("tableEduc", "SetTable"), ("pcEduc", "SetPC"), ("ibayEduc", "SetIbay"), ("vendingEduc", "SetVending") })
+        public readonly GameScene scene;
+        public readonly ComputerJobTests.Pc pc;
+        public readonly PhoneScene phone;
+        public readonly Text hint;
+        public readonly Image key;
+        public readonly GameObject marker;
+        public readonly Vector3[] spawns = { new Vector3(0, 1, -3), new Vector3(10, 1, -0.5f), new Vector3(20, 1, -3), new Vector3(-1.4f, 1, 1.6f) };
+        readonly object[] stages = new object[4];
+
+        public T Stage<T>(int i, string field) => (T)Get(stages[i], field);
+
+        public Tutorial()
         {
-            var stage = System.Activator.CreateInstance(typeof(Education).GetNestedType(type, System.Reflection.BindingFlags.NonPublic), true);
-            Set(stage, "spawn", Child(null, type, new Vector3(0, 0, -3 - 10 * stages.Count), Vector3.one));
-            Set(tut, field, stage);
-            stages[type] = stage;
+            Scenes.Register();
+            GameScene.Register();
+            Steamworks.SteamAPI.SetRunning(true, "persona");
+            SceneManager.LoadScene(1);
+            EngineLoop.Run(0.2f);
+            SceneManager.LoadScene("EducationScene");
+            EngineLoop.Step();
+            ClubJobTests.Club();
+            ClubJobTests.Desk(310);
+            var deskPc = Resources.Load<GameObject>("Items/item312");
+            deskPc.GetComponent<TechnicItem>().code = 50;
+            Child(deskPc.transform, "switch", new Vector3(0, 0.1f, -0.15f), Vector3.one).gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
+            deskPc.transform.Find("switch").gameObject.AddComponent<Switcher>();
+            PhoneScene.Prefabs();
+            GameScene.Item(1).GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("product"));
+            foreach (var (id, y) in new[] { (206, 0.3f), (207, -0.3f) })
+            {
+                var fixedPart = GameScene.Item(id).gameObject.AddComponent<TechnicItem>();
+                (fixedPart.code, fixedPart.parentcode, fixedPart.locpos, fixedPart.mats) = (id - 199, 50, new Vector3(0, y, 0), new Material[0]);
+            }
+            GameScene.Item(208).gameObject.AddComponent<GaechItem>();
+            VendingMachine machine = null;
+            pc = new ComputerJobTests.Pc(psuWatt: 500, setup: _ =>
+            {
+                machine = MoneyJobTests.Vending(new Vector3(-3, 0, 0));
+                var stand = machine.gameObject.AddComponent<BoxCollider>();
+                (stand.center, stand.size) = (new Vector3(0, 0.3f, 0), new Vector3(1, 0.6f, 0.6f));
+                foreach (var r in machine.GetComponentsInChildren<MeshRenderer>()) r.sharedMaterial = new Material(Shader.Find("vending"));
+            });
+            scene = ClubJobTests.Furnish(pc.scene);
+            scene.player.transform.position = spawns[2];
+            phone = PhoneScene.Build(scene);
+            pc.block.transform.position = spawns[1] + new Vector3(0, 0.6f, 1.2f);
+            var ground = new GameObject("ground").AddComponent<BoxCollider>();
+            (ground.center, ground.size) = (new Vector3(0, -0.05f, 0), new Vector3(100, 0.1f, 100));
+
+            var go = new GameObject("education");
+            go.SetActive(false);
+            go.transform.SetParent(scene.canvas.transform, false);
+            var ed = go.AddComponent<Education>();
+            var panel = Child(go.transform, "hint", Vector3.zero, Vector3.one);
+            Set(ed, "texter", hint = Child(panel, "text", Vector3.zero, Vector3.one).gameObject.AddComponent<Text>());
+            Set(ed, "img", key = Child(panel, "key", Vector3.zero, Vector3.one).gameObject.AddComponent<Image>());
+            marker = Child(go.transform, "target", Vector3.zero, Vector3.one).gameObject;
+            Set(ed, "targetShower", marker.AddComponent<Image>());
+            var names = new[] { ("tableEduc", "SetTable"), ("pcEduc", "SetPC"), ("ibayEduc", "SetIbay"), ("vendingEduc", "SetVending") };
+            for (int i = 0; i < 4; i++)
+            {
+                stages[i] = System.Activator.CreateInstance(typeof(Education).GetNestedType(names[i].Item2, System.Reflection.BindingFlags.NonPublic), true);
+                Set(stages[i], "spawn", Child(null, names[i].Item2, spawns[i], Vector3.one));
+                Set(ed, names[i].Item1, stages[i]);
+            }
+            var fields = new[] { "table", "monitor", "pc", "keyboard", "mouse", "seat" };
+            for (int i = 0; i < fields.Length; i++)
+            {
+                var part = scene.loader.CreateItem(310 + (i == 5 ? 6 : i));
+                part.transform.position = new Vector3(-1.5f + 0.5f * i, 0.1f, 0.5f);
+                Fill(stages[0], fields[i], part);
+            }
+            // The case's parts laid before it (the RAM, CPU and GPU in the order their steps come),
+            // each pointed at in its slot; the cooler and screwdriver beside them, the cover on it.
+            var parts = new[] { (typeof(Ram), "ram", "ramPlace"), (typeof(Cpu), "processor", "cpuPlace"), (typeof(Gpu), "videoCard", "gpuPlace"),
+                (typeof(MotherBoard), "motherBoard", "motherboardPlace"), (typeof(PowerBlock), "powerBlock", "powerblockPlace"), (typeof(Hdd), "hdd", "hddPlace") };
+            for (int i = 0; i < parts.Length; i++)
+            {
+                var (type, field, place) = parts[i];
+                var part = pc.Part(type);
+                part.transform.position = spawns[1] + new Vector3(-0.9f + 0.3f * i, 0, 1);
+                Fill(stages[1], field, part);
+                Fill(stages[1], place, pc.block.transform.Find("slot" + System.Array.IndexOf(ComputerJobTests.Pc.Parts, type)));
+            }
+            Set(stages[1], "coolerPlace", Child(pc.block.transform, "cooler", new Vector3(0, -0.3f, 0), Vector3.one));
+            foreach (var (field, id) in new[] { ("cooler", 207), ("vertka", 208), ("cap", 206) })
+            {
+                var item = scene.loader.CreateItem(id);
+                item.transform.position = spawns[1] + new Vector3(0.9f + 0.3f * (id - 207), 0, 1);
+                Fill(stages[1], field, item);
+            }
+            var ibay = phone.ibay.window;
+            var ram = scene.loader.CreateItem(452);
+            ram.transform.position = spawns[2] + new Vector3(0, 0.5f, 3);
+            foreach (var (field, obj) in new (string, Component)[] { ("ibayWindow", ibay), ("processor", ram), ("phCam", phone.cam), ("cameraApp", phone.phone.icos[0].ico),
+                ("ibayApp", phone.phone.icos[2].ico), ("sellsPage", ibay.Find("pageSells")), ("camPage", phone.camPage), ("photoButton", phone.camPage.button) })
+                Fill(stages[2], field, obj);
+            // The machine's shelf has a board to put products on; the product lies in the room.
+            var shelf = machine.transform.Find("shelf").gameObject.AddComponent<BoxCollider>();
+            (shelf.center, shelf.size) = (new Vector3(0, -0.2f, 0), new Vector3(0.5f, 0.05f, 0.5f));
+            var product = scene.loader.CreateItem(1);
+            product.transform.position = new Vector3(-1, 0.1f, 1);
+            foreach (var (field, obj) in new (string, Component)[] { ("clubMachine", machine), ("door", machine.GetComponentInChildren<DynamicDoor>()), ("product", product) })
+                Fill(stages[3], field, obj);
+            go.SetActive(true);
+            EngineLoop.Step();
+            Stage<TechnicItem>(1, "cap").AttachItem(pc.block.GetComponent<TechnicItem>());
         }
-        table.gameObject.SetActive(false);
-        var desk = table.gameObject.AddComponent<ComputerTable>();
-        Set(desk, "foodPositions_t", new Transform[0]);
-        table.gameObject.SetActive(true);
-        Set(stages["SetTable"], "table", desk);
-        var machine = new GameObject("vending");
-        machine.SetActive(false);
-        Set(stages["SetVending"], "clubMachine", machine.AddComponent<VendingMachineClub>());
-        go.SetActive(true);
-        return tut;
     }
 
-    static object Get(object target, string field) =>
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
+    static object Get(object target, string field) => Field(target, field).GetValue(target);
+
+    // Sets a scene reference: the object itself, or its component of the field's type.
+    static void Fill(object target, string field, Component from)
+    {
+        var f = Field(target, field);
+        f.SetValue(target, f.FieldType == typeof(GameObject) ? from.gameObject : from.GetComponent(f.FieldType));
+    }
+
+    static System.Reflection.FieldInfo Field(object target, string field) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
 
     static void Key(KeyCode key)
     {
@@ -407,6 +588,5 @@ public class WorldJobTests : TestBase
         public int GetHashCode(Vector3 v) => 0;
     }
 
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
 }
