@@ -249,6 +249,35 @@ public class WorldJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A graphics card's pieces are baked into its own mesh (the child objects go, LOD 0 keeps its own
+    // renderer): the bare card while loose, with its fitted look (a second piece) in the case.
+    [Fact]
+    public void PCLodShowsTheGpusFittedMeshInTheCaseAndItsBareMeshOutside()
+    {
+        var pc = new ComputerJobTests.Pc(psuWatt: 500);
+        var prefab = Resources.Load<Gpu>("Items/item203");
+        var board = Scenery.Box("board", Vector3.one * 0.1f, Vector3.zero);
+        var fan = Scenery.Box("fan", Vector3.one * 0.1f, new Vector3(0, 0.1f, 0));
+        board.transform.SetParent(prefab.transform, false);
+        fan.transform.SetParent(prefab.transform, true);
+        Set(prefab, "pclod", new PCLod { defMeshes = new[] { board.GetComponent<MeshFilter>() }, pcMeshes = new[] { board, fan }.Select(r => r.GetComponent<MeshFilter>()).ToArray() });
+        prefab.gameObject.AddComponent<LODGroup>().SetLODs(new[] { new LOD(0.5f, new Renderer[] { board, fan }) });
+        var gpu = pc.Part<Gpu>();
+        var filter = gpu.GetComponent<MeshFilter>();
+        EngineLoop.Step();
+        Assert.Equal((8, 0.05f), (filter.sharedMesh.vertexCount, filter.sharedMesh.vertices.Max(v => v.y)));
+        Assert.Single(gpu.GetComponentsInChildren<MeshFilter>());
+        Assert.Equal(new Renderer[] { gpu.GetComponent<MeshRenderer>() }, gpu.GetComponent<LODGroup>().GetLODs()[0].renderers);
+        pc.Hold(gpu);
+        pc.scene.LookAt(pc.Slot<Gpu>());
+        EngineLoop.Step();
+        pc.Fit();
+        Assert.Equal((16, 0.15f), (filter.sharedMesh.vertexCount, filter.sharedMesh.vertices.Max(v => v.y)));
+        gpu.GetComponent<TechnicItem>().DetachItem();
+        Assert.Equal(8, filter.sharedMesh.vertexCount);
+        GameScene.AssertNoErrors();
+    }
+
     [Fact]
     public void RoofFanTurnsByItsRatePerSecond()
     {
