@@ -413,6 +413,102 @@ public class WorldJobTests : TestBase
         Assert.Equal(v, rigid.velocity.y);
     }
 
+    // The painter starts with the sponge on its detail (that tool's buffer on the camera); a key (as
+    // IMGUI sends it) switches to another tool's buffer, one at a time; while painting, the brush
+    // plane sits where the mouse ray meets the detail, its forward in the surface.
+    [Fact]
+    public void TexturePaintAttachesOneToolBufferAndFollowsTheMouseOnItsDetail()
+    {
+        var cam = Add<Camera>();
+        var paint = new GameObject("paint");
+        paint.SetActive(false);
+        var tp = paint.AddComponent<TexturePaint>();
+        (tp.cam, tp.plane) = (cam, new GameObject("plane"));
+        tp.modifyTexture = tp.sprayDetail = tp.BrushDetail = tp.SpongeDetail = tp.BlurDetail = Shader.Find("paint");
+        var box = Scenery.Box("detail", Vector3.one, new Vector3(0, 0, 3));
+        box.gameObject.SetActive(false);
+        box.sharedMaterial = new Material(Shader.Find("detail"));
+        box.gameObject.AddComponent<BoxCollider>();
+        tp.det = box.gameObject.AddComponent<Detail>();
+        tp.det.resolution = 16;
+        paint.SetActive(true);
+        box.gameObject.SetActive(true);
+        var buffers = (System.Collections.IList)Get(cam, "buffers");
+        string Tools() => string.Join(",", buffers.Cast<System.Runtime.CompilerServices.ITuple>().Select(b => ((UnityEngine.Rendering.CommandBuffer)b[1]).name));
+        EngineLoop.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f));
+        EngineLoop.Step();
+        Assert.Equal("sponge_det", Tools());
+        Assert.Equal(new Vector3(0, 0, 2.5f), tp.plane.transform.position, new Near(0.001f));
+        Assert.Equal(0, Vector3.Dot(tp.plane.transform.forward, Vector3.back), 3);
+        Event.current.keyCode = KeyCode.Alpha1;
+        EngineLoop.Call(tp, "OnGUI");
+        Event.current.keyCode = KeyCode.None;
+        Assert.Equal("acidrust_det", Tools());
+        box.transform.position = new Vector3(0, 0, -3);
+        EngineLoop.Step();
+        Assert.Equal(new Vector3(0, 0, 2.5f), tp.plane.transform.position, new Near(0.001f));
+    }
+
+    // The mask's mesh is stretched over its rect (a 2 x 1 mesh over 200 x 100: each unit 100), in
+    // its color, with the mesh's own triangles.
+    [Fact]
+    public void TelMaskStretchesItsMeshOverItsRect()
+    {
+        var mask = UI<TelMask>(Add<Canvas>().transform, new Vector2(200, 100));
+        mask.gameObject.SetActive(false);
+        var mesh = new Mesh { vertices = new[] { new Vector3(-1, -0.5f), new Vector3(-1, 0.5f), new Vector3(1, 0.5f), new Vector3(1, -0.5f) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+        mesh.RecalculateBounds();
+        Set(mask, "msh", mesh);
+        mask.color = Color.red;
+        mask.gameObject.SetActive(true);
+        mask.SetVerticesDirty();
+        EngineLoop.Step();
+        var (verts, tris) = Built(mask);
+        Assert.Equal(new[] { new Vector3(-100, -50), new Vector3(-100, 50), new Vector3(100, 50), new Vector3(100, -50) }, verts.Select(v => v.position));
+        Assert.All(verts, v => Assert.Equal((Color32)Color.red, v.color));
+        Assert.Equal(mesh.triangles, tris);
+    }
+
+    // Beside a 40 wide text, the centred line (length 100, indent 3, 2 px thick) is two quads from
+    // 3 to 33 units out on each side; a left-aligned one a single quad to its right; no line, no mesh.
+    [Fact]
+    public void TextFeatureDrawsItsLinesBesideTheText()
+    {
+        var text = UI<Text>(Add<Canvas>().transform, new Vector2(40, 20));
+        var feature = UI<TextFeature>(text.transform, Vector2.zero);
+        (feature.line, feature.length, feature.width) = (true, 100, 2);
+        EngineLoop.Run(0.05f);
+        var (verts, tris) = Built(feature);
+        Assert.False(feature.raycastTarget);
+        Assert.Equal(new[] { new Vector3(-23, -1), new Vector3(-23, 1), new Vector3(-53, 1), new Vector3(-53, -1),
+            new Vector3(23, -1), new Vector3(23, 1), new Vector3(53, 1), new Vector3(53, -1) }, verts.Select(v => v.position), new Near(0.001f));
+        Assert.Equal(new[] { 0, 1, 2, 0, 2, 3, 4, 5, 6, 4, 6, 7 }, tris);
+        feature.line_alignment = TextFeature.Alignment.Left;
+        feature.UpdateData(true);
+        EngineLoop.Step();
+        (verts, _) = Built(feature);
+        Assert.Equal(new[] { 23f, 23, 83, 83 }, verts.Select(v => v.position.x));
+        feature.line = false;
+        feature.UpdateData(true);
+        EngineLoop.Step();
+        Assert.Empty(Built(feature).Item1);
+    }
+
+    static T UI<T>(Transform parent, Vector2 size) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        ((RectTransform)go.transform).sizeDelta = size;
+        return go.AddComponent<T>();
+    }
+
+    // The vertices and indices the graphic's last rebuild produced.
+    static (System.Collections.Generic.List<UIVertex>, System.Collections.Generic.List<int>) Built(Graphic g)
+    {
+        var vh = typeof(Graphic).GetField("mesh", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(g);
+        return ((System.Collections.Generic.List<UIVertex>)Get(vh, "vertices"), (System.Collections.Generic.List<int>)Get(vh, "indices"));
+    }
+
     static Transform Child(Transform parent, string name, Vector3 localPosition, Vector3 localScale)
     {
         var t = new GameObject(name).transform;
