@@ -247,7 +247,7 @@ public class ClubJobTests : TestBase
     // Puts the parts of a desk (see Desk) on a table standing at (0, 0, 1.6): monitor, pc, a keyboard on
     // the floor beside it (clear of its slot), keyboard, mouse, headphone, seat, and a second mouse in
     // the keyboard's slot. Returns them in that order.
-    internal static ComputerItem[] DeskParts(GameScene scene, int id)
+    static ComputerItem[] DeskParts(GameScene scene, int id)
     {
         var kinds = new[] { 1, 2, 3, 3, 4, 5, 6, 4 };
         var at = new[] { new Vector3(-0.35f, 0.75f, 1.7f), new Vector3(0.45f, 0.75f, 1.75f), new Vector3(0.5f, 0, 0.9f),
@@ -343,7 +343,7 @@ public class ClubJobTests : TestBase
     }
 
     // The player takes an item into the hand.
-    internal static void Hold(GameScene scene, Item item)
+    static void Hold(GameScene scene, Item item)
     {
         item.transform.position = scene.player.transform.position + scene.player.transform.forward * 0.8f + Vector3.up * 0.5f;
         scene.LookAt(item);

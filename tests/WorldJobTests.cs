@@ -43,6 +43,7 @@ public class WorldJobTests : TestBase
             ClubJobTests.Put(s, t.Stage<Component>(0, part).GetComponent<Item>(), new Vector3(at.x - (part == "mouse" ? 0.3f : 0), part == "seat" ? 0 : 0.75f, at.z));
         }
         Assert.Equal(Language.ReadSentence(7010), t.hint.text);
+        // The desk's PC, its parts attached as fitting attaches them, is switched on.
         var deskPc = t.Stage<PcClub>(0, "pc");
         foreach (var part in ComputerJobTests.Pc.Parts.Where(p => p != typeof(MotherBoard)))
             t.pc.Part(part).GetComponent<TechnicItem>().AttachItem(deskPc.GetComponent<TechnicItem>());
