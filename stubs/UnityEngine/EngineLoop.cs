@@ -205,6 +205,7 @@ namespace UnityEngine
             switch (c.waitFor)
             {
                 case WaitForSeconds _: return Time.time >= c.resumeAt;
+                case WaitForEndOfFrame _: return true;
                 case Coroutine other: return other.done;
                 case AsyncOperation op: return op.isDone;
                 case CustomYieldInstruction y: return !y.keepWaiting;
