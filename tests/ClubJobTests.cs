@@ -166,7 +166,7 @@ public class ClubJobTests : TestBase
     public void CustomerBuysFoodPlaysAtTheDeskPaysAndReviews()
     {
         Random.InitState(1);
-        var (scene, club, table, machine) = Customers();
+        var (_, club, table, machine) = Customers();
         Tiles(club.walls[0], 1, 1, 1, 1);
         Floor(club).Stain(club.transform.position, 2, 0);
         float clearness = Floor(club).clearness;
@@ -211,13 +211,13 @@ public class ClubJobTests : TestBase
     // The club page on the phone: closing the club asks first (no keeps it open), opening doesn't; a
     // desk's row shows its customer and earnings (at the tariff the customer sat down at), keeps the
     // tariff within 80-120 % of the recommended price (a stored price outside is brought to the edge),
-    // kicks the customer and switches the PC;
-    // the reviews come three to a page.
+    // kicks the customer and switches the PC; the reviews come three to a page.
     [Fact]
     public void ClubPageOpensAndClosesTheClubSetsTariffsKicksSwitchesAndPagesReviews()
     {
+        PhoneScene.Prefabs();
         PhoneScene p = null;
-        var (scene, club, table) = WorkingDesk(f => (p = PhoneScene.Build(f)).s);
+        var (_, club, table) = WorkingDesk(s => p = PhoneScene.Build(s));
         var page = Page(p);
         p.phone.ShowUp(page.gameObject);
         EngineLoop.Run(0.5f);
@@ -286,7 +286,7 @@ public class ClubJobTests : TestBase
     static Transform Row(ClubPage page, string tab) => page.transform.Find(tab + "/detail/rows").Cast<Transform>().Last();
 
     // Sends the walker's vending take animation event when the animation starts (its trigger consumed
-    // as the animator's state machine would).
+    // as the animator's state machine would); true, to run within a frame condition.
     static bool Take(StreetWalker walker)
     {
         var parameters = walker.GetComponent<Animator>().parameters;
@@ -310,7 +310,7 @@ public class ClubJobTests : TestBase
         var machine = MoneyJobTests.Vending(new Vector3(-1.4f, 0, 0.6f));
         var box = machine.gameObject.AddComponent<BoxCollider>();
         (box.center, box.size) = (new Vector3(0, 0.9f, 0), new Vector3(0.8f, 1.8f, 0.6f));
-        var (scene, club, table) = WorkingDesk(f => f());
+        var (scene, club, table) = WorkingDesk();
         for (int i = 0; i < Foods.Length; i++)
             scene.loader.CreateItem(Foods[i]).transform.position = machine.transform.position + new Vector3(i % 2 * 0.2f - 0.1f, 0.9f + i / 2 * 0.2f, 0.1f);
         var shop = new GameObject("SteamShop");
@@ -328,23 +328,28 @@ public class ClubJobTests : TestBase
 
     // ---- scene pieces ----
 
-    // The game scene with a club, made first as the scene holds it before the save is read, the
-    // player's eyes 1.6 m over the floor.
-    static (GameScene, MyClub) Build(System.Func<GameScene> make = null)
+    // The game scene with a club, made first as the scene holds it before the save is read.
+    static (GameScene, MyClub) Build()
     {
         var club = Club();
-        var scene = make == null ? GameScene.Build() : make();
+        return (Furnish(GameScene.Build()), club);
+    }
+
+    // What the club's jobs read in the built scene: the eye height, the wall sprites, the tables'
+    // checklist among the DataShower's panels and its materials.
+    internal static GameScene Furnish(GameScene scene)
+    {
         scene.player.campivot.localPosition = new Vector3(0, 0.6f, 0);
         scene.loader.clubWalls = new[] { Resources.Load<Sprite>("wall0"), Resources.Load<Sprite>("wall1") };
         new GameObject("table", typeof(RectTransform), typeof(TableDescriptor)).transform.SetParent(scene.shower.transform, false);
         EngineLoop.Call(scene.shower, "Start");
         scene.loader.compTableDescrMats = new[] { new Material(Shader.Find("descr")), new Material(Shader.Find("descr")) };
-        return (scene, club);
+        return scene;
     }
 
     // A club room 4 m square around (0, 0, 2): its bounds, door, washable floor and a tiled floor of
     // 1 m cells (CustomizedWall kind 0).
-    static MyClub Club()
+    internal static MyClub Club()
     {
         var go = new GameObject("club");
         go.SetActive(false);
@@ -386,7 +391,7 @@ public class ClubJobTests : TestBase
     // seat), all of rating 1. The table is 1.2 x 0.75 x 0.6 m with its slots (triggers, table space):
     // monitor back left to middle, keyboard/mouse/headphone front, pc back right on the top; the seat
     // before it. A customer's seat sets the monitor and keyboard in the middle, inside their slots.
-    static void Desk(int id)
+    internal static void Desk(int id)
     {
         var table = Part<ComputerTable>(id, new Vector3(1.2f, 0.75f, 0.6f));
         Set(table, "foodPositions_t", new[] { -0.45f, 0.45f, 0.3f }.Select(x => Child("food", table.transform, new Vector3(x, 0.8f, 0.15f))).ToArray());
@@ -429,13 +434,15 @@ public class ClubJobTests : TestBase
 
     // The club with a complete desk at (0, 0, 1.6) whose PC is ComputerJobTests' case: assembled, its
     // disk holding the games customers pick from (StreetWalker.appPlayDataArr), switched on, then set
-    // in the desk's pc slot and placed as the club places its equipment. around builds the game scene
-    // around the one the case makes (the phone's, say).
-    static (GameScene, MyClub, ComputerTable) WorkingDesk(System.Func<System.Func<GameScene>, GameScene> around)
+    // in the desk's pc slot and placed as the club places its equipment. around adds to the scene the
+    // case makes (the phone, say) before it is furnished for the club.
+    static (GameScene, MyClub, ComputerTable) WorkingDesk(System.Action<GameScene> around = null)
     {
         Desk(310);
-        ComputerJobTests.Pc pc = null;
-        var (scene, club) = Build(() => around(() => (pc = new ComputerJobTests.Pc(500)).scene));
+        var club = Club();
+        var pc = new ComputerJobTests.Pc(500);
+        around?.Invoke(pc.scene);
+        var scene = Furnish(pc.scene);
         foreach (var t in ComputerJobTests.Pc.Parts) pc.Fit(t);
         var disk = pc.block.hdds[0].diskDat = new DiskData();
         foreach (var (app, _, _) in StreetWalker.appPlayDataArr)
@@ -568,7 +575,7 @@ public class ClubJobTests : TestBase
         Enumerable.Range(0, 100).First(t => wall.GetCell(t).id == row * 4 + col);
 
     // The player puts an item down at a point: takes it, aims, turns put mode on and clicks.
-    static void Put(GameScene scene, Item item, Vector3 point)
+    internal static void Put(GameScene scene, Item item, Vector3 point)
     {
         Hold(scene, item);
         Aim(scene, point);

@@ -298,7 +298,7 @@ public class MoneyJobTests : TestBase
     }
 
     // Turns the player toward the object and presses Interact.
-    static void Interact(GameScene scene, Component target)
+    internal static void Interact(GameScene scene, Component target)
     {
         scene.LookAt(target);
         EngineLoop.Step();
