@@ -25,7 +25,7 @@ public class CarJobTests : TestBase
         EngineLoop.Run(0.3f);
         Assert.False(pl.busier.IsBusy(ItemBusy.Salon));
         scene.LookAt(car.door);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.5f);
         Assert.False(car.door.actuallyClosed);
         EngineLoop.Press(KeyCode.W);
@@ -34,10 +34,10 @@ public class CarJobTests : TestBase
         Assert.True(pl.busier.IsBusy(ItemBusy.Salon));
         Assert.Equal(car.salon.transform, pl.transform.parent);
         EngineLoop.Run(0.5f);
-        Tap(Controls.EnterCar);
+        GameScene.Tap(Controls.EnterCar);
         EngineLoop.Run(0.2f);
         Assert.True(car.salon.saddled && pl.busier.IsBusy(ItemBusy.Driving));
-        Tap(Controls.EnterCar);
+        GameScene.Tap(Controls.EnterCar);
         EngineLoop.Run(0.2f);
         Assert.False(car.salon.saddled || pl.busier.IsBusy(ItemBusy.Driving));
         EngineLoop.Press(KeyCode.A);
@@ -66,7 +66,7 @@ public class CarJobTests : TestBase
         EngineLoop.Release(Controls.Interact);
         Assert.True(car.ctl.isWorking);
         Assert.True(car.ctl.engineShake.enabled);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         Assert.False(car.ctl.isWorking);
         GameScene.AssertNoErrors();
     }
@@ -156,18 +156,18 @@ public class CarJobTests : TestBase
         EngineLoop.Run(0.5f);
         scene.LookAt(car.lights);
         var hd = car.ctl.lefthd;
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.2f);
         Assert.True(car.ctl.LightState() && hd.light.enabled && hd.volume.gameObject.activeSelf);
         Assert.Equal(2, hd.light.intensity);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.2f);
         Assert.False(car.ctl.LightState() || hd.light.enabled || hd.volume.gameObject.activeSelf);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         car.battery.Use(0.98f);
         EngineLoop.Run(0.2f);
         Assert.False(car.ctl.LightState() || hd.light.enabled);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         Assert.False(car.ctl.LightState());
         GameScene.AssertNoErrors();
     }
@@ -186,7 +186,7 @@ public class CarJobTests : TestBase
         Assert.Equal(259, d.oilarrow.localEulerAngles.z, 0);
         Assert.Equal(359, d.speedarrow.localEulerAngles.z, 0);
         Assert.Equal(Mathf.Repeat(-scene.day.relativeTime * 720, 360), d.timearrow.localEulerAngles.z, 0);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(2);
         Assert.Equal(359, d.oilarrow.localEulerAngles.z, 0);
         GameScene.AssertNoErrors();
@@ -279,18 +279,18 @@ public class CarJobTests : TestBase
         var filter = jack.GetComponent<MeshFilter>();
         float Push(float seconds) { float v = rb.velocity.y; EngineLoop.Run(seconds); return (rb.velocity.y - v) / seconds; }
         float rest = Push(0.2f);
-        Tap(Controls.MouseHit);
+        GameScene.Tap(Controls.MouseHit);
         Assert.Equal(steps[1], filter.sharedMesh);
         float low = Push(0.2f) - rest;
-        Tap(Controls.MouseHit);
-        Tap(Controls.MouseHit);
+        GameScene.Tap(Controls.MouseHit);
+        GameScene.Tap(Controls.MouseHit);
         Assert.Equal(steps[2], filter.sharedMesh);
         float high = Push(0.2f) - rest;
         Assert.InRange(low, 4, 5);
         Assert.InRange(high, 10, 11);
-        Tap(Controls.MouseRight);
-        Tap(Controls.MouseRight);
-        Tap(Controls.MouseRight);
+        GameScene.Tap(Controls.MouseRight);
+        GameScene.Tap(Controls.MouseRight);
+        GameScene.Tap(Controls.MouseRight);
         Assert.Equal(steps[0], filter.sharedMesh);
         Assert.Equal(rest, Push(0.2f), 3);
         GameScene.AssertNoErrors();
@@ -324,7 +324,7 @@ public class CarJobTests : TestBase
         Assert.Equal(car.towball.position, hitch.transform.position);
         scene.LookAt(hitch);
         EngineLoop.Step();
-        Tap(Controls.MouseHit);
+        GameScene.Tap(Controls.MouseHit);
         EngineLoop.Step();
         Assert.False(trailer.attached);
         Assert.Null(trailer.GetComponent<ConfigurableJoint>());
@@ -376,7 +376,7 @@ public class CarJobTests : TestBase
         Assert.Equal(90, capsule.transform.eulerAngles.y, 3);
         OC.Vehicles.currentVehicle = new Vehicle();
         OC.Vehicles.currentVehicle.VehicleInit(car, Animator.StringToHash("JauntyJaloppy"));
-        Tap(KeyCode.V);
+        GameScene.Tap(KeyCode.V);
         Near(new Vector3(0, -1, -3), nav.transform.position);
         Assert.Equal(new Vector3(0, 0.5f, -5.5f), cam3.transform.localPosition);
         Assert.Equal(SimState.SimStateMachine.PROCESS_IO_H_LOCK, SimState.state);
@@ -444,18 +444,12 @@ public class CarJobTests : TestBase
         var scene = Scene();
         scene.player.EnterCar(car.salon, car.salon.left);
         EngineLoop.Run(0.5f);
-        Tap(Controls.EnterCar);
+        GameScene.Tap(Controls.EnterCar);
         EngineLoop.Run(0.6f);
         Assert.True(car.salon.saddled);
         return scene;
     }
 
-    static void Tap(KeyCode key)
-    {
-        EngineLoop.Press(key);
-        EngineLoop.Step();
-        EngineLoop.Release(key);
-    }
 
     // The game scene, the player's body out of the way of its own look ray (layer 2, Ignore
     // Raycast, which the look and wheel rays leave out).

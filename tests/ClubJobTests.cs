@@ -615,11 +615,4 @@ public class ClubJobTests : TestBase
         EngineLoop.Release(key);
         EngineLoop.Step();
     }
-
-    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-
-    static object Get(object target, string field) => Field(target, field).GetValue(target);
-
-    static System.Reflection.FieldInfo Field(object target, string field) =>
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 }

@@ -841,7 +841,4 @@ public class ComputerJobTests : TestBase
         go.transform.SetParent(parent, false);
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
-
-    internal static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 }

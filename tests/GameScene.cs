@@ -64,14 +64,14 @@ public class GameScene
         s.loader = Add<GlobalLoader>("GlobalLoader", root.transform);
         s.saves = Add<SaveManager>("SaveManager", root.transform);
         var price = Add<CanvasGroup>("price", ui.transform, typeof(RectTransform));
-        Set(s.loader, "priceShower", Add<Text>("priceShower", price.transform));
-        Set(s.loader, "mainCanvasGroup", ui.gameObject.AddComponent<CanvasGroup>());
+        TestBase.Set(s.loader, "priceShower", Add<Text>("priceShower", price.transform));
+        TestBase.Set(s.loader, "mainCanvasGroup", ui.gameObject.AddComponent<CanvasGroup>());
         var saveField = Add<RectTransform>("saveField", ui.transform, typeof(RectTransform)).gameObject;
         saveField.SetActive(false);
-        Set(s.loader, "saveField", saveField);
+        TestBase.Set(s.loader, "saveField", saveField);
         var ibayCam = Add<Camera>("ibayItemsCamera", root.transform);
-        Set(s.loader, "ibayItemsCamera", ibayCam);
-        Set(s.loader, "ibayItemsSpawn", ibayCam.transform);
+        TestBase.Set(s.loader, "ibayItemsCamera", ibayCam);
+        TestBase.Set(s.loader, "ibayItemsSpawn", ibayCam.transform);
         s.loader.compTableDescrSprites = Enumerable.Range(0, 9).Select(i => Resources.Load<Sprite>("descr" + i)).ToArray();
         s.loader.flro = new[] { Quad(), Quad(), Quad() };
         s.loader.stone = s.loader.npcStone = s.loader.wood = s.loader.metall = s.loader.grass = new[] { Resources.Load<AudioClip>("step") };
@@ -144,17 +144,17 @@ public class GameScene
     public static GameSettings Settings(Transform parent)
     {
         var gs = Add<GameSettings>("settings", parent, typeof(RectTransform));
-        foreach (var f in new[] { "music", "totalSound", "sensitivity" }) Set(gs, f, Add<Slider>(f, gs.transform));
-        foreach (var f in new[] { "mouseInvertX", "mouseInvertY" }) Set(gs, f, Add<Toggle>(f, gs.transform));
-        Set(gs, "resolution", Add<Dropdown>("resolution", gs.transform));
-        Set(gs, "resetButton", Add<label>("reset", gs.transform, typeof(Text)));
+        foreach (var f in new[] { "music", "totalSound", "sensitivity" }) TestBase.Set(gs, f, Add<Slider>(f, gs.transform));
+        foreach (var f in new[] { "mouseInvertX", "mouseInvertY" }) TestBase.Set(gs, f, Add<Toggle>(f, gs.transform));
+        TestBase.Set(gs, "resolution", Add<Dropdown>("resolution", gs.transform));
+        TestBase.Set(gs, "resetButton", Add<label>("reset", gs.transform, typeof(Text)));
         var keys = Add<RectTransform>("keys", gs.transform, typeof(RectTransform));
         var key = Add<RectTransform>("key", keys, typeof(RectTransform)).gameObject;
         Add<Text>("key", key.transform);
         Add<Text>("name", key.transform);
         key.SetActive(false);
-        Set(gs, "keysPivot", keys);
-        Set(gs, "keyPref", key);
+        TestBase.Set(gs, "keysPivot", keys);
+        TestBase.Set(gs, "keyPref", key);
         return gs;
     }
 
@@ -167,7 +167,7 @@ public class GameScene
         box.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.2f;
         box.gameObject.AddComponent<Rigidbody>();
         var item = box.gameObject.AddComponent<Item>();
-        Set(item, "id", id);
+        TestBase.Set(item, "id", id);
         EngineLoop.RegisterResource("Items/item" + id, box.gameObject);
         return item;
     }
@@ -234,8 +234,6 @@ public class GameScene
         return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 
     // A quad whose first two corners are painted red, as the wall meshes mark the vertices that tile.
     static Mesh Quad()

@@ -577,10 +577,4 @@ public class MoneyJobTests : TestBase
     {
         foreach (var n in names) Add<Text>(n, parent).gameObject.AddComponent<label>();
     }
-
-    static object Get(object target, string field) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 }

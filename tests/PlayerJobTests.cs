@@ -19,7 +19,7 @@ public class PlayerJobTests : TestBase
         Assert.True(row.gameObject.activeSelf);
         Assert.Equal(Language.ReadSentence(8790, true), row.GetComponent<Text>().text);
         Assert.Equal(scene.descriptor.GetIco(Controls.Interact), row.GetChild(0).GetComponent<Image>().sprite);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.6f);
         Assert.Equal(item, scene.player.GetCurrentItem());
         Assert.Equal(scene.player.itemholder, item.transform.parent);
@@ -44,7 +44,7 @@ public class PlayerJobTests : TestBase
         EngineLoop.Release(Controls.Run);
         EngineLoop.Release(KeyCode.W);
         float y = p.position.y;
-        Tap(Controls.Jump);
+        GameScene.Tap(Controls.Jump);
         EngineLoop.Run(0.2f);
         Assert.True(p.position.y > y + 0.1f);
         EngineLoop.Run(1);
@@ -80,7 +80,7 @@ public class PlayerJobTests : TestBase
         var b = Take(scene, scene.loader.CreateItem(1));
         Assert.Equal(b, scene.player.GetCurrentItem());
         b.GetComponent<Rigidbody>().mass = 7;
-        Tap(Controls.Throw);
+        GameScene.Tap(Controls.Throw);
         Assert.Null(b.transform.parent);
         Assert.Equal(3 * Mathf.Sin(Mathf.PI / 4), b.GetComponent<Rigidbody>().velocity.y, 3);
         Assert.Equal(3 * Mathf.Sin(Mathf.PI / 4), b.GetComponent<Rigidbody>().velocity.z, 3);
@@ -89,9 +89,9 @@ public class PlayerJobTests : TestBase
         scene.LookAt(Table(new Vector3(0.33f, 0, 1.2f)));
         var cam = scene.player.cam.transform;
         var hit = cam.position + cam.forward * ((cam.position.y - 0.5f) / -cam.forward.y);
-        Tap(Controls.PutMode);
+        GameScene.Tap(Controls.PutMode);
         EngineLoop.Step();
-        Tap(Controls.MouseHit);
+        GameScene.Tap(Controls.MouseHit);
         EngineLoop.Run(0.5f);
         Assert.Null(a.transform.parent);
         Assert.Null(scene.player.GetCurrentItem());
@@ -113,7 +113,7 @@ public class PlayerJobTests : TestBase
         var sixth = Take(scene, scene.loader.CreateItem(1));
         Assert.Null(sixth.transform.parent);
         Assert.Equal(5, scene.player.itemholder.childCount);
-        for (int i = 0; i < 5; i++) Tap(Controls.Throw);
+        for (int i = 0; i < 5; i++) GameScene.Tap(Controls.Throw);
         var basket = scene.loader.CreateItem(3);
         basket.transform.localScale = Vector3.one * 3;
         var small = scene.loader.CreateItem(1);
@@ -121,7 +121,7 @@ public class PlayerJobTests : TestBase
         small.transform.position = big.transform.position = basket.transform.position = new Vector3(0, 0, 1.5f);
         scene.LookAt(basket);
         EngineLoop.Step();
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.6f);
         Assert.Equal(basket, scene.player.GetCurrentItem());
         Assert.Equal(basket.transform, small.transform.parent);
@@ -161,13 +161,13 @@ public class PlayerJobTests : TestBase
         var scene = GameScene.Build();
         scene.stats.SetValNT(1, 0.5f);
         var food = Take(scene, scene.loader.CreateItem(4));
-        Tap(Controls.MouseHit);
+        GameScene.Tap(Controls.MouseHit);
         EngineLoop.Run(3);
         Assert.True(food == null);
         Assert.Equal(0.8f, scene.stats.hungry, 2);
         Assert.Equal(0.3f, scene.stats.eated, 3);
         Take(scene, scene.loader.CreateItem(5));
-        Tap(Controls.MouseHit);
+        GameScene.Tap(Controls.MouseHit);
         EngineLoop.Run(2.2f);
         Assert.Equal(scene.stats.eruditionPerRead, scene.stats.erudition);
         Assert.Contains(scene.errors.GetComponent<Text>().text, Phrases(281));
@@ -201,7 +201,7 @@ public class PlayerJobTests : TestBase
         void Read(int sentence)
         {
             EngineLoop.Run(2.5f);
-            Tap(Controls.MouseHit);
+            GameScene.Tap(Controls.MouseHit);
             EngineLoop.Run(2.2f);
             Assert.Contains(text.text, Phrases(sentence));
         }
@@ -213,7 +213,7 @@ public class PlayerJobTests : TestBase
     public void EscapePausesBehindABlurAndResumes()
     {
         var scene = GameScene.Build();
-        Tap(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Escape);
         Assert.True(scene.exitMenu.gameObject.activeSelf);
         Assert.Equal(0, Time.timeScale);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
@@ -221,7 +221,7 @@ public class PlayerJobTests : TestBase
         Assert.Equal(0.5f, GaussianBlur.intensity, 2);
         EngineLoop.Step(0.1f);
         Assert.Equal(1, GaussianBlur.intensity);
-        Tap(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Escape);
         Assert.False(scene.exitMenu.gameObject.activeSelf);
         Assert.Equal(1, Time.timeScale);
         Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
@@ -236,15 +236,15 @@ public class PlayerJobTests : TestBase
     public void EscapeClosesTheSettingsBeforeThePauseMenu()
     {
         var scene = GameScene.Build();
-        Tap(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Escape);
         var settings = scene.exitMenu.GetComponentInChildren<GameSettings>(true).gameObject;
         GameScene.Click(scene.exitMenu.GetChild(1).gameObject);
         Assert.True(settings.activeSelf);
-        Tap(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Escape);
         Assert.False(settings.activeSelf);
         Assert.True(scene.exitMenu.gameObject.activeSelf && scene.exitMenu.GetChild(0).gameObject.activeSelf);
         Assert.Equal(0, Time.timeScale);
-        Tap(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Escape);
         Assert.False(scene.exitMenu.gameObject.activeSelf);
         Assert.Equal(1, Time.timeScale);
         GameScene.AssertNoErrors();
@@ -258,11 +258,11 @@ public class PlayerJobTests : TestBase
         Floor(SurfaceType.Wood);
         var scene = GameScene.Build();
         var door = Door(scene);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.4f);
         Assert.False(door.isclosed);
         Assert.Equal(90, door.transform.localEulerAngles.y, 1);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.4f);
         Assert.True(door.isclosed && door.actuallyClosed);
         Object.DestroyImmediate(door.gameObject);
@@ -271,10 +271,10 @@ public class PlayerJobTests : TestBase
         var rb = dynamicDoor.GetComponent<Rigidbody>();
         EngineLoop.Step();
         Assert.NotNull(rb.GetComponent<FixedJoint>());
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         Assert.True(dynamicDoor.opened);
         Assert.True(rb.GetComponent<FixedJoint>() == null && rb.velocity.z > 0);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Step();
         Assert.False(dynamicDoor.opened);
         Assert.True(rb.GetComponent<HingeJoint>() == null && rb.GetComponent<FixedJoint>() != null);
@@ -283,9 +283,9 @@ public class PlayerJobTests : TestBase
         var lamp = Add<Light>("lamp");
         LampButton(scene, lamp);
         EngineLoop.Step();
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         Assert.False(lamp.enabled);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         Assert.True(lamp.enabled);
         GameScene.AssertNoErrors();
     }
@@ -297,7 +297,7 @@ public class PlayerJobTests : TestBase
         Floor(SurfaceType.Wood);
         var scene = GameScene.Build();
         var door = Door(scene);
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(2.8f);
         Assert.False(door.isclosed);
         EngineLoop.Run(0.5f);
@@ -312,25 +312,25 @@ public class PlayerJobTests : TestBase
     {
         var scene = GameScene.Build();
         var lm = scene.leftMenu;
-        Tap(KeyCode.Alpha1);
+        GameScene.Tap(KeyCode.Alpha1);
         EngineLoop.Run(0.5f);
         Assert.Equal("Phone", lm.text.text);
         Assert.True(lm.lefth_t.GetChild(0).gameObject.activeSelf);
         Assert.True(scene.player.busier.IsBusy(ItemBusy.Phone));
-        Tap(KeyCode.Alpha2);
+        GameScene.Tap(KeyCode.Alpha2);
         EngineLoop.Run(1);
         Assert.Equal("400$", lm.text.text);
         Assert.False(scene.player.busier.IsBusy(ItemBusy.Phone));
         Assert.True(!lm.lefth_t.GetChild(0).gameObject.activeSelf && lm.lefth_t.GetChild(1).gameObject.activeSelf);
-        Tap(KeyCode.Alpha3);
+        GameScene.Tap(KeyCode.Alpha3);
         EngineLoop.Run(1);
         Assert.Equal("0$", lm.text.text);
-        Tap(KeyCode.Alpha3);
+        GameScene.Tap(KeyCode.Alpha3);
         EngineLoop.Run(1);
         Assert.Equal(0, lm.leftholder.fillAmount);
         Assert.False(lm.lefth_t.GetChild(2).gameObject.activeSelf);
-        Tap(KeyCode.Escape);
-        Tap(KeyCode.Alpha1);
+        GameScene.Tap(KeyCode.Escape);
+        GameScene.Tap(KeyCode.Alpha1);
         EngineLoop.Run(0.5f);
         Assert.False(lm.lefth_t.GetChild(0).gameObject.activeSelf);
         GameScene.AssertNoErrors();
@@ -459,12 +459,6 @@ public class PlayerJobTests : TestBase
         ((System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<string>>)typeof(Language)
             .GetField("words", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))[code];
 
-    static void Tap(KeyCode key)
-    {
-        EngineLoop.Press(key);
-        EngineLoop.Step();
-        EngineLoop.Release(key);
-    }
 
     // The frame time the player's real clock (TrueTime) reads: 60 frames a second, as EngineLoop steps.
     // The clock is static: the tests after these find it as it was.
@@ -485,8 +479,8 @@ public class PlayerJobTests : TestBase
         go.transform.SetParent(shower, false);
         var d = go.AddComponent<StatsDialog>();
         d.pulseimages = new[] { "gear", "pulse", "icon" }.Select(n => Add<Image>(n, go.transform).transform).ToArray();
-        foreach (var f in new[] { "antistress", "strength", "thirst", "hunger", "smile", "urina" }) ComputerJobTests.Set(d, f, Add<ProgressBar>(f, go.transform));
-        foreach (var f in new[] { "weight", "kilometres", "drinked", "eated" }) ComputerJobTests.Set(d, f, Add<Text>(f, go.transform));
+        foreach (var f in new[] { "antistress", "strength", "thirst", "hunger", "smile", "urina" }) Set(d, f, Add<ProgressBar>(f, go.transform));
+        foreach (var f in new[] { "weight", "kilometres", "drinked", "eated" }) Set(d, f, Add<Text>(f, go.transform));
         return d;
     }
 
@@ -499,13 +493,13 @@ public class PlayerJobTests : TestBase
         Add<AudioSource>("random", go.transform);
         var amb = go.AddComponent<AmbienceSound>();
         var (day, night, zone) = (Loop("day", 0.5f, null), Loop("night", 0.3f, null), Loop("zone", 0.8f, "zoneRandom"));
-        ComputerJobTests.Set(amb, "dayobj", day);
-        ComputerJobTests.Set(amb, "nightobj", night);
+        Set(amb, "dayobj", day);
+        Set(amb, "nightobj", night);
         var volume = Add<AmbienceVolume>("zone", go.transform);
         volume.transform.position = zoneAt;
         volume.size = Vector3.one * 4;
         volume.obj = zone;
-        ComputerJobTests.Set(volume, "condition", "");
+        Set(volume, "condition", "");
         go.SetActive(true);
         return (amb, day, night, zone);
 
@@ -617,7 +611,7 @@ public class PlayerJobTests : TestBase
     {
         Ahead(scene, item, 1.5f);
         EngineLoop.Step();
-        Tap(Controls.Interact);
+        GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.6f);
         return item;
     }

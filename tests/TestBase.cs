@@ -23,6 +23,12 @@ public abstract class TestBase : IDisposable
         typeof(GlobalLoader).GetField("ibayItemsInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
+    // Scene data a test sets or reads as the scene would hold it, private fields included.
+    internal static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
+    internal static object Get(object target, string field) => Field(target, field).GetValue(target);
+    internal static System.Reflection.FieldInfo Field(object target, string field) =>
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+
     protected static T Add<T>(string name = null, Transform parent = null) where T : Component
     {
         var go = new GameObject(name ?? typeof(T).Name);

@@ -21,7 +21,7 @@ public class WorldJobTests : TestBase
         Assert.Equal((Language.ReadSentence(7000), true, false), (t.hint.text, t.key.enabled, t.marker.activeSelf));
         Assert.Same(s.descriptor.GetIco(Controls.MebelMode), t.key.sprite);
         // The desk: the marker on the table (pinned to the edge while it lies aside, hidden behind).
-        Key(Controls.MebelMode);
+        GameScene.Tap(Controls.MebelMode);
         EngineLoop.Step();
         Assert.Equal((Language.ReadSentence(7001), false, true), (t.hint.text, t.key.enabled, t.marker.activeSelf));
         var view = s.player.cam.WorldToViewportPoint(table.transform.position + Vector3.up * 0.3f);
@@ -74,7 +74,7 @@ public class WorldJobTests : TestBase
             EngineLoop.Step();
         }
         Assert.Equal(Language.ReadSentence(7011), t.hint.text);
-        Key(Controls.Throw);
+        GameScene.Tap(Controls.Throw);
         EngineLoop.Run(2.1f);
         Assert.Equal(t.spawns[2], s.player.transform.position, new Near(0.1f));
         Assert.Equal(Language.ReadSentence(7022), t.hint.text);
@@ -93,11 +93,11 @@ public class WorldJobTests : TestBase
         EngineLoop.SetAxis("Mouse ScrollWheel", 1);
         EngineLoop.Run(0.5f);
         EngineLoop.SetAxis("Mouse ScrollWheel", 0);
-        Key(KeyCode.Mouse0);
+        GameScene.Tap(KeyCode.Mouse0);
         EngineLoop.Step();
         Assert.Equal((Language.ReadSentence(7029), true), (t.hint.text, t.key.enabled));
         Assert.Same(s.descriptor.GetIco(KeyCode.Mouse1), t.key.sprite);
-        Key(KeyCode.Mouse1);
+        GameScene.Tap(KeyCode.Mouse1);
         GameScene.Click(p.home.gameObject);
         EngineLoop.Run(0.5f);
         p.OpenApp(2);
@@ -108,7 +108,7 @@ public class WorldJobTests : TestBase
         GameScene.Click(p.ibay.setAdvert.placeAdvert.gameObject);
         EngineLoop.Step();
         Assert.Equal(Language.ReadSentence(7011), t.hint.text);
-        Key(KeyCode.Alpha1);
+        GameScene.Tap(KeyCode.Alpha1);
         EngineLoop.Run(2.1f);
         // The vending machine: put it in the club, open its door, put the product in and close it.
         Assert.Equal(t.spawns[3], s.player.transform.position, new Near(0.1f));
@@ -328,20 +328,20 @@ public class WorldJobTests : TestBase
     {
         Add<TESTFLOAT>().floater = true;
         var other = new GameObject("other").transform;
-        Key(KeyCode.H);
+        GameScene.Tap(KeyCode.H);
         Assert.Equal(-10, other.position.x);
-        Key(KeyCode.N);
+        GameScene.Tap(KeyCode.N);
         Assert.Equal(0, other.position.x);
         var faller = Add<TESTFLOAT>();
         EngineLoop.Step();
-        Key(KeyCode.H);
+        GameScene.Tap(KeyCode.H);
         Assert.Equal(0, other.position.x);
         Object.Destroy(faller.gameObject);
         EngineLoop.Run(1.5f, 0.1f);
-        Key(KeyCode.H);
+        GameScene.Tap(KeyCode.H);
         Assert.Equal(0, other.position.x);
         EngineLoop.Run(0.6f, 0.1f);
-        Key(KeyCode.H);
+        GameScene.Tap(KeyCode.H);
         Assert.Equal(-10, other.position.x);
     }
 
@@ -648,8 +648,6 @@ public class WorldJobTests : TestBase
         }
     }
 
-    static object Get(object target, string field) => Field(target, field).GetValue(target);
-
     // Sets a scene reference: the object itself, or its component of the field's type.
     static void Fill(object target, string field, Component from)
     {
@@ -657,15 +655,6 @@ public class WorldJobTests : TestBase
         f.SetValue(target, f.FieldType == typeof(GameObject) ? from.gameObject : from.GetComponent(f.FieldType));
     }
 
-    static System.Reflection.FieldInfo Field(object target, string field) =>
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
-
-    static void Key(KeyCode key)
-    {
-        EngineLoop.Press(key);
-        EngineLoop.Step();
-        EngineLoop.Release(key);
-    }
 
     // A 10 x 10 floor of unit quads (two triangles each) around the origin, with its path finder.
     static PathFinder Floor()
@@ -713,6 +702,4 @@ public class WorldJobTests : TestBase
         public bool Equals(Vector3 a, Vector3 b) => (a - b).magnitude <= d;
         public int GetHashCode(Vector3 v) => 0;
     }
-
-    static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
 }
