@@ -22,14 +22,3 @@ namespace UnityEngine
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0) { }
     }
 }
-
-namespace UnityEngine
-{
-    // Stand-in for UnityEngine.Event, IMGUI's input event. The stand-in sends no OnGUI, so the
-    // current event carries no key.
-    public sealed class Event
-    {
-        public static Event current { get; } = new Event();
-        public KeyCode keyCode { get; set; }
-    }
-}

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input and KeyCode (Unity is not on this machine): the state is set
+// Stand-in for UnityEngine.Input, KeyCode and IMGUI's Event (Unity is not on this machine): the state is set
 // through EngineLoop by the host or a test instead of by devices.
 using System.Collections.Generic;
 
@@ -78,5 +78,13 @@ namespace UnityEngine
         RightCommand = 309, LeftCommand = 310, LeftWindows = 311, RightWindows = 312, AltGr = 313,
         Help = 315, Print = 316, SysReq = 317, Break = 318, Menu = 319,
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
+    }
+
+    // Stand-in for UnityEngine.Event, IMGUI's input event. The stand-in sends no OnGUI, so the
+    // current event carries no key.
+    public sealed class Event
+    {
+        public static Event current { get; } = new Event();
+        public KeyCode keyCode { get; set; }
     }
 }
