@@ -41,7 +41,8 @@ public class MoneyJobTests : TestBase
 
     // The ATM opens on Interact within 1.1 m; a deposit moves the typed amount from wallet to card
     // after 2 s, a withdrawal puts it as cash at the gate after 3 s, and the cash goes into the
-    // wallet on Interact. Bad amounts: 296 (2 or less), 1700 (more than there is).
+    // wallet on Interact. Bad amounts, on either side: 296 (not a number, 2 or less), 1700 (more
+    // than there is).
     [Fact]
     public void AtmDepositsWithdrawsAndTheCashIsPickedUp()
     {
@@ -62,13 +63,17 @@ public class MoneyJobTests : TestBase
         var input = form.Find("summ").GetComponent<InputField>();
         var note = form.Find("text").GetComponent<Text>();
         GameScene.Click(atm.canvas.transform.Find("main/puton").gameObject);
-        input.text = "2";
+        input.text = "x";
+        Assert.Equal("x", input.text);
         GameScene.Click(form.Find("submit").gameObject);
         Assert.Contains(Language.ReadSentence(296, false), note.text);
         input.text = "-401";
         Assert.Equal("401", input.text);
         GameScene.Click(form.Find("submit").gameObject);
         Assert.Contains(Language.ReadSentence(1700, false), note.text);
+        input.text = "2";
+        GameScene.Click(form.Find("submit").gameObject);
+        Assert.Contains(Language.ReadSentence(296, false), note.text);
         input.text = "100";
         GameScene.Click(form.Find("submit").gameObject);
         EngineLoop.Run(1.8f);
@@ -81,6 +86,9 @@ public class MoneyJobTests : TestBase
 
         GameScene.Click(atm.canvas.transform.Find("balance/back").gameObject);
         GameScene.Click(atm.canvas.transform.Find("main/withdraw").gameObject);
+        input.text = "2";
+        GameScene.Click(form.Find("submit").gameObject);
+        Assert.Contains(Language.ReadSentence(296, false), note.text);
         input.text = "60";
         GameScene.Click(form.Find("submit").gameObject);
         EngineLoop.Run(2.8f);
