@@ -185,6 +185,34 @@ public class ClubJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // While the only desk is taken, an arriving customer waits on a free seat, looking each second for
+    // a free desk; once the desk is freed, it gets up, takes it and plays there.
+    [Fact]
+    public void CustomerWaitsOnASeatUntilTheDeskIsFree()
+    {
+        Random.InitState(1);
+        var prefab = Part<Sitter>(320, Vector3.one * 0.5f);
+        Set(prefab, "sitpoints", new[] { Child("sit", prefab.transform, new Vector3(0, 0, -0.4f)) });
+        var (scene, club, table, _) = Customers();
+        var seat = scene.loader.CreateItem(320).GetComponent<Sitter>();
+        seat.transform.position = new Vector3(1.4f, 0, 3.2f);
+        EngineLoop.Step();
+        seat.Place();
+        var user = default(ComputerTable.TableUser);
+        user = table.GetTableUser(() => user.Release());
+        var walker = Street(new Vector3(0, 0, -30), new Vector3(0, 0, -3));
+        var door = Object.FindObjectsOfType<LinkedPoint>().Single(x => x.transform.position.z == -3);
+        (door.eventType, door.arg) = (LinkedPoint.EventType.Club, club.gameObject);
+        var sit = seat.transform.Find("sit").position;
+        Assert.True(EngineLoop.RunUntil(() => Take(walker) && (walker.transform.position - sit).magnitude < 0.3f, 60));
+        EngineLoop.Run(5);
+        Assert.True((walker.transform.position - sit).magnitude < 0.3f && !seat.totallyFree);
+        user.Release();
+        Assert.True(EngineLoop.RunUntil(() => Take(walker) && table.earnedMoney > 0, 60));
+        Assert.True(seat.totallyFree);
+        GameScene.AssertNoErrors();
+    }
+
     // Walkers always come while the club has six reviews or fewer, then with the chance rating^1.5. The
     // rating is the average weighted by each review's coefficient over every review (a banished or tired
     // customer's counts half); the list keeps the 12 newest, newest first; 0.6 and over is positive.
