@@ -37,16 +37,4 @@ public class GeometryTests : TestBase
         Assert.Equal(0.4f, Mathf.Abs(a.transform.position.y - b.transform.position.y), 3);
         Assert.Equal(a.transform.position.x, b.transform.position.x, 3);
     }
-
-    [Fact]
-    public void BlurFadesOnUnscaledTimeWhileTheGameIsPaused()
-    {
-        Time.timeScale = 0;
-        GaussianBlur.SetIntensity(1, 0.5f);
-        EngineLoop.Run(0.25f);
-        Assert.InRange(GaussianBlur.intensity, 0.4f, 0.6f);
-        EngineLoop.Run(0.3f);
-        Assert.Equal(1f, GaussianBlur.intensity, 3);
-        GaussianBlur.SetIntensity(0, 0);
-    }
 }

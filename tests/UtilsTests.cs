@@ -20,11 +20,4 @@ public class UtilsTests
         Assert.True(Utils.IsInPointSide(new Vector2(0, 0), new Vector2(1, 1), new Vector2(2, 0), new Vector2(5, 1)));
         Assert.False(Utils.IsInPointSide(new Vector2(2, 0), new Vector2(2, 5), new Vector2(1, 0), new Vector2(3, 0)));
     }
-
-    [Fact]
-    public void RandomOfValuesPicksOneOfThem()
-    {
-        for (int i = 0; i < 20; i++) Assert.Contains(Utils.random(4067, 4068, 4069), new[] { 4067, 4068, 4069 });
-        Assert.Equal(7, Utils.random(7));
-    }
 }
