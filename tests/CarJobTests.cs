@@ -333,10 +333,9 @@ public class CarJobTests : TestBase
 
     // The floating-origin demo: its start hides the cursor, shows the avatar from behind and spawns
     // the jaloppy (parked) and the physics building's cubes; then the keys move the world (the
-    // NavRoot) the other way while the avatar stays put, and the mouse turns the avatar. With the
-    // jaloppy made current (the framework's vehicle switch is outside the project), V lowers the
-    // world by one, takes the jaloppy's camera distance and locks the view to turning, and the keys
-    // steer the jaloppy. The viewpoints put the world so the chosen place is around the player.
+    // NavRoot) the other way while the avatar stays put, and the mouse turns the avatar. V switches to
+    // the jaloppy and shows it, lowers the world by one, takes the jaloppy's camera distance and locks
+    // the view to turning, and the keys steer the jaloppy. The viewpoints put the world so the chosen place is around the player.
     [Fact]
     public void TheFloatingOriginDemoMovesTheWorldAroundThePlayer()
     {
@@ -374,9 +373,8 @@ public class CarJobTests : TestBase
         EngineLoop.SetAxis("Mouse X", 90);
         EngineLoop.Step();
         Assert.Equal(90, capsule.transform.eulerAngles.y, 3);
-        OC.Vehicles.currentVehicle = new Vehicle();
-        OC.Vehicles.currentVehicle.VehicleInit(car, Animator.StringToHash("JauntyJaloppy"));
         GameScene.Tap(KeyCode.V);
+        Assert.True(car.activeSelf);
         Near(new Vector3(0, -1, -3), nav.transform.position);
         Assert.Equal(new Vector3(0, 0.5f, -5.5f), cam3.transform.localPosition);
         Assert.Equal(SimState.SimStateMachine.PROCESS_IO_H_LOCK, SimState.state);

@@ -26,6 +26,24 @@ public class PlayerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The interact ray leaves out layer 17, the player's own, so looking steeply down it passes
+    // the player's controller and reaches an item low in front of its feet.
+    [Fact]
+    public void AnItemAtThePlayersFeetIsTaken()
+    {
+        GameScene.Item(1);
+        Floor(SurfaceType.Wood);
+        var scene = GameScene.Build();
+        EngineLoop.Run(0.5f);
+        var item = scene.loader.CreateItem(1);
+        item.transform.position = scene.player.transform.position + new Vector3(0, -0.5f, 0.3f);
+        scene.LookAt(item);
+        EngineLoop.Run(0.5f);
+        GameScene.Tap(Controls.Interact);
+        EngineLoop.Run(0.6f);
+        Assert.Equal(item, scene.player.GetCurrentItem());
+    }
+
     [Fact]
     public void WalkingRunningJumpingAndLookingMoveAndTurnThePlayer()
     {

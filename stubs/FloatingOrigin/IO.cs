@@ -9,6 +9,7 @@ namespace IO
         public static float deltaZ;
         public static bool vehicleChange;
         internal static bool releaseCursor;
+        internal static bool nextVehicle;
 
         public static void GetArrowKeyInput()
         {
@@ -21,7 +22,8 @@ namespace IO
         /// </summary>
         public static void GetOtherKBInput()
         {
-            if (Input.GetKeyDown(KeyCode.V)) vehicleChange = true;
+            nextVehicle = Input.GetKeyDown(KeyCode.V);
+            if (nextVehicle) vehicleChange = true;
             releaseCursor = Input.GetKeyDown(KeyCode.Escape);
         }
     }
@@ -29,10 +31,11 @@ namespace IO
     public static class InputProcessor
     {
         /// <summary>
-        /// Escape gives back the cursor that CFOFramework hid and locked.
+        /// V switches to the next vehicle; Escape gives back the cursor that CFOFramework hid and locked.
         /// </summary>
         public static void ProcessOtherInput()
         {
+            if (KBInput.nextVehicle) OC.Vehicles.SwitchToNext();
             if (!KBInput.releaseCursor) return;
             Cursor.visible = true;
             Cursor.lockState = CursorLockMode.None;

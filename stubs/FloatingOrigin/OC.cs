@@ -34,6 +34,15 @@ namespace OC
 
         public static bool ISExternalController() => externalController;
 
+        /// <summary>
+        /// The next vehicle in the list, after the last the first, becomes current; its object is activated.
+        /// </summary>
+        internal static void SwitchToNext()
+        {
+            currentVehicle = vehicles[(vehicles.IndexOf(currentVehicle) + 1) % vehicles.Count];
+            currentVehicle.vehichleObj.SetActive(true);
+        }
+
         public static void SetToHumanThirdPerson() => currentVehicle = vehicles.Find(v => v is Human);
     }
 
