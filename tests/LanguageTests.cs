@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +38,25 @@ public class LanguageTests : TestBase
             Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
             Controls.lang = lang;
             Directory.Delete(root, true);
+        }
+    }
+
+    // Each table in lang/, read as the game reads it, holds every id of the built-in table with as
+    // many phrases.
+    [Fact]
+    public void EachLanguageFileHoldsTheWholeTable()
+    {
+        var builtIn = (Dictionary<int, List<string>>)typeof(Language).GetField("words", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "Data"));
+        try
+        {
+            foreach (var lang in Enum.GetValues<LanguageType>())
+                Assert.Equal(builtIn.OrderBy(e => e.Key).Select(e => (e.Key, e.Value.Count)),
+                    LanguageFile.LoadLanguage(lang).OrderBy(e => e.Key).Select(e => (e.Key, e.Value.Count)));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
         }
     }
 }
