@@ -324,8 +324,8 @@ public class ClubJobTests : TestBase
     }
 
     // The working desk with what customers use: the vending machine (MoneyJobTests') in the club's
-    // front left corner stocked with foods 1, 2, 8 and 9, placed; the store (no store games) and the
-    // antivirus the PC session reads; the cash prefab; the player out of the way.
+    // front left corner stocked with foods 1, 2, 8 and 9, placed; the antivirus the PC session reads
+    // beside the store (the scene's, no store games); the cash prefab; the player out of the way.
     static (GameScene, MyClub, ComputerTable, VendingMachine) Customers()
     {
         foreach (int id in Foods)
@@ -341,10 +341,6 @@ public class ClubJobTests : TestBase
         var (scene, club, table) = WorkingDesk();
         for (int i = 0; i < Foods.Length; i++)
             scene.loader.CreateItem(Foods[i]).transform.position = machine.transform.position + new Vector3(i % 2 * 0.2f - 0.1f, 0.9f + i / 2 * 0.2f, 0.1f);
-        var shop = new GameObject("SteamShop");
-        shop.SetActive(false);
-        shop.AddComponent<SteamShop>().cachedSteamApps = new SteamShop.SteamAppWrapper[0];
-        shop.SetActive(true);
         new GameObject("Antivirus").AddComponent<Antivirus>();
         EngineLoop.Step();
         machine.GetComponent<VendingMachineClub>().Place();

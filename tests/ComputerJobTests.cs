@@ -51,6 +51,40 @@ public class ComputerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // A game with an assembled, working PC is saved and loaded through the menu: the parts come back
+    // fitted in the same slots of the case, and the switch starts the PC.
+    [Fact]
+    public void ASavedPcLoadsWithItsPartsFittedAndStarts()
+    {
+        using var folder = new GameScene.Folder();
+        Scenes.Register();
+        GameScene loaded = null;
+        GameScene.Register(s => { Pc.Computer(); loaded = s; });
+        SceneData.SetTransferData(150, new Club.Saves.SceneSaveData { name = "pc" });
+        var pc = new Pc(psuWatt: 500, item: true);
+        foreach (var t in Pc.Parts) pc.Fit(t);
+        pc.Switch();
+        Assert.True(pc.block.runned);
+        pc.scene.saves.Save();
+
+        UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+        EngineLoop.Run(0.2f);
+        GameScene.Click(GameObject.Find("Canvas/menuRoot").transform.GetChild(2).gameObject);
+        GameScene.Click(GameObject.Find("monitorCanvas/loadGame/list").transform.GetChild(1).GetChild(0).gameObject);
+        EngineLoop.Run(1);
+        var block = UnityEngine.Object.FindObjectOfType<PCBlock>();
+        for (int i = 0; i < Pc.Parts.Length; i++)
+        {
+            var part = block.GetComponentInChildren(Pc.Parts[i]).transform;
+            Assert.Equal((block.transform, block.transform.Find("slot" + i).localPosition), (part.parent, part.localPosition));
+        }
+        loaded.LookAt(block.transform.Find("switch"));
+        GameScene.Tap(Controls.Interact);
+        EngineLoop.Run(0.1f);
+        Assert.True(block.runned);
+        GameScene.AssertNoErrors();
+    }
+
     // Hours of use wear the fitted parts: a worn CPU slows the machine, a worn-out one stops it starting;
     // a part taken out shows its wear to a player holding the click on it.
     [Fact]
@@ -85,9 +119,10 @@ public class ComputerJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
-    // Entering the running PC (Interact on its monitor) shows the desktop; an app's window opens from its
-    // icon, is dragged no further than the screen's edge, rolls up to the taskbar and back, goes
-    // fullscreen and closes; a deletion in progress keeps the player in (216) until it ends.
+    // Entering the running PC (Interact on its monitor) shows the desktop with the apps of the disk
+    // that the drive made during play started with; an app's window opens from its icon, is dragged
+    // no further than the screen's edge, rolls up to the taskbar and back, goes fullscreen and
+    // closes; a deletion in progress keeps the player in (216) until it ends.
     [Fact]
     public void EnteringThePcShowsTheDesktopWhoseWindowsOpenMoveRollUpGoFullscreenAndClose()
     {
@@ -406,9 +441,11 @@ public class ComputerJobTests : TestBase
             EngineLoop.Run(0.2f);
         }
 
-        // apps adds the apps' windows and the objects they rest on before the computer wakes.
+        // apps adds the apps' windows and the objects they rest on before the computer wakes. This
+        // screen takes the place of the scene's asleep one (Pc.Computer).
         public Os(Pc pc, Action<Os> apps = null)
         {
+            UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<OSInterface>().gameObject);
             var l = pc.scene.loader;
             l.borders = l.bar = l.exit = l.fullscreen = l.rollup = Resources.Load<Sprite>("ui");
             var root = new GameObject("os", typeof(RectTransform));
@@ -480,7 +517,6 @@ public class ComputerJobTests : TestBase
             EngineLoop.Step();
 
             foreach (var t in Pc.Parts) pc.Fit(t);
-            pc.block.hdds[0].diskDat = new DiskData(500);
             pc.Switch();
             var club = pc.block.gameObject.AddComponent<PcClub>();
             pc.block.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.05f;
@@ -556,20 +592,16 @@ public class ComputerJobTests : TestBase
 
         public string errorText => scene.errors.GetComponent<Text>().text;
 
-        public Pc(int psuWatt, Action<GameScene> setup = null)
+        // item makes the case item 250, which GlobalLoader makes and a save keeps, as the game's items.
+        public Pc(int psuWatt, Action<GameScene> setup = null, bool item = false)
         {
             for (int i = 0; i < Parts.Length; i++) Prefab(i, psuWatt);
-            scene = GameScene.Build(setup: setup);
-            scene.loader.wearTearProgressBar = Child<Image>("progress", Child<RectTransform>("wear", scene.canvas.transform));
-            scene.loader.wearTearDrawer = Child<Text>("drawer", Child<RectTransform>("wearText", scene.canvas.transform));
-            scene.loader.wearTearPrecision = Child<Text>("precision", scene.loader.wearTearDrawer.transform.parent);
-            scene.loader.eruditFunc = AnimationCurve.Linear(0, 0.02f, 1, 0.02f);
-
-            var root = new GameObject("pc");
-            root.SetActive(false);
+            // The item is a prefab asset, which never wakes; the scene's case wakes once built.
+            var root = item ? GameScene.Item(250).gameObject : new GameObject("pc");
+            if (!item) root.SetActive(false);
             root.transform.position = new Vector3(0, 1.6f, 1.2f);
             var tech = root.AddComponent<TechnicItem>();
-            tech.notitem = true;
+            tech.notitem = !item;
             tech.code = 50;
             tech.mats = new Material[0];
             Set(tech, "cntPoses", Array.CreateInstance(typeof(TechnicItem).GetNestedType("ConnectParent", BindingFlags.NonPublic), 0));
@@ -592,8 +624,35 @@ public class ComputerJobTests : TestBase
             var sw = Child<Switcher>("switch", root.transform);
             sw.transform.localPosition = new Vector3(0, -0.5f, 0);
             sw.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.1f;
+            scene = GameScene.Build(setup: s => { Computer(); setup?.Invoke(s); });
+            scene.loader.wearTearProgressBar = Child<Image>("progress", Child<RectTransform>("wear", scene.canvas.transform));
+            scene.loader.wearTearDrawer = Child<Text>("drawer", Child<RectTransform>("wearText", scene.canvas.transform));
+            scene.loader.wearTearPrecision = Child<Text>("precision", scene.loader.wearTearDrawer.transform.parent);
+            scene.loader.eruditFunc = AnimationCurve.Linear(0, 0.02f, 1, 0.02f);
+            if (item)
+            {
+                root = scene.loader.CreateItem(250).gameObject;
+                (block, slots) = (root.GetComponent<PCBlock>(), root.GetComponentsInChildren<TehnicCollision>(true));
+            }
             root.SetActive(true);
             EngineLoop.Step();
+        }
+
+        // The computer's system and its game shop as the game scene holds them, asleep until a PC is
+        // entered: a new disk starts with its apps and wallpaper, and a disk is saved and loaded
+        // against them.
+        public static void Computer()
+        {
+            var go = new GameObject("os");
+            go.SetActive(false);
+            var os = go.AddComponent<OSInterface>();
+            os.enabled = false;
+            os.fitter = go.AddComponent<AspectRatioFitter>();
+            os.cachedApps = Enumerable.Range(0, 7).Select(i => new DiskData.AppWrapper { size = 10, name = 1000 + i }).ToArray();
+            os.cachedWalls = new[] { new DiskData.WallPaper() };
+            os.buyedApps = new System.Collections.Generic.List<DiskData.AppWrapper>();
+            go.AddComponent<SteamShop>().cachedSteamApps = new SteamShop.SteamAppWrapper[0];
+            go.SetActive(true);
         }
 
         static Vector3 SlotPos(int i) => new Vector3(-0.75f + i * 0.3f, 0, 0);

@@ -19,7 +19,8 @@ using Xunit;
 //   scene.Hold(id)                            // creates item id, looks at it, takes it with Interact: held
 //   scene.LookAt(obj)                         // turns the player and its camera toward an object
 //   GameScene.Tap(key)                        // a key pressed for one frame
-//   GameScene.Register()                      // the scene for the menu to load by name ("SampleScene", index 2)
+//   GameScene.Register()                      // the scene for the menu to load by name ("SampleScene", index 2);
+//                                             // Register(setup: s => …) adds to it as Build does
 //   GameScene.Click(go)                       // pointer down, up and click at go's middle, as the EventSystem sends them
 //   using var folder = new GameScene.Folder(); // Application.dataPath in a temp folder (folder.root/Data)
 //   GameScene.AssertNoErrors()                // no exception or error in EngineLoop.log
@@ -50,7 +51,11 @@ public class GameScene
     }
 
     // The game scene as the menu loads it by name ("SampleScene"); its Starts run in the next frame.
-    public static void Register() => EngineLoop.RegisterScene(2, "SampleScene", () => Create());
+    public static void Register(Action<GameScene> setup = null) => EngineLoop.RegisterScene(2, "SampleScene", () =>
+    {
+        var s = Create();
+        setup?.Invoke(s);
+    });
 
     static GameScene Create()
     {

@@ -21,6 +21,16 @@ namespace Club.Saves
         [NonSerialized] public ushort code;
 
         /// <summary>
+        /// Set once SaveManager has given its owners their start, from the save or as new.
+        /// </summary>
+        [NonSerialized] internal bool begun;
+
+        /// <summary>
+        /// An object made during play, and not restored from the save, starts as a new one.
+        /// </summary>
+        void Start() => Sing<SaveManager>.get?.BeginNew(this);
+
+        /// <summary>
         /// The saved part of one owner: its JsonProperty members, with events around saving and
         /// loading them.
         /// </summary>

@@ -39,6 +39,7 @@ namespace Club.Saves
         }
 
         string saveName;
+        bool begun;
 
         public static string GetSavePath() => Directory.GetParent(Application.dataPath).FullName + "/Saves";
 
@@ -58,7 +59,7 @@ namespace Club.Saves
         /// Runs after every Awake, so each owner has its Saver. A new game raises OnNewSave; a loaded
         /// one replaces the Save objects of the scene with the saved ones, restores every owner and
         /// raises OnLoaded; both end with OnAllLoaded. Owners the save has no data for get
-        /// OnNewSave.
+        /// OnNewSave. Save objects made after this start as new ones (BeginNew).
         /// </summary>
         void Start() {
             var handed = SceneData.GetTransferData<SceneSaveData>(150);
@@ -70,11 +71,14 @@ namespace Club.Saves
                 data?.owners.TryGetValue(g.Key, out saved);
                 owners.AddRange(g.Select((x, i) => (x, saved?.ElementAtOrDefault(i))));
             }
+            var scene = FindObjectsOfType<Save>(true);
+            foreach (var sv in scene)
+                sv.begun = true;
             if (data == null) {
-                foreach (var sv in FindObjectsOfType<Save>(true))
+                foreach (var sv in scene)
                     owners.AddRange(OwnersOf(sv).Where(x => x != null).Select(x => (x, (JObject)null)));
             } else {
-                foreach (var sv in FindObjectsOfType<Save>(true))
+                foreach (var sv in scene)
                     Destroy(sv.gameObject);
                 var gl = Sing<GlobalLoader>.get;
                 foreach (var it in data.items) {
@@ -82,6 +86,7 @@ namespace Club.Saves
                     if (itm == null) continue;
                     var sv = itm.GetComponent<Save>();
                     sv.code = it.code;
+                    sv.begun = true;
                     itm.transform.position = it.position;
                     itm.transform.rotation = it.rotation;
                     owners.AddRange(OwnersOf(sv).Select((o, i) => (o, it.owners.ElementAtOrDefault(i))).Where(x => x.o != null));
@@ -90,6 +95,18 @@ namespace Club.Saves
             owners.ForEach(x => x.saver.Read(x.data));
             owners.ForEach(x => { if (x.data != null) x.saver.Loaded(); });
             owners.ForEach(x => x.saver.AllLoaded());
+            begun = true;
+        }
+
+        /// <summary>
+        /// The owners of a Save object made during play get OnNewSave and then OnAllLoaded, once.
+        /// </summary>
+        internal void BeginNew(Save sv) {
+            if (!begun || sv.begun) return;
+            sv.begun = true;
+            var owners = OwnersOf(sv).Where(x => x != null).ToList();
+            owners.ForEach(x => x.Read(null));
+            owners.ForEach(x => x.AllLoaded());
         }
 
         /// <summary>
@@ -107,7 +124,8 @@ namespace Club.Saves
                 data.owners[g.Key] = g.Select(x => x.Write()).ToList();
             data.items = objs.Select(x => new ItemData {
                 code = x.code,
-                id = x.GetComponent<Item>().getId,
+                // A part fitted into another has no Item; its TechnicItem keeps the id.
+                id = x.TryGetComponent(out Item item) ? item.getId : x.GetComponent<TechnicItem>().id,
                 position = x.transform.position,
                 rotation = x.transform.rotation,
                 owners = OwnersOf(x).Select(o => o?.Write()).ToList()
