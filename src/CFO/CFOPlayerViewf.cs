@@ -68,6 +68,7 @@ namespace CFO
         public static void ProcessHorizontalRotationInput()
         {
             currentLocalEulerDelta.y = PointerInput.horizontalDelta;
+            currentLocalEulerDelta.x = 0f;
             viewChangedAbsDelta = (currentLocalEulerDelta.y < 0) ? - currentLocalEulerDelta.y : currentLocalEulerDelta.y;
             viewChanged = viewChangedAbsDelta > VIEW_CHANGE_THRESHOLD;
         }
