@@ -13,8 +13,8 @@ public class CRigidManager : MonoBehaviour
         foreach (CRigid cRigid in this.wakers)
         {
             RaycastHit raycastHit;
-            // The sweep length is the speed magnitude, not speed times the step.
-            if (cRigid.rb.SweepTest(cRigid.velocity.normalized, out raycastHit, cRigid.velocity.magnitude))
+            // The sweep length is the distance travelled in one fixed step.
+            if (cRigid.rb.SweepTest(cRigid.velocity.normalized, out raycastHit, cRigid.velocity.magnitude * Time.fixedDeltaTime))
             {
                 // On a hit the body is moved to the contact and stops; it then stays registered no
                 // longer.
