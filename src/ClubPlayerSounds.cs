@@ -5,7 +5,7 @@ public static class ClubPlayerSounds {
 	static string[] browser = { "browser1" };
 	static string[] action = { "action1", "action2", "action3", "action4", "action5", "action6" };
 	static string[] drama = { "drama1", "drama2", "drama3", "drama4" };
-	static string[] sit = { "sit1", "sti2", "sit3" };
+	static string[] sit = { "sit1", "sit2", "sit3" };
 	static string[] sitNoSee = { "sit1NoSee", "sit2NoSee" };
 	static string[] banish = { "banish1","banish2","banish3" };
 
