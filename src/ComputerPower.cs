@@ -37,10 +37,10 @@ public struct ComputerPower
         float timeToUpdateFrameGpu = 6.5f / ((gpuCoeff / gpCf));
         float timeToRamLoad = 0.2f / ramCoeff;
 
-        // Under 0.7 the factor adds up to 0.2 freeze, growing linearly from 0.5 upward.
+        // Under 0.7 the factor adds up to 0.2 freeze, growing linearly as it falls toward 0.5.
         if (heatedCoeff < 0.7f)
         {
-            data.freezeCoeff += (heatedCoeff - 0.5f) / 0.2f * 0.2f;
+            data.freezeCoeff += (0.7f - heatedCoeff) / 0.2f * 0.2f;
         }
 
 

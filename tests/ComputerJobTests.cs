@@ -324,7 +324,8 @@ public class ComputerJobTests : TestBase
 
     // The benchmark (app 6) plays its video at the frame rate ComputerPower.CalculateFps gives the PC
     // for the game's needs: the CPU (2), hot without a cooler, runs at half over the game's 1 (6.5 ms),
-    // the GPU 2 over 1 (3.25 ms), the RAM 0.2 ms: 100 FPS.
+    // the GPU 2 over 1 (3.25 ms), the RAM 0.2 ms: 100 FPS. So hot, it also stalls for about 0.1 s
+    // every half second, and the readout shows 67.
     [Fact]
     public void TheBenchmarkShowsTheFpsThePcGivesTheGame()
     {
@@ -334,7 +335,7 @@ public class ComputerJobTests : TestBase
         os.Open(app);
         EngineLoop.Run(1);
         var fps = app.window.transform.GetChild(0).Find("fps").GetComponent<Text>();
-        Assert.Equal("Benchmark test: <size=24>100 FPS</size>", fps.text);
+        Assert.Equal("Benchmark test: <size=24>67 FPS</size>", fps.text);
         GameScene.AssertNoErrors();
     }
 
