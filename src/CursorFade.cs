@@ -40,9 +40,9 @@ public class CursorFade : MonoBehaviour
         cp.Add(CursorType.CarDoor, Resources.Load<Sprite>("Icons/cardoor"));
         cp.Add(CursorType.CarTrunk, Resources.Load<Sprite>("Icons/cartrunk"));
         cp.Add(CursorType.Light, Resources.Load<Sprite>("Icons/light"));
-        // Inspector overrides get added after the built-in icons, so a CursorType that already has
-        // one throws on the duplicate key.
-        customCursors.Modify(x => cp.Add(x.ctype, x.image));
+        // Inspector overrides get set after the built-in icons, so they replace any built-in icon
+        // for the same CursorType.
+        customCursors.Modify(x => cp[x.ctype] = x.image);
     }
 
     Coroutine corut = null;
