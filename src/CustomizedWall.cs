@@ -31,7 +31,7 @@ public class CustomizedWall : MonoBehaviour {
 	GridElement[,] elements;
 	Mesh newmsh;
 	Mesh dirtFloorMesh;
-	Vector3 msize,mextents;
+	Vector3 msize,mextents,mcenter;
 	/// <summary>
 	/// "Height in world units of the border around walls"
 	/// </summary>
@@ -82,6 +82,7 @@ public class CustomizedWall : MonoBehaviour {
 		var extents = msh.bounds.extents;
 		msize = size;
 		mextents = extents;
+		mcenter = msh.bounds.center;
 		// Rows follow mesh depth (z) and columns width (x), rounded up so partial cells at the
 		// edge still count: a depth of 10 with sizeY 3 gives 4 rows.
 		elements = new GridElement[Mathf.CeilToInt(size.z/sizeY), Mathf.CeilToInt(size.x/sizeX)];
@@ -107,7 +108,7 @@ public class CustomizedWall : MonoBehaviour {
 				Vector3 colg = Vector3.right*col*sizeX;
 				// The source mesh is flattened to its x/z plane, with mesh z as the 2D y axis and
 				// the grid origin at the minimum corner.
-				Vector2 corner = (Vector2) (new Vector3(-extents.x, -extents.z) + colg + rowg);
+				Vector2 corner = (Vector2) (new Vector3(msh.bounds.min.x, msh.bounds.min.z) + colg + rowg);
 				rect[0] = corner;
 				rect[1] = corner + Vector2.up*sizeY;
 				rect[2] = corner + Vector2.up*sizeY + Vector2.right*sizeX;
@@ -257,8 +258,8 @@ public class CustomizedWall : MonoBehaviour {
 					ge.verts.Modify(x=>nverts.Add(x+Vector3.up*(0.0005f-borderheight)));
 				//UV Calculation
 				ge.verts.Modify(x=>{
-					//UVs are between 0 > 1 while extents go -x to x so we need to transform the range into 0 >1
-					var uvos = new Vector2(Mathf.InverseLerp(mextents.x, -mextents.x, x.x), Mathf.InverseLerp(mextents.z, -mextents.z, x.z));
+					//UVs are between 0 > 1 while extents go -x to x around the centre so we need to transform the range into 0 >1
+					var uvos = new Vector2(Mathf.InverseLerp(mcenter.x+mextents.x, mcenter.x-mextents.x, x.x), Mathf.InverseLerp(mcenter.z+mextents.z, mcenter.z-mextents.z, x.z));
 					nuvs.Add(uvos);
 				});
 			}
