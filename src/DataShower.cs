@@ -130,7 +130,7 @@ public class DataShower : MonoBehaviour
         timer = -1;
         // The same client asking again gets the same panel back without replaying the show
         // animation.
-        if (client == obj)
+        if (client == obj && (currDescriptor == null || currDescriptor.GetType() == typeof(T)))
             return (T)currDescriptor;
 
         if (currDescriptor != null)
