@@ -193,6 +193,8 @@ public class Detail : MonoBehaviour, IPaintable
         // leave it running.
         if(tool == Tool.AcidShit || tool == Tool.AcidRust) {
             drying_t = 0;
+            actions -= Drying;
+            actions += Drying;
         }
     }
 
