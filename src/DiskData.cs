@@ -84,6 +84,7 @@ public class DiskData
         // The install is refused rather than partly done when it would overflow; with 9.5 of 10
         // used, a 1.0 app returns false.
         if (tSize + app.size > maxsize) return false;
+        if (apps.Count >= apps.arr.Length) return false;
 
         var appa = new App() { app = app };
         apps.Add(appa);
