@@ -16,7 +16,7 @@ public class IKBody
             Transform current = joints[i]; Vector3 vector1 = joints[joints.Length - 1].position - current.position;
 
             Vector3 vector2 = target - current.position;
-            current.localRotation = Quaternion.FromToRotation(vector1, vector2);
+            current.rotation = Quaternion.FromToRotation(vector1, vector2) * current.rotation;
         }
     }
 }
