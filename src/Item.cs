@@ -534,6 +534,8 @@ public class Item : Raycast
         // A disable during Taking or TeleportTo stops the coroutine, so the flags are cleared here
         // or the item would stay locked.
         started = false;
+        Free(ItemBusy.Take);
+        Free(ItemBusy.Put);
         pl.UnlockTake(this);
     }
 

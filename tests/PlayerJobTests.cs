@@ -19,6 +19,11 @@ public class PlayerJobTests : TestBase
         Assert.True(row.gameObject.activeSelf);
         Assert.Equal(Language.ReadSentence(8790, true), row.GetComponent<Text>().text);
         Assert.Equal(scene.descriptor.GetIco(Controls.Interact), row.GetChild(0).GetComponent<Image>().sprite);
+        // A take cut short by the item's being switched off leaves it free to be taken again.
+        GameScene.Tap(Controls.Interact);
+        item.gameObject.SetActive(false);
+        item.gameObject.SetActive(true);
+        EngineLoop.Run(0.5f);
         GameScene.Tap(Controls.Interact);
         EngineLoop.Run(0.6f);
         Assert.Equal(item, scene.player.GetCurrentItem());
