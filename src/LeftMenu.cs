@@ -100,6 +100,7 @@ public class LeftMenu : MonoBehaviour
 		corut = null;
 		leftholder.fillAmount = 0f;
 		lastindex = -1;
+		locked = false;
 		lockfortime.Reset();
 	}
 	int lastindex = -1;
@@ -289,7 +290,7 @@ public class LeftMenu : MonoBehaviour
 
 		// Any open item is released first, so switching from phone to wallet unfreezes the player.
 		bool close = lastindex == index;
-		if (lastindex != -1) OnActivate(lastindex, true);
+		if (lastindex != -1 && !close) OnActivate(lastindex, true);
 
 		UpdateLabel(index, text, close);
 		OnActivate(index, close);
