@@ -358,27 +358,31 @@ public class MenuManager : MonoBehaviour, GameSettings.ISettingsChanged
             Save sv = new Save();
             
             FileStream fs = new FileStream(x, FileMode.Open);
-            fs.Position = 0;
+            try {
+                fs.Position = 0;
 
-            var buff = new byte[4];
-            fs.Read(buff, 0, 4);
-            var sz = BitConverter.ToInt32(buff, 0);
+                var buff = new byte[4];
+                fs.Read(buff, 0, 4);
+                var sz = BitConverter.ToInt32(buff, 0);
 
-            var data = new byte[sz];
-            fs.Read(data, 0, data.Length);
+                var data = new byte[sz];
+                fs.Read(data, 0, data.Length);
 
-            var des = JsonConvert.DeserializeObject<SaveManager.SaveDescriptor>(Encoding.UTF8.GetString(data), Club.Saves.Save.Saver.settings);
+                var des = JsonConvert.DeserializeObject<SaveManager.SaveDescriptor>(Encoding.UTF8.GetString(data), Club.Saves.Save.Saver.settings);
 
-            // Text before the first dot is the save name, so "club.v2.sav" is listed as "club".
-            sv.fileName = info.Name.Split('.')[0];
-            sv.fullNamePath = x;
-            sv.tex = null;
-            sv.date = des.date;
-            sv.dataOffset = fs.Position;
-            ret.Add(sv);
-            
-            fs.Close();
-            fs.Dispose();
+                // Text before the first dot is the save name, so "club.v2.sav" is listed as "club".
+                sv.fileName = info.Name.Split('.')[0];
+                sv.fullNamePath = x;
+                sv.tex = null;
+                sv.date = des.date;
+                sv.dataOffset = fs.Position;
+                ret.Add(sv);
+            } catch (Exception) {
+                // Files that cannot be read as a save are not listed.
+            } finally {
+                fs.Close();
+                fs.Dispose();
+            }
         }
         // Newest first by the date stored in the descriptor.
         return ret.OrderByDescending(x => DateTime.Parse(x.date).ToFileTime()).ToList();

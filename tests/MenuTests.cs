@@ -127,6 +127,8 @@ public class MenuTests : TestBase
         var newer = new DateTime(2024, 3, 4, 10, 0, 0);
         WriteSave("old", older, "{\"money\":5}");
         WriteSave("new", newer, "{}");
+        // A file that is not a save is left out of the list.
+        File.WriteAllText(Path.Combine(folder.root, "Saves", "notes.txt"), "x");
         StartGame();
         Click(Button(1));
         var list = GameObject.Find("monitorCanvas/loadGame/list").transform;
