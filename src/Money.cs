@@ -98,6 +98,7 @@ public class Money : MonoBehaviour, ISaveable
     /// </summary>
     void OnSave() {
         var stacks = FindObjectsOfType<MoneyStack>();
+        savedMoney = null;
         if (stacks != null && stacks.Length != 0) {
             var club = MyClub.GetClubs()[0];
             savedMoney = new MoneyStack.SaveData[stacks.Length];

@@ -95,23 +95,46 @@ public class ClubJobTests : TestBase
     public void ClubWallsAndFloorDirtAreSavedAndLoaded()
     {
         using var folder = new GameScene.Folder();
-        SceneData.SetTransferData(150, new Club.Saves.SceneSaveData { name = "club" });
-        var (scene, club) = Build();
+        var (scene, club) = Load(null);
         Tiles(club.walls[0], 1, 0);
         Floor(club).Stain(club.transform.position, 0.5f, 0.5f);
         var clearness = Floor(club).clearness;
         scene.saves.Save();
-        var bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder.root, "Saves", "club.sav"));
-        var data = System.Text.Encoding.UTF8.GetString(bytes, 4 + System.BitConverter.ToInt32(bytes, 0), bytes.Length - 4 - System.BitConverter.ToInt32(bytes, 0));
 
-        EngineLoop.Reset();
-        MyClub.ClearAll();
-        SceneData.SetTransferData(150, new Club.Saves.SceneSaveData { name = "club", data = data });
-        (scene, club) = Build();
+        (scene, club) = Load(Saved(folder));
         EngineLoop.Run(0.2f);
         Assert.Equal(new[] { 1, 0, -1, -1 }, Enumerable.Range(0, 4).Select(c => club.walls[0].GetCell(Tri(club.walls[0], c, 0)).wallid));
         Assert.True(clearness < 1f);
         Assert.Equal(clearness, Floor(club).clearness);
+        GameScene.AssertNoErrors();
+    }
+
+    // Cash lying about goes into the save, placed from the club, and comes back on loading it; once it
+    // is picked up, the next save holds no cash, even where an earlier save of the session held it.
+    [Fact]
+    public void CashLyingAboutIsSavedUntilItIsPickedUp()
+    {
+        using var folder = new GameScene.Folder();
+        var (scene, _) = Load(null);
+        scene.player.transform.position = new Vector3(0, 1, 0);
+        MoneyStack.CreateMoney(new Vector3(0, 1, 1), Quaternion.identity, 30);
+        scene.saves.Save();
+
+        (scene, _) = Load(Saved(folder));
+        EngineLoop.Run(0.2f);
+        var cash = Object.FindObjectOfType<MoneyStack>();
+        Assert.Equal((30, new Vector3(0, 1, 1)), (cash.moneyCount, cash.transform.position));
+        scene.saves.Save();
+        scene.LookAt(cash.GetComponentInChildren<MoneyGetter>());
+        GameScene.Tap(Controls.Interact);
+        Assert.Equal(430, scene.money.walletmoney.val);
+        EngineLoop.Step();
+        scene.saves.Save();
+
+        (scene, _) = Load(Saved(folder));
+        EngineLoop.Run(0.2f);
+        Assert.Null(Object.FindObjectOfType<MoneyStack>());
+        Assert.Equal(430, scene.money.walletmoney.val);
         GameScene.AssertNoErrors();
     }
 
@@ -357,6 +380,24 @@ public class ClubJobTests : TestBase
     {
         var club = Club();
         return (Furnish(GameScene.Build()), club);
+    }
+
+    // A fresh engine loading the game "club" from its game data (null for a new game).
+    static (GameScene, MyClub) Load(string data)
+    {
+        EngineLoop.Reset();
+        MyClub.ClearAll();
+        MoneyJobTests.CashPrefab();
+        SceneData.SetTransferData(150, new Club.Saves.SceneSaveData { name = "club", data = data });
+        return Build();
+    }
+
+    // The game data of the save "club", after the descriptor's length and the descriptor.
+    static string Saved(GameScene.Folder folder)
+    {
+        var bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(folder.root, "Saves", "club.sav"));
+        var skip = 4 + System.BitConverter.ToInt32(bytes, 0);
+        return System.Text.Encoding.UTF8.GetString(bytes, skip, bytes.Length - skip);
     }
 
     // What the club's jobs read in the built scene: the eye height, the wall sprites, the tables'
