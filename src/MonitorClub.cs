@@ -22,6 +22,7 @@ public class MonitorClub : ComputerItem, PcClub.IPCTracker {
 	VideoPlayer player;
 	RenderTexture rendTex;
 	Material mat;
+	Mesh uvMesh;
 	[SerializeField]
 	Texture2D staticScreen;
 	Player pl;
@@ -48,13 +49,14 @@ public class MonitorClub : ComputerItem, PcClub.IPCTracker {
 		//Scale UV so that it doesnt look stretched for weirdly large monitors
 		if(uvStretch != Vector2.one) {
 			var mfi = display.GetComponent<MeshFilter>();
-			Vector2[] currUv = mfi.sharedMesh.uv;
+			uvMesh = mfi.mesh;
+			Vector2[] currUv = uvMesh.uv;
 			for(int x = 0 ; x < currUv.Length ; x++) {
 				// Scales UVs about the centre (0.5, 0.5): a stretch of (2,1) maps u 0.25 to 0.0.
-				// This edits the shared mesh, so every monitor using it changes.
+				// This edits a mesh copy owned by this monitor only.
 				currUv[x] = Vector2.Scale(currUv[x] - Vector2.one * 0.5f, uvStretch) + Vector2.one * 0.5f;
 			}
-			mfi.sharedMesh.uv = currUv;
+			uvMesh.uv = currUv;
 		}
 		// Temporary texture; OnDestroy must return it through ReleaseTemporary.
 		rendTex = RenderTexture.GetTemporary(256, 256, 0, UnityEngine.Experimental.Rendering.GraphicsFormat.B8G8R8A8_UNorm);
@@ -162,6 +164,7 @@ public class MonitorClub : ComputerItem, PcClub.IPCTracker {
 		if(rendTex != null) RenderTexture.ReleaseTemporary(rendTex);
 		//And remove material since its unique to this object
 		if(mat != null) Destroy(mat);
+		if(uvMesh != null) Destroy(uvMesh);
 	}
 	/// <summary>
 	/// "Sets the os interface active and starts the assigned PC at the start of a table"
