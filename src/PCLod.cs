@@ -56,7 +56,7 @@ public class PCLod
                 {
                     mesh = x.sharedMesh,
                     subMeshIndex = 0,
-                    transform = x.transform.localToWorldMatrix * glmatrix
+                    transform = glmatrix * x.transform.localToWorldMatrix
                 });
             });
             defMesh.CombineMeshes(inst.ToArray());
@@ -67,7 +67,7 @@ public class PCLod
                 {
                     mesh = x.sharedMesh,
                     subMeshIndex = 0,
-                    transform = x.transform.localToWorldMatrix * glmatrix
+                    transform = glmatrix * x.transform.localToWorldMatrix
                 });
             });
             pcMesh.CombineMeshes(inst.ToArray());
