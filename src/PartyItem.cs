@@ -244,9 +244,10 @@ public class PartyItem : MonoBehaviour
 			});
 			ar.warningTextCodes = dialogs.ToArray ();
 			// The rating is the ratcf-weighted mean of wear over the parts that matched a
-			// threshold. For example, wear 0.3 with weight 1 and wear 0.05 with weight 1 give
+			// threshold, scaled by the collected absence multipliers (0 when none matched).
+			// For example, wear 0.3 with weight 1 and wear 0.05 with weight 1 give
 			// 0.175.
-			ar.rating = weighted/allweight;
+			ar.rating = (allweight > 0 ? weighted / allweight : 0f) * allcoeffmul;
 			return ar;
 		}
 		static char peek (ref string d, ref int c)
