@@ -264,7 +264,7 @@ public class PhoneCamera : MonoBehaviour
                     p.y += m.x * Time.smoothDeltaTime * Controls.sensitivity * 200f;
                     character.localEulerAngles = p;
                 }, 0.0f);
-            durcapt();
+            durcapt?.Invoke();
             yield return null;
         }
     }
