@@ -94,8 +94,8 @@ public static class PlayerSpeedf
 
     public static float DecSpeedf() 
     {
-        if (currentSpeed > 150) currentSpeed *= speedMultiplier;
-        else currentSpeed *= speedMultiplier;
+        if (currentSpeed > 150) currentSpeed /= speedMultiplier;
+        else currentSpeed /= SlowSpeedMultiplier;
 
         return currentSpeed;
     }
