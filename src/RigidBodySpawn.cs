@@ -138,7 +138,7 @@ public static class RigidBodySpawn
             {
                 // Force grows with the offset from the parent origin. For example, 5 units away
                 // gives a magnitude of 5 × 0.02 = 0.1.
-                physRigidBodies[i].AddForce(physTrans[i].localPosition * attractionForce);
+                physRigidBodies[i].AddForce(-physTrans[i].localPosition * attractionForce);
             }
         }
     }
