@@ -217,7 +217,7 @@ public class Shop : MonoBehaviour {
             var spawn = Instantiate(spitm.id.gameObject).GetComponent<Item>();
             items.Add(spawn);
             spawn.Freeze();
-            needspawn.Add(spawn.GetComponent<MeshRenderer>());
+            needspawn.Add(spawn.GetComponentInChildren<MeshRenderer>(true));
             spawn.transform.parent = basket.transform;
 
             boxItems.Remove(spitm);
