@@ -53,7 +53,7 @@ public class StreetLightManager : MonoBehaviour
 				// Offsets are stored relative to the template, so each copy keeps the same layout
 				// around its pivot child.
 				locposes[c] = mainInstance.InverseTransformPoint(instanceObjects[c].transform.position);
-				deltarots[c] = instanceObjects[c].transform.rotation * Quaternion.Inverse(mainInstance.rotation);
+				deltarots[c] = Quaternion.Inverse(mainInstance.rotation) * instanceObjects[c].transform.rotation;
 			}
 
 			//instance others
