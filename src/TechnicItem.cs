@@ -411,7 +411,7 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
                 fixedjoint = null;
             }
         }
-        else
+        else if (!notitem)
         {
             rigid.isKinematic = false;
             for (int i = 0; i < collds.Length; i++)
@@ -425,7 +425,7 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
             if ((itm = GetComponent<Item>()) == null) itm = gameObject.AddComponent<Item>();
             itm.Copy(id);
         }
-        if (usedTag != Tags.handput)
+        if (!notitem && usedTag != Tags.handput)
         {
             highlighter.manualtags = new string[] { Tags.interact };
             gameObject.tag = Tags.interact;
@@ -437,7 +437,7 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
             NotifyWithChilds(false, temp);
             temp = temp.currentAttachment;
         }
-        parenter.ResetParent();
+        if (!notitem) parenter.ResetParent();
         currentAttachment = null;
     }
 
