@@ -117,7 +117,7 @@ public class UIAnimer
     public struct AnimData
     {
         public Vector3 pos;
-        public Vector2 size;
+        public Vector3 size;
         public Vector2 widthHeight;
         public float rotation;
     }
