@@ -116,8 +116,8 @@ public static class Utils
     public static Vector3 lineIntersection(Vector3 planePoint, Vector3 planeNormal, Vector3 linePoint,
         Vector3 lineDirection)
     {
-        // Only x and y take part, and each dot product is truncated to int before use.
-        int bdn = (int) ( (planeNormal.x * lineDirection.x) + (planeNormal.y * lineDirection.y));
+        // Only x and y take part in each dot product.
+        float bdn = (planeNormal.x * lineDirection.x) + (planeNormal.y * lineDirection.y);
         // A direction parallel to the plane in x and y has no crossing, so the line point comes
         // back unchanged.
         if (bdn == 0)
@@ -126,12 +126,11 @@ public static class Utils
         }
         else
         {
-            int bdz = (int)((planeNormal.x * planePoint.x) + (planeNormal.y * planePoint.y));
-            int bea = (int) ( (planeNormal.x * linePoint.x) + (planeNormal.y * linePoint.y));
-            int beb = (int) ( (planeNormal.x * lineDirection.x) + (planeNormal.y * lineDirection.y));
-            // bdz - bea and beb are ints, so the division is integer division before the double
-            // conversion.
-            double beh = ((bdz - bea) / beb);
+            float bdz = (planeNormal.x * planePoint.x) + (planeNormal.y * planePoint.y);
+            float bea = (planeNormal.x * linePoint.x) + (planeNormal.y * linePoint.y);
+            float beb = (planeNormal.x * lineDirection.x) + (planeNormal.y * lineDirection.y);
+            // The division is done in floating point, so the crossing parameter keeps its fraction.
+            double beh = ((double)(bdz - bea) / beb);
             var beo = lineDirection.x * (beh);
             var bep = lineDirection.y * (beh);
             var beq = lineDirection.z * (beh);
@@ -307,6 +306,16 @@ public static class Utils
             return false;    
         x = (c2f - c1f)/differenceK;
         y = k1f * x + c1f;  
+        if (f2.x == f1.x)
+        {
+            x = f1.x;
+            y = k2f * x + c2f;
+        }
+        else if (s2.x == s1.x)
+        {
+            x = s1.x;
+            y = k1f * x + c1f;
+        }
         point = new Vector2(x,y);
         return (((x <= f2.x && x >= f1.x) || (x <= f1.x && x >= f2.x)) &&
                 ((x <= s2.x && x >= s1.x) || (x <= s1.x && x >= s2.x))) &&
