@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The car (issue 16) in the game scene: its doors and salon, the starter, driving, lights, the
-// dashboard, cargo, saving; the trailer and the lift jack; the wheels' ground contact (issue 8).
+// The car in the game scene: its doors and salon, the starter, driving, lights, the
+// dashboard, cargo, saving; the trailer and the lift jack; the wheels' ground contact.
 public class CarJobTests : TestBase
 {
     [Fact]
@@ -235,7 +235,7 @@ public class CarJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
-    // Issue 8: each wheel casts down for the ground: touching it, the spring is compressed and the
+    // Each wheel casts down for the ground: touching it, the spring is compressed and the
     // wheel pushes the car up; lifted, it hangs at full travel and reports no contact.
     [Fact]
     public void TheWheelsReportGroundContact()

@@ -4,8 +4,8 @@ using UnityEngine.AI;
 using UnityEngine.UI;
 using Xunit;
 
-// The club's jobs (issue 15: desks, decoration, the club saved) and the street's (issue 8: pedestrians
-// walking the linked points, their footprints on a club floor).
+// The club's jobs (desks, decoration, the club saved) and the street's (pedestrians walking the
+// linked points, their footprints on a club floor).
 public class ClubJobTests : TestBase
 {
     // A floor box places its tile on an empty floor cell in reach, one use each; the sixth use ends the

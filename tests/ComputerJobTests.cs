@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 14: building a PC by hand (slots, cables, power, the switch, wear), its operating system and apps.
+// Building a PC by hand (slots, cables, power, the switch, wear), its operating system and apps.
 public class ComputerJobTests : TestBase
 {
     // Holding a part over its slot shows where it goes and a click fits it; the power supply's cable

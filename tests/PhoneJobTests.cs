@@ -6,7 +6,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 
-// The phone, its camera and gallery, the Ibay marketplace and the mail counter (issue 13), driven by
+// The phone, its camera and gallery, the Ibay marketplace and the mail counter, driven by
 // frames, keys and clicks on the phone's screen.
 public class PhoneJobTests : TestBase
 {

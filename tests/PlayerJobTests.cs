@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The player in the game scene (issue 11): walking and looking, the interact ray, carrying items,
+// The player in the game scene: walking and looking, the interact ray, carrying items,
 // needs, doors, day and night, the pause menu and the quick menu, driven by keys and frames.
 public class PlayerJobTests : TestBase
 {

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The world's own upkeep (issue 17): junk spawning, bins, ships and birds, LOD, fans; and the
+// The world's own upkeep: junk spawning, bins, ships and birds, LOD, fans; and the
 // components no other file calls but that a scene can hold.
 public class WorldJobTests : TestBase
 {
