@@ -102,15 +102,15 @@ public class BezierWire : MonoBehaviour
     {
         // t is clamped so samples past either end still lie on the segment.
         t = Mathf.Clamp01(t);
-        float num = 1f - t;
-        return (((num * num) * num) * p0) + ((((3f * num) * num) * t) * p1) + (((3f * num) * t) * t * p2) + (((t * t) * t) * p3);
+        float oneMinusT = 1f - t;
+        return (((oneMinusT * oneMinusT) * oneMinusT) * p0) + ((((3f * oneMinusT) * oneMinusT) * t) * p1) + (((3f * oneMinusT) * t) * t * p2) + (((t * t) * t) * p3);
     }
 
     public static Vector3 GetFirstDerivative(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)
     {
         t = Mathf.Clamp01(t);
-        float num = 1f - t;
-        return 3f * num * num * (p1 - p0) + 6f * num * t * (p2 - p1) + 3f * t * t * (p3 - p2);
+        float oneMinusT = 1f - t;
+        return 3f * oneMinusT * oneMinusT * (p1 - p0) + 6f * oneMinusT * t * (p2 - p1) + 3f * t * t * (p3 - p2);
     }
 
     /// <summary>
@@ -136,84 +136,84 @@ public class BezierWire : MonoBehaviour
         }
         currentMesh = new Mesh();
         currentMesh.name = "wire";
-        Vector3 vector = default(Vector3);
-        Vector3 vector2 = default(Vector3);
-        Vector3 vector3 = default(Vector3);
-        Vector3 vector4 = default(Vector3);
-        Vector3 vector5 = default(Vector3);
-        Vector3 vector6 = default(Vector3);
+        Vector3 start = default(Vector3);
+        Vector3 startUp = default(Vector3);
+        Vector3 end = default(Vector3);
+        Vector3 startCtrl = default(Vector3);
+        Vector3 endCtrl = default(Vector3);
+        Vector3 endUp = default(Vector3);
         // Step between samples; resolution 4 samples each segment at t = 0, 0.25, 0.5, 0.75.
-        float num = 1f / (float)resolution;
+        float step = 1f / resolution;
         // Each of the n-1 segments adds resolution rings, plus one final ring at the last point:
         // with 3 points and resolution 4 that is 4*2+1 = 9 rings, i.e. 9*takePoints vertices.
-        Vector3[] array = new Vector3[patternStart.Count * (points.Length + (resolution - 1) * (points.Length - 1))];
-        Color32[] colors = new Color32[array.Length];
+        Vector3[] vertices = new Vector3[patternStart.Count * (points.Length + (resolution - 1) * (points.Length - 1))];
+        Color32[] colors = new Color32[vertices.Length];
         // Two triangles per vertex between each pair of adjacent rings, so rings-1 bands of
         // 6*takePoints indices.
-        int[] triangles = new int[6 * (array.Length / patternStart.Count - 1) * patternStart.Count];
+        int[] triangles = new int[6 * (vertices.Length / patternStart.Count - 1) * patternStart.Count];
         Utils.Modify<Color32>(colors, delegate(Color32 x, int y)
         {
             // Colors repeat per ring, always taken from the start pattern.
             colors[y] = patternStart[y % patternStart.Count].col;
         });
-        int num2 = 0;
+        int offset = 0;
         for (int i = 0; i < points.Length - 1; i++)
         {
-            vector = filter.transform.InverseTransformPoint(points[i].trans.position);
-            vector3 = filter.transform.InverseTransformPoint(points[i + 1].trans.position);
-            vector2 = points[i].trans.up;
-            vector6 = points[i + 1].trans.up;
+            start = filter.transform.InverseTransformPoint(points[i].trans.position);
+            end = filter.transform.InverseTransformPoint(points[i + 1].trans.position);
+            startUp = points[i].trans.up;
+            endUp = points[i + 1].trans.up;
             // Control points extend along each transform's up axis, on opposite sides, so the
             // curve leaves and enters along those axes.
-            vector4 = vector + vector2 * tangentLen * tangetDir * -1f;
-            vector5 = vector3 + vector6 * tangentLen * tangetDir;
-            float num3 = 0f;
+            startCtrl = start + startUp * tangentLen * tangetDir * -1f;
+            endCtrl = end + endUp * tangentLen * tangetDir;
+            float t = 0f;
             for (int j = 0; j < resolution; j++)
             {
-                num3 = num * (float)j;
-                Vector3 normalized = GetFirstDerivative(vector, vector4, vector5, vector3, num3).normalized;
+                t = step * j;
+                Vector3 tangent = GetFirstDerivative(start, startCtrl, endCtrl, end, t).normalized;
                 // Ring orientation: forward is the curve tangent, and the roll is blended between
                 // the two points' right vectors.
-                Quaternion q = Quaternion.LookRotation(Vector3.Cross(Vector3.Lerp(points[i].trans.right, points[i + 1].trans.right, num3), normalized), normalized);
+                Quaternion q = Quaternion.LookRotation(Vector3.Cross(Vector3.Lerp(points[i].trans.right, points[i + 1].trans.right, t), tangent), tangent);
                 for (int k = 0; k < patternStart.Count; k++)
                 {
-                    int num4 = k + num2;
+                    int index = k + offset;
                     // The ring shape morphs from the start pattern to the end pattern across each
                     // segment.
-                    Vector3 vector7 = Vector3.Lerp(patternStart[k].pos, patternEnd[k].pos, num3);
-                    array[num4] = q * vector7;
-                    array[num4] += GetPoint(vector, vector4, vector5, vector3, num3);
+                    Vector3 shapePos = Vector3.Lerp(patternStart[k].pos, patternEnd[k].pos, t);
+                    vertices[index] = q * shapePos;
+                    vertices[index] += GetPoint(start, startCtrl, endCtrl, end, t);
                 }
-                num2 += patternStart.Count;
+                offset += patternStart.Count;
             }
         }
         // The last ring is placed at t = 1 of the last segment, with the end pattern and the last
         // point's own right vector.
-        Vector3 normalized2 = GetFirstDerivative(vector, vector4, vector5, vector3, 1f).normalized;
+        Vector3 endTangent = GetFirstDerivative(start, startCtrl, endCtrl, end, 1f).normalized;
         for (int l = 0; l < patternStart.Count; l++)
         {
-            int num5 = l + num2;
-            array[num5] = Quaternion.LookRotation(Vector3.Cross(points[points.Length - 1].trans.right, normalized2), normalized2) * patternEnd[l].pos;
-            array[num5] += filter.transform.InverseTransformPoint(points[points.Length - 1].trans.position);
+            int index = l + offset;
+            vertices[index] = Quaternion.LookRotation(Vector3.Cross(points[points.Length - 1].trans.right, endTangent), endTangent) * patternEnd[l].pos;
+            vertices[index] += filter.transform.InverseTransformPoint(points[points.Length - 1].trans.position);
         }
-        int num6 = array.Length / patternStart.Count - 1;
-        int num7 = 0;
-        for (int m = 0; m < num6; m++)
+        int bands = vertices.Length / patternStart.Count - 1;
+        int triIndex = 0;
+        for (int m = 0; m < bands; m++)
         {
             for (int n = 0; n < patternStart.Count; n++)
             {
-                int num8 = m * patternStart.Count;
-                triangles[num7] = num8 + n;
-                triangles[num7 + 1] = num8 + patternStart.Count + n;
+                int ringStart = m * patternStart.Count;
+                triangles[triIndex] = ringStart + n;
+                triangles[triIndex + 1] = ringStart + patternStart.Count + n;
                 // The modulo wraps the last vertex of a ring back to its first, closing the tube.
-                triangles[num7 + 2] = num8 + patternStart.Count + (n + 1) % patternStart.Count;
-                triangles[num7 + 3] = num8 + n;
-                triangles[num7 + 4] = num8 + patternStart.Count + (n + 1) % patternStart.Count;
-                triangles[num7 + 5] = num8 + (n + 1) % patternStart.Count;
-                num7 += 6;
+                triangles[triIndex + 2] = ringStart + patternStart.Count + (n + 1) % patternStart.Count;
+                triangles[triIndex + 3] = ringStart + n;
+                triangles[triIndex + 4] = ringStart + patternStart.Count + (n + 1) % patternStart.Count;
+                triangles[triIndex + 5] = ringStart + (n + 1) % patternStart.Count;
+                triIndex += 6;
             }
         }
-        currentMesh.vertices = array;
+        currentMesh.vertices = vertices;
         currentMesh.triangles = triangles;
         currentMesh.colors32 = colors;
         // Normals are recalculated after triangles are set, because they come from the triangles.

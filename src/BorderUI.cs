@@ -21,13 +21,13 @@ public class BorderUI : MaskableGraphic
         vh.Clear();
         Rect rect = base.rectTransform.rect;
         // Snaps the position to whole units so the thin lines land on pixel boundaries.
-        base.transform.position = new Vector3((float)Mathf.RoundToInt(base.rectTransform.position.x), (float)Mathf.RoundToInt(base.rectTransform.position.y));
-        Vector3 b = (float)Mathf.RoundToInt(rect.width / 2f) * Vector3.right;
-        Vector3 b2 = (float)Mathf.RoundToInt(rect.height / 2f) * Vector3.up;
+        base.transform.position = new Vector3(Mathf.RoundToInt(base.rectTransform.position.x), Mathf.RoundToInt(base.rectTransform.position.y));
+        Vector3 halfWidth = Mathf.RoundToInt(rect.width / 2f) * Vector3.right;
+        Vector3 halfHeight = Mathf.RoundToInt(rect.height / 2f) * Vector3.up;
         // Converts borderWidth in screen pixels to canvas units; e.g. a 1920 px canvas at scale 1
         // on a 1920 px screen gives 1 unit per pixel.
-        Vector3 b3 = base.canvas.pixelRect.width / base.canvas.scaleFactor / (float)Screen.width * (float)this.borderWidth * Vector3.right;
-        Vector3 b4 = base.canvas.pixelRect.height / base.canvas.scaleFactor / (float)Screen.height * (float)this.borderWidth * Vector3.up;
+        Vector3 borderX = base.canvas.pixelRect.width / base.canvas.scaleFactor / Screen.width * this.borderWidth * Vector3.right;
+        Vector3 borderY = base.canvas.pixelRect.height / base.canvas.scaleFactor / Screen.height * this.borderWidth * Vector3.up;
         UIVertex[] verts = new UIVertex[8];
         Utils.Modify<UIVertex>(verts, delegate(UIVertex x, int y)
         {
@@ -35,14 +35,14 @@ public class BorderUI : MaskableGraphic
         });
         // Vertices 0-3 are the outer corners and 4-7 the inner corners, both in order bottom-left,
         // top-left, top-right, bottom-right.
-        verts[0].position = -b2 - b;
-        verts[1].position = b2 - b;
-        verts[2].position = b2 + b;
-        verts[3].position = -b2 + b;
-        verts[4].position = -b2 - b + b3 + b4;
-        verts[5].position = b2 - b + b3 - b4;
-        verts[6].position = b2 + b - b3 - b4;
-        verts[7].position = -b2 + b - b3 + b4;
+        verts[0].position = -halfHeight - halfWidth;
+        verts[1].position = halfHeight - halfWidth;
+        verts[2].position = halfHeight + halfWidth;
+        verts[3].position = -halfHeight + halfWidth;
+        verts[4].position = -halfHeight - halfWidth + borderX + borderY;
+        verts[5].position = halfHeight - halfWidth + borderX - borderY;
+        verts[6].position = halfHeight + halfWidth - borderX - borderY;
+        verts[7].position = -halfHeight + halfWidth - borderX + borderY;
         Utils.Modify<UIVertex>(verts, delegate(UIVertex x)
         {
             vh.AddVert(x);

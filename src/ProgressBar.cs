@@ -72,7 +72,7 @@ public class ProgressBar : MaskableGraphic
         // filled piece and a background piece.
         var verts = new UIVertex[4 * count + 4];
         var center = new Vector2(rectTransform.sizeDelta.x / 2, 0);
-        var v2 = new Vector2(0, rectTransform.sizeDelta.y / 2);
+        var halfh = new Vector2(0, rectTransform.sizeDelta.y / 2);
         var gap = Vector2.right * (clwidth + space);
         int ind = 0;
         for (int i = 0; i < filled; i++)
@@ -83,10 +83,10 @@ public class ProgressBar : MaskableGraphic
             verts[ind + 2].color = mcolor;
             verts[ind + 3].color = mcolor;
 
-            verts[ind].position = -center - v2 + gap * i;
-            verts[ind + 1].position = -center + v2 + gap * i;
-            verts[ind + 2].position = -center + v2 + gap * i + Vector2.right * clwidth;
-            verts[ind + 3].position = -center - v2 + gap * i + Vector2.right * clwidth;
+            verts[ind].position = -center - halfh + gap * i;
+            verts[ind + 1].position = -center + halfh + gap * i;
+            verts[ind + 2].position = -center + halfh + gap * i + Vector2.right * clwidth;
+            verts[ind + 3].position = -center - halfh + gap * i + Vector2.right * clwidth;
         }
         ind = filled * 4;
         verts[ind].color = mcolor;
@@ -94,10 +94,10 @@ public class ProgressBar : MaskableGraphic
         verts[ind + 2].color = mcolor;
         verts[ind + 3].color = mcolor;
 
-        verts[ind].position = -center - v2 + gap * filled;
-        verts[ind + 1].position = -center + v2 + gap * filled;
-        verts[ind + 2].position = -center + v2 + gap * filled + Vector2.right * clwidth * part;
-        verts[ind + 3].position = -center - v2 + gap * filled + Vector2.right * clwidth * part;
+        verts[ind].position = -center - halfh + gap * filled;
+        verts[ind + 1].position = -center + halfh + gap * filled;
+        verts[ind + 2].position = -center + halfh + gap * filled + Vector2.right * clwidth * part;
+        verts[ind + 3].position = -center - halfh + gap * filled + Vector2.right * clwidth * part;
 
         int newind = filled + 1;
         ind = newind * 4;
@@ -106,10 +106,10 @@ public class ProgressBar : MaskableGraphic
         verts[ind + 2].color = backg;
         verts[ind + 3].color = backg;
 
-        verts[ind + 0].position = -center - v2 + gap * filled + Vector2.right * clwidth * part;
-        verts[ind + 1].position = -center + v2 + gap * filled + Vector2.right * clwidth * part;
-        verts[ind + 2].position = -center + v2 + gap * filled + Vector2.right * clwidth;
-        verts[ind + 3].position = -center - v2 + gap * filled + Vector2.right * clwidth;
+        verts[ind + 0].position = -center - halfh + gap * filled + Vector2.right * clwidth * part;
+        verts[ind + 1].position = -center + halfh + gap * filled + Vector2.right * clwidth * part;
+        verts[ind + 2].position = -center + halfh + gap * filled + Vector2.right * clwidth;
+        verts[ind + 3].position = -center - halfh + gap * filled + Vector2.right * clwidth;
 
         for (int i = newind; i < count; i++)
         {
@@ -121,10 +121,10 @@ public class ProgressBar : MaskableGraphic
             verts[ind + 2].color = backg;
             verts[ind + 3].color = backg;
 
-            verts[ind].position =  -center - v2 + gap * i;
-            verts[ind + 1].position = -center + v2 + gap * i;
-            verts[ind + 2].position = -center + v2 + gap * i + Vector2.right * clwidth;
-            verts[ind + 3].position = -center - v2 + gap * i + Vector2.right * clwidth;
+            verts[ind].position =  -center - halfh + gap * i;
+            verts[ind + 1].position = -center + halfh + gap * i;
+            verts[ind + 2].position = -center + halfh + gap * i + Vector2.right * clwidth;
+            verts[ind + 3].position = -center - halfh + gap * i + Vector2.right * clwidth;
         }
 
         Utils.Modify(verts, x => vh.AddVert(x));

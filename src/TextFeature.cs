@@ -71,7 +71,7 @@ public class TextFeature : MaskableGraphic
 
         if (line_alignment == Alignment.Center)
         {
-            int num = vh.currentVertCount;
+            int startind = vh.currentVertCount;
 
             UIVertex[] vertexes = new UIVertex[8];
             Vector3 indentvector = Vector3.right * indent;
@@ -98,16 +98,16 @@ public class TextFeature : MaskableGraphic
 
             // Two triangles per quad, with indices taken from the vertex count before adding so
             // they stay valid if the helper already holds vertices.
-            vh.AddTriangle(num, num + 1, num + 2);
-            vh.AddTriangle(num, num + 2, num + 3);
-            vh.AddTriangle(num + 4, num + 5, num + 6);
-            vh.AddTriangle(num + 4, num + 6, num + 7);
+            vh.AddTriangle(startind, startind + 1, startind + 2);
+            vh.AddTriangle(startind, startind + 2, startind + 3);
+            vh.AddTriangle(startind + 4, startind + 5, startind + 6);
+            vh.AddTriangle(startind + 4, startind + 6, startind + 7);
         }
         // Left alignment draws a single line to the right of the text, so the text sits on the
         // left, using the whole dline length.
         if (line_alignment == Alignment.Left)
         {
-            int num = vh.currentVertCount;
+            int startind = vh.currentVertCount;
 
             UIVertex[] vertexes = new UIVertex[4];
             Vector3 indentvector = Vector3.right * indent;
@@ -122,14 +122,14 @@ public class TextFeature : MaskableGraphic
 
             vertexes.Modify(x => vh.AddVert(x));
 
-            vh.AddTriangle(num, num + 1, num + 2);
-            vh.AddTriangle(num, num + 2, num + 3);
+            vh.AddTriangle(startind, startind + 1, startind + 2);
+            vh.AddTriangle(startind, startind + 2, startind + 3);
             
         }
         // Right alignment draws a single line to the left of the text.
         if (line_alignment == Alignment.Right)
         {
-            int num = vh.currentVertCount;
+            int startind = vh.currentVertCount;
 
             UIVertex[] vertexes = new UIVertex[4];
             Vector3 indentvector = Vector3.right * indent;
@@ -144,8 +144,8 @@ public class TextFeature : MaskableGraphic
 
             vertexes.Modify(x => vh.AddVert(x));
 
-            vh.AddTriangle(num, num + 1, num + 2);
-            vh.AddTriangle(num, num + 2, num + 3);
+            vh.AddTriangle(startind, startind + 1, startind + 2);
+            vh.AddTriangle(startind, startind + 2, startind + 3);
         }
     }
 
