@@ -88,8 +88,8 @@ public class AmbienceSound : MonoBehaviour, GameSettings.ISettingsChanged
             processgo = false;
             return;
         }
-        float num = (fadetimer / fadetime);
-        first.volume = prevVolume.clip.volume * num;
+        float progress = (fadetimer / fadetime);
+        first.volume = prevVolume.clip.volume * progress;
         fadetimer += Time.fixedDeltaTime;
     }
 
@@ -102,8 +102,8 @@ public class AmbienceSound : MonoBehaviour, GameSettings.ISettingsChanged
             processgo = false;
             return;
         }
-        float num = (fadetimer / fadetime);
-        first.volume = (stvolume) * (1 - num);
+        float progress = (fadetimer / fadetime);
+        first.volume = (stvolume) * (1 - progress);
         fadetimer += Time.fixedDeltaTime;
     }
 
@@ -121,9 +121,9 @@ public class AmbienceSound : MonoBehaviour, GameSettings.ISettingsChanged
             processgo = false;
             return;
         }
-        float num = (fadetimer / fadetime);
-        first.volume = (stvolume) * (1 - num);
-        second.volume = prevVolume.clip.volume * num;
+        float progress = (fadetimer / fadetime);
+        first.volume = (stvolume) * (1 - progress);
+        second.volume = prevVolume.clip.volume * progress;
         fadetimer += Time.fixedDeltaTime;
     }
 
@@ -311,8 +311,8 @@ public class AmbienceSound : MonoBehaviour, GameSettings.ISettingsChanged
             return;
         }
 
-        float num = (gameFadeTimer / gameFadeTime);
-        gameSound.volume = num * Controls.music;
+        float progress = (gameFadeTimer / gameFadeTime);
+        gameSound.volume = progress * Controls.music;
         gameFadeTimer += Time.fixedDeltaTime;
     }
     void DisableGameMusic()
@@ -324,8 +324,8 @@ public class AmbienceSound : MonoBehaviour, GameSettings.ISettingsChanged
             return;
         }
 
-        float num = (gameFadeTimer / gameFadeTime);
-        gameSound.volume = (1 - num) * Controls.music;
+        float progress = (gameFadeTimer / gameFadeTime);
+        gameSound.volume = (1 - progress) * Controls.music;
         gameFadeTimer += Time.fixedDeltaTime;
     }
 
@@ -383,10 +383,8 @@ public struct OrientedBound
         LocalVector = Quaternion.Inverse(rotation) * LocalVector;
 
 
-        Vector3 a = LocalVector;
-
         // Inside exactly when clamping the local point into [-extents, extents] leaves it
         // unchanged.
-        return Vector3.Max(-extents, a) == Vector3.Min(a, extents);
+        return Vector3.Max(-extents, LocalVector) == Vector3.Min(LocalVector, extents);
     }
 }

@@ -387,17 +387,16 @@ public class PathFinder : MonoBehaviour
                     {
                         // Locked points are impassable for this search.
                         if (tfinder.points[p].locked) continue;
-                        var tmp = p;
-                        var alreadyClosed = closelist.Contains(tmp);
-                        patches[tmp].gcost = (tfinder.points[st_pt].pos - tfinder.points[p].pos).magnitude;
+                        var alreadyClosed = closelist.Contains(p);
+                        patches[p].gcost = (tfinder.points[st_pt].pos - tfinder.points[p].pos).magnitude;
                         var migcost = patches[cPatch].gcost + (tfinder.points[patches[cPatch].patch_id].pos - tfinder.points[p].pos).magnitude;
-                        if (alreadyClosed && migcost >= patches[tmp].gcost) continue;
-                        else if (!alreadyClosed || migcost < patches[tmp].gcost)
+                        if (alreadyClosed && migcost >= patches[p].gcost) continue;
+                        else if (!alreadyClosed || migcost < patches[p].gcost)
                         {
-                            patches[tmp].prevpatch_id = patches[cPatch].patch_id;
-                            patches[tmp].gcost = migcost;
-                            patches[tmp].fcost = patches[tmp].gcost + (tfinder.points[tg_pt].pos - tfinder.points[p].pos).magnitude;
-                            if (!openlist.Contains(tmp)) openlist.Add(tmp);
+                            patches[p].prevpatch_id = patches[cPatch].patch_id;
+                            patches[p].gcost = migcost;
+                            patches[p].fcost = patches[p].gcost + (tfinder.points[tg_pt].pos - tfinder.points[p].pos).magnitude;
+                            if (!openlist.Contains(p)) openlist.Add(p);
                         }
                     }
                 }

@@ -151,7 +151,7 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
             if (save != null)
             {
                 savedParent = save.code;
-                int num = 0;
+                int idx = 0;
                 TechnicItem[] childs = save.GetComponentsInChildren<TechnicItem>(true);
                 TechnicItem root = save.GetComponent<TechnicItem>();
 
@@ -169,11 +169,11 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
                             {
                                 if (currentAttachment.transform == childs[i].transform)
                                 {
-                                    savedArrId = num;
+                                    savedArrId = idx;
                                     break;
                                 }
 
-                                num++;
+                                idx++;
                             }
                         }
                     }
@@ -196,20 +196,20 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
                 // Must count with exactly the filter and order OnSave used, or loading attaches to
                 // a different child.
                 TechnicItem[] childs = save.GetComponentsInChildren<TechnicItem>(true);
-                int num = 0;
+                int idx = 0;
                 for (int i = 0; i < childs.Length; i++)
                 {
                     if (childs[i].notitem)
                     {
                         if (childs[i].parentcode <= 0 || childs[i].parentcode == ti.code)
                         {
-                            if (num == savedArrId)
+                            if (idx == savedArrId)
                             {
                                 AttachItem(childs[i]);
                                 break;
                             }
 
-                            num++;
+                            idx++;
                         }
                     }
                 }
@@ -295,15 +295,15 @@ public class TechnicItem : Raycast, IBoxed, ISaveable
     void UpdateObject()
     {
         if (notitem | mats.Length == 0) return;
-        int num = Mathf.FloorToInt(Mathf.Clamp01(weartear - 0.01f) / (1f / mats.Length));
+        int wearIdx = Mathf.FloorToInt(Mathf.Clamp01(weartear - 0.01f) / (1f / mats.Length));
         // A matIndex of zero or below replaces the renderer's first shared material; otherwise
         // only that slot is swapped.
         if (matIndex <= 0)
-            rend.sharedMaterial = mats[num];
+            rend.sharedMaterial = mats[wearIdx];
         else
         {
             Material[] shared = rend.sharedMaterials;
-            shared[matIndex] = mats[num];
+            shared[matIndex] = mats[wearIdx];
             rend.sharedMaterials = shared;
         }
     }

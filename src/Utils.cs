@@ -79,18 +79,18 @@ public static class Utils
     /// </summary>
     public static List<T> randomList<T>(this List<T> list,int count)
     {
-        List<T> list1 = new List<T>();
+        List<T> picked = new List<T>();
         // Items are removed from the copy so no element is picked twice.
         var cloned = new List<T>(list);
         int p;
         for (int i = 0; i < count; i++)
         {
             p = UnityEngine.Random.Range(0, cloned.Count);
-            list1.Add(cloned[p]);
+            picked.Add(cloned[p]);
             cloned.RemoveAt(p);
         }
 
-        return list1;
+        return picked;
     }
     public static int MaxValue(this Enum en)
     {
@@ -117,28 +117,27 @@ public static class Utils
         Vector3 lineDirection)
     {
         // Only x and y take part in each dot product.
-        float bdn = (planeNormal.x * lineDirection.x) + (planeNormal.y * lineDirection.y);
+        float dirDot = (planeNormal.x * lineDirection.x) + (planeNormal.y * lineDirection.y);
         // A direction parallel to the plane in x and y has no crossing, so the line point comes
         // back unchanged.
-        if (bdn == 0)
+        if (dirDot == 0)
         {
             return linePoint;
         }
         else
         {
-            float bdz = (planeNormal.x * planePoint.x) + (planeNormal.y * planePoint.y);
-            float bea = (planeNormal.x * linePoint.x) + (planeNormal.y * linePoint.y);
-            float beb = (planeNormal.x * lineDirection.x) + (planeNormal.y * lineDirection.y);
+            float planeDot = (planeNormal.x * planePoint.x) + (planeNormal.y * planePoint.y);
+            float lineDot = (planeNormal.x * linePoint.x) + (planeNormal.y * linePoint.y);
             // The division is done in floating point, so the crossing parameter keeps its fraction.
-            double beh = ((double)(bdz - bea) / beb);
-            var beo = lineDirection.x * (beh);
-            var bep = lineDirection.y * (beh);
-            var beq = lineDirection.z * (beh);
-            Vector3 ber = new Vector3((float) (beo), (float) (bep), (float)(beq));
-            var bet = linePoint.x + (ber.x);
-            var beu = linePoint.y + (ber.y);
-            var bev = linePoint.z + (ber.z);
-            return new Vector3((float) (bet), (float) (beu), (float)(bev));
+            double t = (double)(planeDot - lineDot) / dirDot;
+            var offX = lineDirection.x * t;
+            var offY = lineDirection.y * t;
+            var offZ = lineDirection.z * t;
+            Vector3 offset = new Vector3((float)offX, (float)offY, (float)offZ);
+            var x = linePoint.x + offset.x;
+            var y = linePoint.y + offset.y;
+            var z = linePoint.z + offset.z;
+            return new Vector3(x, y, z);
         }
     }
 
@@ -669,18 +668,18 @@ public static class Utils
     /// rounding.
     /// </summary>
     public static Coroutine Resize(this Graphic image, Vector2 nativesize, float coeff, float time)
-    {return image.StartCoroutine(bds());
-        IEnumerator bds()
+    {return image.StartCoroutine(resizeEnum());
+        IEnumerator resizeEnum()
         {
-            float a = 0;
-            Vector2 v6 = image.rectTransform.localScale;
-            Vector2 v8 = v6;
-            Vector2 v9 = new Vector2(nativesize.x*coeff,nativesize.y*coeff);
-            while (time>a) {a+=Time.deltaTime;
-                v8.x+=Time.deltaTime/time*(v9.x-v6.x);
-                v8.y+=Time.deltaTime/time*(v9.y-v6.y);
-                image.rectTransform.localScale = v8;yield return null;}
-            image.rectTransform.localScale = v9;}
+            float elapsed = 0;
+            Vector2 startScale = image.rectTransform.localScale;
+            Vector2 scale = startScale;
+            Vector2 targetScale = new Vector2(nativesize.x*coeff,nativesize.y*coeff);
+            while (time>elapsed) {elapsed+=Time.deltaTime;
+                scale.x+=Time.deltaTime/time*(targetScale.x-startScale.x);
+                scale.y+=Time.deltaTime/time*(targetScale.y-startScale.y);
+                image.rectTransform.localScale = scale;yield return null;}
+            image.rectTransform.localScale = targetScale;}
     }
 
     public static void Modify<T>(this T[] t,Action<T> act)
