@@ -132,12 +132,12 @@ public class AntivirusApp : WindowData
         // Each tier card gets one row per Services value, with a tick shown when that tier's flags
         // include it; the tier order follows licLabels, so Antivirus.licenses must hold at least
         // three entries.
-        var arr = System.Enum.GetValues(typeof(Antivirus.Services));
+        var services = System.Enum.GetValues(typeof(Antivirus.Services));
         for(int i = 0; i < licLabels.Length; i++)
         {
             licLabels[i].transform.Find("name").GetComponent<Text>().text = Language.ReadSentence(235 + i);
             var pref = licLabels[i].transform.Find("funcPref");
-            for(int j = 0; j < arr.Length; j++)
+            for(int j = 0; j < services.Length; j++)
             {
                 var spawned = Instantiate(pref, pref.transform.parent);
                 // Rows stack downward 21.8 units apart, so row 2 sits 43.6 below the template.
@@ -145,7 +145,7 @@ public class AntivirusApp : WindowData
                 spawned.gameObject.SetActive(true);
                 
                 spawned.transform.GetChild(0).GetComponent<Text>().text = Language.ReadSentence(500 + j);
-                spawned.transform.GetChild(1).gameObject.SetActive((Antivirus.licenses[i].services).HasFlag((Antivirus.Services)arr.GetValue(j)));
+                spawned.transform.GetChild(1).gameObject.SetActive((Antivirus.licenses[i].services).HasFlag((Antivirus.Services)services.GetValue(j)));
             }
         }
 
@@ -474,14 +474,14 @@ public class AntivirusApp : WindowData
         else
         {
             lbl.text = Language.ReadSentence(233) + " (" + Language.ReadSentence(antivirus.currentLic.name) + ") ~" + antivirus.currentLic.remainDays + " " + Language.ReadSentence(242);
-            var arr = System.Enum.GetValues(typeof(Antivirus.Services));
-            for(int i = 0; i < arr.Length; i++)
+            var services = System.Enum.GetValues(typeof(Antivirus.Services));
+            for(int i = 0; i < services.Length; i++)
             {
                 var spawned = Instantiate(licFuncPref, licFuncPref.transform.parent);
                 spawned.SetActive(true);
                 spawned.transform.localPosition -= i * new Vector3(0f, 23.2f, 0f);
                 spawned.transform.GetChild(0).GetComponent<Text>().text = Language.ReadSentence(500 + i);
-                spawned.transform.GetChild(1).gameObject.SetActive((antivirus.currentLic.services).HasFlag((Antivirus.Services)arr.GetValue(i)));
+                spawned.transform.GetChild(1).gameObject.SetActive((antivirus.currentLic.services).HasFlag((Antivirus.Services)services.GetValue(i)));
             }
         }
     }
@@ -512,8 +512,8 @@ public class AntivirusApp : WindowData
             enab = x.safePayments;
             return x;
         });
-        var p = safePaymentPage.transform.Find("enable");
-        p.transform.GetChild(0).GetComponent<Text>().text = Language.ReadSentence(enab ? 8812 : 8811);
+        var enableBtn = safePaymentPage.transform.Find("enable");
+        enableBtn.transform.GetChild(0).GetComponent<Text>().text = Language.ReadSentence(enab ? 8812 : 8811);
     }
 
     GameObject reportPref;

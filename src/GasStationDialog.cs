@@ -79,7 +79,6 @@ public class GasStationDialog : PlayerDialog {
         });
 
         filling.transform.Find("buy").GetComponent<label>().OnClick.AddListener(() => {
-            var L = currentLitres;
             var SUM = calculatedMoney;
             // Zero litres gives zero cost and is rejected.
             if (SUM <= 0) {
@@ -87,7 +86,7 @@ public class GasStationDialog : PlayerDialog {
                 return;
             }
             if (!money.CanPurchase(SUM)) return;
-            if (!refueller.AddOrder(L, currStation, out int id)) {
+            if (!refueller.AddOrder(currentLitres, currStation, out int id)) {
                 Sing<ErrorHandler>.get.ShowError(id);
             } else {
                 // Payment is taken only after the order has been accepted.
@@ -99,11 +98,11 @@ public class GasStationDialog : PlayerDialog {
         bakNumber.transform.parent.GetComponent<label>().OnClick.AddListener(()=>OpenMainPage());
     }
 
-    void OpenFillingPage(int num) {
-        currStation = num;
+    void OpenFillingPage(int station) {
+        currStation = station;
         main.gameObject.SetActive(false);
         filling.gameObject.SetActive(true);
-        bakNumber.sprite = numbers[num];
+        bakNumber.sprite = numbers[station];
         currentLitres = 0;
         SetLitres();
     }

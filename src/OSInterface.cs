@@ -101,21 +101,21 @@ public class OSInterface : MonoBehaviour, IScreenSizeChanged, ISaveable
 		/// </summary>
 		static Func<bool> cachedCondit => new Func<bool>(() => true);
 
-		public WaitData(DiskData.AppWrapper sp)
+		public WaitData(DiskData.AppWrapper app)
 		{
 			// Removal takes one second plus a sixth of a second per unit of size, e.g. size 12
 			// gives 1 + 12/6 = 3 seconds.
-			deletetime = 1 + (sp.size / 6f);
-			wrp = sp;
+			deletetime = 1 + (app.size / 6f);
+			wrp = app;
 			delPrg = 0;
 			condition = cachedCondit;
 		}
 
-		public WaitData(DiskData.AppWrapper sp, Func<bool> condition)
+		public WaitData(DiskData.AppWrapper app, Func<bool> condition)
 		{
 			// Same timing rule as the one-argument constructor; only the cancel condition differs.
-			deletetime = 1 + (sp.size / 6f);
-			wrp = sp;
+			deletetime = 1 + (app.size / 6f);
+			wrp = app;
 			delPrg = 0;
 			this.condition = condition;
 		}
@@ -132,22 +132,22 @@ public class OSInterface : MonoBehaviour, IScreenSizeChanged, ISaveable
 	{
 		int len = 0;
 		Utils.Modify(disks, (x) => len += x.apps.Count);
-		var arr = new DiskData.App[len];
+		var apps = new DiskData.App[len];
 		// i is the write offset into the flat array and iter is the disk index; apps keep disk
 		// order.
 		for (int i = 0, iter = 0; iter < disks.Length; iter++) {
-			System.Array.Copy(disks[iter].apps.arr, 0, arr, i, disks[iter].apps.Count);
+			System.Array.Copy(disks[iter].apps.arr, 0, apps, i, disks[iter].apps.Count);
 			i += disks[iter].apps.Count;
 		}
 
-		return arr;
+		return apps;
 	}
 
 	public bool HasOnDisk(DiskData.AppWrapper wrp)
 	{
-		var ar = ReadDiskApps();
-		for (int i = 0; i < ar.Length; i++) {
-			if (ar[i].app == wrp) return true;
+		var apps = ReadDiskApps();
+		for (int i = 0; i < apps.Length; i++) {
+			if (apps[i].app == wrp) return true;
 		}
 		return false;
 	}
@@ -165,11 +165,11 @@ public class OSInterface : MonoBehaviour, IScreenSizeChanged, ISaveable
 
 	public RefList<DiskData.App>[] GetDiskApps()
 	{
-		var arr = new RefList<DiskData.App>[disks.Length];
-		for (int i = 0; i < arr.Length; i++) {
-			arr[i] = disks[i].apps;
+		var apps = new RefList<DiskData.App>[disks.Length];
+		for (int i = 0; i < apps.Length; i++) {
+			apps[i] = disks[i].apps;
 		}
-		return arr;
+		return apps;
 	}
 
 	public bool AddApp(DiskData.AppWrapper app)
@@ -326,11 +326,11 @@ public class OSInterface : MonoBehaviour, IScreenSizeChanged, ISaveable
 		// Every icon is destroyed and rebuilt, so LoadApps can be called after any change to the
 		// disks.
 		Utils.Edit(appPivot, (x, i) => Destroy(x.gameObject));
-		var base64data = GetDiskApps();
-		for (int k = 0; k < base64data.Length; k++)
+		var diskApps = GetDiskApps();
+		for (int k = 0; k < diskApps.Length; k++)
 		{
-			for (int i = 0; i < base64data[k].Count; i++) {
-				DiskData.AppWrapper wrapper = base64data[k].arr[i].app;
+			for (int i = 0; i < diskApps[k].Count; i++) {
+				DiskData.AppWrapper wrapper = diskApps[k].arr[i].app;
 				var obj = Instantiate(appPref, appPivot);
 				obj.transform.GetComponent<Image>().sprite = wrapper.sprite;
 				obj.transform.GetChild(0).GetComponent<Text>().text = Language.ReadSentence(wrapper.name);
@@ -697,8 +697,8 @@ public class OSInterface : MonoBehaviour, IScreenSizeChanged, ISaveable
         eventData = new PointerEventData(EventSystem.current);
         caster = GetComponentInChildren<GraphicRaycaster>();
 		audsrc = GetComponent<AudioSource>();
-		var comparr = GetComponentsInChildren<ComputerWindow>(true);
-		Utils.Modify(comparr, (x) => {
+		var windows = GetComponentsInChildren<ComputerWindow>(true);
+		Utils.Modify(windows, (x) => {
 			if (!x.destroyable) x.Initialize();
 		});
 		// The component starts disabled, so Update does not poll mouse clicks until it is enabled.
@@ -914,10 +914,9 @@ public class OSInterface : MonoBehaviour, IScreenSizeChanged, ISaveable
 		if (prevSelect != null && currSelect == wnd) OnSelect(prevSelect);
 	}
 
-	public void RegisterWindow(ComputerWindow windw, DiskData.AppWrapper appwrp, 
+	public void RegisterWindow(ComputerWindow wnd, DiskData.AppWrapper appwrp, 
 		WindowNotifier dataSet)
 	{
-		var wnd = windw;
 		var pnl = new GameObject("app");
 		pnl.transform.parent = panelAppPivot;
 		var pn = pnl.AddComponent<PanelApp>();
@@ -951,7 +950,6 @@ public class OSInterface : MonoBehaviour, IScreenSizeChanged, ISaveable
 	public void RegisterWindow(DiskData.AppWrapper appwrp, 
 		WindowNotifier dataSet)
 	{
-		var wnd = appwrp.window;
-		RegisterWindow(wnd, appwrp, dataSet);
+		RegisterWindow(appwrp.window, appwrp, dataSet);
 	}
 }

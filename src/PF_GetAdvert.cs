@@ -52,8 +52,8 @@ public class PF_GetAdvert : MonoBehaviour
         inpfield.onValueChanged.AddListener((x) =>
         {
             Regex reg = new Regex(@"\D");
-            string num = reg.Replace(x, "");
-            inpfield.SetTextWithoutNotify(num + Money.currency);
+            string digits = reg.Replace(x, "");
+            inpfield.SetTextWithoutNotify(digits + Money.currency);
         });
 
         // Prices below 3, or an empty entry, are reset to 3 before being read back, so the item
@@ -61,9 +61,9 @@ public class PF_GetAdvert : MonoBehaviour
         inpfield.onEndEdit.AddListener((x) =>
         {
             Regex reg = new Regex(@"\D");
-            string num = reg.Replace(x, "");
+            string digits = reg.Replace(x, "");
             // int.Parse throws on digit strings longer than int's range, for example ten nines.
-            if (num == "" || int.Parse(num) < 3) inpfield.SetTextWithoutNotify(3 + Money.currency);
+            if (digits == "" || int.Parse(digits) < 3) inpfield.SetTextWithoutNotify(3 + Money.currency);
             int curval;
             if (curr != null && (curval = ReadPrice()) != -1)
                 curr.price = curval;
@@ -92,10 +92,9 @@ public class PF_GetAdvert : MonoBehaviour
     int ReadPrice()
     {
         Regex reg = new Regex(@"\D");
-        string inp = inpfield.text;
-        string num = reg.Replace(inp, "");
-        if (string.IsNullOrEmpty(num)) return -1;
-        else return int.Parse(num);
+        string digits = reg.Replace(inpfield.text, "");
+        if (string.IsNullOrEmpty(digits)) return -1;
+        else return int.Parse(digits);
 
     }
     void Start()
@@ -171,7 +170,7 @@ public class PF_GetAdvert : MonoBehaviour
         sendingLabel.SetActive(used[1]);
         delete.gameObject.SetActive(used[2]);
 
-        image.texture = (Texture)item.image;
+        image.texture = item.image;
         // itmstate indexes both stateColors and the state sentences from 76 upward, so it must
         // stay within stateColors.
         int curr = Utils.tint(item.itmstate);

@@ -69,15 +69,14 @@ public class PageFind : MonoBehaviour
         Utils.Edit(pivot, (x, y) => Destroy(x.gameObject));
         for (int i = 0; i < items.Length; i++)
         {
-            int id = i;
             IbayItem ibtm = items[i];
             var obj = Instantiate(productPref, pivot);
             obj.SetActive(true);
-            obj.transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite = items[id].image;
-            obj.transform.Find("name").GetComponent<Text>().text = items[id].name;
+            obj.transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite = items[i].image;
+            obj.transform.Find("name").GetComponent<Text>().text = items[i].name;
             // Item state selects both the color and the sentence 76 plus state, matching the
             // advert screen.
-            obj.transform.Find("using").GetComponent<Text>().text = Language.ReadSentence(74, true) + ": <size=4><color=#" + ColorUtility.ToHtmlStringRGBA(PFSetAdvert.stateColors[Utils.tint(items[id].itemState)]) + "> " + Language.ReadSentence(Utils.tint(items[id].itemState) + 76, true) + "</color></size>";
+            obj.transform.Find("using").GetComponent<Text>().text = Language.ReadSentence(74, true) + ": <size=4><color=#" + ColorUtility.ToHtmlStringRGBA(PFSetAdvert.stateColors[Utils.tint(items[i].itemState)]) + "> " + Language.ReadSentence(Utils.tint(items[i].itemState) + 76, true) + "</color></size>";
             label tosaves = obj.transform.Find("tosaves").GetComponent<label>();
             if (ibtm.liked) tosaves.ChangeMainColor(Ibay.likeColor);
             tosaves.OnClick.AddListener(() =>

@@ -19,14 +19,14 @@ public class Refueller : Raycast {
     /// <summary>
     /// A pump is refused while its order still has 0.01 L or more left; code 1702 is then returned.
     /// </summary>
-    public bool AddOrder(int litres, int num, out int code) {
+    public bool AddOrder(int litres, int pump, out int code) {
         code = 0;
-        if (orders[num].Item1 >= 0.01f) {
+        if (orders[pump].Item1 >= 0.01f) {
             code = 1702;
             return false;
         }
-        orders[num] = (litres, litres, Time.time);
-        stations[num].StartFill();
+        orders[pump] = (litres, litres, Time.time);
+        stations[pump].StartFill();
         return true;
     }
 
