@@ -36,10 +36,10 @@ public class Button : Raycast
 
     private void UpdateButton()
     {
-        bool flag = this.statemth();
+        bool isOn = this.statemth();
         this.highlighter.UpdateData(new ItemDescriptor.Code[]
         {
-            new ItemDescriptor.Code((!flag) ? this.disablID : this.enablID, "Interact")
+            new ItemDescriptor.Code((!isOn) ? this.disablID : this.enablID, "Interact")
         }, CursorType.Light);
     }
 
@@ -68,8 +68,8 @@ public class Button : Raycast
         }
         this.OnPress.Invoke();
         // State is read after OnPress so the sound reflects the new state.
-        bool flag = this.statemth();
-        this.source.PlayOneShot((!flag) ? this.disab : this.enab, this.volume);
+        bool isOn = this.statemth();
+        this.source.PlayOneShot((!isOn) ? this.disab : this.enab, this.volume);
         this.UpdateButton();
     }
 }

@@ -51,11 +51,11 @@ public class DayCycle : MonoBehaviour,ISaveable
         public Data(int day)
         {
             // Calendar with 30-day months and 360-day years, counted from a fixed base. For
-            // example, day 0 gives num 727687, which is day 8, month 2, year 2022.
-            int num = day + 727687;
-            this.day = num % 30 + 1;
-            month = (num / 30) % 12 + 1;
-            year = num / 360 + 1;
+            // example, day 0 gives absDay 727687, which is day 8, month 2, year 2022.
+            int absDay = day + 727687;
+            this.day = absDay % 30 + 1;
+            month = (absDay / 30) % 12 + 1;
+            year = absDay / 360 + 1;
             sData = this.day / 10 + "" + this.day % 10 + "." + month / 10 + month % 10 + "." + year;
         }
     }

@@ -11,12 +11,12 @@ public class IKBody
     {
         for (int i = 0; i < joints.Length; i++)
         {
-            // For the last joint vector1 is zero, so its rotation is left to FromToRotation's
+            // For the last joint toEnd is zero, so its rotation is left to FromToRotation's
             // handling of a zero vector.
-            Transform current = joints[i]; Vector3 vector1 = joints[joints.Length - 1].position - current.position;
+            Transform current = joints[i]; Vector3 toEnd = joints[joints.Length - 1].position - current.position;
 
-            Vector3 vector2 = target - current.position;
-            current.rotation = Quaternion.FromToRotation(vector1, vector2) * current.rotation;
+            Vector3 toTarget = target - current.position;
+            current.rotation = Quaternion.FromToRotation(toEnd, toTarget) * current.rotation;
         }
     }
 }

@@ -71,8 +71,8 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
         Utils.LateStart(10, () => {
             // The dialog is opened through the singleton, but this instance is passed as the
             // owner. If a dialog is already open, OpenDialog returns null and no prompt is shown.
-            var gg = Sing<Player>.get.OpenDialog<AskDialog>(this, this);
-            gg?.Open(Language.ReadSentence(7211, true), null, () => {
+            var dialog = Sing<Player>.get.OpenDialog<AskDialog>(this, this);
+            dialog?.Open(Language.ReadSentence(7211, true), null, () => {
                 controller.enabled = false;
                 // The confirm action moves the player to the first club, with the controller
                 // disabled for the same reason as above.
@@ -101,9 +101,9 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
             for (int i = 0; i < itemIds.Count; i++) {
                 // Items are taken back in saved order. Each take puts the item at child 0, so the
                 // last one taken, which was the saved current item, ends up current again.
-                var k = saver.GetObjectByIdCode(itemIds[i]).GetComponent<Item>();
-                k.FastTake();
-                k.OnRaycast(0);
+                var item = saver.GetObjectByIdCode(itemIds[i]).GetComponent<Item>();
+                item.FastTake();
+                item.OnRaycast(0);
             }
         });
     }
@@ -484,11 +484,11 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
     }
 
     public bool AnyMode() {
-        bool m = false;
+        bool anyOn = false;
         foreach (var md in modes.Values) {
-            m |= md;
+            anyOn |= md;
         }
-        return m;
+        return anyOn;
     }
 
     private float yJump = 0f;
@@ -515,17 +515,17 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
 
     /// <summary>
     /// An object counts as tagged if its tag is the "interact" tag, or if it matches a mode that is
-    /// currently on. The value mc is accumulated but never read.
+    /// currently on. The value anyOn is accumulated but never read.
     /// </summary>
     bool GetTag(string tname) {
-        bool m = false;
-        bool mc = false;
+        bool tagged = false;
+        bool anyOn = false;
         foreach (var md in modes.Keys) {
-            mc |= modes[md];
-            m |= tname == md && modes[md];
+            anyOn |= modes[md];
+            tagged |= tname == md && modes[md];
         }
-        m |= tname == Tags.interact;
-        return m;
+        tagged |= tname == Tags.interact;
+        return tagged;
     }
     bool GetTag(GameObject gm) {
         return GetTag(gm.tag);
@@ -781,16 +781,16 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
                 ToggleMode(Tags.gaech, true);
                 main.SetAdditionalText(14, new[]{new ItemDescriptor.Code(8797, "MouseHit")},
                     x => {
-                        TechnicItem k = x.GetComponent<TechnicItem>();
-                        return (k != null) && (x.tag == Tags.interact) && (k.usedTag == Tags.gaech) && k.parentcode > 0;
+                        TechnicItem technic = x.GetComponent<TechnicItem>();
+                        return (technic != null) && (x.tag == Tags.interact) && (technic.usedTag == Tags.gaech) && technic.parentcode > 0;
                     });
                 break;
             case 19:
                 ToggleMode(Tags.vertka, true);
                 main.SetAdditionalText(19, new[] { new ItemDescriptor.Code(8797, "MouseHit") },
                     x => {
-                        TechnicItem k = x.GetComponent<TechnicItem>();
-                        return (k != null) && (x.tag == Tags.interact) && (k.usedTag == Tags.vertka) && k.parentcode > 0;
+                        TechnicItem technic = x.GetComponent<TechnicItem>();
+                        return (technic != null) && (x.tag == Tags.interact) && (technic.usedTag == Tags.vertka) && technic.parentcode > 0;
                     });
                 break;
         }
@@ -971,13 +971,13 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
 
     float lerpX, lerpY;
     void SmoothItem() {
-        float dd = 1;
-        if (busloc.IsBusy(ItemBusy.Phone, ItemBusy.Computer,ItemBusy.Salon, ItemBusy.Filling, ItemBusy.Dialog)) dd = 0;
+        float factor = 1;
+        if (busloc.IsBusy(ItemBusy.Phone, ItemBusy.Computer,ItemBusy.Salon, ItemBusy.Filling, ItemBusy.Dialog)) factor = 0;
 
         // Mouse X and Y are swapped on purpose: vertical mouse motion bobs the holders up and
         // down, and horizontal motion tilts them.
-        lerpX = Mathf.Lerp(lerpX, -MouseAxisY * dd, Time.smoothDeltaTime * 10);
-        lerpY = Mathf.Lerp(lerpY, -MouseAxisX * dd, Time.smoothDeltaTime * 10);
+        lerpX = Mathf.Lerp(lerpX, -MouseAxisY * factor, Time.smoothDeltaTime * 10);
+        lerpY = Mathf.Lerp(lerpY, -MouseAxisX * factor, Time.smoothDeltaTime * 10);
 
 
         Vector3 vp = (Vector3.up * lerpX * 0.1f + Vector3.right * lerpY * 0.05f);
@@ -1002,7 +1002,7 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
 
         prevpos = new Vector2(transform.position.x, transform.position.z);
 
-        bool conroll = controller.isGrounded;
+        bool grounded = controller.isGrounded;
 
 
         bool walk = !busloc.IsBusy(ItemBusy.Phone, ItemBusy.Computer, ItemBusy.Salon, ItemBusy.Driving, ItemBusy.Filling, ItemBusy.Dialog);
@@ -1011,16 +1011,15 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
 
         // Walking is detected from real ground speed above 1.2 units per second, not from input.
         // Being pushed while grounded also triggers footsteps.
-        bool dsWalk = conroll && (dist.magnitude / Time.smoothDeltaTime) > 1.2f && walk;
+        bool dsWalk = grounded && (dist.magnitude / Time.smoothDeltaTime) > 1.2f && walk;
         walkAnim.SetBool("walk", dsWalk);
         walkAnim.SetFloat("speed", 1f / walkdelay);
-        bool h0 = Input.GetButton("Horizontal");
-        bool v0 = Input.GetButton("Vertical");
+        bool horHeld = Input.GetButton("Horizontal");
+        bool vertHeld = Input.GetButton("Vertical");
         float hor = Input.GetAxis("Horizontal") * speedup;
         float vert = Input.GetAxis("Vertical") * speedup;
         float horSign = Mathf.Abs(hor);
         float vertSign = Mathf.Abs(vert);
-        float absolute = horSign;
 
         SurfaceType currStep = SurfaceType.Stone;
 
@@ -1071,7 +1070,7 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
         // Gravity is applied per frame as a displacement, not a velocity. -0.01 keeps the
         // controller pressed to the ground so isGrounded stays true.
         yJump -= 0.13f * TrueTime.deltaTime;
-        if (conroll) {
+        if (grounded) {
             yJump = -0.01f;
             
             if (Input.GetKeyDown(Controls.Jump) & walk) yJump = 0.03f;
@@ -1289,11 +1288,10 @@ public class Player : MonoBehaviour, IBusy, ICarDriver, Club.Saves.ISaveable {
         // in Dialog.
         busier.Busy(ItemBusy.Dialog);
         GaussianBlur.SetIntensity(1f, 0.25f);
-        PlayerDialog dialog = typed;
-        dialog.Init(() => CloseDialog(obj), data);
+        typed.Init(() => CloseDialog(obj), data);
 
         
-        dialog.LoadData(data);
+        typed.LoadData(data);
         CursorData.Busy("dialog");
         Utils.LateStart(1, () => Sing<MainItemDescriptor>.get.cursor.Fade(CursorType.Empty, 0.25f));
         return typed;

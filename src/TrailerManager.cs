@@ -103,13 +103,13 @@ public class TrailerManager : Raycast {
 				handpivot.transform.position = Vector3.MoveTowards(handpivot.transform.position, pl.cam.transform.position + normRot * Quaternion.Euler(norm) * Vector3.forward * 2f, 0.02f);
 				
 				Physics.OverlapSphereNonAlloc(transform.position, 0.2f, cachColl);
-				bool flag = false;
+				bool found = false;
 				TrailerAttachable atch;
 				// Slots are nulled as they are read because the non-alloc query leaves stale
 				// colliders from earlier calls in unused slots.
 				for(int i = 0; i < cachColl.Length; i++) {
 					if(cachColl[i] != null && (atch = cachColl[i].transform.GetComponent<TrailerAttachable>()) != null) {
-						flag = true;
+						found = true;
 						// Attaches only when a different attachable is touched, so holding the
 						// hitch against the same one does not re-attach every frame.
 						if(lastcld != atch) {
@@ -123,7 +123,7 @@ public class TrailerManager : Raycast {
 				}
 				// Forgetting the last contact lets the same attachable hook up again after it has
 				// been detached and moved away.
-				if(!flag) lastcld = null;
+				if(!found) lastcld = null;
 			} else {
 				DestroyPivotJoint();
 			}
