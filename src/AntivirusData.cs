@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 public struct AntivirusData : IDefaultData
 {
@@ -8,6 +9,7 @@ public struct AntivirusData : IDefaultData
     /// <summary>
     /// Default state: safe payments on and an empty report list.
     /// </summary>
+    [JsonIgnore]
     public object data => new AntivirusData() { safePayments = true, reports = new() };
 
     public struct Report

@@ -16,8 +16,8 @@ public class CRigidManager : MonoBehaviour
             // The sweep length is the distance travelled in one fixed step.
             if (cRigid.rb.SweepTest(cRigid.velocity.normalized, out raycastHit, cRigid.velocity.magnitude * Time.fixedDeltaTime))
             {
-                // On a hit the body is moved to the contact and stops; it then stays registered no
-                // longer.
+                // On a hit the body is moved to the contact and stops; it is then given back to
+                // Unity physics.
                 cRigid.rb.transform.position += cRigid.velocity.normalized * raycastHit.distance;
                 cRigid.velocity = default(Vector3);
                 this.deletables.Add(cRigid);
@@ -32,7 +32,7 @@ public class CRigidManager : MonoBehaviour
         // iterated.
         Utils.Modify<CRigid>(this.deletables, delegate(CRigid x)
         {
-            this.wakers.Remove(x);
+            x.Destroy();
         });
     }
 

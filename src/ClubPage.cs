@@ -241,11 +241,10 @@ public class ClubPage : MonoBehaviour {
     void UpdateComputersLabels(MyClub club)
     {
         currentClub = club;
-        // The lambda captures this club, so calling it now detaches any earlier subscription to
-        // this club before adding it again. OnDisable calls it to detach from the last club
-        // opened.
-        destroyPreviousEvent = () => club.onClubItemChanged -= OnClubChanged;
+        // Detaches from the club opened before, then keeps a lambda that detaches from this one.
+        // OnDisable calls it to detach from the last club opened.
         destroyPreviousEvent();
+        destroyPreviousEvent = () => club.onClubItemChanged -= OnClubChanged;
         club.onClubItemChanged += OnClubChanged;
         // FixedUpdate rewrites every listed text, so entries for rows destroyed below must not
         // stay in the list.

@@ -121,6 +121,7 @@ public class DiskData
                     {
                         App a = new App();
                         a.steam = false;
+                        a.data = x.data;
                         // Shop-bought programs are saved by their shop id; the rest by their index
                         // in cachedApps, so the steam flag decides which table the id is read
                         // against on load.
@@ -166,11 +167,11 @@ public class DiskData
                 {
                     if (x.steam)
                     {
-                        disk.apps.Add(new DiskData.App() { app = steam.cachedSteamApps[x.appWrpId].appwrp });
+                        disk.apps.Add(new DiskData.App() { app = steam.cachedSteamApps[x.appWrpId].appwrp, data = x.data });
                     }
                     else
                     {
-                        disk.apps.Add(new DiskData.App() { app = os.cachedApps[x.appWrpId] });
+                        disk.apps.Add(new DiskData.App() { app = os.cachedApps[x.appWrpId], data = x.data });
                     }
                 });
             }

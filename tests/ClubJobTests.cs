@@ -331,6 +331,21 @@ public class ClubJobTests : TestBase
             GameScene.Click(pager.GetChild(0).gameObject);
         }
         Assert.Equal(new[] { "3", "4" }, new[] { "pos", "neg" }.Select(n => page.transform.Find("reviews/detail/" + n).GetComponent<Text>().text));
+
+        // After another club's desks were shown, that club's changes no longer rebuild this club's rows.
+        var other = Add<MyClub>();
+        EngineLoop.Step();
+        GameScene.Click(page.transform.Find("tabs").GetChild(0).gameObject);
+        EngineLoop.Step();
+        var list = page.transform.Find("computers/list");
+        GameScene.Click(list.GetChild(2).gameObject);
+        GameScene.Click(page.transform.Find("computers/detail/back").gameObject);
+        GameScene.Click(list.GetChild(1).gameObject);
+        EngineLoop.Step();
+        row = Row(page, "computers");
+        new MyClub.EventsForTable(other).ExecuteClubItemChangedEvent();
+        EngineLoop.Step();
+        Assert.True(row != null);
         GameScene.AssertNoErrors();
     }
 

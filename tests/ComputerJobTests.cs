@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -218,7 +219,7 @@ public class ComputerJobTests : TestBase
 
     // The antivirus (app 6) locks its checks without a licence; a tier is bought by card (8819 when the
     // card can't pay) and replacing the active one asks first (240); a quick scan of a badly infected
-    // disk only advises the full one (266), which clears the disks.
+    // disk only advises the full one (266), which clears the disks; its report is saved with the disk.
     [Fact]
     public void TheAntivirusSellsLicencesByCardAndItsFullScanClearsTheDisks()
     {
@@ -261,6 +262,11 @@ public class ComputerJobTests : TestBase
         EngineLoop.Run(9.2f);
         Assert.StartsWith(Language.ReadSentence(261), result.text);
         Assert.Equal(0, os.os.disks[0].virusCoeff);
+
+        // The scan's report is the app's data on the disk: it is saved and loaded back with it.
+        var saved = JsonConvert.SerializeObject(DiskData.SaveData.GetData(os.os.disks[0]), Club.Saves.Save.Saver.settings);
+        var disk = JsonConvert.DeserializeObject<DiskData.SaveData>(saved, Club.Saves.Save.Saver.settings).UploadData();
+        disk.EditAppData<AntivirusData>(os.os.cachedApps[6], x => { Assert.NotEmpty(x.reports); return x; });
         GameScene.AssertNoErrors();
     }
 
@@ -768,11 +774,13 @@ public class ComputerJobTests : TestBase
         static BezierWire.Point Point(Transform t) => new BezierWire.Point { trans = t };
     }
 
-    // The antivirus as app 6 with its Antivirus and the phone's wallet it pays through: eight pages
-    // under the content, each licence tier with its buy button and service row template.
+    // The antivirus as app 6 with its Antivirus, a SteamShop with no games (for the disk's save) and the
+    // phone's wallet it pays through: eight pages under the content, each licence tier with its buy
+    // button and service row template.
     static AntivirusApp Antivirus(Os o)
     {
         o.os.gameObject.AddComponent<Antivirus>();
+        o.os.gameObject.AddComponent<SteamShop>().cachedSteamApps = new SteamShop.SteamAppWrapper[0];
         Wallet(o.os.transform);
         var app = o.App<AntivirusApp>(6);
         var c = app.transform.GetChild(0);

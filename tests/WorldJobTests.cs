@@ -384,6 +384,25 @@ public class WorldJobTests : TestBase
         Assert.False(capsule.isTrigger);
     }
 
+    // A CRigid body falls by the manager's hand with physics off, stops on the floor and is then
+    // given back to physics.
+    [Fact]
+    public void CRigidFallsOntoTheFloorAndThenBelongsToPhysicsAgain()
+    {
+        Scenery.Box("floor", new Vector3(10, 1, 10), new Vector3(0, -0.5f, 0)).gameObject.AddComponent<BoxCollider>();
+        Add<CRigidManager>();
+        var body = new GameObject("body");
+        body.transform.position = new Vector3(0, 2, 0);
+        var rigid = body.AddComponent<Rigidbody>();
+        body.AddComponent<BoxCollider>();
+        body.AddComponent<CRigid>();
+        Assert.True(rigid.isKinematic);
+        EngineLoop.Run(1, 0.02f);
+        Assert.Equal(0.5f, body.transform.position.y, 2);
+        Assert.True(!rigid.isKinematic && rigid.detectCollisions && rigid.useGravity);
+        Assert.True(body.GetComponent<CRigid>() == null);
+    }
+
     // Each leg over ground pushes the body up with its spring force (1400 at no distance, 0 at 1.1;
     // the damper adds nothing while the leg keeps its length) and turns its joints to the foothold.
     [Fact]
