@@ -89,18 +89,18 @@ public class PathFinder : MonoBehaviour
 
 
     /// <summary>
-    /// Builds a grid with gridsizeX columns over the renderer bounds, using square cells. Example:
+    /// Builds a grid with gridsizeX columns over the local mesh bounds, using square cells. Example:
     /// bounds 10 by 5 gives cellsize 0.5, gridsizeY 10 and 200 points. Grid cells outside every
     /// quad keep the default Point, whose Null is true.
     /// </summary>
     void InitPoints()
     {
-        var mesh = transform.GetComponent<MeshRenderer>().bounds; //bounds
+        var mesh = msh.bounds; //bounds
         gridsizeX = 20;
 
         var cellsize = mesh.size.x / gridsizeX;
         gridsizeY = Mathf.CeilToInt(mesh.size.z / cellsize);
-        var canvcentre = transform.InverseTransformPoint(mesh.center);
+        var canvcentre = mesh.center;
         var centre = new Vector2(canvcentre.x, canvcentre.z);
         areaextents = new Vector2(mesh.extents.x, mesh.extents.z);
         var xvec = new Vector2(1, 0);
@@ -145,9 +145,9 @@ public class PathFinder : MonoBehaviour
             for (int y = 0; y < gridsizeY; y++)
             {
                 var index = (x * gridsizeY) + y;
-                // The four direct neighbours only, with no diagonals. Out-of-range and Null points
-                // are dropped below.
-                var renbours = new int[] { ((x + 1) * gridsizeY) + y, ((x - 1) * gridsizeY) + y, (x * gridsizeY) + (y + 1), (x * gridsizeY) + (y - 1) };
+                // The four direct neighbours only, with no diagonals. Rows past the column's ends
+                // are -1; out-of-range and Null points are dropped below.
+                var renbours = new int[] { ((x + 1) * gridsizeY) + y, ((x - 1) * gridsizeY) + y, y + 1 < gridsizeY ? (x * gridsizeY) + (y + 1) : -1, y > 0 ? (x * gridsizeY) + (y - 1) : -1 };
                 if (!points[index].Null)
                 {
                     for (int j = 0; j < renbours.Length; j++)
@@ -165,12 +165,13 @@ public class PathFinder : MonoBehaviour
     /// <summary>
     /// Maps a local xz position straight to a grid index by proportion of the bounds. z is inverted
     /// to match row order. Example: with 20 by 10 cells, position (0,0) gives x 10, y 5 and index
-    /// 205. The result is not checked against Null or the array size.
+    /// 205. The last column and row take the positions past them. The result is not checked
+    /// against Null.
     /// </summary>
     private int GetClosestPoint(Vector2 pnt)
     {
-        var x = Mathf.CeilToInt(gridsizeX * Mathf.InverseLerp(-areaextents.x, (areaextents.x), pnt.x));
-        var y = Mathf.CeilToInt(gridsizeY * Mathf.InverseLerp((areaextents.y), -areaextents.y, pnt.y));
+        var x = Mathf.Min(gridsizeX - 1, Mathf.CeilToInt(gridsizeX * Mathf.InverseLerp(-areaextents.x, (areaextents.x), pnt.x)));
+        var y = Mathf.Min(gridsizeY - 1, Mathf.CeilToInt(gridsizeY * Mathf.InverseLerp((areaextents.y), -areaextents.y, pnt.y)));
         return ((x * gridsizeY) + y);
     }
     /// <summary>
@@ -345,6 +346,8 @@ public class PathFinder : MonoBehaviour
                 yield return null;
                 int tg_pt = tfinder.GetClosestPoint(tgpoint);
                 var st_pt = tfinder.GetClosestPoint(stpoint);
+                // A start off the mesh has no neighbours: the leg finds no path.
+                if (tfinder.points[st_pt].Null) yield break;
                 var openlist = new HashSet<int>();
                 var closelist = new HashSet<int>();
                 openlist.Add(st_pt);
@@ -589,8 +592,8 @@ public class PathFinder : MonoBehaviour
             var _Goblocal = transform.InverseTransformPoint(obj.transform.position);
             var block_pos = new Vector2(_Goblocal.x, _Goblocal.z);
             var block = GetBlock(block_pos, extents);
-            // Cells are checked only against the whole array, so a box past a row edge can spill
-            // into the next column.
+            // GetBlock clamps the box to the grid, so its rows stay within their columns; the array
+            // check drops the column past the last.
             for (int x = block[0].x; x < block[1].x; x++)
             {
                 for (int y = block[1].y; y < block[0].y; y++)

@@ -321,6 +321,23 @@ public class WorldJobTests : TestBase
         GameScene.AssertNoErrors();
     }
 
+    // The grid covers the floor in the floor's own space, scaled too; a path steps only between
+    // neighbouring cells (a column's last row does not lead to the next column's first), a target past
+    // the last cell takes that cell, and a start off the floor finds no path.
+    [Fact]
+    public void PathFinderGridCoversItsFloorAndLinksOnlyNeighbouringCells()
+    {
+        var path = FindPath(Floor(2));
+        Assert.Equal(new Vector3(-3, 0, 0), path[0], new Near(0.6f));
+        Assert.Equal(new Vector3(3, 0, 0), path[^1], new Near(0.6f));
+        var finder = Floor();
+        path = FindPath(finder, new Vector3(-3, 0, -4.5f), new Vector3(-2.5f, 0, 5));
+        Assert.All(path.Skip(1).Zip(path), p => Assert.InRange((p.First - p.Second).magnitude, 0, 1));
+        Assert.Equal(new Vector3(4.5f, 0, -4.5f), FindPath(finder, end: new Vector3(4.8f, 0, -4.8f))[^1], new Near(0.01f));
+        Assert.Null(FindPath(finder, start: new Vector3(-5, 0, 0)));
+        GameScene.AssertNoErrors();
+    }
+
     // H and N shift every root object 10 units along -x and back; while a non-floater has no ground
     // within 10 units below it, the keys do nothing, and for 2 s after.
     [Fact]
@@ -675,8 +692,8 @@ public class WorldJobTests : TestBase
     }
 
 
-    // A 10 x 10 floor of unit quads (two triangles each) around the origin, with its path finder.
-    static PathFinder Floor()
+    // A 10 x 10 floor of unit quads (two triangles each) around the origin, scaled, with its path finder.
+    static PathFinder Floor(float scale = 1)
     {
         var verts = new System.Collections.Generic.List<Vector3>();
         var tris = new System.Collections.Generic.List<int>();
@@ -689,6 +706,7 @@ public class WorldJobTests : TestBase
             }
         var go = new GameObject("floor");
         go.SetActive(false);
+        go.transform.localScale = Vector3.one * scale;
         go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = verts.ToArray(), triangles = tris.ToArray() };
         go.AddComponent<MeshRenderer>();
         var finder = go.AddComponent<PathFinder>();
@@ -696,12 +714,12 @@ public class WorldJobTests : TestBase
         return finder;
     }
 
-    // The points from (-3, 0, 0) to (3, 0, 0), or null when no path is found.
-    static Vector3[] FindPath(PathFinder finder)
+    // The points from start to end (by default (-3, 0, 0) and (3, 0, 0)), or null when no path is found.
+    static Vector3[] FindPath(PathFinder finder, Vector3? start = null, Vector3? end = null)
     {
         Vector3[] path = null;
         bool done = false;
-        finder.GoTo(new Vector3(-3, 0, 0), new Vector3(3, 0, 0), finder, (id, found, points, last) => { path = points; done = true; }, out _);
+        finder.GoTo(start ?? new Vector3(-3, 0, 0), end ?? new Vector3(3, 0, 0), finder, (id, found, points, last) => { path = points; done = true; }, out _);
         Assert.True(EngineLoop.RunUntil(() => done, 5, 0.02f));
         return path;
     }
